@@ -1,0 +1,12 @@
+/*
+ * When enabled, calls SetKeysWithPData on the UIIntergate instance.
+ */
+using UnityEngine;
+
+public class SetKeysWithPData : MonoBehaviour {
+
+	void OnEnable ()
+	{
+		UIIntergate.GetIntergate().SetKeysWithPData();
+	}
+}
