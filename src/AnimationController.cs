@@ -277,7 +277,7 @@ public abstract class AnimationController : MonoBehaviour
 	}
 
 	// toca um som com o componente isSfx habilitado
-	public void PlaySound(AudioClip sound, float volume, float pitch)
+	public void PlaySound(AudioClip sound, float volume = 1f, float pitch = 1f)
 	{
 		PlaySound(sound, volume, pitch, false);
 	}
@@ -1846,7 +1846,7 @@ public abstract class AnimationController : MonoBehaviour
 		target = null;
 	}
 
-	public Transform SpawnEffect(GameObject prefab, Vector3 position, Quaternion rotation, Transform parent, bool setOrigen)
+	public Transform SpawnEffect(GameObject prefab, Vector3 position, Quaternion rotation, Transform parent = null, bool setOrigen = false)
 	{
 		return SpawnEffect (prefab, position, rotation, parent, setOrigen, null);
 	}

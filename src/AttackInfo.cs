@@ -32,11 +32,11 @@ public class AttackInfo : MonoBehaviour
     /// <summary>
     /// Tipo de daño (intensidad de derribo)
     /// </summary>
-    public AttackType AttackType = AttackType.NORMAL;
+    public AttackType AttackType = AttackType.SOFT;
     /// <summary>
     /// Tipo de daño
     /// </summary>
-    public DamageType damageType = DamageType.NORMAL;
+    public DamageType damageType = DamageType.PHYSICAL;
     /// <summary>
     /// Si se destruye tras el golpe
     /// </summary>

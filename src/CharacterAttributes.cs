@@ -311,7 +311,7 @@ public abstract class CharacterAttributes : MonoBehaviour
         {
             if (dmgType == DamageType.MAGICAL)
                 return new Color(0.58f, 0f, 0.54f);
-            else if(dmgType == DamageType.NORMAL)
+            else if(dmgType == DamageType.PHYSICAL)
                 return new Color(1f, 0.14f, 0.14f);
             else
                 return Color.white;
@@ -319,7 +319,7 @@ public abstract class CharacterAttributes : MonoBehaviour
         else {
             if (dmgType == DamageType.MAGICAL)
                 return new Color(0f, 0.5f, 1f);
-            else if(dmgType == DamageType.NORMAL)
+            else if(dmgType == DamageType.PHYSICAL)
                 return Color.yellow;
             else
                 return Color.white;

@@ -106,33 +106,3 @@ public class DamageInfo
 	/// </summary>
 	public DamageInfo() : this(10, AttackType.SOFT){}
 }
-public enum AttackType
-{
-	ALL,
-	HARD,
-	MEDIUM,
-	SOFT,
-	SHOOT,
-	SPECIAL,
-	CRITIC
-}
-/// <summary>
-/// The type of AnimInfo.animPos.
-/// </summary>
-public enum AnimPosition
-{
-	BOTH,
-	UPPER,
-	LOWER
-}
-public enum DamageType
-{
-	PHYSICAL,
-	HEALING,
-	KI,
-	HPBURNER,
-	DRAIN,
-	DEATH,
-	ZEON,
-	FATIGUE,
-}

@@ -598,9 +598,11 @@ public enum E_PSwitchs
 	LTTREWARD1,
 	LTTREWARD2,
 	LTTREWARD3,
+	ENTERDOOR_4,
+	LIGHTDIALOG,
 	
 	/// <summary>
-	/// PS_TOTAL is 471, one past the last switch, LTTREWARD3 at 470, so it equals the number of
+	/// PS_TOTAL is 473, one past the last switch, LIGHTDIALOG at 472, so it equals the number of
 	/// switches; an entry placed after it would fall outside 0 to PS_TOTAL-1.
 	/// </summary>
 	PS_TOTAL

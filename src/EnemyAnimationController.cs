@@ -594,13 +594,13 @@ public class EnemyAnimationController : AnimationController
 
 
             // Altura_Inicial keeps initialY; InicialPlus and InicialBaja add or subtract extraFly;
-            // JugadorBaja uses the target's own height and JugadorPlus adds extraFly to it, so
+            // Jugador uses the target's own height and JugadorPlus adds extraFly to it, so
             // both need a target; Altura_Carga uses ChargeHeight.
             float destHeight = initialY;
 
             if (flyType == FlyPosition.Altura_InicialPlus) destHeight = initialY + extraFly;
 
-            else if (flyType == FlyPosition.Altura_JugadorBaja) destHeight = target.position.y;
+            else if (flyType == FlyPosition.Altura_Jugador) destHeight = target.position.y;
 
             else if (flyType == FlyPosition.Altura_JugadorPlus) destHeight = target.position.y + extraFly;
 

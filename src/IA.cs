@@ -1326,9 +1326,9 @@ public abstract class IA : CommandController {
 	#region Ghosts
 	
 	void GhostLayer () {
-		// Moves the enemy onto the WorldColl layer, replacing whatever layer CollideWithEnemies
+		// Moves the enemy onto the Ghost layer, replacing whatever layer CollideWithEnemies
 		// set.
-		gameObject.layer = (int) CollisionLayers.WorldColl;
+		gameObject.layer = (int) CollisionLayers.Ghost;
 	}
 	
 	#endregion

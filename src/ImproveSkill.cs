@@ -1,6 +1,7 @@
 /// <summary>
 /// Numbers skills in three prefixed groups after None at 0: B entries are 1 to 29, E entries 30 to
-/// 58 and N entries 59 to 76. TOTAL is 77, one past the last skill.
+/// 58 and N entries 59 to 76. TOTAL is 77, one past the last of those; the spheres after TOTAL
+/// come later so that no saved number moves.
 /// </summary>
 public enum ImproveSkill
 {
@@ -90,4 +91,13 @@ public enum ImproveSkill
     NDefensiveSeal,
     NGuts,
 	TOTAL,
+	EAlchemist,
+	LNZeonDamaged,
+	JHDZeonDamaged,
+	LNKiDash,
+	JHDKiDamaged,
+	NInc5,
+	NInc33,
+	NInc3,
+	NInc31,
 };

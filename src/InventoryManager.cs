@@ -949,7 +949,7 @@ public class InventoryManager : MonoBehaviour
 	/// <summary>
 	/// Returns an NGUI color tag comparing two stats, with black as the default.
 	/// </summary>
-	public static string GetColor(float origValue, float newValue) {
+	public static string GetColor(float origValue = 0f, float newValue = 0f) {
 		return GetColor(origValue, newValue, "[000000]");
 	}
 	

@@ -602,7 +602,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// it has any), and is frozen straight away when enemies are currently paused, so late spawns
 	/// match the others.
 	/// </summary>
-	public void AddEnemy(GameObject newEnemy, SpawnPointSubWave subwave) {
+	public void AddEnemy(GameObject newEnemy, SpawnPointSubWave subwave = null) {
 		EnemyAttributes enBase = (EnemyAttributes) newEnemy.GetComponent(typeof(EnemyAttributes));
 		if (subwave != null) {
 			enBase.SubWave = subwave;
@@ -1023,7 +1023,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// With shutdownCameraGui the whole GUI root under the player bar toggles. Otherwise only the
 	/// player bar toggles, and the boss bar shows only while a boss is active.
 	/// </summary>
-	public void ShowBars(bool newState, bool shutdownCameraGui) {
+	public void ShowBars(bool newState, bool shutdownCameraGui = false) {
 		if (shutdownCameraGui) {
 			playerBar.transform.parent.gameObject.SetActive(newState);
 		}else{
@@ -1086,7 +1086,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// running, a priority 1 request is dropped, and a priority 2 or 3 request takes over. The new
 	/// coroutine gets the next id, which makes any older one go idle.
 	/// </summary>
-	public void BulletTime(float timeScale, float startLerp, float duration, float endLerp, int priority, bool startLerpAtFullSpeed) {
+	public void BulletTime(float timeScale, float startLerp, float duration, float endLerp, int priority, bool startLerpAtFullSpeed = false) {
 		if (priority >= timeSlowActive) {
 			timeSlowActive = priority;
 			StartCoroutine(bulletTime(timeScale, startLerp, duration, endLerp, ++timeSlowCount, startLerpAtFullSpeed));
@@ -1248,7 +1248,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// per level load. It freezes enemies, fades music, removes player control and hides the HUD
 	/// and lock-on before the menu appears.
 	/// </summary>
-	public void DeathSlow(float fadeWait) {
+	public void DeathSlow(float fadeWait = 0f) {
 		if (!deathMenuShown) {
 			deathMenuShown = true;
 			CanPause = false;
@@ -2512,7 +2512,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// weak spot resolving to its body's attributes. A null target destroys the marker. Otherwise
 	/// the marker is created if needed and shown again.
 	/// </summary>
-	public void SetTarget(Transform newTarget) {
+	public void SetTarget(Transform newTarget = null) {
 		if (newTarget!=lockedTarget) {
 			if (lockedTarget != null) {
 				EnemyAttributes updateMini = lockedTarget.GetComponent<EnemyAttributes>();
@@ -3068,7 +3068,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// Plays through a temporary child of the camera. Volume is clamped to 1, for example 1 × 0.8 ×
 	/// 0.5 gives 0.4. The object is destroyed after the clip length in scaled time.
 	/// </summary>
-	public void PlaySound (AudioClip sound, float volume, float pitch) {
+	public void PlaySound (AudioClip sound, float volume, float pitch = 1f) {
 		GameObject sounder = new GameObject("Snd:" + sound.name);
 		sounder.transform.parent = cam.transform;
 		sounder.transform.localPosition = Vector3.zero;
@@ -3089,7 +3089,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// continues for 0.75 seconds after the last stamp. Example: stamped at 10.0, it is still
 	/// filling at 10.5 but stops at 10.8.
 	/// </summary>
-	public void UseConsumable(bool activateIt, int slot, bool canFill, bool downKey) {
+	public void UseConsumable(bool activateIt, int slot = -1, bool canFill = false, bool downKey = false) {
 		if (slot < 0) {
 			slot = slotUsingItem;
 		}

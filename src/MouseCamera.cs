@@ -1045,7 +1045,7 @@ public Transform[] hitSpheres;
 		}
 	}
 
-	public void HardLock (bool b) {
+	public void HardLock (bool b = true) {
 		hardLock = b;
 		if (b) {
 			// Turning the lock on forces one instant snap on the next frame; KeepUpdating(!b) sets

@@ -112,7 +112,7 @@ public class MusicHandler : MonoBehaviour {
 	/// Has no guard, so it always restarts the fade, even for the clip already playing, with fixed
 	/// 0.5 s fades; volume becomes the base volume through alternativeMusicVolume.
 	/// </summary>
-	public void SetMusic(AudioClip newClip, float volume)
+	public void SetMusic(AudioClip newClip, float volume = 1f)
 	{
 		themeSelected = AllThemes.Alternative;
 		alternativeMusicVolume = volume;
@@ -504,7 +504,7 @@ public class MusicHandler : MonoBehaviour {
 	/// Only a change of state starts a coroutine; each coroutine checks reducedAmbientSounds every
 	/// frame and stops once a later call flips it, so the newest request wins.
 	/// </summary>
-	public void ReduceAmbientSounds(bool state, float musicVolume, float sfxVolume)
+	public void ReduceAmbientSounds(bool state, float musicVolume = 0.5f, float sfxVolume = 0.5f)
 	{
 		if (state != reducedAmbientSounds)
 		{

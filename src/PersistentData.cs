@@ -415,12 +415,12 @@ public class PersistentData : MonoBehaviour {
 
 	/// <summary>
 	/// Adds 0.2 only when the active character is at or below 20% health and has at least one level
-	/// in its limit sphere. For example, at 15% health with BLimit level 1, GetFDamageBuff returns
+	/// in its limit sphere. For example, at 15% health with BAlLimite level 1, GetFDamageBuff returns
 	/// FDamageBuff + 0.2.
 	/// </summary>
 	private float AlLimite{
 		get{ 
-			return GetPlayerAttr.Clamped01Health <= 0.2f && pData.FindSphere(usingBearer ? ImproveSkill.BLimit : ImproveSkill.ELimit).nivel > 0 ? 0.2f : 0f; 
+			return GetPlayerAttr.Clamped01Health <= 0.2f && pData.FindSphere(usingBearer ? ImproveSkill.BAlLimite : ImproveSkill.EAlLimite).nivel > 0 ? 0.2f : 0f; 
 		}
 	}
 	public float GetMDamageBuff{
@@ -463,7 +463,7 @@ public class PersistentData : MonoBehaviour {
 		get{ 
 			// Each level of the character's ki-regen sphere adds 0.2; in the DLC, NKIRegen is used
 			// for either flag. Example: kiRegenBuff 0.5 with sphere level 2 gives 0.9.
-			return kiRegenBuff + pData.FindSphere(IsDlc ? ImproveSkill.NKIRegen : usingBearer ? ImproveSkill.BKIRegen : ImproveSkill.EKIRegen).nivel * 0.2f;
+			return kiRegenBuff + pData.FindSphere(IsDlc ? ImproveSkill.NKiRegen : usingBearer ? ImproveSkill.BKiRegen : ImproveSkill.EKiRegen).nivel * 0.2f;
 		}
 		set{ 
 			kiRegenBuff = 0f;
@@ -473,7 +473,7 @@ public class PersistentData : MonoBehaviour {
 	/// Same sum as GetKiRegenBuff, but for an explicitly chosen character instead of usingBearer.
 	/// </summary>
 	public float GetKiRegenBuffFrom(bool checkingBearer){
-		return kiRegenBuff + pData.FindSphere(IsDlc ? ImproveSkill.NKIRegen : checkingBearer ? ImproveSkill.BKIRegen : ImproveSkill.EKIRegen).nivel * 0.2f;
+		return kiRegenBuff + pData.FindSphere(IsDlc ? ImproveSkill.NKiRegen : checkingBearer ? ImproveSkill.BKiRegen : ImproveSkill.EKiRegen).nivel * 0.2f;
 	}
 	public float GetZeonRegenBuff{
 		get {
@@ -1227,7 +1227,7 @@ public class PersistentData : MonoBehaviour {
 			spherePointsErgo += (newLvl - playerLvl) * 2;
 			playerLvl = newLvl;	
 			// Progress toward the level achievement is the new level out of the mode's cap.
-			Switchs.SetAchievement(IsDlc ? Achievements.LEVEL_50 : Achievements.LEVEL_20, SwitchTriggerType.IncreaseUpTo, newLvl, IsDlc ? dlcMaxLevel : maxLevel);
+			Switchs.SetAchievement(IsDlc ? Achievements.DLC_MAXLEVEL : Achievements.MAX_LEVEL, SwitchTriggerType.IncreaseUpTo, newLvl, IsDlc ? dlcMaxLevel : maxLevel);
 			return true;
 		}
 		return false;
@@ -1842,7 +1842,7 @@ public class PersistentData : MonoBehaviour {
 		MArmorBuff = Mathf.Max(multValue, MArmorBuff);
 	}
 
-	public void PhysicalDamageBuff(float multValue, float duration, bool showPlusIcon){
+	public void PhysicalDamageBuff(float multValue, float duration, bool showPlusIcon = false){
 		BarManager barManager = BarManager.FindBarManager();
 		if(Time.time + duration > barManager.GetIconTimer(BarManager.IconTypes.PDmg)){
 			barManager.SetIconTimer(BarManager.IconTypes.PDmg, duration);
@@ -1860,7 +1860,7 @@ public class PersistentData : MonoBehaviour {
 		MDamageBuff = Mathf.Max(multValue, MDamageBuff);
 	}
 
-	public void CriticalDamageBuff(float multValue, float duration, bool showPlusIcon){
+	public void CriticalDamageBuff(float multValue, float duration, bool showPlusIcon = false){
 		BarManager barManager = BarManager.FindBarManager();
 		if(Time.time + duration > barManager.GetIconTimer(BarManager.IconTypes.CritDmg)){
 			barManager.SetIconTimer(BarManager.IconTypes.CritDmg, duration);
@@ -1887,7 +1887,7 @@ public class PersistentData : MonoBehaviour {
 		healthRegenBuff = Mathf.Max(healthRegenBuff, multValue);
 	}
 
-	public void KiRegenerationBuff(float multValue, float duration, bool showPlusIcon){
+	public void KiRegenerationBuff(float multValue, float duration, bool showPlusIcon = false){
 		BarManager barManager = BarManager.FindBarManager();
 		if(Time.time + duration > barManager.GetIconTimer(BarManager.IconTypes.KiRegen)){
 			barManager.SetIconTimer(BarManager.IconTypes.KiRegen, duration);
@@ -3453,7 +3453,7 @@ public class PersistentData : MonoBehaviour {
 					aux.ActivateLink(li.skill);
 					// Health, crit and damage links go to the bearer counters for Bearer or
 					// Nameless spheres and to ergo counters otherwise; ki and zeon are shared.
-					if (li.linkDependencia [k] == ImproveLink.HEALTH) {	
+					if (li.linkDependencia [k] == ImproveLink.VIDA) {	
 						if (li.player == PlayerNames.Bearer || li.player == PlayerNames.Nameless){
 							bearerExtraHealth ++;
 						}else {

@@ -17,7 +17,7 @@ public class PersistentSwitchs
     /// <summary>
     /// One slot per E_PSwitchs value, indexed by the enum cast to int; every slot starts at zero.
     /// </summary>
-    protected int[] Switches = new int[471];
+    protected int[] Switches = new int[(int)E_PSwitchs.PS_TOTAL];
     /// <summary>
     /// Progress per Achievements value; its 52 entries line up one-to-one with
     /// achievementMaxValues.

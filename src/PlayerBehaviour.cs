@@ -13,6 +13,12 @@ using System;
 
 public class PlayerBehaviour : CommandController
 {
+    /// <summary>
+    /// The dodge state PlayerAttributes keeps as an int: StartDodge sets GROUND, StartAirDodge AIR,
+    /// FinishDodge NONE.
+    /// </summary>
+    public enum DodgingStyle { NONE = 0, GROUND = 1, AIR = 2 }
+
     private PlayerAttributes playerAttr;
     private MouseCamera cam;
     private PlayerAnimationController animController;
@@ -842,9 +848,9 @@ public class PlayerBehaviour : CommandController
 
     private void ProtectionSeals()
     {
-        // In DLC mode the NDef sphere needs level 2 or more. Otherwise the character's armor
-        // sphere needs level 1 or more.
-        if (pData.FindSphere((pData.IsDlc ? ImproveSkill.NDef : (playerAttr.isTheBearer ? ImproveSkill.BArmors : ImproveSkill.EArmors))).nivel > (pData.IsDlc ? 1 : 0))
+        // In DLC mode the NDefensiveSeal sphere needs level 2 or more. Otherwise the character's armor
+        // (protection seals) sphere needs level 1 or more.
+        if (pData.FindSphere((pData.IsDlc ? ImproveSkill.NDefensiveSeal : (playerAttr.isTheBearer ? ImproveSkill.BProtectSeals : ImproveSkill.EProtectSeals))).nivel > (pData.IsDlc ? 1 : 0))
             playerAttr.HardHurtArmors();
     }
 

@@ -544,7 +544,7 @@ public class TextManager : MonoBehaviour
     /// out if fullText was showing. The background texture and the cutscene bars are hidden only
     /// when asked.
     /// </summary>
-    public void HideGui(bool hideAlsoBars, bool hideAlsoBGTexture)
+    public void HideGui(bool hideAlsoBars, bool hideAlsoBGTexture = false)
     {
         SetText(string.Empty, string.Empty, false);
         parentGob.SetActive(false);
@@ -940,7 +940,7 @@ public class TextManager : MonoBehaviour
     /// from 11 until 16. If the panel is already visible, only the text and the deadline change,
     /// which extends the display.
     /// </summary>
-    public void ShowTutorialText(string idCode, float duration, float prevWait)
+    public void ShowTutorialText(string idCode, float duration = 6f, float prevWait = 0f)
     {
         showTutorialUntil = prevWait + duration + Time.time;
         tutorialText.text = Translate(idCode);
