@@ -45,7 +45,6 @@ namespace UnityEngine
 		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 		public static Matrix4x4 identity { get { Matrix4x4 m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1f; return m; } }
 
-		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
 
 		// Translation, then rotation, then scale, applied to a point right to left: T * R * S.
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)

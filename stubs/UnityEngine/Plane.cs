@@ -19,7 +19,6 @@ namespace UnityEngine
 
 		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
 		public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-		public Vector3 ClosestPointOnPlane(Vector3 point) { return point - m_Normal * GetDistanceToPoint(point); }
 
 		// enter is the distance along the ray to the plane; false when parallel or behind the origin.
 		public bool Raycast(Ray ray, out float enter)
