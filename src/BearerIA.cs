@@ -41,7 +41,7 @@ public class BearerIA : IA {
 	public Transform mapCenter;
 	public float minSeparationOnTp = 3;
 	public Transform[] tpPoints;
-	public XWeaponTrail trailLibro;
+	public Xft.XWeaponTrail trailLibro;
 	public ParticleSystem [] sparksRight, sparksLeft;
 	public ErgoIA ergo;
 	public int defaultTransformAction;
