@@ -120,6 +120,9 @@ namespace UnityEngine
 
 		public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
 
+		// Placeholders are never unloaded; the operation is done at once.
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+
 		internal static void Reset() { loaded.Clear(); }
 	}
 }
