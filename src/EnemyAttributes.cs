@@ -215,10 +215,10 @@ public class EnemyAttributes : CharacterAttributes {
 	public void SetMaxHP ( float newValue ) {
 		float[] hpModifiers = pData.IsDlc == false ? DifficultyIndexes.EnemiesHpModifier : DifficultyIndexes.DlcEnemiesHpModifier;
 		// Health becomes max(1, base × (difficulty modifier + messenger bonus)); getDificultyLevel
-		// starts at 1, hence the -1 index. For example, base 100 with modifier 1.2 and bonus 0.3
+		// starts at 0 (EASY), so it is the index. For example, base 100 with modifier 1.2 and bonus 0.3
 		// gives 150. With both flags off the factor is 1.0 + 0.0, so health stays 100.
 		float realHP = Mathf.Max ( 1, newValue * ( (( hpChangedByDifficulty ) ?
-												hpModifiers [( int ) pData.getDificultyLevel ()-1] : 1.0f )
+												hpModifiers [( int ) pData.getDificultyLevel ()] : 1.0f )
 												+ ( hpChangedByKilledMessengers ? 
 													(messengersDefense.Length > 0 ? messengersDefense [pData.DeadMessengers ()] : 
 													 pData.IsDlc == false ? DifficultyIndexes.DeadMessengersEnemyDefense [pData.DeadMessengers ()] : DifficultyIndexes.DLCDeadMessengersEnemyDefense [pData.DeadMessengers ()]): 0.0f ) ));

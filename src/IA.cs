@@ -421,7 +421,7 @@ public abstract class IA : CommandController {
 	{
 		base.Start ();
 		//Load the info
-		int a = (int)pData.getDificultyLevel() - 1;
+		int a = (int)pData.getDificultyLevel();
 
 		if (EvaluateByDifficulty[a] > 0) {
 			fEvaluatePeriod = EvaluateByDifficulty[a];

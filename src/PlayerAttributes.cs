@@ -300,14 +300,14 @@ public class PlayerAttributes : CharacterAttributes
 	public override float DamageMultiplier(DamageType dmgType, float messengerMult)
 	{
 	    // Damage taken is the difficulty entry plus a messenger term. The table is indexed by
-	    // dificultyLevel minus 1, so level 1 reads entry 0. A positive messengerMult such as 0.5
+	    // dificultyLevel, so EASY (0) reads entry 0. A positive messengerMult such as 0.5
 	    // is added as given; 0 or less uses the entry for the current dead-messenger count
 	    // instead.
 	    float[] damageMultipliers = pData.IsDlc
 	        ? DifficultyIndexes.DlcDificultyDamageModifier
 	        : DifficultyIndexes.DificultyDamageModifier;
         
-        return damageMultipliers[(int)PersistentData.dificultyLevel - 1]
+        return damageMultipliers[(int)PersistentData.dificultyLevel]
 	                + (messengerMult > 0 ? messengerMult : DifficultyIndexes.DeadMessengersEnemyDamage[pData.DeadMessengers()]);
 	}
 

@@ -81,15 +81,15 @@ public class SoulScript : MonoBehaviour
 
                 if (healthRecover > 0.0f)
                 {
-                    // The difficulty table is indexed with dificultyLevel minus 1, so level 1
-                    // reads entry 0. The loot and level multipliers are applied on top of that.
-                    healthRecover *= DifficultyIndexes.SoulRecoveryModifier[(int)PersistentData.dificultyLevel - 1] * pData.LootHealthMultiplier() * lvlEnemies.hpRecoverMult;
+                    // The difficulty table is indexed with dificultyLevel, so EASY (0) reads
+                    // entry 0. The loot and level multipliers are applied on top of that.
+                    healthRecover *= DifficultyIndexes.SoulRecoveryModifier[(int)PersistentData.dificultyLevel] * pData.LootHealthMultiplier() * lvlEnemies.hpRecoverMult;
                     playerStatus.AddHealth(healthRecover);
                 }
 
                 if (doubleHealthRecover > 0.0f)
                 {
-                    doubleHealthRecover *= DifficultyIndexes.SoulRecoveryModifier[(int)PersistentData.dificultyLevel - 1] * pData.LootHealthMultiplier();
+                    doubleHealthRecover *= DifficultyIndexes.SoulRecoveryModifier[(int)PersistentData.dificultyLevel] * pData.LootHealthMultiplier();
                     // Heals the bearer, passing whether the collector is the bearer. Outside DLC
                     // mode it also heals the other character, passing the opposite flag.
                     lvlEnemies.GetBearer().GetComponent<PlayerAttributes>().AddHealth(doubleHealthRecover, playerStatus.isTheBearer);
@@ -99,13 +99,13 @@ public class SoulScript : MonoBehaviour
 
                 if (kiRecover > 0.0f)
                 {
-                    kiRecover *= DifficultyIndexes.SoulRecoveryModifier[(int)PersistentData.dificultyLevel - 1];
+                    kiRecover *= DifficultyIndexes.SoulRecoveryModifier[(int)PersistentData.dificultyLevel];
                     playerStatus.AddKi(kiRecover);
                 }
 
                 if (!pData.IsDlc && zeonRecover > 0.0f)
                 {
-                    zeonRecover *= DifficultyIndexes.SoulRecoveryModifier[(int)PersistentData.dificultyLevel - 1];
+                    zeonRecover *= DifficultyIndexes.SoulRecoveryModifier[(int)PersistentData.dificultyLevel];
                     playerStatus.AddZeon(zeonRecover);
                 }
 

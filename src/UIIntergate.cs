@@ -266,7 +266,7 @@ public class UIIntergate : MonoBehaviour {
         }
         // On new game plus the extra "Locked" item is shown; otherwise the level's numeric value
         // minus one picks the item, so a level valued 2 shows items[1].
-        dificulty.value = pData.IsNewGamePlus? "Locked" : dificulty.items[(int)pData.getDificultyLevel() - 1];
+        dificulty.value = pData.IsNewGamePlus? "Locked" : dificulty.items[(int)pData.getDificultyLevel()];
         dificulty.enabled = isMedium;
         dificulty.postMessagesEnabled = isMedium;
         // A stored vsync index beyond the popup's items leaves the popup value unchanged.
@@ -401,7 +401,7 @@ public class UIIntergate : MonoBehaviour {
         dificultColor.defaultColor = isMedium ? Color.black : Color.grey;
         dificultColor.UpdateColor(true);
         dificulty.GetComponent<Collider>().enabled = isMedium;
-        dificulty.value = pData.IsNewGamePlus? "-" : dificulty.items[(int)pData.getDificultyLevel() - 1];
+        dificulty.value = pData.IsNewGamePlus? "-" : dificulty.items[(int)pData.getDificultyLevel()];
         dificulty.enabled = isMedium;
 
         vSync.value = vSync.items[pData.GetVSync()];
@@ -778,7 +778,7 @@ public class UIIntergate : MonoBehaviour {
         if (pData == null)
             pData = PersistentData.FindPersistenData();
         // The difficulty text is assigned again here, after the retranslation above.
-        dificulty.value = pData.IsNewGamePlus? "Locked" : dificulty.items[(int)pData.getDificultyLevel() - 1];
+        dificulty.value = pData.IsNewGamePlus? "Locked" : dificulty.items[(int)pData.getDificultyLevel()];
         TextManager.FindTextManager().ChangeLanguage();
 
         SetContinuePlus();
@@ -1656,7 +1656,7 @@ public class UIIntergate : MonoBehaviour {
     /// </summary>
     private void DifCancel()
     {
-        dificulty.value = dificulty.items[(int)pData.getDificultyLevel() - 1];
+        dificulty.value = dificulty.items[(int)pData.getDificultyLevel()];
 
         confirmationDificulty.SetActive(false);
         foreach (BoxCollider bc in confirmationDificulty.transform.parent.GetComponentsInChildren<BoxCollider>())
