@@ -1,0 +1,24 @@
+/*
+ * Balance tables read by difficulty (entry (int)dificultyLevel - 1, one entry per E_DLevel level)
+ * and by the number of dead messengers (0 to 5 in the base game, 0 to 3 in the expansion). The
+ * game's own numbers are not in the repository: the factors are 1 and the added terms 0, so no
+ * difficulty or messenger count changes health, damage or recovery.
+ */
+public static class DifficultyIndexes
+{
+	// Factors on enemy health, added to the messenger term in EnemyAttributes.SetMaxHP.
+	public static readonly float[] EnemiesHpModifier = { 1f, 1f, 1f, 1f };
+	public static readonly float[] DlcEnemiesHpModifier = { 1f, 1f, 1f, 1f };
+
+	// Factors on the damage the player takes, in PlayerAttributes.DamageMultiplier.
+	public static readonly float[] DificultyDamageModifier = { 1f, 1f, 1f, 1f };
+	public static readonly float[] DlcDificultyDamageModifier = { 1f, 1f, 1f, 1f };
+
+	// Factor on health, ki and zeon that souls give back.
+	public static readonly float[] SoulRecoveryModifier = { 1f, 1f, 1f, 1f };
+
+	// Terms added per dead messenger to enemy health and to the damage the player takes.
+	public static readonly float[] DeadMessengersEnemyDefense = { 0f, 0f, 0f, 0f, 0f, 0f };
+	public static readonly float[] DLCDeadMessengersEnemyDefense = { 0f, 0f, 0f, 0f };
+	public static readonly float[] DeadMessengersEnemyDamage = { 0f, 0f, 0f, 0f, 0f, 0f };
+}
