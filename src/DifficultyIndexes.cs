@@ -1,16 +1,16 @@
 /*
- * Balance tables read by difficulty (entry (int)dificultyLevel - 1, one entry per E_DLevel level)
- * and by the number of dead messengers (0 to 5 in the base game, 0 to 3 in the expansion). The
- * game's own numbers are not in the repository: the factors are 1 and the added terms 0, so no
- * difficulty or messenger count changes health, damage or recovery.
+ * Balance tables read by difficulty (four entries, one per E_DLevel level; callers read entry
+ * (int)dificultyLevel - 1) and by the number of dead messengers (0 to 5 in the base game, 0 to 3
+ * in the expansion). The game's own numbers are not in the repository: the factors are 1 and the
+ * added terms 0, so no difficulty or messenger count changes health, damage or recovery.
  */
 public static class DifficultyIndexes
 {
-	// Factors on enemy health, added to the messenger term in EnemyAttributes.SetMaxHP.
+	// Enemy health factor; EnemyAttributes.SetMaxHP adds the messenger term and scales the base by it.
 	public static readonly float[] EnemiesHpModifier = { 1f, 1f, 1f, 1f };
 	public static readonly float[] DlcEnemiesHpModifier = { 1f, 1f, 1f, 1f };
 
-	// Factors on the damage the player takes, in PlayerAttributes.DamageMultiplier.
+	// Factor on the damage the player takes; PlayerAttributes.DamageMultiplier adds the messenger term.
 	public static readonly float[] DificultyDamageModifier = { 1f, 1f, 1f, 1f };
 	public static readonly float[] DlcDificultyDamageModifier = { 1f, 1f, 1f, 1f };
 

@@ -23,9 +23,15 @@ public static class InputManager
 	private const float AXIS_THRESHOLD = 0.2f;
 
 	/// <summary>
-	/// Last reading of each signed axis, so that DOWN and UP find the edge between two calls.
+	/// Per signed axis: the frame of its last reading, that reading, and the one before it. DOWN and
+	/// UP compare the two, so every caller in one frame gets the same answer.
 	/// </summary>
-	private static Dictionary<string, float> lastAxis = new Dictionary<string, float>();
+	private class AxisReading
+	{
+		public int frame = -1;
+		public float before, now;
+	}
+	private static Dictionary<string, AxisReading> axisReadings = new Dictionary<string, AxisReading>();
 
 	public static bool PadStartPressed()
 	{
@@ -119,14 +125,19 @@ public static class InputManager
 
 		// The axis value signed so that pushing it the named way is positive.
 		float value = Input.GetAxisRaw(padKey.Substring(1)) * (padKey[0] == '-' ? -1f : 1f);
-		bool pressed = value > AXIS_THRESHOLD;
 		if (pressStyle == PressStyle.ANY)
-			return pressed;
+			return value > AXIS_THRESHOLD;
 
-		float last;
-		lastAxis.TryGetValue(padKey, out last);
-		lastAxis[padKey] = value;
-		bool wasPressed = last > AXIS_THRESHOLD;
+		AxisReading reading;
+		if (!axisReadings.TryGetValue(padKey, out reading))
+			axisReadings[padKey] = reading = new AxisReading();
+		if (reading.frame != Time.frameCount)
+		{
+			reading.frame = Time.frameCount;
+			reading.before = reading.now;
+			reading.now = value;
+		}
+		bool wasPressed = reading.before > AXIS_THRESHOLD, pressed = reading.now > AXIS_THRESHOLD;
 		return pressStyle == PressStyle.DOWN ? pressed && !wasPressed : !pressed && wasPressed;
 	}
 }
