@@ -1,7 +1,8 @@
 /* Small working replacement of NGUI: the buttons. UIButtonColor (and UIButton) keep a default, a
  * hover and a pressed colour and give the tween target's widget the one that fits the button's
- * state (hovered or selected, pressed), at once or through a TweenColor. UIButtonKeys selects its
- * object through UICamera and moves the selection to its neighbours on the arrow keys. */
+ * state (hovered or selected, pressed), at once or through a TweenColor. UIButtonKeys gives its
+ * object the keyboard focus (UICamera's hovered object) and moves it to its neighbours on the
+ * arrow keys; selecting is left to the submit key or a click, since the scripts act on OnSelect. */
 using System;
 using UnityEngine;
 
@@ -78,24 +79,25 @@ public class UIButtonKeys : MonoBehaviour {
 	public bool startsSelected;
 	public UIButtonKeys selectOnClick, selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
 
-	/// <summary>A button that starts selected takes the selection when nothing active has it, or when UICamera.autoSelectNext is set.</summary>
+	/// <summary>A button that starts selected takes the focus when nothing active has it, or when UICamera.autoSelectNext is set.</summary>
 	public void OnEnable() {
-		if (startsSelected && (UICamera.autoSelectNext || !NGUITools.GetActive(UICamera.selectedObject))) {
+		if (startsSelected && (UICamera.autoSelectNext || !NGUITools.GetActive(UICamera.hoveredObject))) {
 			UICamera.autoSelectNext = false;
 			SelectNow();
 		}
 	}
 
-	/// <summary>Makes this object the selected and hovered one.</summary>
+	/// <summary>Gives this object the keyboard focus: it becomes the hovered object.</summary>
 	public void SelectNow() {
-		UICamera.selectedObject = gameObject;
 		UICamera.hoveredObject = gameObject;
 	}
 
-	/// <summary>Selects this object again even when it already is, so it gets OnSelect(true) anew.</summary>
+	/// <summary>Gives this object the focus and makes it the controller's current object too.</summary>
 	public void ForceSelect() {
-		UICamera.selectedObject = null;
 		SelectNow();
+		if (UICamera.controller == null)
+			UICamera.controller = new UICamera.MouseOrTouch();
+		UICamera.controller.current = gameObject;
 	}
 
 	void OnKey(KeyCode key) {

@@ -1,9 +1,11 @@
 /* Small working replacement of NGUI: UICamera, the event system. It keeps the selected and the
  * hovered object, sending OnSelect(false)/OnHover(false) to the one that loses it and
  * OnSelect(true)/OnHover(true) to the one that gains it, and passes messages by SendMessage. It
- * reads no pointer. While enabled, the first enabled UICamera turns the keys set through the
- * stand-in Input into events for the selected object: an arrow key or Escape becomes
- * OnKey(key), the submit key (Return) becomes OnClick. */
+ * reads no pointer: the hovered object is the keyboard focus, which UIButtonKeys moves. While
+ * enabled, the first enabled UICamera turns the keys set through the stand-in Input into events
+ * for the hovered object (the selected one when nothing active is hovered): an arrow key or
+ * Escape becomes OnKey(key); the submit key (Return, or the pad's first button) selects the
+ * object, so it gets OnSelect(true), and then sends it OnClick, as a click does. */
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -126,13 +128,12 @@ public class UICamera : MonoBehaviour {
 	}
 
 	static void ProcessKey(KeyCode key, bool submit) {
-		if (!NGUITools.GetActive(mSelected) && NGUITools.GetActive(returnOnNav)) {
-			GameObject back = returnOnNav;
+		if (!NGUITools.GetActive(mHovered) && !NGUITools.GetActive(mSelected) && NGUITools.GetActive(returnOnNav)) {
+			hoveredObject = returnOnNav;
 			returnOnNav = null;
-			selectedObject = back;
-			hoveredObject = back;
 		}
-		if (!NGUITools.GetActive(mSelected))
+		GameObject target = NGUITools.GetActive(mHovered) ? mHovered : mSelected;
+		if (!NGUITools.GetActive(target))
 			return;
 		// Escape is not recorded as input, so scripts that go back on Escape after a pause since
 		// the last input still see that pause.
@@ -140,9 +141,14 @@ public class UICamera : MonoBehaviour {
 			lastInputAt = Time.realtimeSinceStartup;
 			keyboardHover = true;
 		}
-		if (submit)
-			mSelected.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		else
-			Notify(mSelected, "OnKey", key);
+		if (submit) {
+			if (mSelected == target)
+				Notify(target, "OnSelect", true);
+			else
+				selectedObject = target;
+			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		} else {
+			Notify(target, "OnKey", key);
+		}
 	}
 }
