@@ -34,7 +34,7 @@ public class UIGrid : MonoBehaviour {
 			t.localPosition = arrangement == Arrangement.Horizontal ?
 				new Vector3(cellWidth * x, -cellHeight * y, z) :
 				new Vector3(cellWidth * y, -cellHeight * x, z);
-			if (maxPerLine > 0 && ++x >= maxPerLine) {
+			if (++x >= maxPerLine && maxPerLine > 0) {
 				x = 0;
 				++y;
 			}

@@ -73,24 +73,32 @@ public class ActiveAnimation : MonoBehaviour {
 			aa = anim.gameObject.AddComponent<ActiveAnimation>();
 		aa.mAnim = anim;
 		aa.mClip = clipName;
-		string name = clipName;
-		if (string.IsNullOrEmpty(name)) {
-			anim.Play();
-			name = anim.clip != null ? anim.clip.name : null;
-		} else {
-			anim.Play(name);
+		string name = !string.IsNullOrEmpty(clipName) ? clipName : anim.clip != null ? anim.clip.name : null;
+		AnimationState state = name != null ? anim[name] : null;
+		if (state == null) {
+			PlayOn(anim, clipName);
+			state = name != null ? anim[name] : null;
 		}
-		AnimationState state = string.IsNullOrEmpty(name) ? null : anim[name];
+		// The direction and the starting end are set first; playing then runs from there.
 		if (state != null) {
-			state.speed = forward ? Mathf.Abs(state.speed) : -Mathf.Abs(state.speed);
+			float speed = Mathf.Abs(state.speed);
+			state.speed = forward ? speed : -speed;
 			if (forward && state.time >= state.length)
 				state.time = 0f;
 			else if (!forward && state.time <= 0f)
 				state.time = state.length;
 		}
+		PlayOn(anim, clipName);
 		aa.mPlaying = true;
 		aa.enabled = true;
 		return aa;
+	}
+
+	static void PlayOn(Animation anim, string clipName) {
+		if (string.IsNullOrEmpty(clipName))
+			anim.Play();
+		else
+			anim.Play(clipName);
 	}
 
 	void Update() {
