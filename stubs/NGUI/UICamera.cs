@@ -16,14 +16,15 @@ public class UICamera : MonoBehaviour {
 	}
 
 	public static MouseOrTouch currentTouch, controller;
-	/// <summary>Object that takes the selection back at the next key when nothing active is selected.</summary>
+	/// <summary>Object that takes the focus (hover) back at the next key when nothing active is hovered or selected.</summary>
 	public static GameObject returnOnNav;
 	/// <summary>While set, keys are not turned into events.</summary>
 	public static bool blockControl;
-	/// <summary>Lets the next UIButtonKeys that starts selected take the selection even from another object.</summary>
+	/// <summary>Lets the next UIButtonKeys that starts selected take the focus even from another object.</summary>
 	public static bool autoSelectNext;
 	/// <summary>Whether the hover comes from the keys (navigation) rather than a pointer.</summary>
 	public static bool keyboardHover;
+	/// <summary>Whether a pointer click selects; kept only, as no pointer is read.</summary>
 	public static bool mouseClickSelects = true;
 	/// <summary>Time.realtimeSinceStartup of the last key turned into an event.</summary>
 	public static float lastInputAt;
