@@ -33,8 +33,9 @@ public class UISetKey : MonoBehaviour {
 		if(reading)
 		{
 			Event e = Event.current;
-			// Key events with code 0 only carry a typed character.
-			if(e != null && e.isKey && (int)e.keyCode != 0)
+			// Only presses count, so releasing the key that opened the rebind does not; key events
+			// with code 0 only carry a typed character.
+			if(e != null && e.type == EventType.KeyDown && (int)e.keyCode != 0)
 			{
 				if(e.keyCode == KeyCode.Escape)
 				{
