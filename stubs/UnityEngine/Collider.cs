@@ -1,7 +1,7 @@
 /* Stand-in of the Unity engine: Collider and its kinds (BoxCollider, CapsuleCollider, MeshCollider)
  * and PhysicMaterial, plainly: a collider is its axis-aligned world bounds, the local shape's centre
  * put through the transform and its size scaled by the scale of the transform and its parents
- * (rotation is not applied). A MeshCollider is a unit box. Physics uses these bounds. */
+ * (rotation is not applied). A MeshCollider is a unit box whatever its mesh. Physics uses these bounds. */
 using System;
 
 namespace UnityEngine
@@ -93,8 +93,10 @@ namespace UnityEngine
 	public class MeshCollider : Collider
 	{
 		bool isConvex;
+		Mesh mesh;
 
 		public bool convex { get { return isConvex; } set { isConvex = value; } }
+		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
 		internal override Vector3 LocalSize { get { return Vector3.one; } }
 	}
 
