@@ -40,7 +40,10 @@ namespace UnityEngine
 
 		public bool activeSelf { get { return self; } }
 
-		public bool activeInHierarchy { get { return !asset && !building && activeChain; } }
+		public bool activeInHierarchy { get { return !InAsset && !building && activeChain; } }
+
+		// A prefab and everything under it are outside the scene.
+		bool InAsset { get { return asset || t.parentTransform is not null && t.parentTransform.gameObject.InAsset; } }
 
 		// Active by its own flag and its parents', whether in the scene or in a prefab.
 		internal bool activeChain
