@@ -81,7 +81,7 @@ public abstract class IA : CommandController {
 	public float fSleepTime;
 
 	/// <summary>
-	/// Indexed by difficulty level minus one; a zero entry keeps the default fEvaluatePeriod.
+	/// Indexed by difficulty level (EASY is 0); a zero entry keeps the default fEvaluatePeriod.
 	/// </summary>
 	public float[] EvaluateByDifficulty = new float[4];
 

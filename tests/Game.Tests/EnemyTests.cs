@@ -1,0 +1,276 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>A level as its scene holds it: the persistent data, the HUD managers, the camera, the level's LevelEnemies, and the two player characters it spawns from their prefabs.</summary>
+public abstract class EnemyTest : GameTest
+{
+	protected LevelEnemies level;
+	protected PersistentData pData;
+
+	/// <summary>An inactive object whose components hold what Unity's serialiser gives a scene object: empty arrays, lists and strings, and new serialisable records, where the script declares none.</summary>
+	protected static GameObject Held(string name, params Type[] comps)
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		foreach (Type t in comps)
+			Fill(go.AddComponent(t));
+		return go;
+	}
+
+	static void Fill(object o)
+	{
+		for (Type t = o.GetType(); t != null && t.Assembly == typeof(IA).Assembly; t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.GetValue(o) != null || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
+					continue;
+				Type ft = f.FieldType;
+				if (ft == typeof(string))
+					f.SetValue(o, "");
+				else if (ft.IsArray)
+					f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (typeof(IList).IsAssignableFrom(ft) && ft.IsGenericType)
+					f.SetValue(o, Activator.CreateInstance(ft));
+				else if (ft.IsClass && ft.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+				{
+					object v = Activator.CreateInstance(ft);
+					f.SetValue(o, v);
+					Fill(v);
+				}
+			}
+	}
+
+	/// <summary>Gives each named field of the script a widget of the field's type, two levels down under the script's object, as a HUD holds its widgets.</summary>
+	protected static void Widgets(Component owner, params string[] fields)
+	{
+		foreach (string name in fields)
+		{
+			FieldInfo f = owner.GetType().GetField(name);
+			GameObject panel = new GameObject(name + " panel");
+			panel.transform.parent = new GameObject(name + " root").transform;
+			panel.transform.parent.parent = owner.transform;
+			GameObject w = new GameObject(name);
+			w.transform.parent = panel.transform;
+			f.SetValue(owner, f.FieldType == typeof(GameObject) ? (object)w : w.AddComponent(f.FieldType));
+		}
+	}
+
+	/// <summary>Loads the level: every object of the scene is present and active before the first Awake, as Unity loads a scene.</summary>
+	protected void Load(params GameObject[] objects)
+	{
+		GameObject scene = new GameObject("Scene");
+		scene.SetActive(false);
+		foreach (GameObject go in objects)
+		{
+			go.transform.parent = scene.transform;
+			go.SetActive(true);
+		}
+		scene.SetActive(true);
+		foreach (GameObject go in objects)
+			go.transform.parent = null;
+		UnityEngine.Object.Destroy(scene);
+	}
+
+	/// <summary>A prefab the game loads or a scene points at, holding these components.</summary>
+	protected static GameObject Prefab(string path, params Type[] comps)
+	{
+		GameObject p = Resources.Load<GameObject>(path);
+		foreach (Type t in comps)
+			Fill(p.AddComponent(t));
+		return p;
+	}
+
+	static void PlayerPrefab(string path)
+	{
+		GameObject p = Prefab(path, typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(PlayerAttributes), typeof(PlayerAnimationController), typeof(PlayerBehaviour));
+		p.tag = "Player";
+		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = p.transform;
+	}
+
+	protected EnemyTest()
+	{
+		GameObject pd = Held("PersistentData", typeof(PersistentData));
+		pData = pd.GetComponent<PersistentData>();
+		pData.SphereTable = Enum.GetValues(typeof(ImproveSkill)).Cast<ImproveSkill>().Select(s => new LvlImprove { skill = s }).ToArray();
+		GameObject bars = Held("Bars", typeof(BarManager));
+		BarManager hud = bars.GetComponent<BarManager>();
+		Widgets(hud, "hpBar", "redHpBar", "ki", "redKi", "zeon", "redZeon", "bearerFace", "ergoFace", "bossHP", "bossRedHP", "bossGUI", "bossLabel", "bossPanel", "comboParent", "trueComboParent", "comboBar");
+		hud.comboTiers = new[] { 0, 100 };
+		hud.comboDecreaseSpeed = new[] { 0f, 10f };
+		hud.comboLevels = new[] { "", "Combo" };
+		hud.comboMults = new[] { 1f, 1.5f };
+		hud.comboLabels = new[] { new GameObject().AddComponent<UILabel>(), new GameObject().AddComponent<UILabel>(), new GameObject().AddComponent<UILabel>() };
+		GameObject texts = Held("Texts", typeof(TextManager));
+		TextManager tm = texts.GetComponent<TextManager>();
+		Widgets(tm, "title", "talkBackground", "souls", "dmgNum", "guiCam");
+		Fill(tm.dmgNum.gameObject.AddComponent<UIFloatingNumber>());
+		tm.dmgNum.gameObject.SetActive(false);
+		GameObject cam = Held("Camera", typeof(Camera), typeof(MouseCamera));
+		cam.tag = "MainCamera";
+		GameObject lvl = Held("Level", typeof(LevelEnemies));
+		level = lvl.GetComponent<LevelEnemies>();
+		level.counterFps = new GameObject("fps");
+		level.pauseMenu = new GameObject("pause");
+		level.minibarPrefab = Prefab("minibar", typeof(BarInfo));
+		Widgets(level.minibarPrefab.GetComponent<BarInfo>(), "name", "level", "normalBar", "redBar", "backBar", "panelBars");
+		Widgets(level, "titleLabel", "subtitleLabel", "levelTitle");
+		PlayerPrefab("PrefabPlayers/bearer prefab");
+		PlayerPrefab("PrefabPlayers/ergo prefab");
+		Load(pd, bars, texts, cam, lvl, Held("Music", typeof(AudioSource), typeof(MusicHandler)));
+		Frames(1);
+	}
+
+	/// <summary>An enemy as a level or wave holds it, with its brain reading this tree; set its fields, then activate it.</summary>
+	protected static GameObject Enemy(Type brain, string tree, Vector3 position)
+	{
+		GameObject e = Held(brain.Name, typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(EnemyAttributes), typeof(EnemyAnimationController), brain);
+		e.tag = "Enemy";
+		e.transform.position = position;
+		e.GetComponent<EnemyAttributes>().iHealth = 100;
+		((IA)e.GetComponent(brain)).treeAsset = new TextAsset(tree);
+		return e;
+	}
+
+	/// <summary>A brain's action or condition number, by its name in the brain's own enum.</summary>
+	protected static int Num(Type brain, string kind, string name)
+	{
+		return (int)Enum.Parse(brain.GetNestedType(kind, BindingFlags.NonPublic), name);
+	}
+
+	/// <summary>A tree whose root tries, in order: when the condition holds, the action; otherwise the fallback action.</summary>
+	protected static string Tree(int condition, int action, int fallback)
+	{
+		return "#-1\n-1\n$\n#" + condition + "\n" + action + "\n&\n$\n#-1\n" + fallback + "\n&\n&\n";
+	}
+}
+
+public class EnemyBrainTests : EnemyTest
+{
+	static readonly Type romeo = typeof(RomeoIA);
+	static int Act(string name) { return Num(romeo, "ActionTypes", name); }
+	static int Cond(string name) { return Num(romeo, "ConditionTypes", name); }
+
+	[Fact]
+	public void ATreeParsedFromTextRunsTheActionItsConditionsPickAtTheDifficultysInterval()
+	{
+		PersistentData.dificultyLevel = E_DLevel.HARD;
+		GameObject e = Enemy(romeo, Tree(Cond("Distancia0"), Act("Combo"), Act("Acercarse")), new Vector3(0, 0, 10));
+		RomeoIA ia = e.GetComponent<RomeoIA>();
+		ia.EvaluateByDifficulty = new[] { 0f, 0f, 3f, 0f };
+		Animator anim = e.GetComponent<Animator>();
+		anim.Play("idle");
+		e.SetActive(true);
+		Frames(3);
+		Assert.True(anim.GetBool("run"));
+		Assert.False(anim.GetBool("combo"));
+		Assert.True(pData.GetIA(0).CompareTo(ia.RootNode));
+
+		e.transform.position = new Vector3(0, 0, 1);
+		anim.Play("run");
+		Seconds(2.5f);
+		Assert.False(anim.GetBool("combo"));
+		Seconds(0.5f);
+		Assert.True(anim.GetBool("combo"));
+		Assert.False(anim.GetBool("run"));
+	}
+
+	[Fact]
+	public void RandomLinksFireByTheirShareOfTheDraw()
+	{
+		GameObject e = Enemy(romeo, "#-1\n-1\n%0\n#-1\n" + Act("Combo") + "\n&\n%100\n#-1\n" + Act("Spell") + "\n&\n&\n", Vector3.zero);
+		Animator anim = e.GetComponent<Animator>();
+		anim.Play("idle");
+		e.SetActive(true);
+		Frames(3);
+		Assert.True(anim.GetBool("spell"));
+		Assert.False(anim.GetBool("combo"));
+	}
+
+	[Theory]
+	[InlineData("-1\n-1\n&\n", "NotSupportedException")]
+	[InlineData("#x\n-1\n&\n", "FormatException")]
+	public void AMalformedTreeIsReportedAndTheEnemyStaysIdle(string tree, string report)
+	{
+		GameObject e = Enemy(romeo, tree, Vector3.zero);
+		Animator anim = e.GetComponent<Animator>();
+		anim.Play("idle");
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.IO.TextWriter err = Console.Error;
+		Console.SetError(log);
+		try
+		{
+			e.SetActive(true);
+			Seconds(2f);
+		}
+		finally { Console.SetError(err); }
+		Assert.Contains(report, log.ToString());
+		Assert.Null(e.GetComponent<RomeoIA>().RootNode.childs);
+	}
+
+	[Fact]
+	public void TheSecondaryTreeTakesOverWhenHealthFallsPastItsThreshold()
+	{
+		GameObject e = Enemy(romeo, Tree(Cond("Distancia0"), Act("Combo"), -1), new Vector3(0, 0, 1));
+		RomeoIA ia = e.GetComponent<RomeoIA>();
+		ia.secondaryTrees = new[] { new TextAsset(Tree(Cond("Distancia0"), Act("Spell"), -1)) };
+		ia.hpPercentAction = new[] { "SetSecondaryIA0" };
+		ia.hpPercentToAction = new[] { 0.5f };
+		e.SetActive(true);
+		Frames(2);
+		e.SendMessage("ApplyDamage", new DamageInfo(e.GetComponent<EnemyAttributes>().FullHealth * 0.6f, AttackType.NONE, DamageType.TRUE, true));
+		Animator anim = e.GetComponent<Animator>();
+		anim.Play("idle");
+		Seconds(1.5f);
+		Assert.True(anim.GetBool("spell"));
+		Assert.False(anim.GetBool("combo"));
+	}
+
+	[Theory]
+	[InlineData("AngelGolemIA", "idle", "SwordAttack", "sword")]
+	[InlineData("BaalHumanIA", "idle", "Combo1", "combo1")]
+	[InlineData("BaalSummonedIA", "idle", "Beam1", "beam")]
+	[InlineData("BearerIA", "IdleRun", "Combo1", "rayo")]
+	[InlineData("CherubIA", "idle", "Combo", "combo")]
+	[InlineData("DarkSoulIA", "chase", "SideVar0", "sidevar0")]
+	[InlineData("DarkstarIA", "idle", "MagicBeam", "magicbeam")]
+	[InlineData("DjinIA", "idle", "Combo1", "attack1")]
+	[InlineData("ErgoIA", "IdleRun", "Combo1", "combo1")]
+	[InlineData("HumanothIA", "idle", "TailAttack", "tail")]
+	[InlineData("IgnotoIA", "idle", "Taunt", "taunt")]
+	[InlineData("InquisitorIA", "idle", "Combo", "combo")]
+	[InlineData("MalachiIA", "idle", "OneTwo", "onetwo")]
+	[InlineData("MarionetteIA", "idle", "Combo1", "combo1")]
+	[InlineData("MehirimIA", "idle", "Scythe", "scythe")]
+	[InlineData("NamelessIA", "idle", "Combo1", "combo1")]
+	[InlineData("RametekIA", "idle", "Combo", "combo")]
+	[InlineData("RedHoodIA", "idle", "Charge", "charge")]
+	[InlineData("UniverseIA", "idle", "HardPush", "hardpush")]
+	[InlineData("WandererIA", "idle", "FullFadeOut", "fadeout")]
+	[InlineData("RedLadyIA", "idle", "Combo", "combo")]
+	[InlineData("RomeoIA", "idle", "Combo", "combo")]
+	[InlineData("MalekithIA", "idle", "Search", "search")]
+	public void EveryBrainRunsTheActionItsTreePicksForAPlayerInReach(string brainName, string idle, string action, string condition)
+	{
+		Type brain = typeof(IA).Assembly.GetType(brainName);
+		GameObject e = Enemy(brain, Tree(Num(brain, "ConditionTypes", "Distancia0"), Num(brain, "ActionTypes", action), -1), new Vector3(0, 0, 1));
+		if (brain == typeof(BearerIA))
+			((BearerIA)e.GetComponent(brain)).trailLibro = new GameObject("trail").AddComponent<Xft.XWeaponTrail>();
+		if (brain == typeof(MehirimIA))
+		{
+			((MehirimIA)e.GetComponent(brain)).sparkRScythe = new GameObject("spark").AddComponent<ParticleSystem>();
+			((MehirimIA)e.GetComponent(brain)).sparkLScythe = new GameObject("spark").AddComponent<ParticleSystem>();
+		}
+		e.SetActive(true);
+		if (brain == typeof(WandererIA))
+			e.SendMessage("Aparece");
+		Animator anim = e.GetComponent<Animator>();
+		Frames(2);
+		anim.Play(idle);
+		Seconds(1.5f);
+		Assert.True(anim.GetBool(condition));
+	}
+}
