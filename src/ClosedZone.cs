@@ -1,6 +1,7 @@
 /*
- * The walls of a boss arena. CloseZone(true) raises the walls and turns the closed zone light on
- * around the player; CloseZone(false) opens the arena again.
+ * The walls of a boss arena. EnemiesWave sends CloseZone when its wave starts, which raises the
+ * walls and, when asked to change the lights, turns the closed zone light on around the player;
+ * OpenZone, sent when the wave ends, drops the walls and turns off the light it turned on.
  */
 using UnityEngine;
 
@@ -9,18 +10,36 @@ public class ClosedZone : MonoBehaviour {
 	public GameObject[] walls;
 	public bool turnsLight = true;
 
-	public void CloseZone(bool close)
+	private bool lightOn;
+
+	public void CloseZone(bool changeLights)
+	{
+		SetWalls(true);
+		lightOn = turnsLight && changeLights;
+		if(lightOn)
+		{
+			LevelEnemies.GetLevelEnemies().TurnLight(true);
+		}
+	}
+
+	public void OpenZone()
+	{
+		SetWalls(false);
+		if(lightOn)
+		{
+			LevelEnemies.GetLevelEnemies().TurnLight(false);
+			lightOn = false;
+		}
+	}
+
+	void SetWalls(bool up)
 	{
 		foreach(GameObject wall in walls)
 		{
 			if(wall != null)
 			{
-				wall.SetActive(close);
+				wall.SetActive(up);
 			}
-		}
-		if(turnsLight)
-		{
-			LevelEnemies.GetLevelEnemies().TurnLight(close);
 		}
 	}
 }
