@@ -91,11 +91,24 @@ public abstract class EnemyTest : GameTest
 		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = p.transform;
 	}
 
+	GameObject minibar;
+
 	protected EnemyTest()
 	{
 		GameObject pd = Held("PersistentData", typeof(PersistentData));
 		pData = pd.GetComponent<PersistentData>();
 		pData.SphereTable = Enum.GetValues(typeof(ImproveSkill)).Cast<ImproveSkill>().Select(s => new LvlImprove { skill = s }).ToArray();
+		pd.SetActive(true);
+		minibar = Prefab("minibar", typeof(BarInfo));
+		Widgets(minibar.GetComponent<BarInfo>(), "name", "level", "normalBar", "redBar", "backBar", "panelBars");
+		PlayerPrefab("PrefabPlayers/bearer prefab");
+		PlayerPrefab("PrefabPlayers/ergo prefab");
+		LoadLevel();
+	}
+
+	/// <summary>Loads the level's scene (HUD, camera, LevelEnemies, music) with these objects of its own, and runs its first frame.</summary>
+	protected void LoadLevel(params GameObject[] own)
+	{
 		GameObject bars = Held("Bars", typeof(BarManager));
 		BarManager hud = bars.GetComponent<BarManager>();
 		Widgets(hud, "hpBar", "redHpBar", "ki", "redKi", "zeon", "redZeon", "bearerFace", "ergoFace", "bossHP", "bossRedHP", "bossGUI", "bossLabel", "bossPanel", "comboParent", "trueComboParent", "comboBar");
@@ -115,12 +128,9 @@ public abstract class EnemyTest : GameTest
 		level = lvl.GetComponent<LevelEnemies>();
 		level.counterFps = new GameObject("fps");
 		level.pauseMenu = new GameObject("pause");
-		level.minibarPrefab = Prefab("minibar", typeof(BarInfo));
-		Widgets(level.minibarPrefab.GetComponent<BarInfo>(), "name", "level", "normalBar", "redBar", "backBar", "panelBars");
+		level.minibarPrefab = minibar;
 		Widgets(level, "titleLabel", "subtitleLabel", "levelTitle");
-		PlayerPrefab("PrefabPlayers/bearer prefab");
-		PlayerPrefab("PrefabPlayers/ergo prefab");
-		Load(pd, bars, texts, cam, lvl, Held("Music", typeof(AudioSource), typeof(MusicHandler)));
+		Load(new[] { bars, texts, cam, lvl, Held("Music", typeof(AudioSource), typeof(MusicHandler)) }.Concat(own).ToArray());
 		Frames(1);
 	}
 
@@ -132,6 +142,7 @@ public abstract class EnemyTest : GameTest
 		e.transform.position = position;
 		e.GetComponent<EnemyAttributes>().iHealth = 100;
 		((IA)e.GetComponent(brain)).treeAsset = new TextAsset(tree);
+		((IA)e.GetComponent(brain)).damageParticle = Prefab("Effects/hit");
 		return e;
 	}
 
@@ -229,6 +240,38 @@ public class EnemyBrainTests : EnemyTest
 		Assert.False(anim.GetBool("combo"));
 	}
 
+	[Fact]
+	public void TheBaalGateAttacksOnlyWhileThePlayerHoldsItsChainsUp()
+	{
+		Type gate = typeof(BaalGateIA);
+		GameObject e = Enemy(gate, "#-1\n" + Num(gate, "ActionTypes", "ChainAttack") + "\n&\n", new Vector3(0, 0, 50));
+		GameObject chain = new GameObject("chain");
+		e.GetComponent<BaalGateIA>().chains = new[] { chain };
+		GameObject area = Held("chain area", typeof(BoxCollider), typeof(ChainActivator));
+		area.transform.position = e.transform.position;
+		area.GetComponent<BoxCollider>().isTrigger = true;
+		area.GetComponent<BoxCollider>().size = new Vector3(10, 1000, 10);
+		area.GetComponent<ChainActivator>().baal = e.GetComponent<BaalGateIA>();
+		Animator anim = e.GetComponent<Animator>();
+		anim.Play("idle");
+		e.SetActive(true);
+		area.SetActive(true);
+		Seconds(1.5f);
+		Assert.False(chain.activeSelf);
+		Assert.False(anim.GetBool("chainattack"));
+
+		level.PlayerGObj.transform.position = new Vector3(2, 0, 50);
+		Seconds(1.5f);
+		Assert.True(chain.activeSelf);
+		Assert.True(anim.GetBool("chains"));
+		Assert.True(anim.GetBool("chainattack"));
+
+		level.PlayerGObj.transform.position = Vector3.zero;
+		Frames(3);
+		Assert.False(chain.activeSelf);
+		Assert.False(anim.GetBool("chains"));
+	}
+
 	[Theory]
 	[InlineData("AngelGolemIA", "idle", "SwordAttack", "sword")]
 	[InlineData("BaalHumanIA", "idle", "Combo1", "combo1")]
@@ -272,5 +315,92 @@ public class EnemyBrainTests : EnemyTest
 		anim.Play(idle);
 		Seconds(1.5f);
 		Assert.True(anim.GetBool(condition));
+	}
+}
+
+public class EnemyWaveTests : EnemyTest
+{
+	GameObject prefab;
+
+	public EnemyWaveTests()
+	{
+		prefab = Prefab("Enemies/romeo", typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(EnemyAttributes), typeof(EnemyAnimationController), typeof(RomeoIA));
+		prefab.tag = "Enemy";
+		prefab.GetComponent<EnemyAttributes>().iHealth = 100;
+		prefab.GetComponent<RomeoIA>().treeAsset = new TextAsset("#-1\n-1\n&\n");
+		prefab.GetComponent<RomeoIA>().damageParticle = Prefab("Effects/hit");
+		GameObject pool = Held("EnemyPool", typeof(PathologicalGames.SpawnPool));
+		pool.GetComponent<PathologicalGames.SpawnPool>().poolName = "Enemy";
+		pool.GetComponent<PathologicalGames.SpawnPool>()._perPrefabPoolOptions.Add(new PathologicalGames.PrefabPool(prefab.transform));
+		pool.SetActive(true);
+	}
+
+	/// <summary>A wave's trigger area with one spawn point whose sub-waves spawn these counts of enemies in turn.</summary>
+	static GameObject Wave(params int[] subWaves)
+	{
+		GameObject wave = Held("Wave", typeof(BoxCollider), typeof(EnemiesWave));
+		wave.transform.position = new Vector3(0, 0, 30);
+		wave.GetComponent<BoxCollider>().isTrigger = true;
+		wave.GetComponent<BoxCollider>().size = new Vector3(10, 1000, 10);
+		GameObject point = Held("Spawn point", typeof(SpawnPointEnemy));
+		point.transform.parent = wave.transform;
+		point.transform.localPosition = new Vector3(3, 0, 0);
+		point.SetActive(true);
+		point.GetComponent<SpawnPointEnemy>().arrSubWaves = subWaves.Select(n => new SpawnPointSubWave { arrTimeEnemies = new float[n], arrIndexEnemies = new int[n] }).ToArray();
+		return wave;
+	}
+
+	EnemyAttributes[] Alive()
+	{
+		return UnityEngine.Object.FindObjectsOfType<EnemyAttributes>().Where(e => !e.IsDead).ToArray();
+	}
+
+	void KillAll()
+	{
+		foreach (EnemyAttributes e in Alive())
+			e.GetComponent<IA>().KillMe();
+		Frames(2);
+	}
+
+	[Fact]
+	public void EnteringAWaveRunsItsSubWavesInTurnBehindClosedWallsAndItsClearIsKeptForTheNextLoad()
+	{
+		GameObject wave = Wave(2, 1);
+		GameObject wall = new GameObject("wall");
+		wall.SetActive(false);
+		GameObject zone = Held("Zone", typeof(ClosedZone));
+		zone.GetComponent<ClosedZone>().walls = new[] { wall };
+		zone.SetActive(true);
+		wave.GetComponent<EnemiesWave>().GObjClosedZone = zone;
+		wave.SetActive(true);
+		Frames(2);
+		Assert.Empty(Alive());
+
+		level.PlayerGObj.transform.position = new Vector3(0, 0, 30);
+		Frames(3);
+		Assert.Equal(2, Alive().Length);
+		Assert.All(Alive(), e => Assert.Equal(wave.GetComponent<EnemiesWave>(), e.SubWave.GetWave));
+		Assert.Same(wave.GetComponent<EnemiesWave>(), level.currentWave);
+		Assert.True(wall.activeSelf);
+		Assert.True(level.PlayerGObj.GetComponent<PlayerAttributes>().bIsInClosedArea);
+
+		KillAll();
+		Assert.Single(Alive());
+		Assert.True(wall.activeSelf);
+
+		KillAll();
+		Assert.Empty(Alive());
+		Assert.False(wall.activeSelf);
+		Assert.False(level.PlayerGObj.GetComponent<PlayerAttributes>().bIsInClosedArea);
+		Assert.Null(level.currentWave);
+
+		Application.LoadLevel("Level");
+		Frames(1);
+		GameObject again = Wave(2, 1);
+		LoadLevel(again);
+		level.PlayerGObj.transform.position = new Vector3(0, 0, 30);
+		Frames(3);
+		Assert.Empty(Alive());
+		Assert.False(again.GetComponent<EnemiesWave>().triggerAllowed);
 	}
 }
