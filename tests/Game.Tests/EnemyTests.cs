@@ -89,6 +89,8 @@ public abstract class EnemyTest : GameTest
 		GameObject p = Prefab(path, typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(PlayerAttributes), typeof(PlayerAnimationController), typeof(PlayerBehaviour));
 		p.tag = "Player";
 		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = p.transform;
+		p.GetComponent<PlayerAttributes>().handBone = new GameObject("hand").transform;
+		p.GetComponent<PlayerAttributes>().handBone.parent = p.transform;
 	}
 
 	GameObject minibar;
@@ -98,6 +100,8 @@ public abstract class EnemyTest : GameTest
 		GameObject pd = Held("PersistentData", typeof(PersistentData));
 		pData = pd.GetComponent<PersistentData>();
 		pData.SphereTable = Enum.GetValues(typeof(ImproveSkill)).Cast<ImproveSkill>().Select(s => new LvlImprove { skill = s }).ToArray();
+		foreach (LvlImprove sphere in pData.SphereTable)
+			sphere.Reset();
 		pd.SetActive(true);
 		minibar = Prefab("minibar", typeof(BarInfo));
 		Widgets(minibar.GetComponent<BarInfo>(), "name", "level", "normalBar", "redBar", "backBar", "panelBars");
@@ -119,7 +123,9 @@ public abstract class EnemyTest : GameTest
 		hud.comboLabels = new[] { new GameObject().AddComponent<UILabel>(), new GameObject().AddComponent<UILabel>(), new GameObject().AddComponent<UILabel>() };
 		GameObject texts = Held("Texts", typeof(TextManager));
 		TextManager tm = texts.GetComponent<TextManager>();
-		Widgets(tm, "title", "talkBackground", "souls", "dmgNum", "guiCam");
+		Widgets(tm, "title", "talkBackground", "souls", "dmgNum", "guiCam", "exp");
+		tm.title.transform.parent.parent.gameObject.SetActive(false);
+		tm.talkBackground.transform.parent.parent.gameObject.SetActive(false);
 		Fill(tm.dmgNum.gameObject.AddComponent<UIFloatingNumber>());
 		tm.dmgNum.gameObject.SetActive(false);
 		GameObject cam = Held("Camera", typeof(Camera), typeof(MouseCamera));
@@ -144,6 +150,14 @@ public abstract class EnemyTest : GameTest
 		((IA)e.GetComponent(brain)).treeAsset = new TextAsset(tree);
 		((IA)e.GetComponent(brain)).damageParticle = Prefab("Effects/hit");
 		return e;
+	}
+
+	/// <summary>Runs the frame loop until that much game time has passed, however slow time runs.</summary>
+	protected static void GameSeconds(float seconds)
+	{
+		float end = Time.time + seconds;
+		while (Time.time < end)
+			EngineLoop.Step();
 	}
 
 	/// <summary>A brain's action or condition number, by its name in the brain's own enum.</summary>
@@ -402,5 +416,198 @@ public class EnemyWaveTests : EnemyTest
 		Frames(3);
 		Assert.Empty(Alive());
 		Assert.False(again.GetComponent<EnemiesWave>().triggerAllowed);
+	}
+
+	[Fact]
+	public void TheBloodyPalaceRunsItsRoundsOneWaveAfterAnother()
+	{
+		EnemiesWave[] waves = { Wave(1).GetComponent<EnemiesWave>(), Wave(2).GetComponent<EnemiesWave>() };
+		waves[1].transform.position = new Vector3(20, 0, 30);
+		GameObject palace = Held("Palace", typeof(BloodyPalace));
+		BloodyPalace bp = palace.GetComponent<BloodyPalace>();
+		bp.setDefaultWave = true;
+		bp.waves = waves;
+		foreach (EnemiesWave w in bp.waves)
+		{
+			w.msgTarget = palace;
+			w.msgOnFinish = "WaveFinished";
+			w.gameObject.SetActive(true);
+		}
+		palace.SetActive(true);
+		Frames(3);
+		Assert.Equal(0, BloodyPalace.currWave);
+		Assert.False(level.ExpAvailable);
+		Assert.Single(Alive());
+
+		KillAll();
+		Assert.Equal(1, BloodyPalace.currWave);
+		Assert.Empty(Alive());
+		GameSeconds(2.1f);
+		Assert.Equal(2, Alive().Length);
+		Assert.All(Alive(), e => Assert.Same(bp.waves[1], e.SubWave.GetWave));
+		Assert.EndsWith(" 2", level.titleLabel.text);
+	}
+}
+
+public class EnemyHealthTests : EnemyTest
+{
+	static GameObject Romeo()
+	{
+		return Enemy(typeof(RomeoIA), "#-1\n-1\n&\n", new Vector3(0, 0, 5));
+	}
+
+	[Theory]
+	[InlineData(E_DLevel.MEDIUM, 0, true, 200f)]
+	[InlineData(E_DLevel.HARD, 0, true, 300f)]
+	[InlineData(E_DLevel.HARD, 2, true, 400f)]
+	[InlineData(E_DLevel.HARD, 2, false, 300f)]
+	public void SpawnHealthIsScaledByDifficultyAndDeadMessengers(E_DLevel difficulty, int deadMessengers, bool byMessengers, float health)
+	{
+		float[] table = (float[])DifficultyIndexes.EnemiesHpModifier.Clone();
+		try
+		{
+			DifficultyIndexes.EnemiesHpModifier[(int)E_DLevel.HARD] = 1.5f;
+			PersistentData.dificultyLevel = difficulty;
+			foreach (E_PSwitchs s in new[] { E_PSwitchs.ERIOL_DEFEATED, E_PSwitchs.JONATHAN_DEFEATED }.Take(deadMessengers))
+				pData.Switchs.Active(s);
+			Application.LoadLevel("Level");
+			Frames(1);
+			LoadLevel();
+			GameObject e = Romeo();
+			EnemyAttributes attr = e.GetComponent<EnemyAttributes>();
+			attr.iHealth = 200;
+			attr.messengersDefense = new[] { 0f, 0.25f, 0.5f };
+			attr.hpChangedByKilledMessengers = byMessengers;
+			e.SetActive(true);
+			Assert.Equal(health, attr.FullHealth);
+			Assert.Equal(health, attr.Health);
+		}
+		finally { table.CopyTo(DifficultyIndexes.EnemiesHpModifier, 0); }
+	}
+
+	[Theory]
+	[InlineData(DamageType.PHYSICAL, 70f)]
+	[InlineData(DamageType.MAGICAL, 80f)]
+	[InlineData(DamageType.TRUEPHYSICAL, 60f)]
+	[InlineData(DamageType.TRUE, 60f)]
+	public void DamageGoesThroughArmourAndTheMinibarShowsWhatIsLeft(DamageType type, float left)
+	{
+		GameObject e = Romeo();
+		EnemyAttributes attr = e.GetComponent<EnemyAttributes>();
+		attr.fArmor = 0.25f;
+		attr.mArmor = 0.5f;
+		e.SetActive(true);
+		Frames(2);
+		e.SendMessage("ApplyDamage", new DamageInfo(40, AttackType.SOFT, type));
+		Frames(1);
+		Assert.Equal(left, attr.Health);
+		Assert.Equal(left / 100f, attr.minibarRef.normalBar.fillAmount, 3);
+		Assert.False(attr.IsDead);
+	}
+
+	[Fact]
+	public void ABossShowsItsHealthOnTheBossBar()
+	{
+		GameObject e = Romeo();
+		EnemyAttributes attr = e.GetComponent<EnemyAttributes>();
+		attr.isBoss = true;
+		attr.name = "Romeo";
+		e.SetActive(true);
+		Frames(2);
+		e.SendMessage("ApplyDamage", new DamageInfo(25, AttackType.SOFT, DamageType.TRUE));
+		Frames(1);
+		BarManager hud = BarManager.FindBarManager();
+		Assert.Null(attr.minibarRef);
+		Assert.True(hud.bossPanel.activeSelf);
+		Assert.Equal(0.75f, hud.bossHP.fillAmount, 3);
+	}
+
+	static SoulScript Soul(string kind)
+	{
+		GameObject p = Prefab("Souls/" + kind, typeof(ParticleSystem), typeof(SoulScript));
+		return p.GetComponent<SoulScript>();
+	}
+
+	[Fact]
+	public void ADeadEnemyGivesItsExperienceOnceAndItsSoulsRestoreHealthKiAndZeon()
+	{
+		level.baseKiRegen = level.baseZeonRegen = 0;
+		PlayerAttributes player = level.PlayerGObj.GetComponent<PlayerAttributes>();
+		player.Health = 10;
+		player.AddKi(-player.MaxKi);
+		player.AddZeon(-player.MaxZeon);
+		GameObject e = Romeo();
+		EnemyAttributes attr = e.GetComponent<EnemyAttributes>();
+		attr.experiencia = 50;
+		attr.healthPrefab = Soul("health");
+		attr.healthPrefab.healthRecover = 30;
+		attr.fHealthFactor = new Vector2(2, 2);
+		attr.kiPrefab = Soul("ki");
+		attr.kiPrefab.kiRecover = 15;
+		attr.fKiFactor = new Vector2(1, 1);
+		attr.zeonPrefab = Soul("zeon");
+		attr.zeonPrefab.zeonRecover = 5;
+		attr.fZeonFactor = new Vector2(1, 1);
+		RomeoIA ia = e.GetComponent<RomeoIA>();
+		ia.afterEffectDeathIn = 10;
+		e.SetActive(true);
+		Frames(2);
+		float exp = pData.totalExp;
+
+		ia.KillMe();
+		Frames(2);
+		Assert.True(attr.IsDead);
+		e.GetComponent<Animator>().Play("death");
+		Seconds(1);
+		Assert.Equal(exp + 50, pData.totalExp);
+		Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<SoulScript>().Length);
+		level.PurgeEnemiesInstantly();
+		Assert.Equal(exp + 50, pData.totalExp);
+
+		Seconds(4);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<SoulScript>());
+		Assert.Equal(70, player.Health);
+		Assert.Equal(15, player.KiPower);
+		Assert.Equal(5, player.Zeon);
+	}
+
+	[Fact]
+	public void AFractureTriggerBreaksInStagesAndDropsItsSoulsWhenTheLastPieceFalls()
+	{
+		GameObject rock = Held("Rock", typeof(BoxCollider), typeof(AudioSource), typeof(FractureTrigger));
+		FractureTrigger fracture = rock.GetComponent<FractureTrigger>();
+		fracture.trozos = new GameObject[2];
+		for (int i = 0; i < 2; i++)
+		{
+			fracture.trozos[i] = new GameObject("piece", typeof(MeshRenderer), typeof(BoxCollider));
+			fracture.trozos[i].transform.parent = rock.transform;
+		}
+		fracture.blockCollider = new GameObject("block", typeof(BoxCollider));
+		fracture.matBlend = new Material();
+		fracture.experiencia = 30;
+		fracture.healthPrefab = Soul("health");
+		fracture.fHealthFactor = new Vector2(2, 2);
+		fracture.persistentSwitch = E_PSwitchs.ERIOL_DEFEATED;
+		rock.SetActive(true);
+		Frames(1);
+		float exp = pData.totalExp;
+
+		rock.SendMessage("ApplyDamage", new DamageInfo(30, AttackType.SOFT));
+		Assert.Null(fracture.trozos[0].GetComponent<Rigidbody>());
+		rock.SendMessage("ApplyDamage", new DamageInfo(80, AttackType.SOFT));
+		Assert.NotNull(fracture.trozos[0].GetComponent<Rigidbody>());
+		Assert.Null(fracture.trozos[1].GetComponent<Rigidbody>());
+		Assert.True(fracture.blockCollider.activeSelf);
+
+		rock.SendMessage("ApplyDamage", new DamageInfo(20, AttackType.SOFT));
+		Assert.NotNull(fracture.trozos[1].GetComponent<Rigidbody>());
+		Assert.False(fracture.blockCollider.activeSelf);
+		Assert.False(rock.GetComponent<BoxCollider>().enabled);
+		Assert.True(pData.Switchs.IsActive(E_PSwitchs.ERIOL_DEFEATED));
+		Assert.Equal(exp + 30, pData.totalExp);
+		Frames(3);
+		Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<SoulScript>().Length);
+		Seconds(5);
+		Assert.False(rock);
 	}
 }
