@@ -91,6 +91,7 @@ public abstract class EnemyTest : GameTest
 		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = p.transform;
 		p.GetComponent<PlayerAttributes>().handBone = new GameObject("hand").transform;
 		p.GetComponent<PlayerAttributes>().handBone.parent = p.transform;
+		p.GetComponent<PlayerBehaviour>().damageParticle = Prefab("Effects/hit");
 	}
 
 	GameObject minibar;
@@ -115,7 +116,7 @@ public abstract class EnemyTest : GameTest
 	{
 		GameObject bars = Held("Bars", typeof(BarManager));
 		BarManager hud = bars.GetComponent<BarManager>();
-		Widgets(hud, "hpBar", "redHpBar", "ki", "redKi", "zeon", "redZeon", "bearerFace", "ergoFace", "bossHP", "bossRedHP", "bossGUI", "bossLabel", "bossPanel", "comboParent", "trueComboParent", "comboBar");
+		Widgets(hud, "hpBar", "redHpBar", "ki", "redKi", "zeon", "redZeon", "bearerFace", "ergoFace", "bossHP", "bossRedHP", "bossGUI", "bossLabel", "bossPanel", "comboParent", "trueComboParent", "comboBar", "dizzy");
 		hud.comboTiers = new[] { 0, 100 };
 		hud.comboDecreaseSpeed = new[] { 0f, 10f };
 		hud.comboLevels = new[] { "", "Combo" };
@@ -135,7 +136,7 @@ public abstract class EnemyTest : GameTest
 		level.counterFps = new GameObject("fps");
 		level.pauseMenu = new GameObject("pause");
 		level.minibarPrefab = minibar;
-		Widgets(level, "titleLabel", "subtitleLabel", "levelTitle");
+		Widgets(level, "titleLabel", "subtitleLabel", "levelTitle", "playerBar", "bossBar");
 		Load(new[] { bars, texts, cam, lvl, Held("Music", typeof(AudioSource), typeof(MusicHandler)) }.Concat(own).ToArray());
 		Frames(1);
 	}
@@ -149,6 +150,7 @@ public abstract class EnemyTest : GameTest
 		e.GetComponent<EnemyAttributes>().iHealth = 100;
 		((IA)e.GetComponent(brain)).treeAsset = new TextAsset(tree);
 		((IA)e.GetComponent(brain)).damageParticle = Prefab("Effects/hit");
+		e.GetComponent<Animator>().Play("idle");
 		return e;
 	}
 
@@ -187,7 +189,6 @@ public class EnemyBrainTests : EnemyTest
 		RomeoIA ia = e.GetComponent<RomeoIA>();
 		ia.EvaluateByDifficulty = new[] { 0f, 0f, 3f, 0f };
 		Animator anim = e.GetComponent<Animator>();
-		anim.Play("idle");
 		e.SetActive(true);
 		Frames(3);
 		Assert.True(anim.GetBool("run"));
@@ -208,7 +209,6 @@ public class EnemyBrainTests : EnemyTest
 	{
 		GameObject e = Enemy(romeo, "#-1\n-1\n%0\n#-1\n" + Act("Combo") + "\n&\n%100\n#-1\n" + Act("Spell") + "\n&\n&\n", Vector3.zero);
 		Animator anim = e.GetComponent<Animator>();
-		anim.Play("idle");
 		e.SetActive(true);
 		Frames(3);
 		Assert.True(anim.GetBool("spell"));
@@ -222,7 +222,6 @@ public class EnemyBrainTests : EnemyTest
 	{
 		GameObject e = Enemy(romeo, tree, Vector3.zero);
 		Animator anim = e.GetComponent<Animator>();
-		anim.Play("idle");
 		System.IO.StringWriter log = new System.IO.StringWriter();
 		System.IO.TextWriter err = Console.Error;
 		Console.SetError(log);
@@ -245,13 +244,16 @@ public class EnemyBrainTests : EnemyTest
 		ia.hpPercentAction = new[] { "SetSecondaryIA0" };
 		ia.hpPercentToAction = new[] { 0.5f };
 		e.SetActive(true);
-		Frames(2);
-		e.SendMessage("ApplyDamage", new DamageInfo(e.GetComponent<EnemyAttributes>().FullHealth * 0.6f, AttackType.NONE, DamageType.TRUE, true));
 		Animator anim = e.GetComponent<Animator>();
-		anim.Play("idle");
-		Seconds(1.5f);
+		Frames(3);
+		Assert.True(anim.GetBool("combo"));
+		for (int hit = 0; hit < 2; hit++)
+		{
+			Assert.False(anim.GetBool("spell"));
+			e.SendMessage("ApplyDamage", new DamageInfo(e.GetComponent<EnemyAttributes>().FullHealth * 0.3f, AttackType.NONE, DamageType.TRUE, true));
+			Seconds(1.5f);
+		}
 		Assert.True(anim.GetBool("spell"));
-		Assert.False(anim.GetBool("combo"));
 	}
 
 	[Fact]
@@ -267,7 +269,6 @@ public class EnemyBrainTests : EnemyTest
 		area.GetComponent<BoxCollider>().size = new Vector3(10, 1000, 10);
 		area.GetComponent<ChainActivator>().baal = e.GetComponent<BaalGateIA>();
 		Animator anim = e.GetComponent<Animator>();
-		anim.Play("idle");
 		e.SetActive(true);
 		area.SetActive(true);
 		Seconds(1.5f);
@@ -284,6 +285,53 @@ public class EnemyBrainTests : EnemyTest
 		Frames(3);
 		Assert.False(chain.activeSelf);
 		Assert.False(anim.GetBool("chains"));
+	}
+
+	static GameObject Area(string name, Vector3 at, params Type[] comps)
+	{
+		GameObject area = Held(name, new[] { typeof(BoxCollider) }.Concat(comps).ToArray());
+		area.transform.position = at;
+		area.GetComponent<BoxCollider>().isTrigger = true;
+		area.GetComponent<BoxCollider>().size = new Vector3(10, 1000, 10);
+		return area;
+	}
+
+	[Fact]
+	public void MalekithSearchesTheZoneThePlayerEntersAndKillsThePlayerFoundOutsideEveryHidingPlace()
+	{
+		GameObject e = Enemy(typeof(MalekithIA), "#-1\n-1\n&\n", new Vector3(0, 0, 60));
+		MalekithIA malekith = e.GetComponent<MalekithIA>();
+		malekith.killWait = 0.5f;
+		GameObject searcher = Held("Searcher", typeof(MalekithSearcher));
+		searcher.GetComponent<MalekithSearcher>().malekith = malekith;
+		GameObject zone = Area("Zone", new Vector3(0, 0, 30), typeof(MalekithSearchNewZone));
+		MalekithSearchNewZone newZone = zone.GetComponent<MalekithSearchNewZone>();
+		newZone.malekith = malekith;
+		newZone.closePoint = new GameObject("close", typeof(TeleportPoint)).GetComponent<TeleportPoint>();
+		newZone.closePoint.transform.position = new Vector3(4, 0, 30);
+		newZone.farPoint = new GameObject("far", typeof(TeleportPoint)).GetComponent<TeleportPoint>();
+		newZone.farPoint.transform.position = new Vector3(-4, 0, 20);
+		newZone.closeWaitRange = newZone.farWaitRange = new Vector2(1, 1);
+		newZone.startsClose = true;
+		GameObject hiding = Area("Hiding place", new Vector3(0, 0, 30), typeof(MalekithSearchSafeZone));
+		hiding.GetComponent<MalekithSearchSafeZone>().malekithSearch = searcher.GetComponent<MalekithSearcher>();
+		foreach (GameObject go in new[] { e, searcher, zone, hiding })
+			go.SetActive(true);
+		PlayerAttributes player = level.PlayerGObj.GetComponent<PlayerAttributes>();
+
+		level.PlayerGObj.transform.position = new Vector3(0, 0, 30);
+		Seconds(0.5f);
+		Assert.True(malekith.searching);
+		Assert.Equal(new Vector3(4, 0, 30), new Vector3(e.transform.position.x, 0, e.transform.position.z));
+		Assert.True(e.GetComponent<Animator>().GetBool("search"));
+
+		hiding.transform.position = new Vector3(0, 0, 100);
+		Seconds(0.2f);
+		Assert.True(e.GetComponent<Animator>().GetBool("kill"));
+		Assert.Equal(2f, Vector3.Distance(new Vector3(e.transform.position.x, 0, e.transform.position.z), new Vector3(0, 0, 30)), 2);
+		Assert.False(player.IsDead);
+		Seconds(0.5f);
+		Assert.True(player.IsDead);
 	}
 
 	[Theory]
@@ -325,6 +373,8 @@ public class EnemyBrainTests : EnemyTest
 		if (brain == typeof(WandererIA))
 			e.SendMessage("Aparece");
 		Animator anim = e.GetComponent<Animator>();
+		Frames(2);
+		anim.Play("spawn");
 		Frames(2);
 		anim.Play(idle);
 		Seconds(1.5f);
