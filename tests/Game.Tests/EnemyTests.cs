@@ -257,6 +257,30 @@ public class EnemyBrainTests : EnemyTest
 	}
 
 	[Fact]
+	public void WhenTheRedLadyFallsTheStageTurnsRomeoToHisSecondTree()
+	{
+		GameObject r = Enemy(romeo, Tree(Cond("Distancia0"), Act("Combo"), -1), new Vector3(0, 0, 1));
+		r.GetComponent<RomeoIA>().secondaryTrees = new[] { new TextAsset(Tree(Cond("Distancia0"), Act("Spell"), -1)) };
+		GameObject lady = Enemy(typeof(RedLadyIA), "#-1\n-1\n&\n", new Vector3(0, 0, 3));
+		GameObject stage = Held("Stage", typeof(RomeoStageManager));
+		stage.GetComponent<RomeoStageManager>().romeo = r.GetComponent<RomeoIA>();
+		stage.GetComponent<RomeoStageManager>().lady = lady.GetComponent<RedLadyIA>();
+		lady.GetComponent<RedLadyIA>().targetMsg = stage;
+		foreach (GameObject go in new[] { r, lady, stage })
+			go.SetActive(true);
+		Frames(3);
+		Assert.True(r.GetComponent<Animator>().GetBool("combo"));
+
+		lady.GetComponent<RedLadyIA>().KillMe();
+		Frames(2);
+		lady.GetComponent<Animator>().Play("death");
+		Seconds(1);
+		Assert.False(lady);
+		Seconds(1.5f);
+		Assert.True(r.GetComponent<Animator>().GetBool("spell"));
+	}
+
+	[Fact]
 	public void TheBaalGateAttacksOnlyWhileThePlayerHoldsItsChainsUp()
 	{
 		Type gate = typeof(BaalGateIA);
