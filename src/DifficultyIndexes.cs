@@ -1,6 +1,6 @@
 /*
  * Balance tables read by difficulty (four entries, one per E_DLevel level; callers read entry
- * (int)dificultyLevel - 1) and by the number of dead messengers (0 to 5 in the base game, 0 to 3
+ * (int)dificultyLevel, EASY being 0) and by the number of dead messengers (0 to 5 in the base game, 0 to 3
  * in the expansion). The game's own numbers are not in the repository: the factors are 1 and the
  * added terms 0, so no difficulty or messenger count changes health, damage or recovery.
  */
