@@ -65,9 +65,10 @@ public abstract class SaveScene : GameTest
 	}
 
 	/// <summary>A new game in that slot, as the title's new-game button starts it.</summary>
-	protected static PersistentData NewGame(int slot)
+	protected PersistentData NewGame(int slot, bool dlc = false)
 	{
-		PersistentData pd = Data();
+		PersistentData pd = Data(dlc);
+		Menu();
 		pd.Slot = slot;
 		pd.ResetAllData();
 		pd.PresetSkills();
@@ -109,7 +110,8 @@ public abstract class SaveScene : GameTest
 			b.hpBar = Make<UIFilledSprite>("hp"); b.redHpBar = Make<UIFilledSprite>("redhp");
 			b.ki = Make<UIFilledSprite>("ki"); b.redKi = Make<UIFilledSprite>("redki");
 			b.zeon = Make<UIFilledSprite>("zeon"); b.redZeon = Make<UIFilledSprite>("redzeon");
-			b.bearerFace = new GameObject("bearer face"); b.ergoFace = new GameObject("ergo face");
+			b.bearerFace = new GameObject("bearer face"); b.ergoFace = new GameObject("ergo face"); b.namelessFace = new GameObject("nameless face");
+			b.zeonParticlesParent = new GameObject("zeon particles");
 			b.comboParent = new GameObject("combo");
 			b.comboTiers = new int[] { 0 };
 		});
@@ -126,6 +128,7 @@ public abstract class SaveScene : GameTest
 		});
 		Player("bearer prefab", true);
 		Player("ergo prefab", false);
+		Player("Nameless Player", true);
 		GameObject gui = new GameObject("gui");
 		return In<LevelEnemies>("Level", l => {
 			l.counterFps = new GameObject("fps");
@@ -170,10 +173,12 @@ public abstract class SaveScene : GameTest
 
 public class SaveCheckpointTests : SaveScene
 {
-	[Fact]
-	public void EnteringACheckpointSavesTheRunAndContinueRestoresIt()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void EnteringACheckpointSavesTheRunAndContinueRestoresIt(bool dlc)
 	{
-		PersistentData pd = NewGame(2);
+		PersistentData pd = NewGame(2, dlc);
 		LevelEnemies level = Level("Alcantarillas");
 		CheckPoint cp = Checkpoint("CheckPoint Sewer", new Vector3(10, 0, 0));
 		Load();
@@ -185,23 +190,26 @@ public class SaveCheckpointTests : SaveScene
 		pd.setGear(12, 0, true);
 		pd.Switchs.SetValue(E_PSwitchs.SEWER_BLACK, 5);
 		Seconds(3);
-		level.GetErgo().GetComponent<PlayerAttributes>().Health = 5000;
+		level.PlayerGObj.GetComponent<PlayerAttributes>().Health = 9000;
+		if (!dlc)
+			level.GetErgo().GetComponent<PlayerAttributes>().Health = 5000;
 		Walk(level.PlayerGObj, cp.transform.position);
 
 		Restart();
-		pd = Data();
+		pd = Data(dlc);
 		Menu();
 		pd.Slot = 2;
 		pd.ResetAllData();
 		pd.LoadGame(2, true);
 		Assert.Equal(("Alcantarillas", "CheckPoint Sewer"), (pd.currLevel, pd.entryPoint));
 		Assert.Equal((3, 2300f, 500), (pd.GetPlayerLevel(), pd.totalExp, pd.coins));
-		Assert.Equal(new[] { 7, 9 }, pd.CheckInventory());
+		Assert.Equal(dlc ? new[] { 154, 7, 9 } : new[] { 7, 9 }, pd.CheckInventory());
 		Assert.Equal((2, 1), (pd.allGear[7].amount, pd.allGear[9].amount));
-		Assert.Equal(new[] { 12, -1, -1, -1 }, pd.GetGear(true));
+		Assert.Equal(dlc ? new[] { 12, -1, -1, -1, -1 } : new[] { 12, -1, -1, -1 }, pd.GetGear(true));
 		Assert.Equal(5, pd.Switchs.GetValue(E_PSwitchs.SEWER_BLACK));
-		Assert.Equal(20000f, pd.GetCurrHealth(true));
-		Assert.InRange(pd.GetCurrHealth(false), 5000f, 5002f);
+		Assert.InRange(pd.GetCurrHealth(true), 9000f, 9001f);
+		if (!dlc)
+			Assert.InRange(pd.GetCurrHealth(false), 5000f, 5002f);
 		Assert.InRange(Get<int>(pd, "playedTime"), 3, 4);
 	}
 
@@ -255,5 +263,47 @@ public class SaveCheckpointTests : SaveScene
 		Assert.Equal((50f, 31f), (at.x, at.z));
 		Assert.False(level.IsPaused);
 		Assert.False(button.activeInHierarchy);
+	}
+
+	[Theory]
+	[InlineData("disabled", false)]
+	[InlineData("dead", false)]
+	[InlineData("forced", true)]
+	public void ACheckpointSavesNothingWhileDisabledOrThePlayerDead(string state, bool saves)
+	{
+		PersistentData pd = NewGame(1);
+		LevelEnemies level = Level("Catedral");
+		CheckPoint cp = Checkpoint("CheckPoint Nave", new Vector3(10, 0, 0));
+		Load();
+		if (state == "dead")
+			level.PlayerGObj.GetComponent<PlayerAttributes>().Health = 0;
+		else
+			cp.Disable();
+		if (state == "forced")
+			cp.ForceSave();
+		Walk(level.PlayerGObj, cp.transform.position);
+		Assert.Equal(saves, PlayerPrefs.GetString("currentPlace1", "") != "");
+	}
+
+	[Theory]
+	[InlineData(false, 300, "CheckPoint Boss")]
+	[InlineData(true, 100, "CheckPoint Nave")]
+	public void ABossCheckpointKeepsItsSnapshotUnlessContinueIgnoresIt(bool ignoreBossSave, int coins, string entry)
+	{
+		PersistentData pd = NewGame(1);
+		LevelEnemies level = Level("Catedral");
+		CheckPoint cp = Checkpoint("CheckPoint Nave", new Vector3(10, 0, 0));
+		CheckPoint boss = Checkpoint("CheckPoint Boss", new Vector3(40, 0, 0));
+		boss.saveGame = false;
+		Load();
+		pd.coins = 100;
+		Walk(level.PlayerGObj, cp.transform.position);
+		pd.coins = 300;
+		boss.SendMessage("SetCheckPoint");
+		pd.coins = 900;
+		Make<Continue>("continue").ignoreBossSave = ignoreBossSave;
+		GameObject.FindObjectOfType<Continue>().RestartFromCheckPoint();
+		Assert.Equal((coins, entry), (pd.coins, pd.entryPoint));
+		Assert.StartsWith("Catedral;CheckPoint Nave;", PlayerPrefs.GetString("currentPlace1"));
 	}
 }
