@@ -307,3 +307,56 @@ public class SaveCheckpointTests : SaveScene
 		Assert.StartsWith("Catedral;CheckPoint Nave;", PlayerPrefs.GetString("currentPlace1"));
 	}
 }
+
+public class SaveSteamTests : SaveScene
+{
+	[Theory]
+	[InlineData("10:00  01/01/2001", 777)]
+	[InlineData("10:00  01/01/2999", 5)]
+	public void SavesGoToTheCloudAndANewerCloudFileComesBackAtStart(string localDate, int coins)
+	{
+		PersistentData pd = NewGame(3);
+		LevelEnemies level = Level("Catedral");
+		CheckPoint cp = Checkpoint("CheckPoint Nave", new Vector3(10, 0, 0));
+		Load();
+		pd.coins = 777;
+		Walk(level.PlayerGObj, cp.transform.position);
+		string[] cloud = File.ReadAllText(Path.Combine(dataFolder, "steam-remote", "gomsave.dat")).Split('$');
+		Assert.Equal(6, cloud.Length);
+		Assert.StartsWith("3+", cloud[0]);
+		Assert.Contains("+777+Catedral;CheckPoint Nave;", cloud[3]);
+
+		PlayerPrefs.SetString("dateString3", localDate);
+		PlayerPrefs.SetInt("coins3", 5);
+		Restart();
+		Data();
+		Assert.Equal(coins, PlayerPrefs.GetInt("coins3", 0));
+	}
+
+	[Fact]
+	public void AchievementProgressIsKeptAndUnlocksOnSteam()
+	{
+		PersistentSwitchs switchs = Data().Switchs;
+		switchs.SetAchievement(Achievements.DLC_CONVERSATIONS, SwitchTriggerType.IncreaseUpTo, 3, 7);
+		Assert.False(switchs.AchievementEarned(Achievements.DLC_CONVERSATIONS, SwitchValue.GreaterOrEqual, 7, 7));
+		Assert.Equal(3, SteamStat("DLC_CONVERSATIONSSTAT"));
+		switchs.SetAchievement(Achievements.DLC_CONVERSATIONS, SwitchTriggerType.IncreaseUpTo, 7, 7);
+		switchs.SetAchievement(Achievements.DLC_GRANDMAISTER, SwitchTriggerType.IncreaseUpTo, 2, 4);
+		Assert.True(switchs.AchievementEarned(Achievements.DLC_CONVERSATIONS, SwitchValue.GreaterOrEqual, 7, 7));
+		Assert.False(switchs.AchievementEarned(Achievements.DLC_GRANDMAISTER, SwitchValue.GreaterOrEqual, 4, 4));
+		Assert.Equal(6.0, switchs.getPercentage());
+		PersistentData.pData.SaveGameConfig();
+
+		Restart();
+		switchs = Data().Switchs;
+		Assert.Equal(6.0, switchs.getPercentage());
+		Assert.True(switchs.AchievementEarned(Achievements.DLC_CONVERSATIONS, SwitchValue.GreaterOrEqual, 7, 7));
+	}
+
+	/// <summary>A stat as the Steam stand-in holds it for the user.</summary>
+	static int SteamStat(string name)
+	{
+		var stats = (System.Collections.Generic.Dictionary<string, int>)typeof(Steamworks.SteamUserStats).GetField("stats", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		return stats[name];
+	}
+}
