@@ -164,6 +164,25 @@ public abstract class SaveScene : GameTest
 		return cp;
 	}
 
+	/// <summary>Legacy animation clips of one second on the object, as its Animation holds them.</summary>
+	protected static Animation Clips(GameObject go, params string[] names)
+	{
+		Animation anim = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+		foreach (string name in names)
+			anim.AddClip(new AnimationClip { name = name, length = 1f }, name);
+		return anim;
+	}
+
+	/// <summary>A trigger box on the component's object, placed where the player will walk.</summary>
+	protected static T Area<T>(T c, Vector3 at) where T : Component
+	{
+		c.transform.position = at;
+		BoxCollider box = c.gameObject.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(4, 4, 4);
+		return c;
+	}
+
 	protected static void Walk(GameObject player, Vector3 to)
 	{
 		player.transform.position = to;
@@ -358,5 +377,182 @@ public class SaveSteamTests : SaveScene
 	{
 		var stats = (System.Collections.Generic.Dictionary<string, int>)typeof(Steamworks.SteamUserStats).GetField("stats", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		return stats[name];
+	}
+}
+
+public class SaveSwitchTests : SaveScene
+{
+	[Fact]
+	public void AHitSwitchChangesItsSwitchesByStyleAndTheWorldFollows()
+	{
+		PersistentData pd = Data();
+		pd.Switchs.SetValue(E_PSwitchs.SEWER_BLACK, 3);
+		In<Camera>("Main Camera").tag = "MainCamera";
+		DualAnimPlatformTrigger lift = In<DualAnimPlatformTrigger>("lift", p => p.trigger = E_PSwitchs.KAME_SWITCHER);
+		lift.gameObject.AddComponent<AudioSource>();
+		Clips(lift.gameObject, "UpAnim", "DownAnim");
+		NextAnimPlatformTrigger bridge = In<NextAnimPlatformTrigger>("bridge", p => {
+			p.trigger = E_PSwitchs.CITY_FIRSTREDLADY;
+			p.triggerBySwitch = true;
+			p.animNames = new[] { "down", "up" };
+		});
+		bridge.gameObject.AddComponent<AudioSource>();
+		Clips(bridge.gameObject, "down", "up", "state On");
+		DestroyBySwitch door = In<DestroyBySwitch>("door", d => {
+			d.triggerMode = TriggerMode.Message;
+			d.refSwitch = E_PSwitchs.CITY_FIRSTREDLADY;
+			d.switchValue = 2;
+			d.switchValueStateToDestroy = SwitchValue.GreaterOrEqual;
+		});
+		ActivateSwitchOnHit lever = In<ActivateSwitchOnHit>("lever", a => {
+			a.onDestroyTrigger = new[] {
+				new Switch { switchCode = E_PSwitchs.CITY_FIRSTREDLADY, triggerValue = 2, triggerStyle = SwitchTriggerStyle.Activate },
+				new Switch { switchCode = E_PSwitchs.KAME_SWITCHER, triggerStyle = SwitchTriggerStyle.Toggle },
+				new Switch { switchCode = E_PSwitchs.SEWER_BLACK, triggerStyle = SwitchTriggerStyle.Deactivate } };
+			a.sendTriggerInfoOnChange = new[] { lift.gameObject, bridge.gameObject, door.gameObject };
+		});
+		Load();
+		Assert.True(lift.GetComponent<Animation>().IsPlaying("DownAnim"));
+		Assert.True(door != null);
+		lever.SendMessage("ApplyDamage", new DamageInfo { cubeHit = new GameObject("AttackCone") });
+		Frames(1);
+		Assert.Equal((2, 1, 0), (pd.Switchs.GetValue(E_PSwitchs.CITY_FIRSTREDLADY), pd.Switchs.GetValue(E_PSwitchs.KAME_SWITCHER), pd.Switchs.GetValue(E_PSwitchs.SEWER_BLACK)));
+		Assert.True(lift.GetComponent<Animation>().IsPlaying("UpAnim"));
+		Assert.True(bridge.GetComponent<Animation>().IsPlaying("state On"));
+		Assert.True(door == null && lever == null);
+	}
+
+	[Fact]
+	public void OnLoadObjectsAreRemovedShownOrPlacedToMatchTheSwitches()
+	{
+		PersistentData pd = Data();
+		PersistentSwitchs sw = pd.Switchs;
+		sw.Active(E_PSwitchs.KAME_SWITCHER);
+		sw.Active(E_PSwitchs.SEWER_BLACK);
+		sw.SetValue(E_PSwitchs.CITY_FIRSTREDLADY, 4);
+		In<Camera>("Main Camera").tag = "MainCamera";
+		DestroyBySwitch byState = In<DestroyBySwitch>("by state", d => d.refSwitch = E_PSwitchs.KAME_SWITCHER);
+		GameObject hidden = new GameObject("hidden");
+		In<DestroyBySwitch>("by value", d => {
+			d.targetGob = hidden;
+			d.refSwitch = E_PSwitchs.CITY_FIRSTREDLADY;
+			d.switchValue = 3;
+			d.switchValueStateToDestroy = SwitchValue.LesserOrEqual;
+			d.destroyIfTrue = false;
+			d.destroyGob = false;
+		});
+		DestroyBySwitch byCount = In<DestroyBySwitch>("by count", d => {
+			d.byActiveCount = new[] { E_PSwitchs.KAME_SWITCHER, E_PSwitchs.SEWER_BLACK, E_PSwitchs.ERGOSEALS };
+			d.switchValue = 2;
+			d.switchValueStateToDestroy = SwitchValue.Equal;
+			d.destroyIfTrue = false;
+		});
+		DestroyMultiOption kept = In<DestroyMultiOption>("kept by level", m => { m.allDestroyers = new[] { byState, byCount }; m.neededToSurvive = 2; m.levelNeeded = 1; });
+		DestroyMultiOption gone = In<DestroyMultiOption>("gone", m => { m.allDestroyers = new[] { byState, byCount }; m.neededToSurvive = 2; });
+		DestroyByDificulty hard = In<DestroyByDificulty>("hard only", d => { d.dificulty = E_DLevel.HARD; d.stateToDestroy = SwitchValue.LesserOrEqual; d.destroyIfTrue = false; });
+		DestroyByDificulty notEasy = In<DestroyByDificulty>("not on easy", d => { d.dificulty = E_DLevel.EASY; d.stateToDestroy = SwitchValue.Different; });
+		GameObject baseOnly = new GameObject("base game only"), dlcOnly = new GameObject("dlc only");
+		baseOnly.SetActive(false);
+		dlcOnly.SetActive(false);
+		In<DestroyByDlc>("by dlc", d => { d.noDlcGobs = new[] { baseOnly }; d.dlcGobs = new[] { dlcOnly }; });
+		DestroyByQuality good = In<DestroyByQuality>("good", q => { q.quality = QualityLevel.Good; q.stateToDestroy = SwitchValue.Equal; });
+		DestroyByQuality best = In<DestroyByQuality>("best", q => { q.quality = QualityLevel.Beautiful; q.stateToDestroy = SwitchValue.GreaterOrEqual; });
+		DestroyByPlatform pc = In<DestroyByPlatform>("pc", d => d.platform = DestroyByPlatform.ConsolePlatforms.PC);
+		DestroyByPlatform ps4 = In<DestroyByPlatform>("ps4", d => d.platform = DestroyByPlatform.ConsolePlatforms.PS4);
+		GameObject lamp = new GameObject("lamp"), torch = new GameObject("torch");
+		In<GameObjectActivator>("lamp area", a => a.activableItems = new[] { lamp });
+		GameObjectActivator blocked = In<GameObjectActivator>("torch area", a => a.activableItems = new[] { torch });
+		blocked.gameObject.AddComponent<DestroyBySwitch>().refSwitch = E_PSwitchs.KAME_SWITCHER;
+		TestingTrigger test = In<TestingTrigger>("test", t => t.trigger = E_PSwitchs.SEWER_BLACK);
+		GameObject map = new GameObject("map"), fog = new GameObject("fog");
+		map.SetActive(false);
+		MapUnlocker done = In<MapUnlocker>("unlocked", m => { m.mapSwitch = E_PSwitchs.CITY_FIRSTREDLADY; m.mapState = 3; });
+		In<MapUnlocker>("unlock at start", m => {
+			m.triggerMode = TriggerMode.Start;
+			m.mapSwitch = E_PSwitchs.ERGOSEALS;
+			m.mapState = 2;
+			m.activateMinimapPart = map;
+			m.deactivateMinimapPart = new[] { fog };
+		});
+		NextAnimPlatformTrigger bridge = In<NextAnimPlatformTrigger>("bridge", p => {
+			p.trigger = E_PSwitchs.SEWER_BLACK;
+			p.firstPosBlocker = E_PSwitchs.MESSENGER_ERIOL1;
+			p.animNames = new[] { "down", "up" };
+		});
+		Clips(bridge.gameObject, "down", "up", "state On");
+		DualAnimPlatformTrigger lift = In<DualAnimPlatformTrigger>("lift", p => p.trigger = E_PSwitchs.KAME_SWITCHER);
+		Clips(lift.gameObject, "UpAnim", "DownAnim");
+		Load();
+
+		Assert.True(byState == null && gone == null && notEasy == null && good == null && pc == null && done == null);
+		Assert.True(byCount != null && kept != null && hard != null && best != null && ps4 != null);
+		Assert.False(hidden.activeSelf);
+		Assert.True(baseOnly.activeSelf && !dlcOnly.activeSelf);
+		Assert.False(lamp.activeSelf);
+		Assert.True(torch.activeSelf);
+		Assert.True(test.isActive);
+		Assert.True(map.activeSelf && !fog.activeSelf);
+		Assert.Equal(2, sw.GetValue(E_PSwitchs.ERGOSEALS));
+		Assert.True(bridge.GetComponent<Animation>().IsPlaying("state On"));
+		Assert.Equal(1, sw.GetValue(E_PSwitchs.MESSENGER_ERIOL1));
+		Assert.True(lift.GetComponent<Animation>().IsPlaying("UpAnim"));
+	}
+
+	[Fact]
+	public void SwitchStatesAndAreasFireOnTheirEventsWhenTheirComparisonsHold()
+	{
+		PersistentData pd = Data();
+		PersistentSwitchs sw = pd.Switchs;
+		sw.SetValue(E_PSwitchs.MESSENGER_ERIOL2, 1);
+		sw.SetValue(E_PSwitchs.MESSENGER_ERIOL3, 5);
+		sw.SetValue(E_PSwitchs.MESSENGER_ERIOL4, 1);
+		LevelEnemies level = Level("Bosque");
+		GameObject door = new GameObject("door");
+		DestroyBySwitch gate = In<DestroyBySwitch>("gate", d => {
+			d.targetGob = door;
+			d.destroyGob = false;
+			d.triggerMode = TriggerMode.Message;
+			d.refSwitch = E_PSwitchs.MESSENGER_ERIOL2;
+			d.switchValue = 3;
+			d.switchValueStateToDestroy = SwitchValue.GreaterOrEqual;
+		});
+		SwitchState story = Area(In<SwitchState>("story", s => {
+			s.switchNames = new[] { E_PSwitchs.MESSENGER_ERIOL1, E_PSwitchs.MESSENGER_ERIOL2, E_PSwitchs.MESSENGER_ERIOL3, E_PSwitchs.MESSENGER_ERIOL4 };
+			s.triggerMode = new[] { TriggerMode.Start, TriggerMode.Message, TriggerMode.TriggerEnter, TriggerMode.Hit };
+			s.neededReq = new[] { SwitchValue.Equal, SwitchValue.GreaterOrEqual, SwitchValue.LesserOrEqual, SwitchValue.Different };
+			s.stateNeeded = new[] { 0, 2, 5, 0 };
+			s.triggeredAction = new[] { SwitchTriggerType.ForceValue, SwitchTriggerType.IncreaseUpTo, SwitchTriggerType.DecreaseUpTo, SwitchTriggerType.IncreaseUpTo };
+			s.stateTriggered = new[] { 4, 3, 1, 2 };
+			s.onTriggerMsg = new[] { "CheckSwitchs" };
+			s.msgTarget = new[] { gate.gameObject };
+		}), new Vector3(20, 0, 0));
+		GameObject lamp = new GameObject("lamp"), map = new GameObject("map");
+		Area(In<GameObjectActivator>("lamp area", a => a.activableItems = new[] { lamp }), new Vector3(40, 0, 0));
+		Area(In<MapUnlocker>("map area", m => { m.mapSwitch = E_PSwitchs.MESSENGER_ERIOL5; m.activateMinimapPart = map; }), new Vector3(60, 0, 0));
+		map.SetActive(false);
+		Load();
+		Assert.Equal(4, sw.GetValue(E_PSwitchs.MESSENGER_ERIOL1));
+		story.ActivateTriggers();
+		Assert.Equal(1, sw.GetValue(E_PSwitchs.MESSENGER_ERIOL2));
+		sw.SetValue(E_PSwitchs.MESSENGER_ERIOL2, 2);
+		story.SendMessage("ActivateTriggers");
+		Frames(1);
+		Assert.Equal(3, sw.GetValue(E_PSwitchs.MESSENGER_ERIOL2));
+		Assert.False(door.activeSelf);
+		Walk(level.PlayerGObj, story.transform.position);
+		Assert.Equal(1, sw.GetValue(E_PSwitchs.MESSENGER_ERIOL3));
+		Assert.True(story != null);
+		story.SendMessage("ApplyDamage", new DamageInfo());
+		Frames(1);
+		Assert.Equal(2, sw.GetValue(E_PSwitchs.MESSENGER_ERIOL4));
+		Assert.True(story == null);
+
+		Assert.False(lamp.activeSelf);
+		Walk(level.PlayerGObj, new Vector3(40, 0, 0));
+		Assert.True(lamp.activeSelf);
+		Walk(level.PlayerGObj, new Vector3(60, 0, 0));
+		Assert.False(lamp.activeSelf);
+		Assert.True(map.activeSelf);
+		Assert.Equal(1, sw.GetValue(E_PSwitchs.MESSENGER_ERIOL5));
 	}
 }
