@@ -16,8 +16,8 @@ public abstract class SaveScene : GameTest
 	/// <summary>The scene being built: its objects wake together when Load activates it.</summary>
 	protected GameObject root;
 
-	/// <summary>A component on a new object of the scene, its inspector fields set before Awake.</summary>
-	protected T In<T>(string name, Action<T> fields = null) where T : Component
+	/// <summary>A new object of the scene holding the given components.</summary>
+	protected GameObject Go(string name, params Type[] components)
 	{
 		if (root == null)
 		{
@@ -26,6 +26,15 @@ public abstract class SaveScene : GameTest
 		}
 		GameObject go = new GameObject(name);
 		go.transform.parent = root.transform;
+		foreach (Type t in components)
+			go.AddComponent(t);
+		return go;
+	}
+
+	/// <summary>A component on a new object of the scene, its inspector fields set before Awake.</summary>
+	protected T In<T>(string name, Action<T> fields = null) where T : Component
+	{
+		GameObject go = Go(name);
 		T c = go.AddComponent<T>();
 		fields?.Invoke(c);
 		return c;
@@ -104,8 +113,7 @@ public abstract class SaveScene : GameTest
 	{
 		Application.LoadLevel(name);
 		Frames(1);
-		In<Camera>("Main Camera").tag = "MainCamera";
-		root.transform.Find("Main Camera").gameObject.AddComponent<MouseCamera>();
+		Go("Main Camera", typeof(Camera), typeof(MouseCamera)).tag = "MainCamera";
 		In<BarManager>("Bars", b => {
 			b.hpBar = Make<UIFilledSprite>("hp"); b.redHpBar = Make<UIFilledSprite>("redhp");
 			b.ki = Make<UIFilledSprite>("ki"); b.redKi = Make<UIFilledSprite>("redki");
@@ -554,5 +562,110 @@ public class SaveSwitchTests : SaveScene
 		Assert.False(lamp.activeSelf);
 		Assert.True(map.activeSelf);
 		Assert.Equal(1, sw.GetValue(E_PSwitchs.MESSENGER_ERIOL5));
+	}
+}
+
+public class SaveAreaTests : SaveScene
+{
+	/// <summary>A door that plays its one-second "open" clip when told to.</summary>
+	AnimationPlayer Door(string name)
+	{
+		GameObject door = Go(name, typeof(AudioSource));
+		Clips(door, "open");
+		AnimationPlayer player = door.AddComponent<AnimationPlayer>();
+		player.triggerMode = TriggerMode.Message;
+		player.animName = "open";
+		return player;
+	}
+
+	[Fact]
+	public void OnLoadTheLevelManagersSkipWhatTheSwitchesSayIsDone()
+	{
+		PersistentData pd = Data();
+		PersistentSwitchs sw = pd.Switchs;
+		foreach (E_PSwitchs s in new[] { E_PSwitchs.PS_DUNGEON2A1, E_PSwitchs.SEWER2_A1, E_PSwitchs.SEWER2_A2, E_PSwitchs.CITY_FIRSTREDLADY,
+			E_PSwitchs.CUTSCENE_ERGOAPPEARS, E_PSwitchs.CUTSCENE_REDLADYFIGHT, E_PSwitchs.PRISONERCAT, E_PSwitchs.COLUMN_MANSION2, E_PSwitchs.MANSION_TRAPS })
+			sw.Active(s);
+		sw.SetValue(E_PSwitchs.SEWER_BLACK, 5);
+		sw.SetValue(E_PSwitchs.FOLKLORE_ENTRANCESTATUES, 1);
+		sw.SetValue(E_PSwitchs.FOLKLORE_RUINSPUZZLE, 2);
+		sw.SetValue(E_PSwitchs.ERGOSEALS, 3);
+		Level("Alcantarillas");
+
+		Animation gates = Go("gates", typeof(Animation)).GetComponent<Animation>();
+		Collider gateTrigger = Go("gate trigger", typeof(BoxCollider)).GetComponent<Collider>();
+		In<AlcantarillasCosaNegra>("sewer", m => {
+			m.gates = gates;
+			m.triggerPuerta = gateTrigger;
+			m.switchGate = In<SwitchState>("gate switch", s => {
+				s.switchNames = new[] { E_PSwitchs.PS_DUNGEON2A1 };
+				s.triggerMode = new[] { TriggerMode.Message };
+				s.triggeredAction = new[] { SwitchTriggerType.IncreaseUpTo };
+				s.stateTriggered = new[] { 1 };
+			});
+		});
+		AnimationPlayer[] doors = Enumerable.Range(0, 3).Select(i => Door("door " + i)).ToArray();
+		GameObject examine = Go("examine doors"), darkness = Go("darkness", typeof(Animation));
+		MeshRenderer beam = Go("beam", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+		SafeZone safe = Go("safe", typeof(BoxCollider), typeof(SafeZone)).GetComponent<SafeZone>();
+		Light lamp = Go("lamp", typeof(Light)).GetComponent<Light>();
+		beam.enabled = safe.GetComponent<Collider>().enabled = lamp.enabled = false;
+		In<Alcantarillas2CosaNegra>("sewer 2", m => {
+			m.doorSwitchs = new[] { E_PSwitchs.SEWER2_A1, E_PSwitchs.SEWER2_A2, E_PSwitchs.SEWER2_A3 };
+			m.doors = doors;
+			m.examineDoors = examine;
+			m.negroInicial = darkness.GetComponent<Animation>();
+			m.hazLuz = new[] { beam };
+			m.zonaSegura = new[] { safe };
+			m.luz = new[] { lamp };
+		});
+		AnimatorSetBool redLady = Go("red lady", typeof(Animator), typeof(AnimatorSetBool)).GetComponent<AnimatorSetBool>();
+		In<CiudadInicialManager>("city", m => m.redLady = redLady);
+		GameObject ergoAppears = Go("ergo appears"), foam = Go("foam"), preFight = Go("pre fight"), dies = Go("red lady dies");
+		AnimatorSetBool goAway = Go("go away", typeof(Animator), typeof(AnimatorSetBool)).GetComponent<AnimatorSetBool>();
+		preFight.SetActive(false);
+		dies.SetActive(false);
+		In<ExteriorArcaneManager>("exterior", m => {
+			m.ergoAppearsCutscene = ergoAppears;
+			m.redLadyGoAway = goAway;
+			m.espumaCascada = foam;
+			m.preRedLadyFightCutscene = preFight;
+			m.redLadyDiesCutscene = dies;
+			m.redLadyClosedZone = Go("red lady zone");
+			m.namelessClosedZone = Go("nameless zone");
+		});
+		GameObject statue = Go("statue"), seal = Go("seal", typeof(MeshRenderer), typeof(MaterialFader));
+		In<EstatuasFolkloreManager>("statues", m => { m.statue = statue; m.thisLevelStatueValue = 1; m.sealsFade = new[] { seal.GetComponent<MaterialFader>() }; });
+		GameObject cat = Go("cat"), bird = Go("bird");
+		In<Mansion4Manager>("mansion", m => { m.wandererSwitchs = new[] { E_PSwitchs.PRISONERCAT, E_PSwitchs.PRISONERBIRD }; m.wanderers = new[] { cat, bird }; });
+		Animation[] columns = Enumerable.Range(0, 3).Select(i => Clips(Go("column " + i), "rise")).ToArray();
+		InteractArea[] memories = Enumerable.Range(0, 3).Select(i => Go("memory " + i, typeof(BoxCollider)).AddComponent<InteractArea>()).ToArray();
+		Animation building = Clips(Go("building"), "rise");
+		foreach (Animation a in columns.Append(building))
+			a.clip = a.GetClip("rise");
+		In<PreBossRoomManager>("preboss", m => {
+			m.columnSwitchs = new[] { E_PSwitchs.COLUMN_MANSION1, E_PSwitchs.COLUMN_MANSION2, E_PSwitchs.COLUMN_MANSION3 };
+			m.columnAnimations = columns;
+			m.columnInteracts = memories;
+			m.buildingAnims = building;
+		});
+		InteractArea puzzleTalk = Go("puzzle talk").AddComponent<InteractArea>();
+		In<RuinasFolkloreManager>("ruins", m => m.completePuzzleTurnOff = new[] { puzzleTalk });
+		BaldosasManager tiles = In<BaldosasManager>("tiles", m => m.candado = E_PSwitchs.MANSION_TRAPS);
+		In<ErgoPrebossManager>("preboss seals");
+		Load();
+
+		Assert.True(gates == null && !gateTrigger.enabled);
+		Assert.True(doors[0] == null && doors[1] == null && doors[2] != null && examine == null);
+		Assert.True(beam.enabled && safe.GetComponent<Collider>().enabled && lamp.enabled && darkness == null);
+		Assert.True(redLady == null);
+		Assert.True(ergoAppears == null && goAway == null && !foam.activeSelf && !preFight.activeSelf && dies.activeSelf);
+		Assert.True(statue == null && !seal.activeSelf);
+		Assert.True(cat == null && bird != null);
+		Assert.True(columns[1].isPlaying && !columns[0].isPlaying && !memories[1].GetComponent<Collider>().enabled && building.isPlaying);
+		Assert.False(puzzleTalk.canPlayCutscene);
+		Assert.Equal(0, sw.GetValue(E_PSwitchs.ERGOSEALS));
+		Seconds(0.6f);
+		Assert.True(tiles == null);
 	}
 }
