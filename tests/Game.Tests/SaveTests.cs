@@ -121,6 +121,7 @@ public abstract class SaveScene : GameTest
 			b.bearerFace = new GameObject("bearer face"); b.ergoFace = new GameObject("ergo face"); b.namelessFace = new GameObject("nameless face");
 			b.zeonParticlesParent = new GameObject("zeon particles");
 			b.comboParent = new GameObject("combo");
+			b.trueComboParent = new GameObject("combo bar");
 			b.comboTiers = new int[] { 0 };
 		});
 		In<MusicHandler>("Music").gameObject.AddComponent<AudioSource>();
@@ -128,6 +129,12 @@ public abstract class SaveScene : GameTest
 			t.title = Deep<UILabel>("title");
 			t.talkBackground = Deep<UISprite>("talk background");
 			t.souls = Make<UILabel>("souls");
+			t.text = Make<UILabel>("text");
+			t.biggerText = Make<UILabel>("bigger text");
+			t.titleRight = Make<UILabel>("title right");
+			t.fullText = Make<UILabel>("full text");
+			t.fullText.gameObject.SetActive(false);
+			t.optionParent = new GameObject("options");
 			t.leftModels = In<ConversationModelsPool>("left models");
 			t.rightModels = In<ConversationModelsPool>("right models");
 			t.leftModels.transform.parent = t.rightModels.transform.parent = In<Camera>("models camera").transform;
@@ -567,6 +574,27 @@ public class SaveSwitchTests : SaveScene
 
 public class SaveAreaTests : SaveScene
 {
+	/// <summary>
+	/// A cutscene area started by message; its cutscene, when it starts, wakes and plays a shot that
+	/// waits hidden until then.
+	/// </summary>
+	InteractArea Cutscene(string name)
+	{
+		InteractArea area = Go(name, typeof(AudioSource)).AddComponent<InteractArea>();
+		area.triggerMode = TriggerMode.Message;
+		area.cutscene = area.gameObject.AddComponent<CutscenePlayer>();
+		area.cutscene.canSkipSequence = false;
+		area.cutscene.msgOnStart = "PlayAnim";
+		area.cutscene.startMsgTarget = Door(name + " shot").gameObject;
+		area.cutscene.startMsgTarget.SetActive(false);
+		return area;
+	}
+
+	static bool Started(InteractArea cutscene)
+	{
+		return cutscene.cutscene.startMsgTarget.activeSelf;
+	}
+
 	/// <summary>A door that plays its one-second "open" clip when told to.</summary>
 	AnimationPlayer Door(string name)
 	{
@@ -667,5 +695,120 @@ public class SaveAreaTests : SaveScene
 		Assert.Equal(0, sw.GetValue(E_PSwitchs.ERGOSEALS));
 		Seconds(0.6f);
 		Assert.True(tiles == null);
+	}
+
+	[Fact]
+	public void TheLevelManagersMessagesAdvanceSwitchesDoorsWavesAndCutscenes()
+	{
+		PersistentData pd = NewGame(1);
+		PersistentSwitchs sw = pd.Switchs;
+		sw.Active(E_PSwitchs.ERIOL_DEFEATED);
+		sw.Active(E_PSwitchs.JONATHAN_DEFEATED);
+		pd.allGear[64].amount = 1;
+		pd.allGear[65].amount = 3;
+		LevelEnemies level = Level("Alcantarillas");
+		AnimationPlayer sewerDoor = Door("sewer door");
+		GameObject wave = Go("A2 wave");
+		wave.SetActive(false);
+		Alcantarillas2CosaNegra sewer = In<Alcantarillas2CosaNegra>("sewer 2", m => {
+			m.doorSwitchs = new[] { E_PSwitchs.SEWER2_A1, E_PSwitchs.SEWER2_A2 };
+			m.doors = new[] { sewerDoor, Door("second door") };
+			m.checkPointA2 = Checkpoint("CheckPoint A2", new Vector3(100, 0, 0));
+			m.oleadaSwitchA2 = wave;
+			m.tripleDoorCam = m.thirdDoorCam = Go("door cam").transform;
+		});
+		GameObject bird = Go("bird", typeof(BoxCollider));
+		InteractArea freed = Cutscene("wanderer freed");
+		Mansion4Manager mansion = In<Mansion4Manager>("mansion", m => {
+			m.wandererSwitchs = new[] { E_PSwitchs.PRISONERCAT, E_PSwitchs.PRISONERBIRD };
+			m.wanderers = new[] { Go("cat"), bird };
+			m.freeWanderersCut = freed;
+		});
+		InteractArea rises = Cutscene("building rises");
+		Animation[] columns = Enumerable.Range(0, 3).Select(i => Clips(Go("column " + i, typeof(PlaySound)), "rise")).ToArray();
+		foreach (Animation a in columns)
+			a.clip = a.GetClip("rise");
+		PreBossRoomManager preboss = In<PreBossRoomManager>("preboss", m => {
+			m.columnSwitchs = new[] { E_PSwitchs.COLUMN_MANSION1, E_PSwitchs.COLUMN_MANSION2, E_PSwitchs.COLUMN_MANSION3 };
+			m.columnAnimations = columns;
+			m.columnInteracts = Enumerable.Range(0, 3).Select(i => Go("memory " + i, typeof(BoxCollider)).AddComponent<InteractArea>()).ToArray();
+			m.buildingAnims = Clips(Go("building"), "rise");
+			m.buildingSwitch = E_PSwitchs.MANSION_PREBOSS;
+			m.buildingRises = rises;
+		});
+		InteractArea showDoor = Cutscene("show door");
+		GameObject statueDoor = Go("statue door");
+		FolkloreBossEntrance entrance = In<FolkloreBossEntrance>("entrance", m => {
+			m.checkPoints = new[] { Checkpoint("CheckPoint Statue 1", new Vector3(200, 0, 0)), Checkpoint("CheckPoint Statue 2", new Vector3(300, 0, 0)) };
+			m.showDoor = showDoor;
+			m.door = statueDoor;
+		});
+		ParticleSystem fire = Go("fire wall", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+		InteractArea shootIt = Go("shoot it").AddComponent<InteractArea>();
+		shootIt.canPlayCutscene = false;
+		CatedralBeamSwitch beam = In<CatedralBeamSwitch>("beam switch", m => {
+			m.fireWall = fire;
+			m.blockWall = Go("block wall", typeof(BoxCollider)).GetComponent<Collider>();
+			m.activatorObj = Go("kame target", typeof(Animator), typeof(ActivateSwitchOnKame)).GetComponent<ActivateSwitchOnKame>();
+			m.activatorObj.animator = m.activatorObj.GetComponent<Animator>();
+			m.shotItTalk = shootIt;
+		});
+		ChangeScene finalFight = In<ChangeScene>("final fight", c => c.nextLevel = "Ergosum");
+		ErgoPrebossManager seals = In<ErgoPrebossManager>("seals", m => m.finalFight = finalFight);
+		Load();
+
+		sw.Active(E_PSwitchs.SEWER2_A1);
+		sewer.SendMessage("SwitchA2");
+		Assert.True(wave.activeSelf);
+		Assert.StartsWith("Alcantarillas;CheckPoint A2;", PlayerPrefs.GetString("currentPlace1"));
+		Seconds(1f);
+		Assert.True(sewerDoor.GetComponent<Animation>().IsPlaying("open"));
+		Assert.False(level.PlayerGObj.GetComponent<PlayerBehaviour>().CanControl);
+		Seconds(1.5f);
+		Assert.True(sewerDoor == null);
+		Assert.True(level.PlayerGObj.GetComponent<PlayerBehaviour>().CanControl);
+
+		mansion.SendMessage("FreeWanderer2");
+		Frames(2);
+		Assert.Equal(0, pd.allGear[64].amount);
+		Assert.True(sw.IsActive(E_PSwitchs.PRISONERBIRD));
+		Assert.False(bird.GetComponent<Collider>().enabled);
+		Assert.True(Started(freed));
+
+		foreach (string msg in new[] { "ActivateMemory1", "ActivateMemory1", "ActivateMemory3" })
+			preboss.SendMessage(msg);
+		Frames(2);
+		Assert.Equal((true, false, true), (columns[0].isPlaying, columns[1].isPlaying, columns[2].isPlaying));
+		Assert.Equal(1, pd.allGear[65].amount);
+		Assert.False(Started(rises));
+		preboss.SendMessage("ActivateMemory2");
+		Frames(2);
+		Assert.True(Started(rises));
+
+		entrance.SendMessage("DestroyStatue1");
+		Assert.Equal(5, sw.GetValue(E_PSwitchs.FOLKLORE_ENTRANCESTATUES));
+		Assert.StartsWith("Alcantarillas;CheckPoint Statue 1;", PlayerPrefs.GetString("currentPlace1"));
+		Assert.False(Started(showDoor));
+		entrance.SendMessage("DestroyStatue2");
+		entrance.SendMessage("CutsceneOpenDoor");
+		Frames(2);
+		Assert.Equal(7, sw.GetValue(E_PSwitchs.FOLKLORE_ENTRANCESTATUES));
+		Assert.StartsWith("Alcantarillas;CheckPoint Statue 2;", PlayerPrefs.GetString("currentPlace1"));
+		Assert.True(Started(showDoor));
+		Assert.False(statueDoor.activeSelf);
+
+		beam.EnableKames();
+		beam.CheckSwitchs();
+		Assert.True(sw.IsActive(E_PSwitchs.KAME_SWITCHER) && shootIt.canPlayCutscene);
+		Assert.True(fire.enableEmission && beam.blockWall.enabled);
+		beam.CheckSwitchs();
+		Assert.False(fire.enableEmission || beam.blockWall.enabled || shootIt.canPlayCutscene);
+
+		seals.SendMessage("ActivateSeal");
+		Seconds(2f);
+		Assert.Equal("Alcantarillas", Application.loadedLevelName);
+		seals.SendMessage("ActivateSeal");
+		Seconds(2f);
+		Assert.Equal("Ergosum", Application.loadedLevelName);
 	}
 }
