@@ -250,13 +250,16 @@ public class SaveCheckpointTests : SaveScene
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
-	public void DyingOrContinuingReloadsTheCheckpoint(bool byPit)
+	public void FallingOrContinuingAfterDeathReloadsTheCheckpoint(bool byPit)
 	{
 		PersistentData pd = NewGame(1);
 		LevelEnemies level = Level("Catedral");
 		CheckPoint cp = Checkpoint("CheckPoint Nave", new Vector3(10, 0, 0));
 		KillToCheckpoint pit = In<KillToCheckpoint>("pit", k => k.transform.position = new Vector3(-10, 0, 0));
 		pit.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+		level.deathMenu = Resources.Load<GameObject>("death menu");
+		level.deathMenu.AddComponent<UIDeathIntergate>();
+		new GameObject("continue", typeof(Continue)).transform.parent = level.deathMenu.transform;
 		Load();
 		pd.coins = 100;
 		Walk(level.PlayerGObj, cp.transform.position);
@@ -265,7 +268,11 @@ public class SaveCheckpointTests : SaveScene
 		if (byPit)
 			Walk(level.PlayerGObj, pit.transform.position);
 		else
-			Make<Continue>("continue").RestartFromCheckPoint();
+		{
+			level.DeathSlow();
+			Seconds(0.5f);
+			GameObject.FindObjectOfType<Continue>().SendMessage("RestartFromCheckPoint");
+		}
 		Seconds(1.5f);
 		Assert.True(level == null);
 		Assert.Equal(("Catedral", "CheckPoint Nave"), (Application.loadedLevelName, pd.entryPoint));
