@@ -818,4 +818,121 @@ public class SaveAreaTests : SaveScene
 		Seconds(2f);
 		Assert.Equal("Ergosum", Application.loadedLevelName);
 	}
+
+	[Fact]
+	public void TheStoryManagersMessagesSaveSetSwitchesAndStartWhatFollows()
+	{
+		PersistentData pd = NewGame(1);
+		PersistentSwitchs sw = pd.Switchs;
+		LevelEnemies level = Level("Catedral");
+		GameObject ladyZone = Go("red lady zone"), dies = Go("red lady dies");
+		dies.SetActive(false);
+		InteractArea ending = Cutscene("ending");
+		ExteriorArcaneManager exterior = In<ExteriorArcaneManager>("exterior", m => {
+			m.checkPoint = Checkpoint("CheckPoint Exterior", new Vector3(100, 0, 0));
+			m.redLadyClosedZone = ladyZone;
+			m.namelessClosedZone = Go("nameless zone");
+			m.redLadyDiesCutscene = dies;
+			m.endingCutscene = ending;
+		});
+		ParticleSystem smoke = Go("smoke", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+		InteractArea showDoor = Cutscene("show door");
+		GameObject statueWave = Go("statue wave", typeof(EnemiesWave)), withWave = Go("with wave");
+		statueWave.SetActive(false);
+		withWave.SetActive(false);
+		EstatuasFolkloreManager statues = In<EstatuasFolkloreManager>("statues", m => {
+			m.smokeStatue = smoke;
+			m.showDoor = showDoor;
+			m.oleadas = new[] { statueWave.GetComponent<EnemiesWave>() };
+			m.activateWithWaves = new[] { withWave };
+		});
+		EnemiesWave firstWave = Go("first wave", typeof(EnemiesWave)).GetComponent<EnemiesWave>();
+		AnimatorSetBool redLady = Go("red lady", typeof(Animator), typeof(AnimatorSetBool)).GetComponent<AnimatorSetBool>();
+		redLady.condition = "talked";
+		GameObject[] hints = { Go("hint 1"), Go("hint 2") };
+		GameObject talkBox = Go("talk box");
+		foreach (GameObject go in hints.Append(talkBox))
+			go.SetActive(false);
+		CiudadInicialManager city = In<CiudadInicialManager>("city", m => {
+			m.firstWave = firstWave;
+			m.redLady = redLady;
+			m.fightWaits = new[] { 1f, 1f };
+			m.fightTutorials = hints;
+			m.talkBoxPostCombat = talkBox;
+		});
+		InteractArea memory = Cutscene("memory");
+		ColorChargeSeal seal = Go("seal").AddComponent<ColorChargeSeal>();
+		GameObject sealTrigger = Go("seal trigger"), reward = Go("talisman"), wanderer = Go("wanderer");
+		sealTrigger.SetActive(false);
+		reward.SetActive(false);
+		EnemiesWave prePuzzle = Go("pre puzzle wave", typeof(EnemiesWave)).GetComponent<EnemiesWave>();
+		RuinasFolkloreManager ruins = In<RuinasFolkloreManager>("ruins", m => {
+			m.allSeals = new[] { seal };
+			m.neededValues = new[] { 1 };
+			m.sealTriggers = new[] { sealTrigger };
+			m.wavesPrePuzzle = new[] { prePuzzle };
+			m.reward = reward;
+			m.wanderer = wanderer;
+			m.wandererMap = Go("wanderer map");
+			m.camMemory = memory;
+		});
+		Animation gates = Clips(Go("gates", typeof(AudioSource)), "Puerta Alcantarilla 1");
+		gates.clip = gates.GetClip("Puerta Alcantarilla 1");
+		Collider gateTrigger = Go("gate trigger", typeof(BoxCollider)).GetComponent<Collider>();
+		AlcantarillasCosaNegra sewer = In<AlcantarillasCosaNegra>("sewer", m => {
+			m.gates = gates;
+			m.triggerPuerta = gateTrigger;
+			m.gatesCam = Go("gates cam").transform;
+			m.switchGate = In<SwitchState>("gate switch", s => {
+				s.switchNames = new[] { E_PSwitchs.PS_DUNGEON2A1 };
+				s.triggerMode = new[] { TriggerMode.Message };
+				s.triggeredAction = new[] { SwitchTriggerType.IncreaseUpTo };
+				s.stateTriggered = new[] { 1 };
+			});
+		});
+		Load();
+
+		exterior.SendMessage("RedLadyDerrotada");
+		Assert.True(sw.IsActive(E_PSwitchs.CUTSCENE_REDLADYFIGHT) && !ladyZone.activeSelf);
+		Assert.StartsWith("Catedral;CheckPoint Exterior;", PlayerPrefs.GetString("currentPlace1"));
+		Seconds(1f);
+		Assert.False(dies.activeSelf);
+		Seconds(1f);
+		Assert.True(dies.activeSelf);
+		exterior.SendMessage("NamelessDerrotado");
+		Frames(2);
+		Assert.True(sw.IsActive(E_PSwitchs.CUTSCENE_REDLADYDIES) && Started(ending));
+
+		statues.SendMessage("EstatuaDestruida");
+		Frames(2);
+		Assert.Equal(2, sw.GetValue(E_PSwitchs.FOLKLORE_ENTRANCESTATUES));
+		Assert.True(!smoke.enableEmission && Started(showDoor));
+		statues.SendMessage("WaitEvents");
+		Frames(2);
+		Assert.True(statueWave.activeSelf && withWave.activeSelf && statues.gameObject.activeSelf);
+
+		city.SendMessage("RedLadyFirstTalk");
+		city.SendMessage("TutorialWaveFinished");
+		Assert.True(firstWave.bStarted && redLady.animator.GetBool("talked"));
+		Seconds(1.1f);
+		Assert.Equal((true, false, true), (hints[0].activeSelf, hints[1].activeSelf, talkBox.activeSelf));
+		Seconds(1f);
+		Assert.True(hints[1].activeSelf);
+
+		ruins.SendMessage("ActivateSeals");
+		ruins.CheckColumns();
+		Frames(2);
+		Assert.True(prePuzzle == null && sealTrigger.activeSelf && !reward.activeSelf);
+		Set(seal, "state", 1);
+		ruins.CheckColumns();
+		Frames(2);
+		Assert.Equal(2, sw.GetValue(E_PSwitchs.FOLKLORE_RUINSPUZZLE));
+		Assert.True(reward.activeSelf && wanderer == null && Started(memory));
+
+		sewer.SendMessage("OpenGates");
+		Seconds(1.5f);
+		Assert.True(gates.isPlaying && !level.playerHasControl);
+		Seconds(1.5f);
+		Assert.True(gates == null && !gateTrigger.enabled && level.playerHasControl);
+	}
 }
