@@ -935,4 +935,78 @@ public class SaveAreaTests : SaveScene
 		Seconds(1.5f);
 		Assert.True(gates == null && !gateTrigger.enabled && level.playerHasControl);
 	}
+
+	/// <summary>The forest seal scene: three guarded seal pieces, the red lady's waves and checkpoint.</summary>
+	BosqueInicialNocheSello Forest(out CheckPoint checkpoint)
+	{
+		E_PSwitchs[] pieces = { E_PSwitchs.PS_BOSQUENOCHEA1, E_PSwitchs.PS_BOSQUENOCHEA2, E_PSwitchs.PS_BOSQUENOCHEA3 };
+		CheckPoint cp = checkpoint = Checkpoint("CheckPoint Sello", new Vector3(100, 0, 0));
+		return In<BosqueInicialNocheSello>("forest", m => {
+			m.sealTriggers = pieces;
+			m.oleadasSeal = pieces.Select(p => Go(p + " wave", typeof(BoxCollider), typeof(EnemiesWave)).GetComponent<EnemiesWave>()).ToArray();
+			foreach (EnemiesWave w in m.oleadasSeal)
+				w.transform.parent = Go(w.name + " group").transform;
+			m.preRedLadyWaves = new[] { Go("pre wave", typeof(EnemiesWave)).GetComponent<EnemiesWave>() };
+			m.postRedLadyWaves = new[] { Go("post wave", typeof(BoxCollider), typeof(EnemiesWave)).GetComponent<EnemiesWave>() };
+			m.sealTexts = pieces.Select(p => Cutscene(p + " text")).ToArray();
+			m.waterActivator = Go("water area").AddComponent<GameObjectActivator>();
+			m.waterActivator.activableItems = new[] { Go("water") };
+			m.switchCutscene = In<SwitchState>("seal cutscene", s => {
+				s.switchNames = new[] { E_PSwitchs.PS_BOSQUENOCHE_WATCHSEAL };
+				s.triggerMode = new[] { TriggerMode.Message };
+				s.neededReq = new[] { SwitchValue.GreaterOrEqual };
+				s.stateNeeded = new[] { 0 };
+				s.triggeredAction = new[] { SwitchTriggerType.IncreaseUpTo };
+				s.stateTriggered = new[] { 3 };
+			});
+			m.particles = pieces.Select(p => Go(p + " sparks", typeof(ParticleEmitter)).GetComponent<ParticleEmitter>()).ToArray();
+			m.wallParticle = Go("wall sparks", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+			m.selloFade = Go("seal", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+			m.wallCollider = Go("wall", typeof(BoxCollider)).GetComponent<Collider>();
+			m.interactAreasPreSeal = new[] { Go("pre seal talk") };
+			m.redLadySequence = Cutscene("red lady sequence");
+			m.runawaySequence = Go("runaway", typeof(BoxCollider)).AddComponent<InteractArea>();
+			m.redLadyEnemy = Go("red lady");
+			m.redLadyActivator = Go("red lady activator");
+			m.redLadyCheckpoint = cp;
+		});
+	}
+
+	[Fact]
+	public void TheForestSealFollowsItsSwitchesOnLoadAndThroughTheStory()
+	{
+		PersistentData pd = NewGame(4);
+		Level("Bosque");
+		BosqueInicialNocheSello forest = Forest(out CheckPoint checkpoint);
+		Load();
+		Assert.False(forest.selloFade.enabled || forest.wallParticle.enableEmission || forest.particles[0].emit);
+		Assert.False(forest.oleadasSeal[0].GetComponent<Collider>().enabled || checkpoint.GetComponent<Collider>().enabled || forest.postRedLadyWaves[0].GetComponent<Collider>().enabled);
+
+		forest.SendMessage("RedLadyRunaway");
+		Seconds(3.1f);
+		Assert.True(forest.selloFade.enabled && forest.particles[2].emit);
+		Assert.True(checkpoint.GetComponent<Collider>().enabled && forest.postRedLadyWaves[0].GetComponent<Collider>().enabled);
+		forest.SendMessage("RedLadyDerrotada");
+		forest.SendMessage("StartSealCutscene");
+		forest.SendMessage("EndSealCutscene");
+		Frames(1);
+		Assert.Equal(3, pd.Switchs.GetValue(E_PSwitchs.PS_BOSQUENOCHE_WATCHSEAL));
+		Assert.True(forest.oleadasSeal[0].GetComponent<Collider>().enabled && forest.interactAreasPreSeal[0] == null);
+		forest.SendMessage("ActivateSealOne");
+		Seconds(0.2f);
+		Assert.True(pd.Switchs.IsActive(E_PSwitchs.PS_BOSQUENOCHEA1) && forest.oleadasSeal[0] == null && !forest.particles[0].emit && forest.particles[1].emit);
+		Assert.True(Started(forest.sealTexts[0]));
+		Assert.Contains(";CheckPoint Sello;", PlayerPrefs.GetString("currentPlace4"));
+
+		Restart();
+		pd = Data();
+		Menu();
+		pd.LoadGame(4, true);
+		Level("Bosque");
+		forest = Forest(out checkpoint);
+		Load();
+		Assert.True(forest.oleadasSeal[0] == null && forest.oleadasSeal[1] != null && forest.redLadyActivator == null && forest.preRedLadyWaves[0] == null);
+		Assert.True(!forest.particles[0].emit && forest.particles[1].emit);
+		Assert.Equal(2f / 3f, forest.selloFade.material.GetColor("_TintColor").a, 3);
+	}
 }
