@@ -73,7 +73,6 @@ public class StartGame : MonoBehaviour {
 			LoadTutorial();
 			// Audio is muted before the scene load.
 			AudioListener.volume = 0;
-			Application.LoadLevel(pData.currLevel);
 		}
 		else
 			StartNewGame();
