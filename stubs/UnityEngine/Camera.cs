@@ -22,7 +22,7 @@ namespace UnityEngine
 		public Color backgroundColor { get; set; }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public RenderTexture targetTexture { get; set; }
-		float fixedAspect;
+		[NonSerialized] float fixedAspect;
 
 		/// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
 		public static Camera main
