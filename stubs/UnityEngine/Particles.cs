@@ -11,10 +11,7 @@ namespace UnityEngine
 	{
 		public struct Particle
 		{
-			public Vector3 position { get; set; }
-			public Vector3 velocity { get; set; }
 			public float remainingLifetime { get; set; }
-			public float startLifetime { get; set; }
 		}
 
 		public struct CollisionModule
@@ -48,11 +45,9 @@ namespace UnityEngine
 		public bool enableEmission { get; set; } = true;
 		public float emissionRate { get; set; } = 10f;
 		public float duration { get; set; } = 5f;
-		public bool loop { get; set; } = true;
 		public int maxParticles { get; set; } = 1000;
 		public Color startColor { get; set; } = Color.white;
 		public float startSize { get; set; } = 1f;
-		public float startLifetime { get; set; } = 5f;
 		[NonSerialized] float simulated;
 		public float time { get { return simulated; } set { simulated = value; } }
 		public bool isPlaying { get { return playing; } }
