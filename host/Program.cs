@@ -117,6 +117,9 @@ static class Program
 		Debug.Log("Title screen loaded; running " + frames + " frames.");
 		EngineLoop.Run(frames);
 		Debug.Log("Ran " + Time.frameCount + " frames" + (Application.loadedLevelName != "" ? ", level \"" + Application.loadedLevelName + "\" loaded." : "."));
+		if (ui != null)
+			Debug.Log("Title menu: continue " + (ui.menuBts[0].GetComponent<Collider>().enabled ? "available (last slot " + pData.lastSlot + ")" : "unavailable (no save)")
+				+ ", music " + ui.musicPercent.text + ", effects " + ui.sfxPercent.text + ", mouse " + ui.mousePercent.text + ", language " + PersistentData.language + ".");
 		return 0;
 	}
 
