@@ -107,13 +107,6 @@ public abstract class TitleTest : GameTest
 		return pData;
 	}
 
-	protected static Camera MainCamera()
-	{
-		GameObject go = new GameObject("Main Camera");
-		go.tag = "MainCamera";
-		return go.AddComponent<Camera>();
-	}
-
 	/// <summary>A menu scene's level object (isMenu), not yet awake, with its main-menu exit.</summary>
 	protected static LevelEnemies MenuLevel()
 	{
