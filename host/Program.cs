@@ -35,10 +35,9 @@ static class Program
 		lvl.isMenu = true;
 		lvl.counterFps = Child(level, "Fps");
 		lvl.pauseMenu = Child(level, "Pause Menu");
-		lvl.screenFader = Child(level, "Fader");
+		lvl.pauseMenu.SetActive(false);
 		lvl.inventory = "Inventory";
 		lvl.dlcInventory = "Inventory DLC";
-		Add<FadeManager>(Child(lvl.screenFader, "Fade"));
 		ChangeScene mainMenu = Add<ChangeScene>(level);
 		mainMenu.nextLevel = "MENU";
 		lvl.goMainMenu = mainMenu;

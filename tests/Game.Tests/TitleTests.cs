@@ -115,6 +115,7 @@ public abstract class TitleTest : GameTest
 		lvl.isMenu = true;
 		lvl.counterFps = Child(go, "Fps");
 		lvl.pauseMenu = Child(go, "Pause Menu");
+		lvl.pauseMenu.SetActive(false);
 		lvl.inventory = "Inventory";
 		lvl.dlcInventory = "Inventory DLC";
 		lvl.goMainMenu = Add<ChangeScene>(go, "Main Menu");
