@@ -9,9 +9,7 @@
  * PlayerPrefs under the folder GAME_DATA names (./data when unset), so a later run reads them.
  */
 using System;
-using System.Collections;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 
 static class Program
@@ -21,37 +19,37 @@ static class Program
 		int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
 
 		GameObject data = Root("PersistentData");
-		PersistentData pData = Add<PersistentData>(data);
+		PersistentData pData = data.AddComponent<PersistentData>();
 		pData.SphereTable = Enum.GetValues(typeof(ImproveSkill)).Cast<ImproveSkill>().Select(s => new LvlImprove { skill = s }).ToArray();
 		pData.allGear = Enumerable.Range(0, 160).Select(i => new Gear { id = i }).ToArray();
 
 		GameObject cam = Root("Main Camera");
 		cam.tag = "MainCamera";
-		Add<Camera>(cam);
-		Add<AudioListener>(cam);
+		cam.AddComponent<Camera>();
+		cam.AddComponent<AudioListener>();
 
 		GameObject level = Root("Level");
-		LevelEnemies lvl = Add<LevelEnemies>(level);
+		LevelEnemies lvl = level.AddComponent<LevelEnemies>();
 		lvl.isMenu = true;
 		lvl.counterFps = Child(level, "Fps");
 		lvl.pauseMenu = Child(level, "Pause Menu");
 		lvl.pauseMenu.SetActive(false);
 		lvl.inventory = "Inventory";
 		lvl.dlcInventory = "Inventory DLC";
-		ChangeScene mainMenu = Add<ChangeScene>(level);
+		ChangeScene mainMenu = level.AddComponent<ChangeScene>();
 		mainMenu.nextLevel = "MENU";
 		lvl.goMainMenu = mainMenu;
 
 		GameObject menu = Root("UI Root");
-		Add<UICamera>(menu);
-		UIIntergate ui = Add<UIIntergate>(menu);
-		ui.musicScroll = Add<UIScrollBar>(Child(menu, "Music"));
+		menu.AddComponent<UICamera>();
+		UIIntergate ui = menu.AddComponent<UIIntergate>();
+		ui.musicScroll = Child(menu, "Music").AddComponent<UIScrollBar>();
 		ui.musicPercent = Label(menu, "Music %");
-		ui.sfxScroll = Add<UIScrollBar>(Child(menu, "Sfx"));
+		ui.sfxScroll = Child(menu, "Sfx").AddComponent<UIScrollBar>();
 		ui.sfxPercent = Label(menu, "Sfx %");
-		ui.voicesScroll = Add<UIScrollBar>(Child(menu, "Voices"));
+		ui.voicesScroll = Child(menu, "Voices").AddComponent<UIScrollBar>();
 		ui.voicesPercent = Label(menu, "Voices %");
-		ui.mouseScroll = Add<UIScrollBar>(Child(menu, "Mouse"));
+		ui.mouseScroll = Child(menu, "Mouse").AddComponent<UIScrollBar>();
 		ui.mousePercent = Label(menu, "Mouse %");
 		ui.resList = Popup(menu, "Resolution");
 		ui.qualityList = Popup(menu, "Quality");
@@ -60,54 +58,54 @@ static class Program
 		ui.blur = Popup(menu, "Blur", "Off", "Low", "High");
 		ui.antialiasing = Popup(menu, "Antialiasing", "None", "Low", "High");
 		ui.dificulty = Popup(menu, "Difficulty", "Easy", "Normal", "Hard");
-		Add<BoxCollider>(ui.dificulty.gameObject);
-		ui.dificultColor = Add<UIButtonColor>(ui.dificulty.gameObject);
+		ui.dificulty.gameObject.AddComponent<BoxCollider>();
+		ui.dificultColor = ui.dificulty.gameObject.AddComponent<UIButtonColor>();
 		ui.language = Popup(menu, "Language", "English", "Español", "Français", "Italiano", "简体中文", "繁體中文", "日本語", "한국어");
-		ui.invertY = Add<UIToggle>(Child(menu, "Invert Y"));
-		ui.invertX = Add<UIToggle>(Child(menu, "Invert X"));
+		ui.invertY = Child(menu, "Invert Y").AddComponent<UIToggle>();
+		ui.invertX = Child(menu, "Invert X").AddComponent<UIToggle>();
 		ui.continueText = Label(menu, "Continue");
 		ui.slotText = Enumerable.Range(1, 5).Select(i => Label(menu, "Slot " + i)).ToArray();
 		ui.mainMenu = Child(menu, "Main Menu");
 		ui.bearerSkins = new[] { "bearer prefab" };
 		ui.bearerReq = new[] { 0 };
 		ui.bearerSkinName = Label(ui.mainMenu, "Bearer Skin");
-		ui.bearerImgs = new[] { Add<UITexture>(Child(ui.mainMenu, "Bearer Image")).gameObject };
+		ui.bearerImgs = new[] { Child(ui.mainMenu, "Bearer Image").AddComponent<UITexture>().gameObject };
 		ui.ergoSkins = new[] { "ergo prefab" };
 		ui.ergoReq = new[] { 0 };
 		ui.ergoSkinName = Label(ui.mainMenu, "Ergo Skin");
-		ui.ergoImgs = new[] { Add<UITexture>(Child(ui.mainMenu, "Ergo Image")).gameObject };
+		ui.ergoImgs = new[] { Child(ui.mainMenu, "Ergo Image").AddComponent<UITexture>().gameObject };
 		ui.namelessSkins = new[] { "Nameless Player" };
 		ui.namelessReq = new[] { 0 };
 		ui.namelessSkinName = Label(ui.mainMenu, "Nameless Skin");
-		ui.namelessImgs = new[] { Add<UITexture>(Child(ui.mainMenu, "Nameless Image")).gameObject };
+		ui.namelessImgs = new[] { Child(ui.mainMenu, "Nameless Image").AddComponent<UITexture>().gameObject };
 		string[] buttons = { "Continue", "New Game", "Load Game", "Tutorial", "Options", "Quit" };
-		ui.menuBts = buttons.Select(b => Add<UIButtonKeys>(Child(ui.mainMenu, b + " Button"))).ToArray();
+		ui.menuBts = buttons.Select(b => Child(ui.mainMenu, b + " Button").AddComponent<UIButtonKeys>()).ToArray();
 		foreach (UIButtonKeys bt in ui.menuBts)
-			Add<BoxCollider>(bt.gameObject);
-		Add<QuitGame>(ui.menuBts[5].gameObject);
+			bt.gameObject.AddComponent<BoxCollider>();
+		ui.menuBts[5].gameObject.AddComponent<QuitGame>();
 
-		ChangeScene newGame = Add<ChangeScene>(Child(menu, "New Game Scene"));
+		ChangeScene newGame = Child(menu, "New Game Scene").AddComponent<ChangeScene>();
 		newGame.nextLevel = "ciudad inicial prueba";
 		newGame.checkPoint = "INICIO";
 		ui.newFade = Fade(menu, "New Game Fade", Start(menu, "New Game", newGame, false, false));
-		ui.continueFade = Fade(menu, "Continue Fade", Start(menu, "Continue", Add<ChangeScene>(Child(menu, "Continue Scene")), true, false));
+		ui.continueFade = Fade(menu, "Continue Fade", Start(menu, "Continue", Child(menu, "Continue Scene").AddComponent<ChangeScene>(), true, false));
 		Start(menu, "Tutorial", null, false, true);
 
 		GameObject selector = Child(menu, "Game Selector");
-		SwitchGameSelector games = Add<SwitchGameSelector>(selector);
-		games.baseMenu = Add<ChangeScene>(Child(selector, "Base Menu"));
+		SwitchGameSelector games = selector.AddComponent<SwitchGameSelector>();
+		games.baseMenu = Child(selector, "Base Menu").AddComponent<ChangeScene>();
 		games.baseMenu.nextLevel = "MENU";
-		games.dlcMenu = Add<ChangeScene>(Child(selector, "Expansion Menu"));
+		games.dlcMenu = Child(selector, "Expansion Menu").AddComponent<ChangeScene>();
 		games.dlcMenu.nextLevel = "MENU_DLC";
 		games.warning = Child(selector, "Warning");
 		games.warning.SetActive(false);
-		games.baseSelection = Add<UIButtonKeys>(Child(selector, "Base Game"));
-		games.namelessSelection = Add<UIButtonKeys>(Child(selector, "Expansion"));
-		games.anims = new[] { Add<UIPlayAnimation>(games.baseSelection.gameObject), Add<UIPlayAnimation>(games.namelessSelection.gameObject) };
+		games.baseSelection = Child(selector, "Base Game").AddComponent<UIButtonKeys>();
+		games.namelessSelection = Child(selector, "Expansion").AddComponent<UIButtonKeys>();
+		games.anims = new[] { games.baseSelection.gameObject.AddComponent<UIPlayAnimation>(), games.namelessSelection.gameObject.AddComponent<UIPlayAnimation>() };
 		games.confirm = Label(games.warning, "Confirm");
 		games.cancel = Label(games.warning, "Cancel");
-		games.hoverConfirm = Add<UISprite>(Child(games.warning, "Confirm Hover"));
-		games.hoverCancel = Add<UISprite>(Child(games.warning, "Cancel Hover"));
+		games.hoverConfirm = Child(games.warning, "Confirm Hover").AddComponent<UISprite>();
+		games.hoverCancel = Child(games.warning, "Cancel Hover").AddComponent<UISprite>();
 
 		// The scene is loaded: its objects wake, PersistentData first.
 		foreach (GameObject root in new[] { data, cam, level, menu })
@@ -138,19 +136,19 @@ static class Program
 
 	static UILabel Label(GameObject parent, string name)
 	{
-		return Add<UILabel>(Child(parent, name));
+		return Child(parent, name).AddComponent<UILabel>();
 	}
 
 	static UIPopupList Popup(GameObject parent, string name, params string[] items)
 	{
-		UIPopupList popup = Add<UIPopupList>(Child(parent, name));
+		UIPopupList popup = Child(parent, name).AddComponent<UIPopupList>();
 		popup.items.AddRange(items);
 		return popup;
 	}
 
 	static StartGame Start(GameObject parent, string name, ChangeScene scene, bool isContinue, bool isTutorial)
 	{
-		StartGame start = Add<StartGame>(Child(parent, name));
+		StartGame start = Child(parent, name).AddComponent<StartGame>();
 		start.newGameScene = scene;
 		start.isContinue = isContinue;
 		start.isTutorial = isTutorial;
@@ -159,29 +157,8 @@ static class Program
 
 	static UIFade Fade(GameObject parent, string name, StartGame target)
 	{
-		UIFade fade = Add<UIFade>(Child(parent, name));
+		UIFade fade = Child(parent, name).AddComponent<UIFade>();
 		fade.target = target.gameObject;
 		return fade;
-	}
-
-	// Adds a component with the values the engine's serializer gives the fields it keeps when the
-	// scene does not set them: empty strings, arrays and lists, and new [Serializable] objects.
-	static T Add<T>(GameObject go) where T : Component
-	{
-		T c = go.AddComponent<T>();
-		for (Type t = typeof(T); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.GetValue(c) != null || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
-					continue;
-				Type ft = f.FieldType;
-				if (ft == typeof(string))
-					f.SetValue(c, "");
-				else if (ft.IsArray)
-					f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-				else if (typeof(IList).IsAssignableFrom(ft) || ft.IsDefined(typeof(SerializableAttribute), false) && !ft.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
-					f.SetValue(c, Activator.CreateInstance(ft));
-			}
-		return c;
 	}
 }

@@ -2,7 +2,8 @@
    children and components; for the project's classes the fields the engine serialises are copied
    (public or [SerializeField], not [NonSerialized], static or readonly), for the stand-in's own classes
    every field but [NonSerialized] ones; arrays and List<T> element by element, [Serializable] classes
-   and the stand-in's own plain classes deeply, structs by value; references to objects inside the copied hierarchy point at their copies. */
+   and the stand-in's own plain classes deeply, structs by value; references to objects inside the copied hierarchy point at their copies.
+   Fill gives a script that AddComponent makes the values the serialiser gives fields a scene leaves unset. */
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -62,6 +63,32 @@ namespace UnityEngine
 				if (!(c is Transform) && !c.destroyed) map[c] = go.AddRaw(c.GetType());
 			foreach (Transform child in source.transform.children) CopyTree(child.gameObject, go.transform, map);
 			return go;
+		}
+
+		/// <summary>
+		/// Gives a new project script's serialised fields that are still null what the engine's
+		/// serialiser gives them: strings and arrays and lists empty, [Serializable] classes new.
+		/// </summary>
+		internal static void Fill(object target, int depth)
+		{
+			for (Type k = target.GetType(); k != null && k != typeof(object) && k.Assembly != stubs; k = k.BaseType)
+				foreach (FieldInfo f in k.GetFields(Declared))
+				{
+					Type t = f.FieldType;
+					if (f.IsLiteral || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+						|| t.IsValueType || typeof(Object).IsAssignableFrom(t) || !Serialised(t)) continue;
+					object v = f.GetValue(target);
+					bool list = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+					if (v is null)
+					{
+						if (t == typeof(string)) v = "";
+						else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+						else if (list || depth < MaxDepth) v = Create(t);
+						else continue;
+						f.SetValue(target, v);
+					}
+					if (t != typeof(string) && !t.IsArray && !list && depth < MaxDepth) Fill(v, depth + 1);
+				}
 		}
 
 		static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth)

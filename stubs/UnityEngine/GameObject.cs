@@ -79,6 +79,7 @@ namespace UnityEngine
 				return null;
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			if (componentType.Assembly != typeof(Object).Assembly) Cloner.Fill(c, 0);
 			c.gameObject = this;
 			components.Add(c);
 			if (c is MonoBehaviour mb) EngineLoop.behaviours.Add(mb);

@@ -46,34 +46,6 @@ public abstract class TitleTest : GameTest
 	}
 
 	/// <summary>
-	/// Adds a component with the values the engine's serializer gives the fields a scene leaves
-	/// unset: empty strings, arrays and lists, and new [Serializable] objects.
-	/// </summary>
-	protected static T Add<T>(GameObject go) where T : Component
-	{
-		return (T)Add(go, typeof(T));
-	}
-
-	static Component Add(GameObject go, Type type)
-	{
-		Component c = go.AddComponent(type);
-		for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.GetValue(c) != null || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
-					continue;
-				Type ft = f.FieldType;
-				if (ft == typeof(string))
-					f.SetValue(c, "");
-				else if (ft.IsArray)
-					f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-				else if (typeof(IList).IsAssignableFrom(ft) || ft.IsDefined(typeof(SerializableAttribute), false) && !ft.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
-					f.SetValue(c, Activator.CreateInstance(ft));
-			}
-		return c;
-	}
-
-	/// <summary>
 	/// Gives each unset field of the component that holds a GameObject, a Transform or an engine
 	/// or NGUI component a child object of its own (with that component), as its prefab would.
 	/// </summary>
@@ -86,21 +58,21 @@ public abstract class TitleTest : GameTest
 				if (f.GetValue(c) as UnityEngine.Object != null || ft != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(ft) || ft.Assembly != typeof(GameObject).Assembly))
 					continue;
 				GameObject child = Child(c.gameObject, f.Name);
-				f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : (object)Add(child, ft));
+				f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : (object)child.AddComponent(ft));
 			}
 		return c;
 	}
 
 	protected static T Add<T>(GameObject parent, string name) where T : Component
 	{
-		return Add<T>(Child(parent, name));
+		return Child(parent, name).AddComponent<T>();
 	}
 
 	/// <summary>The PersistentData object, awake, with a sphere for every skill and a gear table.</summary>
 	protected static PersistentData Data()
 	{
 		GameObject go = Root("PersistentData");
-		PersistentData pData = Add<PersistentData>(go);
+		PersistentData pData = go.AddComponent<PersistentData>();
 		pData.SphereTable = Enum.GetValues(typeof(ImproveSkill)).Cast<ImproveSkill>().Select(s => new LvlImprove { skill = s }).ToArray();
 		pData.allGear = Enumerable.Range(0, 160).Select(i => new Gear { id = i }).ToArray();
 		Wake(go);
@@ -111,7 +83,7 @@ public abstract class TitleTest : GameTest
 	protected static LevelEnemies MenuLevel()
 	{
 		GameObject go = Root("Level");
-		LevelEnemies lvl = Add<LevelEnemies>(go);
+		LevelEnemies lvl = go.AddComponent<LevelEnemies>();
 		lvl.isMenu = true;
 		lvl.counterFps = Child(go, "Fps");
 		lvl.pauseMenu = Child(go, "Pause Menu");
@@ -132,11 +104,11 @@ public abstract class TitleTest : GameTest
 	{
 		GameObject cam = Root("Main Camera");
 		cam.tag = "MainCamera";
-		Add<Camera>(cam);
-		Add<MouseCamera>(cam).enabled = false;
+		cam.AddComponent<Camera>();
+		cam.AddComponent<MouseCamera>().enabled = false;
 		GameObject music = Root("Music");
-		Add<AudioSource>(music);
-		Add<MusicHandler>(music);
+		music.AddComponent<AudioSource>();
+		music.AddComponent<MusicHandler>();
 		GameObject gui = Root("GUI");
 		BarManager bars = Wired(Add<BarManager>(gui, "Bars"));
 		bars.comboTiers = new[] { 0 };
@@ -145,7 +117,7 @@ public abstract class TitleTest : GameTest
 		texts.leftModels = Add<ConversationModelsPool>(models, "Left Models");
 		texts.rightModels = Add<ConversationModelsPool>(models, "Right Models");
 		GameObject go = Root("Level");
-		LevelEnemies level = Add<LevelEnemies>(go);
+		LevelEnemies level = go.AddComponent<LevelEnemies>();
 		level.counterFps = Child(gui, "Fps");
 		level.playerBar = Child(gui, "Player Bar");
 		level.bossBar = Child(gui, "Boss Bar");
@@ -163,9 +135,9 @@ public abstract class TitleTest : GameTest
 	static GameObject Player(GameObject parent, string name, bool bearer)
 	{
 		GameObject go = Child(parent, name);
-		Add<PlayerAttributes>(go).isTheBearer = bearer;
-		Add<PlayerBehaviour>(go).enabled = false;
-		Add<PlayerAnimationController>(go).enabled = false;
+		go.AddComponent<PlayerAttributes>().isTheBearer = bearer;
+		go.AddComponent<PlayerBehaviour>().enabled = false;
+		go.AddComponent<PlayerAnimationController>().enabled = false;
 		Add<Light>(go, "ClosedZone Light");
 		return go;
 	}
@@ -182,7 +154,7 @@ public abstract class TitleTest : GameTest
 	/// the menu buttons, and the new-game and continue fades ending on their StartGame.</summary>
 	protected static UIIntergate Menu(GameObject root)
 	{
-		UIIntergate ui = Add<UIIntergate>(root);
+		UIIntergate ui = root.AddComponent<UIIntergate>();
 		ui.musicScroll = Add<UIScrollBar>(root, "Music");
 		ui.musicPercent = Add<UILabel>(root, "Music %");
 		ui.sfxScroll = Add<UIScrollBar>(root, "Sfx");
@@ -195,8 +167,8 @@ public abstract class TitleTest : GameTest
 		ui.vSync = Popup(root, "VSync", "Off", "On");
 		ui.antialiasing = Popup(root, "Antialiasing", "None", "Low", "High");
 		ui.dificulty = Popup(root, "Difficulty", "Easy", "Normal", "Hard");
-		Add<BoxCollider>(ui.dificulty.gameObject);
-		ui.dificultColor = Add<UIButtonColor>(ui.dificulty.gameObject);
+		ui.dificulty.gameObject.AddComponent<BoxCollider>();
+		ui.dificultColor = ui.dificulty.gameObject.AddComponent<UIButtonColor>();
 		ui.language = Popup(root, "Language", "English", "Spanish", "French");
 		ui.invertY = Add<UIToggle>(root, "Invert Y");
 		ui.invertX = Add<UIToggle>(root, "Invert X");
@@ -204,7 +176,7 @@ public abstract class TitleTest : GameTest
 		ui.slotText = Enumerable.Range(1, 5).Select(i => Add<UILabel>(root, "Slot " + i)).ToArray();
 		ui.menuBts = new[] { "Continue", "New Game", "Load Game" }.Select(b => Add<UIButtonKeys>(root, b)).ToArray();
 		foreach (UIButtonKeys bt in ui.menuBts)
-			Add<BoxCollider>(bt.gameObject);
+			bt.gameObject.AddComponent<BoxCollider>();
 		ui.newFade = Fade(root, "New Game Fade", Start(root, "New Game", Exit(root, "ciudad inicial prueba", "INICIO"), false));
 		ui.continueFade = Fade(root, "Continue Fade", Start(root, "Continue", Add<ChangeScene>(root, "Continue Scene"), true));
 		return ui;
@@ -376,10 +348,10 @@ public class TitleMenuTests : TitleTest
 		pData.allGear[64].amount = 1;
 		pData.Switchs.Active(E_PSwitchs.ENDING_TRUE);
 		GameObject go = Root("Save Menu");
-		SaveGameMenu save = Add<SaveGameMenu>(go);
+		SaveGameMenu save = go.AddComponent<SaveGameMenu>();
 		save.slotText = Enumerable.Range(1, 5).Select(i => Add<UILabel>(go, "Slot " + i)).ToArray();
 		save.slotUsedMark = Enumerable.Range(1, 5).Select(i => Add<UISlicedSprite>(go, "Mark " + i)).ToArray();
-		save.btColliders = save.slotText.Select(l => (Collider)Add<BoxCollider>(l.gameObject)).ToArray();
+		save.btColliders = save.slotText.Select(l => (Collider)l.gameObject.AddComponent<BoxCollider>()).ToArray();
 		save.parentObj = go;
 		save.newGamePlus = true;
 		save.afterSave = Exit(go, "MENU");
@@ -407,7 +379,7 @@ public class TitleMenuTests : TitleTest
 	SwitchGameSelector Selector()
 	{
 		GameObject go = Root("Game Selector");
-		SwitchGameSelector games = Add<SwitchGameSelector>(go);
+		SwitchGameSelector games = go.AddComponent<SwitchGameSelector>();
 		games.baseMenu = Exit(go, "MENU");
 		games.dlcMenu = Exit(go, "MENU_DLC");
 		games.warning = Child(go, "Warning");
@@ -472,7 +444,7 @@ public class TitleScreensTests : TitleTest
 	IntroManager Intro()
 	{
 		GameObject go = Root("Intro");
-		IntroManager intro = Add<IntroManager>(go);
+		IntroManager intro = go.AddComponent<IntroManager>();
 		intro.nextLevel = Exit(go, "DUAL MENU");
 		intro.switchNextLevel = Exit(go, "MENU_DLC");
 		intro.nodlcSwitchNextLevel = Exit(go, "MENU");
@@ -513,7 +485,7 @@ public class TitleScreensTests : TitleTest
 	void Logos()
 	{
 		GameObject go = Root("Logos");
-		Add<FirstTimeLogos>(go).nextLevel = Exit(go, "INTRO");
+		go.AddComponent<FirstTimeLogos>().nextLevel = Exit(go, "INTRO");
 		Wake(go);
 	}
 
@@ -542,7 +514,7 @@ public class TitleScreensTests : TitleTest
 		Data();
 		LevelEnemies level = MenuLevel();
 		level.baseCamera = Child(level.gameObject, "GUI Camera").transform;
-		LoadScreen load = Add<LoadScreen>(Root("Load Screen").gameObject);
+		LoadScreen load = (Root("Load Screen").gameObject).AddComponent<LoadScreen>();
 		Wake(level.gameObject, load.gameObject);
 		Seconds(0.3f);
 		Assert.InRange(GUI.color.a, 0.4f, 0.8f);
@@ -562,7 +534,7 @@ public class TitleScreensTests : TitleTest
 		GameObject go = Root("Loading");
 		PathologicalGames.SpawnPool pool = Add<PathologicalGames.SpawnPool>(go, "EffectsPool");
 		pool._perPrefabPoolOptions.Add(new PathologicalGames.PrefabPool(Resources.Load<GameObject>("Prefabs/Spark").transform));
-		LoadingBlack loading = Add<LoadingBlack>(go);
+		LoadingBlack loading = go.AddComponent<LoadingBlack>();
 		loading.allPools = new[] { pool };
 		loading.nextLevel = "ciudad inicial prueba";
 		Wake(go);
@@ -583,7 +555,7 @@ public class TitleScreensTests : TitleTest
 		PersistentData pData = Data();
 		pData.Switchs.Active(E_PSwitchs.ENDING_TRUE, trueEnding);
 		GameObject go = Root("Credits");
-		CreditsAnim credits = Add<CreditsAnim>(go);
+		CreditsAnim credits = go.AddComponent<CreditsAnim>();
 		credits.creditsAnim = go.AddComponent<Animation>();
 		credits.creditsAnim.clip = new AnimationClip { name = "Credits", length = 60f };
 		credits.saveAfterCredits = Exit(go, "SAVE");
@@ -615,7 +587,7 @@ public class TitleScreensTests : TitleTest
 		pData.setDificultyLevel(E_DLevel.NEWGAMEPLUS, 1);
 		pData.Switchs.Active(ending);
 		GameObject go = Root("Ending");
-		EndingTexts texts = Add<EndingTexts>(go);
+		EndingTexts texts = go.AddComponent<EndingTexts>();
 		texts.endingTitle = Add<UILabel>(go, "Title");
 		texts.endingSubtitle = Add<UILabel>(go, "Subtitle");
 		texts.goals = Add<UILabel>(go, "Goals");
@@ -675,14 +647,14 @@ public class TitlePauseTests : TitleTest
 		Data();
 		LevelEnemies level = MenuLevel();
 		GameObject menu = Root("Main Menu");
-		MenuBack back = Add<MenuBack>(menu);
+		MenuBack back = menu.AddComponent<MenuBack>();
 		back.backButton = Child(menu, "Quit");
-		Add<QuitGame>(back.backButton);
+		back.backButton.AddComponent<QuitGame>();
 		back.disablePopups = new[] { Popup(menu, "Language", "English", "Spanish") };
 		GameObject buttons = Child(menu, "Buttons");
 		GameObject options = Child(menu, "Options");
 		options.SetActive(false);
-		ExitOnEsc exit = Add<ExitOnEsc>(options);
+		ExitOnEsc exit = options.AddComponent<ExitOnEsc>();
 		exit.back = back;
 		exit.enableOnClose = buttons;
 		Wake(level.gameObject, menu);
