@@ -890,7 +890,8 @@ public class PersistentData : MonoBehaviour {
 	/// <summary>
 	/// Writes a positional, semicolon-joined string. LoadGameConfig reads index 7 as Y inversion,
 	/// 11 as completion, 12–13 and 18 as skins, 15 as achievements, 16 as blur and 17 as X
-	/// inversion, so new fields must only be appended at the end.
+	/// inversion, so new fields must only be appended at the end. The string is then flushed and
+	/// pushed to Steam soon, since Awake copies the cloud's config over the local one.
 	/// </summary>
 	public void SaveGameConfig(){
 		PlayerPrefsWrapper.SetString("config", antialiasingValue + ";"
@@ -911,6 +912,7 @@ public class PersistentData : MonoBehaviour {
 								   + Switchs.AchievementsForSave() + ";" 
 								   + blurValue + ";" + (InvertX == -1 ? 1 : 0)
 								   + ";" + GetNamelessIndexSkin);
+		SaveConfigAsap();
 	}
 
 	/// <summary>
