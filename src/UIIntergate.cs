@@ -37,8 +37,8 @@ public class UIIntergate : MonoBehaviour {
     public UIToggle invertX;
     public UIPopupList antialiasing;
     /// <summary>
-    /// Popup items are expected in difficulty order, so that the numeric level minus one is an item
-    /// index; item 0 is the level chosen through the confirmation dialog.
+    /// Popup items are expected in difficulty order, so that the numeric level is an item index;
+    /// item 0 (EASY) is the level chosen through the confirmation dialog.
     /// </summary>
     public UIPopupList dificulty;
     public UIPopupList language;
@@ -265,7 +265,7 @@ public class UIIntergate : MonoBehaviour {
             dificulty.items.Add("Locked");
         }
         // On new game plus the extra "Locked" item is shown; otherwise the level's numeric value
-        // minus one picks the item, so a level valued 2 shows items[1].
+        // picks the item, so MEDIUM (1) shows items[1].
         dificulty.value = pData.IsNewGamePlus? "Locked" : dificulty.items[(int)pData.getDificultyLevel()];
         dificulty.enabled = isMedium;
         dificulty.postMessagesEnabled = isMedium;
