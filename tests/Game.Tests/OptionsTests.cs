@@ -264,12 +264,10 @@ public class OptionsSettingsTests : OptionsScene
 	[Fact]
 	public void ResolutionAndQualityApplyFromTheirLists()
 	{
-		Screen.SetResolution(1920, 1080, true);
-		QualitySettings.SetQualityLevel(3);
 		StartGame();
 		Assert.Equal(new[] { "1280x720", "1366x768", "1600x900", "1920x1080" }, ui.resList.items);
-		Assert.Equal("1920x1080", ui.resList.value);
-		Assert.Equal(QualitySettings.names[3], ui.qualityList.value);
+		Assert.Equal(Screen.width + "x" + Screen.height, ui.resList.value);
+		Assert.Equal(QualitySettings.names[QualitySettings.GetQualityLevel()], ui.qualityList.value);
 
 		ui.resList.value = "1280x720";
 		ui.qualityList.value = QualitySettings.names[0];
@@ -284,7 +282,6 @@ public class OptionsSettingsTests : OptionsScene
 		ui.SetQualitySetting("Ultra");
 		Assert.Equal(1280, Screen.width);
 		Assert.Equal(0, QualitySettings.GetQualityLevel());
-		Screen.SetResolution(1920, 1080, true);
 	}
 
 	[Theory]
