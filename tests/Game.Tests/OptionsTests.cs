@@ -85,6 +85,8 @@ public abstract class OptionsScene : GameTest
 	/// <summary>Starts the game: the objects of the title scene wake, PersistentData first.</summary>
 	protected void StartGame()
 	{
+		// The player's splash screen shows before the scene loads.
+		Seconds(1.5f);
 		GameObject cam = Make("Main Camera", typeof(Camera), typeof(PostProcessingBehaviour));
 		cam.tag = "MainCamera";
 		cam.GetComponent<PostProcessingBehaviour>().profile = new PostProcessingProfile();
@@ -130,8 +132,6 @@ public abstract class OptionsScene : GameTest
 		ui.dificulty = Popup(options, "Difficulty", "Easy", "Medium", "Hard");
 		ui.dificulty.gameObject.AddComponent<BoxCollider>();
 		ui.dificultColor = ui.dificulty.gameObject.AddComponent<UIButtonColor>();
-		// The difficulty list tells its choice from the start: UIIntergate silences it while loading.
-		EventDelegate.Add(ui.dificulty.onChange, ui.SelectDificult);
 		confirmation = Child(options, "Confirmation");
 		confirmation.SetActive(false);
 		ui.confirmationDificulty = confirmation;
@@ -158,13 +158,8 @@ public abstract class OptionsScene : GameTest
 		ui.keyNames = commands;
 		ui.origKeys = new[] { KeyCode.Space, KeyCode.Mouse0, KeyCode.I, KeyCode.M };
 		ui.padWin = new[] { "0", "2", "6", "-Axis7" };
-		root.SetActive(true);
-
-		// The other controls tell the options of the player's changes, not of the values the panel loads.
-		EventDelegate.Add(ui.musicScroll.onChange, ui.StoreMusic);
-		EventDelegate.Add(ui.sfxScroll.onChange, ui.StoreSfx);
-		EventDelegate.Add(ui.voicesScroll.onChange, ui.StoreVoices);
-		EventDelegate.Add(ui.mouseScroll.onChange, ui.SetSensibility);
+		// The lists tell their value whenever it is set, also while UIIntergate loads them (it silences
+		// the difficulty list then); the scroll bars and toggles only tell the player's changes.
 		EventDelegate.Add(ui.resList.onChange, ui.SetResolution);
 		EventDelegate.Add(ui.qualityList.onChange, ui.SetQuality);
 		EventDelegate.Add(ui.framerate.onChange, ui.SetFramerate);
@@ -172,6 +167,13 @@ public abstract class OptionsScene : GameTest
 		EventDelegate.Add(ui.blur.onChange, ui.SetBlur);
 		EventDelegate.Add(ui.antialiasing.onChange, ui.SetAntialiasing);
 		EventDelegate.Add(ui.language.onChange, ui.SetLanguage);
+		EventDelegate.Add(ui.dificulty.onChange, ui.SelectDificult);
+		root.SetActive(true);
+
+		EventDelegate.Add(ui.musicScroll.onChange, ui.StoreMusic);
+		EventDelegate.Add(ui.sfxScroll.onChange, ui.StoreSfx);
+		EventDelegate.Add(ui.voicesScroll.onChange, ui.StoreVoices);
+		EventDelegate.Add(ui.mouseScroll.onChange, ui.SetSensibility);
 		EventDelegate.Add(ui.invertY.onChange, ui.StorePadUse);
 		EventDelegate.Add(ui.invertX.onChange, ui.StorePadUse);
 		EventDelegate.Add(ui.showEnemyDmg.onChange, ui.ShowEnemyDamage);
@@ -242,6 +244,17 @@ public class OptionsSettingsTests : OptionsScene
 				ui.vSync.value, ui.framerate.value, ui.blur.value, ui.antialiasing.value, ui.language.value });
 		Assert.All(new[] { ui.invertX, ui.invertY }, t => Assert.True(t.value));
 		Assert.All(new[] { ui.showEnemyDmg, ui.showPlayerDmg, ui.autoRotateCam, ui.showEnemyLifebars, ui.smoothCamera, ui.showMinimap }, t => Assert.False(t.value));
+	}
+
+	[Fact]
+	public void AStartWithoutChangesComesBackWithTheDefaults()
+	{
+		StartGame();
+		string config = PlayerPrefs.GetString("config");
+		Restart();
+		StartGame();
+		Assert.Equal(config, PlayerPrefs.GetString("config"));
+		Assert.Equal(new[] { "None", "Off", "Default" }, new[] { ui.antialiasing.value, ui.vSync.value, ui.framerate.value });
 	}
 
 	[Fact]
