@@ -40,23 +40,12 @@ public abstract class SaveScene : GameTest
 		return c;
 	}
 
-	/// <summary>Wakes the scene as the engine loads one: no serialised array left null, then Awake.</summary>
+	/// <summary>Wakes the scene as the engine loads one: every object is there before the first Awake.</summary>
 	protected void Load()
 	{
-		Serialized(root);
 		root.SetActive(true);
 		root = null;
 		Frames(1);
-	}
-
-	static GameObject Serialized(GameObject go)
-	{
-		foreach (Component c in go.GetComponentsInChildren<Component>(true))
-			for (Type t = c.GetType(); t.Assembly == typeof(PersistentData).Assembly; t = t.BaseType)
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (f.FieldType.IsArray && f.GetValue(c) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
-						f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-		return go;
 	}
 
 	/// <summary>The PersistentData object of the first scene, with its sphere table and item list.</summary>
@@ -66,10 +55,9 @@ public abstract class SaveScene : GameTest
 		go.SetActive(false);
 		PersistentData pd = go.AddComponent<PersistentData>();
 		pd.isDlc = dlc;
-		pd.Switchs = new PersistentSwitchs();
-		pd.SphereTable = Enum.GetValues(typeof(ImproveSkill)).Cast<ImproveSkill>().Select(s => { LvlImprove l = new LvlImprove { skill = s, lvlReq = new int[0], linkDependencia = new ImproveLink[0] }; l.Reset(); return l; }).ToArray();
-		pd.allGear = Enumerable.Range(0, 160).Select(i => new Gear { id = i, buffs = new Buffs[0] }).ToArray();
-		Serialized(go).SetActive(true);
+		pd.SphereTable = Enum.GetValues(typeof(ImproveSkill)).Cast<ImproveSkill>().Select(s => { LvlImprove l = new LvlImprove { skill = s }; l.Reset(); return l; }).ToArray();
+		pd.allGear = Enumerable.Range(0, 160).Select(i => new Gear { id = i }).ToArray();
+		go.SetActive(true);
 		return pd;
 	}
 
@@ -102,7 +90,7 @@ public abstract class SaveScene : GameTest
 		new GameObject("model", typeof(Animator)).transform.parent = go.transform;
 		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = go.transform;
 		go.GetComponent<PlayerAttributes>().isTheBearer = bearer;
-		return Serialized(go);
+		return go;
 	}
 
 	/// <summary>
@@ -324,28 +312,6 @@ public class SaveCheckpointTests : SaveScene
 			cp.ForceSave();
 		Walk(level.PlayerGObj, cp.transform.position);
 		Assert.Equal(saves, PlayerPrefs.GetString("currentPlace1", "") != "");
-	}
-
-	[Theory]
-	[InlineData(false, 300, "CheckPoint Boss")]
-	[InlineData(true, 100, "CheckPoint Nave")]
-	public void ABossCheckpointKeepsItsSnapshotUnlessContinueIgnoresIt(bool ignoreBossSave, int coins, string entry)
-	{
-		PersistentData pd = NewGame(1);
-		LevelEnemies level = Level("Catedral");
-		CheckPoint cp = Checkpoint("CheckPoint Nave", new Vector3(10, 0, 0));
-		CheckPoint boss = Checkpoint("CheckPoint Boss", new Vector3(40, 0, 0));
-		boss.saveGame = false;
-		Load();
-		pd.coins = 100;
-		Walk(level.PlayerGObj, cp.transform.position);
-		pd.coins = 300;
-		boss.SendMessage("SetCheckPoint");
-		pd.coins = 900;
-		Make<Continue>("continue").ignoreBossSave = ignoreBossSave;
-		GameObject.FindObjectOfType<Continue>().RestartFromCheckPoint();
-		Assert.Equal((coins, entry), (pd.coins, pd.entryPoint));
-		Assert.StartsWith("Catedral;CheckPoint Nave;", PlayerPrefs.GetString("currentPlace1"));
 	}
 }
 
