@@ -201,6 +201,7 @@ public class SaveCheckpointTests : SaveScene
 	public void EnteringACheckpointSavesTheRunAndContinueRestoresIt(bool dlc)
 	{
 		PersistentData pd = NewGame(2, dlc);
+		ImproveSkill sphere = dlc ? ImproveSkill.NKiRegen : ImproveSkill.BZeonRegen;
 		LevelEnemies level = Level("Alcantarillas");
 		CheckPoint cp = Checkpoint("CheckPoint Sewer", new Vector3(10, 0, 0));
 		Load();
@@ -210,6 +211,8 @@ public class SaveCheckpointTests : SaveScene
 		pd.AddToInventory(7);
 		pd.AddToInventory(9);
 		pd.setGear(12, 0, true);
+		pd.setSkill("airbeam", 3, true);
+		pd.FindSphere(sphere).SetState(2);
 		pd.Switchs.SetValue(E_PSwitchs.SEWER_BLACK, 5);
 		Seconds(3);
 		level.PlayerGObj.GetComponent<PlayerAttributes>().Health = 9000;
@@ -224,7 +227,8 @@ public class SaveCheckpointTests : SaveScene
 		pd.ResetAllData();
 		pd.LoadGame(2, true);
 		Assert.Equal(("Alcantarillas", "CheckPoint Sewer"), (pd.currLevel, pd.entryPoint));
-		Assert.Equal((3, 2300f, 500), (pd.GetPlayerLevel(), pd.totalExp, pd.coins));
+		Assert.Equal((3, 2300f, 500, 4), (pd.GetPlayerLevel(), pd.totalExp, pd.coins, pd.spherePoints));
+		Assert.Equal(("airbeam", 2), (pd.getSkill(3, true), pd.FindSphere(sphere).nivel));
 		Assert.Equal(dlc ? new[] { 154, 7, 9 } : new[] { 7, 9 }, pd.CheckInventory());
 		Assert.Equal((2, 1), (pd.allGear[7].amount, pd.allGear[9].amount));
 		Assert.Equal(dlc ? new[] { 12, -1, -1, -1, -1 } : new[] { 12, -1, -1, -1 }, pd.GetGear(true));
@@ -318,26 +322,29 @@ public class SaveCheckpointTests : SaveScene
 public class SaveSteamTests : SaveScene
 {
 	[Theory]
-	[InlineData("10:00  01/01/2001", 777)]
-	[InlineData("10:00  01/01/2999", 5)]
-	public void SavesGoToTheCloudAndANewerCloudFileComesBackAtStart(string localDate, int coins)
+	[InlineData(false, "10:00  01/01/2001", true)]
+	[InlineData(false, "10:00  01/01/2999", false)]
+	[InlineData(true, "23:59  31/12/2001", true)]
+	[InlineData(true, "00:00  01/01/2999", false)]
+	public void SavesGoToTheCloudAndANewerCloudFileComesBackAtStart(bool dlc, string localDate, bool restored)
 	{
-		PersistentData pd = NewGame(3);
+		PersistentData pd = NewGame(3, dlc);
 		LevelEnemies level = Level("Catedral");
 		CheckPoint cp = Checkpoint("CheckPoint Nave", new Vector3(10, 0, 0));
 		Load();
 		pd.coins = 777;
 		Walk(level.PlayerGObj, cp.transform.position);
-		string[] cloud = File.ReadAllText(Path.Combine(dataFolder, "steam-remote", "gomsave.dat")).Split('$');
+		string[] cloud = File.ReadAllText(Path.Combine(dataFolder, "steam-remote", dlc ? "gomdlcsave.dat" : "gomsave.dat")).Split('$');
 		Assert.Equal(6, cloud.Length);
-		Assert.StartsWith("3+", cloud[0]);
-		Assert.Contains("+777+Catedral;CheckPoint Nave;", cloud[3]);
+		Assert.StartsWith("3", cloud[0]);
+		Assert.Contains(dlc ? "+777+Catedral+CheckPoint Nave+" : "+777+Catedral;CheckPoint Nave;", cloud[3]);
 
-		PlayerPrefs.SetString("dateString3", localDate);
+		string local = dlc ? localDate + "+1+-1" : "5";
+		PlayerPrefs.SetString(dlc ? "dlc3" : "dateString3", dlc ? local : localDate);
 		PlayerPrefs.SetInt("coins3", 5);
 		Restart();
-		Data();
-		Assert.Equal(coins, PlayerPrefs.GetInt("coins3", 0));
+		Data(dlc);
+		Assert.Equal(restored, dlc ? PlayerPrefs.GetString("dlc3") == cloud[3] : PlayerPrefs.GetInt("coins3", 0) == 777);
 	}
 
 	[Fact]
