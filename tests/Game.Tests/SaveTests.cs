@@ -4,6 +4,7 @@
  * scenes would hold: the PersistentData object with its inspector tables, the title's menu level,
  * and a level with camera, bars, level manager and the player prefabs it spawns.
  */
+#pragma warning disable 612, 618
 using System;
 using System.IO;
 using System.Linq;
@@ -156,14 +157,9 @@ public abstract class SaveScene : GameTest
 	/// <summary>A checkpoint of the scene: a trigger box with its spawn point.</summary>
 	protected CheckPoint Checkpoint(string name, Vector3 at)
 	{
-		CheckPoint cp = In<CheckPoint>(name, c => {
-			c.spawnPoint = new GameObject(name + " spawn");
-			c.spawnPoint.transform.position = at + Vector3.forward;
-			c.transform.position = at;
-		});
-		BoxCollider box = cp.gameObject.AddComponent<BoxCollider>();
-		box.isTrigger = true;
-		box.size = new Vector3(4, 4, 4);
+		CheckPoint cp = Area(In<CheckPoint>(name), at);
+		cp.spawnPoint = new GameObject(name + " spawn");
+		cp.spawnPoint.transform.position = at + Vector3.forward;
 		return cp;
 	}
 
@@ -186,6 +182,7 @@ public abstract class SaveScene : GameTest
 		return c;
 	}
 
+	/// <summary>The player moves there; the physics steps send the trigger messages.</summary>
 	protected static void Walk(GameObject player, Vector3 to)
 	{
 		player.transform.position = to;
@@ -247,8 +244,7 @@ public class SaveCheckpointTests : SaveScene
 		PersistentData pd = NewGame(1);
 		LevelEnemies level = Level("Catedral");
 		CheckPoint cp = Checkpoint("CheckPoint Nave", new Vector3(10, 0, 0));
-		KillToCheckpoint pit = In<KillToCheckpoint>("pit", k => k.transform.position = new Vector3(-10, 0, 0));
-		pit.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+		KillToCheckpoint pit = Area(In<KillToCheckpoint>("pit"), new Vector3(-10, 0, 0));
 		level.deathMenu = Resources.Load<GameObject>("death menu");
 		level.deathMenu.AddComponent<UIDeathIntergate>();
 		new GameObject("continue", typeof(Continue)).transform.parent = level.deathMenu.transform;
@@ -304,7 +300,7 @@ public class SaveCheckpointTests : SaveScene
 	[InlineData("forced", true)]
 	public void ACheckpointSavesNothingWhileDisabledOrThePlayerDead(string state, bool saves)
 	{
-		PersistentData pd = NewGame(1);
+		NewGame(1);
 		LevelEnemies level = Level("Catedral");
 		CheckPoint cp = Checkpoint("CheckPoint Nave", new Vector3(10, 0, 0));
 		Load();
@@ -339,9 +335,13 @@ public class SaveSteamTests : SaveScene
 		Assert.StartsWith("3", cloud[0]);
 		Assert.Contains(dlc ? "+777+Catedral+CheckPoint Nave+" : "+777+Catedral;CheckPoint Nave;", cloud[3]);
 
-		string local = dlc ? localDate + "+1+-1" : "5";
-		PlayerPrefs.SetString(dlc ? "dlc3" : "dateString3", dlc ? local : localDate);
-		PlayerPrefs.SetInt("coins3", 5);
+		if (dlc)
+			PlayerPrefs.SetString("dlc3", localDate + "+1");
+		else
+		{
+			PlayerPrefs.SetString("dateString3", localDate);
+			PlayerPrefs.SetInt("coins3", 5);
+		}
 		Restart();
 		Data(dlc);
 		Assert.Equal(restored, dlc ? PlayerPrefs.GetString("dlc3") == cloud[3] : PlayerPrefs.GetInt("coins3", 0) == 777);
