@@ -343,29 +343,21 @@ public class OptionsSettingsTests : OptionsScene
 	[Fact]
 	public void LanguageSelectionListsTheKnownLanguagesAndSwitches()
 	{
-		IDictionary known = (IDictionary)typeof(Localization).GetField("mLanguages", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		try
-		{
-			Localization.Set("English", null);
-			Localization.Set("Français", null);
-			Localization.language = "English";
-			GameObject go = new GameObject("Languages");
-			go.SetActive(false);
-			UIPopupList list = go.AddComponent<UIPopupList>();
-			list.items.Add("Old");
-			go.AddComponent<LanguageSelection>();
-			go.SetActive(true);
-			Frames(1);
-			Assert.Equal(new[] { "English", "Français" }, list.items);
-			Assert.Equal("English", list.value);
+		Localization.Set("English", null);
+		Localization.Set("Français", null);
+		Localization.language = "English";
+		GameObject go = new GameObject("Languages");
+		go.SetActive(false);
+		UIPopupList list = go.AddComponent<UIPopupList>();
+		list.items.Add("Old");
+		go.AddComponent<LanguageSelection>();
+		go.SetActive(true);
+		Frames(1);
+		Assert.Equal(new[] { "English", "Français" }, list.items);
+		Assert.Equal("English", list.value);
 
-			list.value = "Français";
-			Assert.Equal("Français", Localization.language);
-		}
-		finally
-		{
-			known.Clear();
-		}
+		list.value = "Français";
+		Assert.Equal("Français", Localization.language);
 	}
 }
 
