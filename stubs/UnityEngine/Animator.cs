@@ -94,9 +94,10 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Plays the state given by its name or its path ("Base Layer.Name").</summary>
 		public void Play(string stateName)
 		{
-			state = stateName;
+			state = stateName.StartsWith("Base Layer.") ? stateName.Substring("Base Layer.".Length) : stateName;
 			stateTime = 0f;
 			stamp = Time.time;
 		}
