@@ -1316,10 +1316,9 @@ public abstract class AnimationController : MonoBehaviour
 			// For example gravity 60 at deltaTime 0.02 removes 1.2 per frame; the clamp below
 			// never lets the fall exceed maxFallSpeed.
 			this.verticalSpeed -= (this.gravity * Time.deltaTime);
-			// Se está no chão, coloca velocidade de pulo (jumpSpeed)
-			if ( this.jumpState == JumpState.Grounded )
+			if ( this.jumpState == JumpState.GoingUp )
 			{
-				// In the Grounded state the speed is replaced by jumpSpeed every frame; a ceiling
+				// In the GoingUp state the speed is replaced by jumpSpeed every frame; a ceiling
 				// contact switches to GoingDown with minVerticalSpeed instead.
 				this.verticalSpeed = this.jumpSpeed;
 				// Teste para impedir pulos no teto - funciona

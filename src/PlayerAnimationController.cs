@@ -1090,12 +1090,12 @@ public class PlayerAnimationController : AnimationController
 			if (goingDown && jumpState != JumpState.GoingDown)
 				jumpState = JumpState.GoingDown;
 
-			// Gravity is added and the fall speed clamped. While Grounded, the base jumpSpeed
-			// replaces the result.
+			// Gravity is added and the fall speed clamped. While GoingUp, the base jumpSpeed
+			// replaces the result, so the rise is steady until a ceiling above turns it down.
 			verticalSpeed -= gravity * deltaTime;
 
 			float speedY = Mathf.Max(-maxFallSpeed, verticalSpeed);
-			if (jumpState == JumpState.Grounded)
+			if (jumpState == JumpState.GoingUp)
 				speedY = jumpSpeed;
 			verticalSpeed = speedY;
 
