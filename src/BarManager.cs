@@ -910,6 +910,7 @@ public class BarManager : MonoBehaviour
             }
         }
         lastAttack = dmInfo.damageType;
+        lastChar = curChar;
 
         ComboDeathBar(dmInfo);
         SetComboScore(dmInfo.comboScore * damageMult, true);
