@@ -38,7 +38,7 @@ public abstract class PlayerScene : GameTest
 		go.transform.parent = parent.transform;
 		go.transform.localPosition = Vector3.zero;
 		foreach (Type t in comps)
-			Serialized(go.AddComponent(t));
+			go.AddComponent(t);
 		return go;
 	}
 
@@ -47,11 +47,11 @@ public abstract class PlayerScene : GameTest
 	{
 		GameObject go = Resources.Load<GameObject>("Prefabs/" + name);
 		foreach (Type t in comps)
-			Serialized(go.AddComponent(t));
+			go.AddComponent(t);
 		return go;
 	}
 
-	/// <summary>What Unity's serializer gives a scene component: no null array, list, string or serializable object in its fields.</summary>
+	/// <summary>What Unity's serialiser gives the data a scene holds: no null array, list, string or serializable object in its fields, nor in its arrays.</summary>
 	protected static T Serialized<T>(T target)
 	{
 		Fill(target, 0);
@@ -108,7 +108,7 @@ public abstract class PlayerScene : GameTest
 	}
 
 	/// <summary>Loads the level, plays idle and waits the two seconds after which the player has control.</summary>
-	protected void Start()
+	protected void Begin()
 	{
 		Load();
 		Play(bearer, "idle");
@@ -123,7 +123,7 @@ public abstract class PlayerScene : GameTest
 		{
 			GameObject data = new GameObject("PersistentData");
 			data.SetActive(false);
-			PersistentData d = Serialized(data.AddComponent<PersistentData>());
+			PersistentData d = data.AddComponent<PersistentData>();
 			List<LvlImprove> spheres = new List<LvlImprove>();
 			foreach (ImproveSkill s in Enum.GetValues(typeof(ImproveSkill)))
 			{
@@ -343,7 +343,7 @@ public abstract class PlayerScene : GameTest
 		go.GetComponent<BoxCollider>().isTrigger = true;
 		go.GetComponent<BoxCollider>().size = size;
 		foreach (Type t in comps)
-			Serialized(go.AddComponent(t));
+			go.AddComponent(t);
 		return go;
 	}
 
@@ -362,7 +362,7 @@ public abstract class PlayerScene : GameTest
 		go.SetActive(false);
 		go.transform.position = level.PlayerGObj.transform.position + Vector3.up;
 		go.AddComponent<BoxCollider>().isTrigger = true;
-		AttackInfo hit = Serialized(go.AddComponent<AttackInfo>());
+		AttackInfo hit = go.AddComponent<AttackInfo>();
 		hit.Tag = "Player";
 		hit.Damage = damage;
 		if (setup != null)
@@ -378,14 +378,16 @@ public class PlayerMoves : PlayerScene
 	public void InputTurnsAndJumpsThePlayerAndTheCameraFollows()
 	{
 		BuildLevel();
-		Start();
+		Begin();
 		Near(new Vector3(0, 2, -6), cam.transform.position);
 		Input.SetKey(KeyCode.D, true);
 		Frames(30);
 		Assert.True(Vector3.Dot(bearer.transform.forward, Vector3.right) > 0.99f, "faces the camera's right");
 		Assert.True(bearer.GetComponent<PlayerAnimationController>().GetFloatState("Speed") > 0.5f);
 
-		// Jumps while falling from a ledge and steers right in the air.
+		// Put back above the floor, it jumps while falling and steers right in the air. (A jump
+		// from standing needs the Animator's root motion to leave the controller ungrounded
+		// between frames; the stand-in Animator has none.)
 		MovePlayer(new Vector3(0, 6, 0));
 		Frames(5);
 		Press(KeyCode.Space);
@@ -440,7 +442,7 @@ public class PlayerCameras : PlayerScene
 			follow.lerpSpeed = 0.5f;
 			follow.salidaSpeed = 50;
 		}
-		Start();
+		Begin();
 		MovePlayer(new Vector3(30, 0, 0));
 		Frames(20);
 		Assert.True(cam.otherMovingCamera);
@@ -457,7 +459,7 @@ public class PlayerCameras : PlayerScene
 	{
 		BuildLevel();
 		cam.enabled = false;
-		AutoCamera auto = Serialized(cam.gameObject.AddComponent<AutoCamera>());
+		AutoCamera auto = cam.gameObject.AddComponent<AutoCamera>();
 		auto.target = bearer;
 		auto.distance = new Vector3(0, 3, -4);
 		GameObject rail = Obj("Rail", typeof(LineCamera));
@@ -467,7 +469,7 @@ public class PlayerCameras : PlayerScene
 		line.startPos = new Vector3(-10, 4, -8);
 		line.finalPos = new Vector3(10, 4, -8);
 		line.cameraPrefab = Prefab("RailCamera");
-		Start();
+		Begin();
 		Near(new Vector3(0, 3, -4), cam.transform.position);
 
 		MovePlayer(new Vector3(0, 0, 10));
@@ -506,7 +508,7 @@ public class PlayerFights : PlayerScene
 	{
 		Arena(new Vector3(0, 0, 2));
 		Anim(bearer, "beam3").arrEffWnds = new[] { Serialized(new EffectWindow(0, KamePrefab(), null, new Vector3(0, 1, 1), Quaternion.identity, MsgStyle.None, null)) };
-		Start();
+		Begin();
 		Press(KeyCode.J);
 		Assert.True(Condition(bearer, "attack"));
 		Play(bearer, "combo1");
@@ -538,7 +540,7 @@ public class PlayerFights : PlayerScene
 	public void BeamSkillNeedsItsKiNoSealAndItsCooldownOver(string state, bool accepted)
 	{
 		BuildLevel();
-		Start();
+		Begin();
 		PlayerAttributes attr = bearer.GetComponent<PlayerAttributes>();
 		if (state == "short of ki")
 			attr.ConsumeKi(8000);
@@ -558,7 +560,7 @@ public class PlayerFights : PlayerScene
 	public void DamageToAnEnemyFollowsArmourAndCriticalRules(DamageType type, bool sureCritical, float loss)
 	{
 		Arena(new Vector3(0, 0, 2));
-		Start();
+		Begin();
 		if (sureCritical)
 		{
 			pData.CriticalChanceBuff(1f, 30, false);
@@ -573,7 +575,7 @@ public class PlayerFights : PlayerScene
 	public void RepeatedHitsOfOneKindRaiseTheComboLessAndLess()
 	{
 		Arena(new Vector3(0, 0, 2));
-		Start();
+		Begin();
 		DamageType[] kinds = { DamageType.PHYSICAL, DamageType.PHYSICAL, DamageType.PHYSICAL, DamageType.PHYSICAL, DamageType.MAGICAL };
 		float[] scores = new float[kinds.Length];
 		for (int i = 0; i < kinds.Length; i++)
@@ -603,7 +605,7 @@ public class PlayerFights : PlayerScene
 		EffectWindow cast = Serialized(new EffectWindow(0, volley.gameObject, null, Vector3.zero, Quaternion.identity, MsgStyle.None, null));
 		cast.setOrigen = true;
 		Anim(bearer, "beam3").arrEffWnds = new[] { cast };
-		Start();
+		Begin();
 		Press(KeyCode.K);
 		Play(bearer, "beam3");
 		Frames(10);
@@ -635,7 +637,7 @@ public class PlayerHurt : PlayerScene
 		HitWindow blow = Serialized(new HitWindow(Weapon(gate, "Player"), new DamageInfo(8000, AttackType.SOFT)));
 		blow.frameRange = new[] { new FrameRange(0.1f, 0.5f) };
 		gate.GetComponent<EnemyAnimationController>().arrAnimInfo = new[] { Anim("idle", a => a.isLoop = true), Anim("chainattack", a => a.arrHitWnds = new[] { blow }) };
-		Start();
+		Begin();
 		Assert.Equal("CP1", pData.entryPoint);
 		Assert.Equal("Level1", pData.currLevel);
 
@@ -665,7 +667,7 @@ public class PlayerHurt : PlayerScene
 		Assert.Equal(1f, Time.timeScale);
 
 		Level1();
-		Start();
+		Begin();
 		Near(new Vector3(8, 0, 3), bearer.transform.position);
 		Assert.Equal(20000, bearer.GetComponent<PlayerAttributes>().Health);
 	}
@@ -680,7 +682,7 @@ public class PlayerHurt : PlayerScene
 	public void TrapHitFollowsTheHurtRules(string state, float loss)
 	{
 		BuildLevel();
-		Start();
+		Begin();
 		PlayerAttributes attr = bearer.GetComponent<PlayerAttributes>();
 		if (state == "armoured")
 			attr.HardHurtArmors();
@@ -705,7 +707,7 @@ public class PlayerHurt : PlayerScene
 	public void HitsCarryTheirStatusEffects(string effect)
 	{
 		BuildLevel();
-		Start();
+		Begin();
 		Trap(10, hit => {
 			hit.forceConfuses = effect == "confuses";
 			hit.forceSeals = effect == "seals";
@@ -738,7 +740,7 @@ public class PlayerHurt : PlayerScene
 		pit.usesFade = pit.deadUsesFade = false;
 		pit.respawnPoint = Child(pit.gameObject, "Respawn").transform;
 		pit.respawnPoint.position = new Vector3(10, 0, 0);
-		Start();
+		Begin();
 		MovePlayer(new Vector3(0, -10, 0));
 		Seconds(2);
 		PlayerAttributes attr = bearer.GetComponent<PlayerAttributes>();
@@ -761,7 +763,7 @@ public class PlayerHurt : PlayerScene
 		Frames(1);
 		Level1();
 		Volume("Lava", new Vector3(0, -20, 0), new Vector3(20, 4, 20), typeof(KillToCheckpoint));
-		Start();
+		Begin();
 		MovePlayer(new Vector3(0, -10, 0));
 		Seconds(2);
 		Assert.Equal("Level1", Application.loadedLevelName);
@@ -776,7 +778,7 @@ public class PlayerSwaps : PlayerScene
 	public void TransformationHandsControlToTheOtherCharacterWithTheKiLessItsCost()
 	{
 		BuildLevel();
-		Start();
+		Begin();
 		Press(KeyCode.Q);
 		Assert.Same(ergo, level.PlayerGObj);
 		Assert.True(ergo.activeSelf);
@@ -801,15 +803,15 @@ public class PlayerSwaps : PlayerScene
 		SpecialTransformation swap = malachi.GetComponent<SpecialTransformation>();
 		swap.cooldown = 5;
 		swap.cooldownVisual = Child(malachi, "Cooldown", typeof(Animation)).GetComponent<Animation>();
-		swap.sobelEdge = Serialized(cam.gameObject.AddComponent<PP_SobelEdge>());
-		swap.vignette = Serialized(cam.gameObject.AddComponent<PP_Vignette>());
+		swap.sobelEdge = cam.gameObject.AddComponent<PP_SobelEdge>();
+		swap.vignette = cam.gameObject.AddComponent<PP_Vignette>();
 		swap.sobelEdge.enabled = swap.vignette.enabled = false;
 		swap.beamFinisher = Child(malachi, "Finisher");
 		swap.bearerPos = new[] { Child(malachi, "BearerSpot").transform };
 		swap.ergoPos = new[] { Child(malachi, "ErgoSpot").transform };
 		swap.bearerPos[0].position = new Vector3(-5, 0, 5);
 		swap.ergoPos[0].position = new Vector3(5, 0, 5);
-		Start();
+		Begin();
 		Press(KeyCode.Q);
 		Assert.False(level.playerHasControl);
 		Assert.Same(bearer, level.PlayerGObj);
