@@ -47,7 +47,8 @@ public abstract class PlayerScene : GameTest
 	{
 		GameObject go = Resources.Load<GameObject>("Prefabs/" + name);
 		foreach (Type t in comps)
-			go.AddComponent(t);
+			if (go.GetComponent(t) == null)
+				go.AddComponent(t);
 		return go;
 	}
 
