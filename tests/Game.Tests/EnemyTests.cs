@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -11,37 +10,14 @@ public abstract class EnemyTest : GameTest
 	protected LevelEnemies level;
 	protected PersistentData pData;
 
-	/// <summary>An inactive object whose components hold what Unity's serialiser gives a scene object: empty arrays, lists and strings, and new serialisable records, where the script declares none.</summary>
+	/// <summary>An inactive object holding these components, for the test to set their inspector fields before it wakes.</summary>
 	protected static GameObject Held(string name, params Type[] comps)
 	{
 		GameObject go = new GameObject(name);
 		go.SetActive(false);
 		foreach (Type t in comps)
-			Fill(go.AddComponent(t));
+			go.AddComponent(t);
 		return go;
-	}
-
-	static void Fill(object o)
-	{
-		for (Type t = o.GetType(); t != null && t.Assembly == typeof(IA).Assembly; t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.GetValue(o) != null || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
-					continue;
-				Type ft = f.FieldType;
-				if (ft == typeof(string))
-					f.SetValue(o, "");
-				else if (ft.IsArray)
-					f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
-				else if (typeof(IList).IsAssignableFrom(ft) && ft.IsGenericType)
-					f.SetValue(o, Activator.CreateInstance(ft));
-				else if (ft.IsClass && ft.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
-				{
-					object v = Activator.CreateInstance(ft);
-					f.SetValue(o, v);
-					Fill(v);
-				}
-			}
 	}
 
 	/// <summary>Gives each named field of the script a widget of the field's type, two levels down under the script's object, as a HUD holds its widgets.</summary>
@@ -80,7 +56,7 @@ public abstract class EnemyTest : GameTest
 	{
 		GameObject p = Resources.Load<GameObject>(path);
 		foreach (Type t in comps)
-			Fill(p.AddComponent(t));
+			p.AddComponent(t);
 		return p;
 	}
 
@@ -127,7 +103,7 @@ public abstract class EnemyTest : GameTest
 		Widgets(tm, "title", "talkBackground", "souls", "dmgNum", "guiCam", "exp");
 		tm.title.transform.parent.parent.gameObject.SetActive(false);
 		tm.talkBackground.transform.parent.parent.gameObject.SetActive(false);
-		Fill(tm.dmgNum.gameObject.AddComponent<UIFloatingNumber>());
+		tm.dmgNum.gameObject.AddComponent<UIFloatingNumber>();
 		tm.dmgNum.gameObject.SetActive(false);
 		GameObject cam = Held("Camera", typeof(Camera), typeof(MouseCamera));
 		cam.tag = "MainCamera";
@@ -537,26 +513,21 @@ public class EnemyHealthTests : EnemyTest
 	[InlineData(E_DLevel.HARD, 2, false, 300f)]
 	public void SpawnHealthIsScaledByDifficultyAndDeadMessengers(E_DLevel difficulty, int deadMessengers, bool byMessengers, float health)
 	{
-		float[] table = (float[])DifficultyIndexes.EnemiesHpModifier.Clone();
-		try
-		{
-			DifficultyIndexes.EnemiesHpModifier[(int)E_DLevel.HARD] = 1.5f;
-			PersistentData.dificultyLevel = difficulty;
-			foreach (E_PSwitchs s in new[] { E_PSwitchs.ERIOL_DEFEATED, E_PSwitchs.JONATHAN_DEFEATED }.Take(deadMessengers))
-				pData.Switchs.Active(s);
-			Application.LoadLevel("Level");
-			Frames(1);
-			LoadLevel();
-			GameObject e = Romeo();
-			EnemyAttributes attr = e.GetComponent<EnemyAttributes>();
-			attr.iHealth = 200;
-			attr.messengersDefense = new[] { 0f, 0.25f, 0.5f };
-			attr.hpChangedByKilledMessengers = byMessengers;
-			e.SetActive(true);
-			Assert.Equal(health, attr.FullHealth);
-			Assert.Equal(health, attr.Health);
-		}
-		finally { table.CopyTo(DifficultyIndexes.EnemiesHpModifier, 0); }
+		DifficultyIndexes.EnemiesHpModifier[(int)E_DLevel.HARD] = 1.5f;
+		PersistentData.dificultyLevel = difficulty;
+		foreach (E_PSwitchs s in new[] { E_PSwitchs.ERIOL_DEFEATED, E_PSwitchs.JONATHAN_DEFEATED }.Take(deadMessengers))
+			pData.Switchs.Active(s);
+		Application.LoadLevel("Level");
+		Frames(1);
+		LoadLevel();
+		GameObject e = Romeo();
+		EnemyAttributes attr = e.GetComponent<EnemyAttributes>();
+		attr.iHealth = 200;
+		attr.messengersDefense = new[] { 0f, 0.25f, 0.5f };
+		attr.hpChangedByKilledMessengers = byMessengers;
+		e.SetActive(true);
+		Assert.Equal(health, attr.FullHealth);
+		Assert.Equal(health, attr.Health);
 	}
 
 	[Theory]
