@@ -384,15 +384,13 @@ public class EnemyBrainTests : EnemyTest
 
 public class EnemyWaveTests : EnemyTest
 {
-	GameObject prefab;
-
 	public EnemyWaveTests()
 	{
-		prefab = Prefab("Enemies/romeo", typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(EnemyAttributes), typeof(EnemyAnimationController), typeof(RomeoIA));
+		GameObject prefab = Prefab("Enemies/cherub", typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(EnemyAttributes), typeof(EnemyAnimationController), typeof(CherubIA));
 		prefab.tag = "Enemy";
 		prefab.GetComponent<EnemyAttributes>().iHealth = 100;
-		prefab.GetComponent<RomeoIA>().treeAsset = new TextAsset("#-1\n-1\n&\n");
-		prefab.GetComponent<RomeoIA>().damageParticle = Prefab("Effects/hit");
+		prefab.GetComponent<CherubIA>().treeAsset = new TextAsset("#-1\n-1\n&\n");
+		prefab.GetComponent<CherubIA>().damageParticle = Prefab("Effects/hit");
 		GameObject pool = Held("EnemyPool", typeof(PathologicalGames.SpawnPool));
 		pool.GetComponent<PathologicalGames.SpawnPool>().poolName = "Enemy";
 		pool.GetComponent<PathologicalGames.SpawnPool>()._perPrefabPoolOptions.Add(new PathologicalGames.PrefabPool(prefab.transform));
@@ -443,6 +441,7 @@ public class EnemyWaveTests : EnemyTest
 		level.PlayerGObj.transform.position = new Vector3(0, 0, 30);
 		Frames(3);
 		Assert.Equal(2, Alive().Length);
+		Assert.Equal(2, level.CountEnemies());
 		Assert.All(Alive(), e => Assert.Equal(wave.GetComponent<EnemiesWave>(), e.SubWave.GetWave));
 		Assert.Same(wave.GetComponent<EnemiesWave>(), level.currentWave);
 		Assert.True(wall.activeSelf);
