@@ -31,18 +31,42 @@ public static class ItemScene
 				else if (t == typeof(string))
 					f.SetValue(c, string.Empty);
 				else if (t == typeof(GameObject))
-					f.SetValue(c, Child(c.transform, f.Name).gameObject);
+					f.SetValue(c, Child(Child(c.transform, f.Name + " parent"), f.Name).gameObject);
 				else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && t.Assembly == typeof(UICamera).Assembly)
 					f.SetValue(c, Child(Child(Child(c.transform, f.Name + " panel"), f.Name + " parent"), f.Name).gameObject.AddComponent(t));
 			}
 		return c;
 	}
 
+	/// <summary>A child object; its components are added once it is under its parent, so none wakes in a prefab.</summary>
 	public static Transform Child(Transform parent, string name, params Type[] components)
 	{
-		GameObject go = new GameObject(name, components);
+		GameObject go = new GameObject(name);
 		go.transform.parent = parent;
+		foreach (Type t in components)
+			go.AddComponent(t);
 		return go.transform;
+	}
+
+	/// <summary>A child that passes its OnSelect (and with hover, its OnHover) on to target as the message named.</summary>
+	public static Transform Button(Transform parent, string name, GameObject target, string onSelect, string onHover = null, params Type[] components)
+	{
+		Transform b = Child(parent, name, components);
+		UIOnSelectNotify select = b.gameObject.AddComponent<UIOnSelectNotify>();
+		select.target = target;
+		select.functionName = onSelect;
+		if (onHover != null)
+		{
+			UIOnHoverNotify hover = b.gameObject.AddComponent<UIOnHoverNotify>();
+			hover.target = target;
+			hover.functionName = onHover;
+		}
+		return b;
+	}
+
+	static T[] Many<T>(int count, Func<int, T> make)
+	{
+		return Enumerable.Range(0, count).Select(make).ToArray();
 	}
 
 	/// <summary>Adds a script to an inactive object, wires it and lets setup set its fields.</summary>
@@ -109,21 +133,102 @@ public static class ItemScene
 		prefab.AddComponent<CharacterController>();
 		prefab.AddComponent<AudioSource>();
 		prefab.AddComponent<Animator>();
-		Wire(prefab.AddComponent<PlayerAttributes>()).isTheBearer = bearer;
+		PlayerAttributes attributes = Wire(prefab.AddComponent<PlayerAttributes>());
+		attributes.isTheBearer = bearer;
+		attributes.handBone = Child(prefab.transform, "Hand");
 		Wire(prefab.AddComponent<PlayerAnimationController>());
 		Wire(prefab.AddComponent<PlayerBehaviour>());
 		Child(prefab.transform, "ClosedZone Light", typeof(Light));
 	}
 
+	/// <summary>The inventory prefab that LevelEnemies loads from Resources (inactive until the inventory key opens it): the
+	/// five tabs with their buttons, popups, rows, spheres and maps, each passing its NGUI events to InventoryManager.</summary>
+	public static InventoryManager Inventory(params string[] maps)
+	{
+		GameObject root = Resources.Load<GameObject>("Prefabs/Inventory");
+		root.SetActive(false);
+		Transform ui = root.transform;
+		InventoryManager inv = Wire(root.AddComponent<InventoryManager>(), "artifact3");
+		string[][] tabs = { new[] { "SelectCurrent", "SelectFirstStatButton" }, new[] { "SelectTree", "FirstCheckSpheres" }, new[] { "FillInventoryList" }, new[] { "InitializeMemories" }, new[] { "SelectMap" } };
+		inv.mainButtons = Many(5, i => {
+			Transform b = Button(ui, "Tab" + i, root, tabs[i][0], null, typeof(UIButtonColor));
+			if (tabs[i].Length > 1)
+				b.gameObject.AddComponent<UIOnSelectNotify>().functionName = tabs[i][1];
+			b.GetComponent<UIOnSelectNotify>().target = b.GetComponents<UIOnSelectNotify>().Last().target = root;
+			b.GetComponent<UIButtonColor>().tweenTarget = Child(b, "Sprite", typeof(UISprite)).gameObject;
+			return b.GetComponent<UIButtonColor>();
+		});
+		inv.mainButtons[1].gameObject.AddComponent<UIPlayAnimation>().enabled = false;
+		foreach (string name in new[] { "weapon1", "weapon2", "artifact1", "artifact2", "neutral1", "neutral2", "neutral3", "neutral4", "combo1", "combo2", "combo3", "combo4", "air1", "air2", "air3", "air4" })
+		{
+			UIPopupList popup = (UIPopupList)typeof(InventoryManager).GetField(name).GetValue(inv);
+			Child(popup.transform, "Label", typeof(UILabel));
+			popup.gameObject.AddComponent<UIButtonKeys>();
+			popup.gameObject.AddComponent<BoxCollider>();
+			popup.eventReceiver = root;
+			popup.functionName = name.StartsWith("weapon") || name.StartsWith("artifact") ? "CheckNewGear" : "CheckSkills";
+		}
+		inv.itemRef = Child(inv.tableItems.transform, "Item", typeof(UIButtonKeys), typeof(BoxCollider)).gameObject;
+		Button(inv.itemRef.transform, "Label", root, "ShowItemUseConfirm", "ShowItemDesc", typeof(UILabel));
+		inv.amountRef = Child(inv.tableAmounts.transform, "Amount", typeof(UILabel), typeof(ChildManager)).gameObject;
+		Child(inv.amountRef.transform, "Equipped", typeof(UISprite));
+		Transform weaponStats = Child(ui, "Weapon stats"), artifactStats = Child(ui, "Artifact stats");
+		inv.weaponStats = Many(5, i => Child(weaponStats, "Stat" + i, typeof(UILabel)).GetComponent<UILabel>());
+		inv.artifactStats = Many(3, i => Child(artifactStats, "Stat" + i, typeof(UILabel)).GetComponent<UILabel>());
+		inv.gearTypeNavigation = Child(ui, "Gear types").gameObject.AddComponent<RLNavigation>();
+		inv.gearTypeNavigation.inventoryMgr = inv;
+		string[] fills = { "FillWithAll", "FillWithWeapons", "FillWithArtifacts", "FillWithConsumables", "FillWithOthers" };
+		inv.gearTypeNavigation.navigationElements = Many(5, i => Button(inv.gearTypeNavigation.transform, fills[i], root, fills[i]).gameObject);
+		Transform memories = Child(ui, "Memories");
+		Child(memories, "Content");
+		inv.memoriesButtons = Many(5, i => Child(ui, "Memory" + i, typeof(UIButton), typeof(UIButtonKeys)).GetComponent<UIButton>());
+		inv.memoriesContent = Many(5, i => Child(memories, "Page" + i).gameObject);
+		inv.backButton = Wire(Child(ui, "Back").gameObject.AddComponent<MenuBack>());
+		inv.spherePanels = Many(2, i => Wire(Child(ui, "Spheres" + i).gameObject.AddComponent<SphereTableKeys>()));
+		inv.inactiveSpheres = Many(58, i => Button(inv.spherePanels[i < 29 ? 0 : 1].transform, "Sphere" + (i + 1), root, "SphereSelected", "SphereHovered", typeof(KeysDirection), typeof(BoxCollider)).gameObject);
+		inv.activeSpheres = Many(58, i => Child(inv.inactiveSpheres[i].transform, "Active").gameObject);
+		inv.noneSpheres = new[] { Child(ui, "None sphere", typeof(BoxCollider)).gameObject };
+		for (int i = 0; i < 2; i++)
+		{
+			inv.spherePanels[i].cursor = Child(inv.spherePanels[i].transform, "Cursor");
+			inv.spherePanels[i].onEnableSelect = inv.inactiveSpheres[i * 29].GetComponent<KeysDirection>();
+		}
+		Button(inv.sphereConfirm.transform, "Yes", root, "ConfirmSphereBuy");
+		inv.skillLabels = Many(8, i => Child(ui, "Skill label" + i, typeof(UILabel)).GetComponent<UILabel>());
+		inv.skillLevels = Many(9, i => Child(ui, "Skill level" + i, typeof(UISprite)).GetComponent<UISprite>());
+		inv.video = Child(Child(ui, "Video panel"), "Video");
+		inv.playerFaces = Many(2, i => Child(ui, "Face" + i).gameObject);
+		inv.flechas = Many(3, i => Child(ui, "Arrow" + i).gameObject);
+		inv.consumableTexts = Many(3, i => Child(ui, "Slot" + i, typeof(UILabel)).GetComponent<UILabel>());
+		inv.consumablesAsigned = Many(3, i => Child(ui, "Slot mark" + i).gameObject);
+		inv.mapNames = maps;
+		inv.mapPos = new Vector3[maps.Length];
+		inv.mapScale = Many(maps.Length, i => Vector2.one);
+		inv.mapBounds = Many(maps.Length, i => new Vector4(-100, 100, -100, 100));
+		inv.mapButtons = Many(maps.Length, i => {
+			Transform b = Button(inv.mapGrid.transform, maps[i], root, "OnSelectMap", "OnHoverMap", typeof(UIButtonKeys), typeof(BoxCollider), typeof(DestroyBySwitch));
+			DestroyBySwitch visited = Wire(b.GetComponent<DestroyBySwitch>());
+			visited.triggerMode = TriggerMode.Message;
+			visited.refSwitch = E_PSwitchs.MAP_ZONAINICIAL + i;
+			visited.switchStateToDestroy = false;
+			Child(b, "Text", typeof(UILabel));
+			Child(b, "select", typeof(UISprite));
+			return b.GetComponent<UIButtonKeys>();
+		});
+		return inv;
+	}
+
 	/// <summary>A level: LevelEnemies, which spawns both characters, the camera, the HUD managers and the music. The level
 	/// object is placed first, as the scene holds it, so the others find it in their Awake before its own Awake runs.</summary>
-	public static LevelEnemies Level(Action<LevelEnemies> setup = null)
+	public static LevelEnemies Level(Action<LevelEnemies> setup = null, params string[] maps)
 	{
 		GameObject level = new GameObject("Level");
 		level.SetActive(false);
 		LevelEnemies.Instance = Wire(level.AddComponent<LevelEnemies>(), "specialBearerGob", "specialErgoGob");
+		LevelEnemies.Instance.inventory = "Inventory";
 		if (setup != null)
 			setup(LevelEnemies.Instance);
+		Child(null, "GUI camera", typeof(Camera), typeof(UICamera));
 		GameObject cam = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
 		cam.tag = "MainCamera";
 		Wire(cam.AddComponent<MouseCamera>(), "target", "soldier");
@@ -135,9 +240,12 @@ public static class ItemScene
 		});
 		Build<TextManager>("Texts", t => {
 			t.souls.text = "0";
+			t.leftModels = Wire(Child(Child(Child(t.transform, "Models"), "Left"), "Left models", typeof(ConversationModelsPool)).GetComponent<ConversationModelsPool>());
+			t.rightModels = Wire(Child(t.leftModels.transform.parent, "Right models", typeof(ConversationModelsPool)).GetComponent<ConversationModelsPool>());
 			t.memoryReader = Place<MemoryReader>("Reader", r => r.transform.parent = Child(t.transform, "Narration"));
 			t.memoryReader.transform.parent.gameObject.SetActive(false);
 		});
+		Inventory(maps);
 		PlayerPrefab("bearer prefab", true);
 		PlayerPrefab("ergo prefab", false);
 		level.SetActive(true);
@@ -182,5 +290,60 @@ public class ItemPickupTests : GameTest
 		Assert.True(drop == null && gold == null);
 		Assert.Equal(1, p.allGear[3].amount);
 		Assert.Equal(500, p.coins);
+	}
+}
+
+public class ItemSphereTests : GameTest
+{
+	static void Sphere(PersistentData p, ImproveSkill skill, ImproveSkill link, params int[] levels)
+	{
+		LvlImprove s = p.SphereTable[(int)skill];
+		s.player = PlayerNames.Bearer;
+		s.lvlReq = levels;
+		s.dependeDe = new[] { link };
+		s.linkDependencia = new[] { ImproveLink.PHYSIC_DMG };
+		s.Reset();
+	}
+
+	static void Click(GameObject target)
+	{
+		UICamera.hoveredObject = target;
+		Press(KeyCode.Return);
+	}
+
+	[Fact]
+	public void ExperienceRaisesTheLevelAndTheSpheresTabSpendsItsPoints()
+	{
+		PersistentData p = ItemScene.PData(setup: d => {
+			d.Slot = 1;
+			d.Switchs.Active(E_PSwitchs.ENTER_THE_ARCANE);
+			Sphere(d, ImproveSkill.BDodge, ImproveSkill.None, 1);
+			Sphere(d, ImproveSkill.BAirDodge, ImproveSkill.BRun, 1);
+			Sphere(d, ImproveSkill.BRun, ImproveSkill.None, 5);
+		});
+		LevelEnemies level = ItemScene.Level();
+		ItemScene.Pickup<SoulScript>(s => { s.expGain = 2300; s.gameObject.AddComponent<ParticleSystem>(); });
+		Frames(2);
+		Assert.Equal(3, p.GetPlayerLevel());
+		Assert.Equal(4, p.spherePoints);
+		Assert.Equal(4, p.spherePointsErgo);
+		float damage = p.PDamage(true);
+
+		Press(KeyCode.I);
+		InventoryManager inv = UnityEngine.Object.FindObjectOfType<InventoryManager>();
+		Assert.NotNull(inv);
+		Click(inv.mainButtons[1].gameObject);
+		Assert.EndsWith(": 4", inv.skillPoints.text);
+		Click(inv.inactiveSpheres[(int)ImproveSkill.BRun - 1]);
+		Click(inv.inactiveSpheres[(int)ImproveSkill.BAirDodge - 1]);
+		Assert.False(inv.sphereConfirm.gameObject.activeInHierarchy);
+		Click(inv.inactiveSpheres[(int)ImproveSkill.BDodge - 1]);
+		Assert.True(inv.sphereConfirm.gameObject.activeInHierarchy);
+		Click(inv.sphereConfirm.transform.Find("Yes").gameObject);
+		Assert.Equal(1, p.FindSphere(ImproveSkill.BDodge).nivel);
+		Assert.Equal(0, p.FindSphere(ImproveSkill.BRun).nivel + p.FindSphere(ImproveSkill.BAirDodge).nivel);
+		Assert.Equal(3, p.spherePoints);
+		Assert.Equal(damage + 0.05f, p.PDamage(true), 4);
+		Assert.EndsWith(": 3", inv.skillPoints.text);
 	}
 }
