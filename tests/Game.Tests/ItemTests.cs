@@ -253,7 +253,34 @@ public static class ItemScene
 	}
 }
 
-public class ItemPickupTests : GameTest
+/// <summary>Base of the item tests: NGUI input as the player gives it.</summary>
+public abstract class ItemTest : GameTest
+{
+	/// <summary>Moves the keyboard focus onto a button and presses the submit key on it (OnSelect, OnClick).</summary>
+	protected static void Click(GameObject target)
+	{
+		UICamera.hoveredObject = target;
+		Press(KeyCode.Return);
+	}
+
+	/// <summary>Opens a popup list, moves its highlight to the (translated) item and picks it.</summary>
+	protected static void Pick(UIPopupList popup, string item)
+	{
+		Click(popup.gameObject);
+		int steps = popup.items.IndexOf(TextManager.Translate(item)) - popup.index;
+		for (int i = 0; i < Math.Abs(steps); i++)
+			Press(steps > 0 ? KeyCode.DownArrow : KeyCode.UpArrow);
+		Press(KeyCode.Return);
+	}
+
+	protected static InventoryManager OpenInventory()
+	{
+		Press(KeyCode.I);
+		return UnityEngine.Object.FindObjectOfType<InventoryManager>();
+	}
+}
+
+public class ItemPickupTests : ItemTest
 {
 	[Fact]
 	public void PickupsChangeInventoryCoinsAndSwitchesOnceAndAreGoneOnLoad()
@@ -293,7 +320,7 @@ public class ItemPickupTests : GameTest
 	}
 }
 
-public class ItemSphereTests : GameTest
+public class ItemSphereTests : ItemTest
 {
 	static void Sphere(PersistentData p, ImproveSkill skill, ImproveSkill link, params int[] levels)
 	{
@@ -303,12 +330,6 @@ public class ItemSphereTests : GameTest
 		s.dependeDe = new[] { link };
 		s.linkDependencia = new[] { ImproveLink.PHYSIC_DMG };
 		s.Reset();
-	}
-
-	static void Click(GameObject target)
-	{
-		UICamera.hoveredObject = target;
-		Press(KeyCode.Return);
 	}
 
 	[Fact]
@@ -329,9 +350,7 @@ public class ItemSphereTests : GameTest
 		Assert.Equal(4, p.spherePointsErgo);
 		float damage = p.PDamage(true);
 
-		Press(KeyCode.I);
-		InventoryManager inv = UnityEngine.Object.FindObjectOfType<InventoryManager>();
-		Assert.NotNull(inv);
+		InventoryManager inv = OpenInventory();
 		Click(inv.mainButtons[1].gameObject);
 		Assert.EndsWith(": 4", inv.skillPoints.text);
 		Click(inv.inactiveSpheres[(int)ImproveSkill.BRun - 1]);
@@ -345,5 +364,36 @@ public class ItemSphereTests : GameTest
 		Assert.Equal(3, p.spherePoints);
 		Assert.Equal(damage + 0.05f, p.PDamage(true), 4);
 		Assert.EndsWith(": 3", inv.skillPoints.text);
+	}
+}
+
+public class ItemInventoryTests : ItemTest
+{
+	[Fact]
+	public void EquippedGearChangesTheStatsShownAndUsedForEachCharacter()
+	{
+		PersistentData p = ItemScene.PData(setup: d => d.Slot = 1);
+		LevelEnemies level = ItemScene.Level();
+		foreach (int id in new[] { 0, 1, 2 })
+			p.AddToInventory(id);
+		InventoryManager inv = OpenInventory();
+		Click(inv.mainButtons[0].gameObject);
+		Pick(inv.weapon1, "Sword");
+		Pick(inv.artifact1, "Ring");
+		Assert.Equal(new[] { 0, -1, 2, -1 }, p.GetGear(true));
+		Assert.Equal(1.2f, p.PDamage(true), 4);
+		Assert.Equal(0.15f, p.FArmor(true), 4);
+		Assert.Contains(" 20[-]", inv.stats.text);
+		Console.WriteLine(inv.stats.text);
+
+		Press(KeyCode.Q);
+		Assert.Equal(TextManager.Translate("Ergo"), inv.otherChar.text);
+		Assert.DoesNotContain(TextManager.Translate("Sword"), inv.weapon1.items);
+		Pick(inv.weapon1, "Axe");
+		Assert.Equal(new[] { 1, -1, -1, -1 }, p.GetGear(false));
+		Assert.Equal(1.3f, p.MDamage(false), 4);
+		Assert.Equal(1f, p.MDamage(true), 4);
+		Assert.Contains(" 30[-]", inv.stats.text);
+		Console.WriteLine(inv.stats.text);
 	}
 }
