@@ -1,6 +1,7 @@
 /*
- * Switches every direct child of its object on or off together, as the inventory does with the
- * equipped marker of a row.
+ * Switches the direct children of its object that show no text on or off together, as the
+ * inventory does with the equipped marker of a row; a child with a label (the row's amount) stays
+ * shown.
  */
 using UnityEngine;
 
@@ -20,7 +21,8 @@ public class ChildManager : MonoBehaviour {
 	{
 		for(int i = 0; i < transform.childCount; i++)
 		{
-			transform.GetChild(i).gameObject.SetActive(state);
+			if(transform.GetChild(i).GetComponent<UILabel>() == null)
+				transform.GetChild(i).gameObject.SetActive(state);
 		}
 	}
 }
