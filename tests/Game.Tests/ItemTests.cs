@@ -116,6 +116,11 @@ public static class ItemScene
 			p.allGear[1] = new Gear { id = 1, name = "Axe", gearType = GearType.Weapon, magicDamage = 1.3f, coste = 500 };
 			p.allGear[2] = new Gear { id = 2, name = "Ring", gearType = GearType.Artifact, resFisica = true, coste = 200 };
 			p.allGear[3] = new Gear { id = 3, name = "Potion", gearType = GearType.Consumable, onConsumeHP = 3000, maxAmount = 3, coste = 100 };
+			foreach (Gear g in p.allGear)
+			{
+				g.buffs = new Buffs[0];
+				g.trailColors = new Color[0];
+			}
 			p.SphereTable = Enumerable.Range(0, (int)ImproveSkill.TOTAL).Select(i => new LvlImprove { skill = (ImproveSkill)i, desc = new string[0], lvlReq = new int[0] }).ToArray();
 			foreach (LvlImprove s in p.SphereTable)
 				s.Reset();
@@ -170,7 +175,8 @@ public static class ItemScene
 		}
 		inv.itemRef = Child(inv.tableItems.transform, "Item", typeof(UIButtonKeys), typeof(BoxCollider)).gameObject;
 		Button(inv.itemRef.transform, "Label", root, "ShowItemUseConfirm", "ShowItemDesc", typeof(UILabel));
-		inv.amountRef = Child(inv.tableAmounts.transform, "Amount", typeof(UILabel), typeof(ChildManager)).gameObject;
+		inv.amountRef = Child(inv.tableAmounts.transform, "Amount", typeof(ChildManager)).gameObject;
+		Child(inv.amountRef.transform, "Label", typeof(UILabel));
 		Child(inv.amountRef.transform, "Equipped", typeof(UISprite));
 		Transform weaponStats = Child(ui, "Weapon stats"), artifactStats = Child(ui, "Artifact stats");
 		inv.weaponStats = Many(5, i => Child(weaponStats, "Stat" + i, typeof(UILabel)).GetComponent<UILabel>());
@@ -184,6 +190,10 @@ public static class ItemScene
 		inv.memoriesButtons = Many(5, i => Child(ui, "Memory" + i, typeof(UIButton), typeof(UIButtonKeys)).GetComponent<UIButton>());
 		inv.memoriesContent = Many(5, i => Child(memories, "Page" + i).gameObject);
 		inv.backButton = Wire(Child(ui, "Back").gameObject.AddComponent<MenuBack>());
+		Button(inv.backButton.transform, "Close", null, "DestroyWindow", null, typeof(Continue));
+		inv.backButton.backButton = inv.backButton.transform.Find("Close").gameObject;
+		inv.backButton.GetComponentInChildren<UIOnSelectNotify>(true).target = inv.backButton.backButton;
+		Button(inv.confirm.transform, "Yes", root, "ConfirmItemUse");
 		inv.spherePanels = Many(2, i => Wire(Child(ui, "Spheres" + i).gameObject.AddComponent<SphereTableKeys>()));
 		inv.inactiveSpheres = Many(58, i => Button(inv.spherePanels[i < 29 ? 0 : 1].transform, "Sphere" + (i + 1), root, "SphereSelected", "SphereHovered", typeof(KeysDirection), typeof(BoxCollider)).gameObject);
 		inv.activeSpheres = Many(58, i => Child(inv.inactiveSpheres[i].transform, "Active").gameObject);
@@ -201,6 +211,8 @@ public static class ItemScene
 		inv.flechas = Many(3, i => Child(ui, "Arrow" + i).gameObject);
 		inv.consumableTexts = Many(3, i => Child(ui, "Slot" + i, typeof(UILabel)).GetComponent<UILabel>());
 		inv.consumablesAsigned = Many(3, i => Child(ui, "Slot mark" + i).gameObject);
+		inv.consumablesButtons.SetActive(false);
+		inv.levelUpTutorial.transform.parent.gameObject.SetActive(false);
 		inv.mapNames = maps;
 		inv.mapPos = new Vector3[maps.Length];
 		inv.mapScale = Many(maps.Length, i => Vector2.one);
@@ -237,6 +249,9 @@ public static class ItemScene
 			b.comboTiers = new int[] { 0 };
 			b.comboDecreaseSpeed = b.comboMults = new float[] { 1f };
 			b.comboLevels = new string[] { "Combo" };
+			b.consumableFiller = Many(3, i => Child(Child(Child(Child(b.transform, "Slot" + i), "Frame"), "Bar"), "Filler", typeof(UISprite)).GetComponent<UISprite>());
+			foreach (UISprite filler in b.consumableFiller)
+				filler.fillAmount = 0f;
 		});
 		Build<TextManager>("Texts", t => {
 			t.souls.text = "0";
@@ -395,5 +410,47 @@ public class ItemInventoryTests : ItemTest
 		Assert.Equal(1f, p.MDamage(true), 4);
 		Assert.Contains(" 30[-]", inv.stats.text);
 		Console.WriteLine(inv.stats.text);
+	}
+}
+
+public class ItemConsumableTests : ItemTest
+{
+	[Fact]
+	public void ConsumablesHealFromTheListAndTheQuickSlotAndNotAtZero()
+	{
+		PersistentData p = ItemScene.PData(setup: d => d.Slot = 1);
+		LevelEnemies level = ItemScene.Level();
+		p.AddToInventory(3);
+		p.AddToInventory(3);
+		PlayerAttributes bearer = level.PlayerGObj.GetComponent<PlayerAttributes>();
+		bearer.Health = 10000;
+		InventoryManager inv = OpenInventory();
+		GameObject row = UICamera.hoveredObject;
+		Assert.Equal(TextManager.Translate("Consumables"), inv.gearType.text);
+		Click(row.transform.Find("Label").gameObject);
+		Click(inv.confirm.transform.Find("Yes").gameObject);
+		Assert.Equal(1, p.allGear[3].amount);
+		Assert.Equal("x1", inv.tableAmounts.GetComponentsInChildren<UILabel>().Last().text);
+		UICamera.hoveredObject = row;
+		Press(KeyCode.E);
+		Press(KeyCode.Alpha1);
+		Assert.Equal(new[] { 3, -1, -1 }, p.assignedConsumable);
+		Seconds(0.6f);
+		Press(KeyCode.Escape);
+		Assert.False(inv.gameObject.activeSelf || level.IsPaused);
+		Seconds(10f);
+		Assert.Equal(13000f, bearer.Health, 0);
+
+		for (int i = 0; i < 2; i++)
+		{
+			Input.SetKey(KeyCode.Alpha1, true);
+			Seconds(1f);
+			Input.SetKey(KeyCode.Alpha1, false);
+			Seconds(i == 0 ? 10f : 1f);
+			Assert.Equal(0, p.allGear[3].amount);
+			Assert.Empty(p.CheckInventory());
+			Assert.Equal(16000f, bearer.Health, 0);
+		}
+		Assert.Equal(0f, Get<float>(p, "remainingHpPot"));
 	}
 }
