@@ -111,7 +111,7 @@ public static class ItemScene
 	public static PersistentData PData(int gear = 100, Action<PersistentData> setup = null)
 	{
 		return Build<PersistentData>("PersistentData", p => {
-			p.allGear = Enumerable.Range(0, gear).Select(i => new Gear { id = i, name = "Gear" + i, gearType = GearType.Other }).ToArray();
+			p.allGear = Enumerable.Range(0, gear).Select(i => new Gear { id = i, name = "Gear" + i, gearType = GearType.Other, tier = 9 }).ToArray();
 			p.allGear[0] = new Gear { id = 0, name = "Sword", gearType = GearType.Weapon, physicDamage = 1.2f, coste = 300 };
 			p.allGear[1] = new Gear { id = 1, name = "Axe", gearType = GearType.Weapon, magicDamage = 1.3f, coste = 500 };
 			p.allGear[2] = new Gear { id = 2, name = "Ring", gearType = GearType.Artifact, resFisica = true, coste = 200 };
@@ -228,6 +228,41 @@ public static class ItemScene
 			return b.GetComponent<UIButtonKeys>();
 		});
 		return inv;
+	}
+
+	static UILabel[] Labels(Transform parent, string name, int count)
+	{
+		Transform group = Child(parent, name);
+		return Many(count, i => Child(group, name + i, typeof(UILabel)).GetComponent<UILabel>());
+	}
+
+	/// <summary>The shop screen as the level holds it, open: its category buttons, the row template of the item list, the
+	/// stat tables and the confirmation window, each passing its NGUI events to ShopManager.</summary>
+	public static ShopManager Shop()
+	{
+		return Build<ShopManager>("Shop", s => {
+			Transform ui = s.transform;
+			s.gameObject.AddComponent<AudioSource>();
+			foreach (string category in new[] { "BuyWeapons", "BuyArtifacts", "BuyItems", "BuySpecial", "Sell" })
+				Button(ui, category, s.gameObject, category);
+			s.itemsDragPanel = Child(ui, "Items", typeof(UIPanel), typeof(UIDraggablePanel), typeof(SpringPanel), typeof(UIGrid)).GetComponent<UIDraggablePanel>();
+			s.baseItem = Button(s.itemsDragPanel.transform, "Row", s.gameObject, "OnSelectItem", "OnHoverItem", typeof(UIButtonKeys), typeof(BoxCollider)).GetComponent<UIButtonKeys>();
+			foreach (string label in new[] { "Name", "Cost", "Buy" })
+				Child(s.baseItem.transform, label, typeof(UILabel));
+			Child(s.baseItem.transform, "Sprite", typeof(UISprite));
+			s.baseItem.gameObject.SetActive(false);
+			Child(s.titleButton.transform, "Title", typeof(UILabel));
+			s.shopGear = Labels(ui, "Shop gear", 12);
+			s.equipedGear1 = Labels(ui, "Equipped gear1", 10);
+			s.equipedGear2 = Labels(ui, "Equipped gear2", 10);
+			s.equipedGear3 = Labels(ui, "Equipped gear3", 10);
+			s.confirmationText = Labels(ui, "Confirmation", 2);
+			s.confirmationSprite = Many(2, i => Child(ui, "Confirmation sprite" + i, typeof(UISprite)).GetComponent<UISprite>());
+			Button(s.confirmation.transform, "Yes", s.gameObject, "BuyItem");
+			Button(s.confirmation.transform, "No", s.gameObject, "CancelBuy");
+			s.confirmation.SetActive(false);
+			s.confirmBack = Wire(Child(ui, "Confirmation back").gameObject.AddComponent<MenuBack>());
+		});
 	}
 
 	/// <summary>A level: LevelEnemies, which spawns both characters, the camera, the HUD managers and the music. The level
@@ -452,5 +487,60 @@ public class ItemConsumableTests : ItemTest
 			Assert.Equal(16000f, bearer.Health, 0);
 		}
 		Assert.Equal(0f, Get<float>(p, "remainingHpPot"));
+	}
+}
+
+public class ItemShopTests : ItemTest
+{
+	/// <summary>Selects the listed row that shows the item, and confirms when the window opens.</summary>
+	static void Trade(ShopManager shop, string item)
+	{
+		GameObject row = shop.baseItem.transform.parent.GetComponentsInChildren<UIButtonKeys>()
+			.First(r => r.transform.Find("Name").GetComponent<UILabel>().text == TextManager.Translate(item)).gameObject;
+		Click(row);
+		if (shop.confirmation.activeSelf)
+			Click(shop.confirmation.transform.Find("Yes").gameObject);
+	}
+
+	static string[] Rows(ShopManager shop)
+	{
+		return shop.baseItem.transform.parent.GetComponentsInChildren<UIButtonKeys>().Select(r => r.transform.Find("Name").GetComponent<UILabel>().text).ToArray();
+	}
+
+	[Fact]
+	public void BuyingAndSellingChangeSoulsAndInventoryWithinTheLimits()
+	{
+		PersistentData p = ItemScene.PData(setup: d => {
+			d.Slot = 1;
+			d.coins = 1000;
+			d.allGear[2].limitedAmountBySwitch = E_PSwitchs.BUY_LOST_MEMORY;
+			d.allGear[2].maxBuyableItems = 1;
+		});
+		ItemScene.Level();
+		ShopManager shop = ItemScene.Shop();
+		Assert.Equal("1000", shop.currentSouls.text);
+		Click(shop.transform.Find("BuyItems").gameObject);
+		for (int i = 0; i < 3; i++)
+			Trade(shop, "Potion");
+		Assert.Equal(3, p.allGear[3].amount);
+		Assert.Equal(700, p.coins);
+		Assert.Empty(Rows(shop).Where(r => r == TextManager.Translate("Potion")));
+		Click(shop.transform.Find("BuyArtifacts").gameObject);
+		Trade(shop, "Ring");
+		Assert.Equal(1, p.Switchs.GetValue(E_PSwitchs.BUY_LOST_MEMORY));
+		Assert.Empty(Rows(shop));
+		Click(shop.transform.Find("BuyWeapons").gameObject);
+		Trade(shop, "Axe");
+		Trade(shop, "Sword");
+		Assert.False(shop.confirmation.activeSelf);
+		Assert.Equal(0, p.coins);
+		Assert.Equal(new[] { 3, 2, 1 }, p.CheckInventory());
+		Assert.Equal("0", shop.currentSouls.text);
+
+		Click(shop.transform.Find("Sell").gameObject);
+		Trade(shop, "Ring");
+		Assert.Equal(50, p.coins);
+		Assert.Equal(0, p.allGear[2].amount);
+		Assert.Equal(new[] { "Potion", "Axe" }.Select(TextManager.Translate), Rows(shop));
 	}
 }
