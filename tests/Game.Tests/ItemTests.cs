@@ -544,3 +544,96 @@ public class ItemShopTests : ItemTest
 		Assert.Equal(new[] { "Potion", "Axe" }.Select(TextManager.Translate), Rows(shop));
 	}
 }
+
+public class ItemMemoryTests : ItemTest
+{
+	[Fact]
+	public void MemoryReaderOpensACollectedMemoryAndClosesOnCancel()
+	{
+		PersistentData p = ItemScene.PData();
+		LevelEnemies level = ItemScene.Level();
+		TextManager texts = TextManager.FindTextManager();
+		PlayerBehaviour player = level.PlayerGObj.GetComponent<PlayerBehaviour>();
+		Resources.Load<AudioClip>("Sounds/MessengerTales/Tale1");
+		Seconds(2.5f);
+		Assert.True(player.CanControl);
+		ItemScene.Pickup<DropPickup>(d => {
+			d.itemSwitch = E_PSwitchs.ITEM011;
+			d.inOrderIncludesSelf = true;
+			d.inOrderObjects = new[] { E_PSwitchs.ITEM010, E_PSwitchs.ITEM011 };
+			d.inOrderMemories = new[] { E_PSwitchs.MESSENGER_NASCAL1, E_PSwitchs.MESSENGER_NASCAL2 };
+			d.narrationTitles = new[] { "Title1", "Title2" };
+			d.narrationTexts = new[] { "Text1", "Text2" };
+			d.narrationAudios = new[] { "Tale1", "Tale2" };
+		});
+		Seconds(0.7f);
+		MemoryReader reader = texts.memoryReader;
+		Assert.True(reader.gameObject.activeInHierarchy);
+		Assert.Equal(TextManager.Translate("Title1"), reader.titleMemory.text);
+		Assert.Equal(TextManager.Translate("Text1"), reader.contentMemory.text);
+		Assert.True(p.Switchs.IsActive(E_PSwitchs.MESSENGER_NASCAL1) && !p.Switchs.IsActive(E_PSwitchs.MESSENGER_NASCAL2));
+		Assert.Equal(1, ItemScene.Achievement(p, Achievements.ALL_MEMORIES));
+		Assert.Equal(0f, Time.timeScale);
+		Assert.False(player.CanControl || level.PauseAvailable);
+		Seconds(1f);
+		Assert.True(reader.gameObject.activeInHierarchy);
+
+		Press(KeyCode.Escape);
+		Assert.False(reader.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(player.CanControl && level.PauseAvailable);
+		Assert.Equal(TextManager.Translate("NewEntry"), texts.interactText.text);
+	}
+}
+
+public class ItemMapTests : ItemTest
+{
+	[Fact]
+	public void MapUnlockerRevealsTheMapPartAndTheMapsTabShowsIt()
+	{
+		PersistentData p = ItemScene.PData();
+		Application.LoadLevel("LevelB");
+		Frames(1);
+		LevelEnemies level = ItemScene.Level(null, "LevelA", "LevelB");
+		GameObject part = new GameObject("Map part"), fog = new GameObject("Fog");
+		part.SetActive(false);
+		MapUnlocker unlocker = ItemScene.Pickup<MapUnlocker>(m => {
+			m.mapSwitch = E_PSwitchs.MAP_ZONAINICIAL + 1;
+			m.activateMinimapPart = part;
+			m.deactivateMinimapPart = new[] { fog };
+		});
+		Frames(2);
+		Assert.True(unlocker == null && part.activeSelf && !fog.activeSelf);
+		Assert.True(p.Switchs.IsActive(E_PSwitchs.MAP_ZONAINICIAL + 1));
+
+		Minimap minimap = ItemScene.Build<Minimap>("Minimap", m => {
+			m.mapTexture = new GameObject("Map texture").transform;
+			m.playerArrow = new GameObject("Arrow").transform;
+			m.mapTexture.position = new Vector3(1, 0, 1);
+		});
+		Frames(1);
+		level.PlayerGObj.transform.position = new Vector3(10, 2, 20);
+		level.PlayerGObj.transform.eulerAngles = new Vector3(0, 90, 0);
+		Frames(1);
+		Assert.Equal(new Vector3(-9, 0, -19), minimap.mapTexture.position);
+		Assert.Equal(270f, minimap.playerArrow.localEulerAngles.z, 2);
+
+		InventoryManager inv = OpenInventory();
+		Click(inv.mainButtons[4].gameObject);
+		Assert.False(inv.mapButtons[0].gameObject.activeSelf);
+		Assert.True(inv.mapButtons[1].gameObject.activeSelf);
+		Assert.Equal(TextManager.Translate("LevelB"), inv.currentMapName.text);
+		Assert.True(inv.playerPos.activeSelf);
+		Assert.Equal(new Vector3(10, 20, 0), inv.playerPos.transform.localPosition);
+		Transform map = inv.playerPos.transform.parent;
+		Assert.Equal("LevelB(Clone)", map.name);
+		Press(KeyCode.E);
+		Input.SetKey(KeyCode.D, true);
+		Frames(5);
+		Input.SetKey(KeyCode.D, false);
+		Assert.Equal(new Vector3(50, 0, 0), map.localPosition);
+		Press(KeyCode.Escape);
+		Assert.Equal(Vector3.zero, map.localPosition);
+		Assert.True(inv.gameObject.activeSelf);
+	}
+}
