@@ -2,6 +2,7 @@
  * Tests of the item jobs: pickups, level up and the skill spheres, inventory and equipment, the
  * shop, memories and maps. ItemScene builds what a level scene holds for them.
  */
+#pragma warning disable CS0612
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -141,7 +142,8 @@ public static class ItemScene
 		PlayerAttributes attributes = Wire(prefab.AddComponent<PlayerAttributes>());
 		attributes.isTheBearer = bearer;
 		attributes.handBone = Child(prefab.transform, "Hand");
-		Wire(prefab.AddComponent<PlayerAnimationController>());
+		Wire(prefab.AddComponent<PlayerAnimationController>()).arrAnimInfo = new[] {
+			new AnimInfo("idle") { allowedSkills = new[] { new SkillWindow { condition = "magicbeam" } }, assignedSkills = new SkillWindow[4] } };
 		Wire(prefab.AddComponent<PlayerBehaviour>());
 		Child(prefab.transform, "ClosedZone Light", typeof(Light));
 	}
@@ -370,6 +372,62 @@ public class ItemPickupTests : ItemTest
 	}
 }
 
+public class ItemPickupRuleTests : ItemTest
+{
+	[Fact]
+	public void AFullStackPaysItsPriceAndItemRemoverTakesOnlyWhatIsHeld()
+	{
+		PersistentData p = ItemScene.PData();
+		ItemScene.Level();
+		foreach (int id in new[] { 3, 3, 3, 0 })
+			p.AddToInventory(id);
+		ItemScene.Pickup<DropPickup>(d => { d.itemCode = 3; d.itemSwitch = E_PSwitchs.ITEM007; });
+		Frames(2);
+		Assert.Equal(3, p.allGear[3].amount);
+		Assert.Equal(100, p.coins);
+		Assert.Equal(TextManager.Translate("Max").Replace("[Item]", "[D00000][consumable] " + TextManager.Translate("Potion") + "[-]"), TextManager.FindTextManager().interactText.text);
+		ItemRemover remover = ItemScene.Build<ItemRemover>("Remover", r => {
+			r.itemId = 3;
+			r.amount = 5;
+			r.increasePerItem = E_PSwitchs.BUY_PRISON_KEY;
+		});
+		Frames(1);
+		remover.SendMessage("RemoveItem");
+		Assert.Equal(new[] { 0 }, p.CheckInventory());
+		Assert.Equal(0, p.allGear[3].amount);
+		Assert.Equal(3, p.Switchs.GetValue(E_PSwitchs.BUY_PRISON_KEY));
+	}
+
+	/// <summary>Three memory objects unlock three memories in the order they are found, whichever object it is; this
+	/// pickup is the third object, found after `found` others.</summary>
+	[Theory]
+	[InlineData(true, false, 0, "100")]
+	[InlineData(true, false, 1, "010")]
+	[InlineData(false, false, 1, "010")]
+	[InlineData(false, false, 0, "100")]
+	[InlineData(true, true, 2, "111")]
+	public void MemoriesUnlockInTheOrderTheyAreFound(bool includesSelf, bool all, int found, string unlocked)
+	{
+		PersistentData p = ItemScene.PData();
+		ItemScene.Level();
+		E_PSwitchs[] objects = { E_PSwitchs.ITEM010, E_PSwitchs.ITEM011, E_PSwitchs.ITEM012 };
+		E_PSwitchs[] memories = { E_PSwitchs.MESSENGER_NASCAL1, E_PSwitchs.MESSENGER_NASCAL2, E_PSwitchs.MESSENGER_NASCAL3 };
+		for (int i = 0; i < found; i++)
+			p.Switchs.Active(objects[i]);
+		DropPickup memory = ItemScene.Place<DropPickup>("Memory", d => {
+			d.itemSwitch = objects[2];
+			d.inOrderIncludesSelf = includesSelf;
+			d.activateAllInOrder = all;
+			d.inOrderObjects = objects;
+			d.inOrderMemories = memories;
+		});
+		memory.gameObject.SetActive(true);
+		memory.ForceEnter();
+		Assert.Equal(unlocked, string.Concat(memories.Select(m => p.Switchs.IsActive(m) ? "1" : "0")));
+		Assert.True(p.Switchs.IsActive(objects[2]));
+	}
+}
+
 public class ItemSphereTests : ItemTest
 {
 	static void Sphere(PersistentData p, ImproveSkill skill, ImproveSkill link, params int[] levels)
@@ -417,6 +475,80 @@ public class ItemSphereTests : ItemTest
 	}
 }
 
+public class ItemSphereRuleTests : ItemTest
+{
+	[Theory]
+	[InlineData(999f, true, 1, 0)]
+	[InlineData(1000f, true, 2, 2)]
+	[InlineData(2300f, true, 3, 4)]
+	[InlineData(1e7f, true, 20, 38)]
+	[InlineData(2300f, false, 1, 0)]
+	public void ExperienceRaisesTheLevelByTheTableUpToTheCap(float exp, bool arcane, int level, int points)
+	{
+		PersistentData p = ItemScene.PData(setup: d => {
+			d.Slot = 1;
+			d.Switchs.Active(E_PSwitchs.ENTER_THE_ARCANE, arcane);
+		});
+		Assert.Equal(level > 1, p.Exp(exp));
+		Assert.Equal(level, p.GetPlayerLevel());
+		Assert.Equal(points, p.spherePoints);
+		Assert.Equal(points, p.spherePointsErgo);
+		Assert.Equal(arcane ? exp : 0f, p.totalExp);
+	}
+
+	[Theory]
+	[InlineData(0, 1, true)]
+	[InlineData(1, 3, false)]
+	[InlineData(1, 4, true)]
+	[InlineData(2, 20, false)]
+	public void ASphereLevelNeedsItsPlayerLevelAndNoneBeyondItsMaximum(int sphereLevel, int playerLevel, bool buyable)
+	{
+		PersistentData p = ItemScene.PData();
+		p.Exp(p.TotalLevelExpReq(playerLevel), true);
+		LvlImprove sphere = p.FindSphere(ImproveSkill.BHeal);
+		sphere.lvlReq = new[] { 1, 4 };
+		sphere.SetState(sphereLevel);
+		Assert.Equal(buyable, sphere.MeetsNextLvlReq());
+	}
+
+	static void Link(LvlImprove sphere, PlayerNames player, ImproveSkill[] links, params ImproveLink[] kinds)
+	{
+		sphere.player = player;
+		sphere.dependeDe = links;
+		sphere.linkDependencia = kinds;
+		sphere.Reset();
+	}
+
+	[Fact]
+	public void SphereLinksRaiseTheirCharactersStatOnceAndAreRebuiltOnLoad()
+	{
+		Action<PersistentData> table = d => {
+			d.Slot = 1;
+			Link(d.SphereTable[(int)ImproveSkill.BDodge], PlayerNames.Bearer, new[] { ImproveSkill.None, ImproveSkill.BRun }, ImproveLink.VIDA, ImproveLink.CRITICAL);
+			Link(d.SphereTable[(int)ImproveSkill.BRun], PlayerNames.Bearer, new[] { ImproveSkill.BDodge }, ImproveLink.CRITICAL);
+			Link(d.SphereTable[(int)ImproveSkill.EDodge], PlayerNames.Ergo, new[] { ImproveSkill.None }, ImproveLink.KI);
+		};
+		PersistentData p = ItemScene.PData(setup: table);
+		foreach (ImproveSkill skill in new[] { ImproveSkill.BDodge, ImproveSkill.BRun, ImproveSkill.EDodge, ImproveSkill.BRun })
+		{
+			p.FindSphere(skill).SetState(1);
+			p.FindSphere(skill).Activar();
+		}
+		for (int run = 0; run < 2; run++)
+		{
+			Assert.Equal(20500f, p.GetHealth(PlayerNames.Bearer));
+			Assert.Equal(20000f, p.GetHealth(PlayerNames.Ergo));
+			Assert.Equal(11000f, p.GetKi(true));
+			Assert.Equal(0.01f, p.CriticalChance(true), 4);
+			Assert.Equal(0f, p.CriticalChance(false), 4);
+			p.SaveGame();
+			Restart();
+			p = ItemScene.PData(setup: table);
+			p.LoadGame(1, false);
+		}
+	}
+}
+
 public class ItemInventoryTests : ItemTest
 {
 	[Fact]
@@ -434,7 +566,6 @@ public class ItemInventoryTests : ItemTest
 		Assert.Equal(1.2f, p.PDamage(true), 4);
 		Assert.Equal(0.15f, p.FArmor(true), 4);
 		Assert.Contains(" 20[-]", inv.stats.text);
-		Console.WriteLine(inv.stats.text);
 
 		Press(KeyCode.Q);
 		Assert.Equal(TextManager.Translate("Ergo"), inv.otherChar.text);
@@ -444,7 +575,6 @@ public class ItemInventoryTests : ItemTest
 		Assert.Equal(1.3f, p.MDamage(false), 4);
 		Assert.Equal(1f, p.MDamage(true), 4);
 		Assert.Contains(" 30[-]", inv.stats.text);
-		Console.WriteLine(inv.stats.text);
 	}
 }
 
@@ -524,7 +654,7 @@ public class ItemShopTests : ItemTest
 			Trade(shop, "Potion");
 		Assert.Equal(3, p.allGear[3].amount);
 		Assert.Equal(700, p.coins);
-		Assert.Empty(Rows(shop).Where(r => r == TextManager.Translate("Potion")));
+		Assert.DoesNotContain(TextManager.Translate("Potion"), Rows(shop));
 		Click(shop.transform.Find("BuyArtifacts").gameObject);
 		Trade(shop, "Ring");
 		Assert.Equal(1, p.Switchs.GetValue(E_PSwitchs.BUY_LOST_MEMORY));
@@ -635,5 +765,53 @@ public class ItemMapTests : ItemTest
 		Press(KeyCode.Escape);
 		Assert.Equal(Vector3.zero, map.localPosition);
 		Assert.True(inv.gameObject.activeSelf);
+	}
+}
+
+public class ItemTutorialTests : ItemTest
+{
+	[Fact]
+	public void LevelUpTutorialRaisesTheLevelAndGuidesThroughASphereAndASkill()
+	{
+		PersistentData p = ItemScene.PData(setup: d => {
+			d.Slot = 1;
+			LvlImprove beam = d.SphereTable[(int)ImproveSkill.BMagicBeam];
+			beam.player = PlayerNames.Bearer;
+			beam.unlockedSkill = "magicbeam";
+		});
+		LevelEnemies level = ItemScene.Level();
+		TextManager texts = TextManager.FindTextManager();
+		TutorialLevelUp tutorial = ItemScene.Build<TutorialLevelUp>("Tutorial", t => t.tutorialText = ItemScene.Build<TutorialText>("Tip", x => {
+			x.triggerMode = TriggerMode.Message;
+			x.textCode = "InventoryTip";
+			x.isCanceledByTime = false;
+		}));
+		Seconds(2.5f);
+		level.StopControl();
+		tutorial.SendMessage("LevelUpTutorial");
+		Assert.Equal(3, p.GetPlayerLevel());
+		Assert.Equal(4, p.spherePoints);
+		Seconds(1.1f);
+		Assert.True(texts.levelUp.activeSelf && !level.PauseAvailable);
+		Seconds(3f);
+		Assert.Equal(3, level.tutorial);
+		Assert.Equal(TextManager.Translate("InventoryTip"), texts.tutorialText.text);
+
+		InventoryManager inv = OpenInventory();
+		Assert.True(level.playerHasControl);
+		Assert.Equal(TextManager.Translate("LevelUpTutorial2"), inv.levelUpTutorial.text);
+		for (int i = 0; i < 6; i++)
+			Press(KeyCode.Return);
+		Assert.Equal(1, p.FindSphere(ImproveSkill.BMagicBeam).nivel);
+		Assert.Equal(3, p.spherePoints);
+		Assert.Equal(new[] { "magicbeam" }, p.GetUnlockedSkills(true));
+		Assert.Equal(inv.neutral2.gameObject, UICamera.hoveredObject);
+		Pick(inv.neutral2, "magicbeam");
+		Assert.Equal("magicbeam", p.getSkill(1, true));
+		Frames(1);
+		for (int i = 0; i < 3; i++)
+			Press(KeyCode.Return);
+		Assert.Equal(0, level.tutorial);
+		Assert.True(inv.sphereButtons.activeSelf);
 	}
 }
