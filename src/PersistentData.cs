@@ -1584,7 +1584,7 @@ public class PersistentData : MonoBehaviour {
 				if(Exp(consumable.onConsumeExp)){
 					levelenemies.LevelUp();
 				}
-				levelenemies.ShowExp(totalExp);
+				levelenemies.ShowExp(consumable.onConsumeExp);
 			}
 			if(consumable.onConsumeSouls > 0){
 				TextManager.FindTextManager().PickUpSouls();
