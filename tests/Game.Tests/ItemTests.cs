@@ -117,17 +117,17 @@ public static class ItemScene
 			p.allGear[1] = new Gear { id = 1, name = "Axe", gearType = GearType.Weapon, magicDamage = 1.3f, coste = 500 };
 			p.allGear[2] = new Gear { id = 2, name = "Ring", gearType = GearType.Artifact, resFisica = true, coste = 200 };
 			p.allGear[3] = new Gear { id = 3, name = "Potion", gearType = GearType.Consumable, onConsumeHP = 3000, maxAmount = 3, coste = 100 };
-			foreach (Gear g in p.allGear)
-			{
-				g.buffs = new Buffs[0];
-				g.trailColors = new Color[0];
-			}
 			p.SphereTable = Enumerable.Range(0, (int)ImproveSkill.TOTAL).Select(i => new LvlImprove { skill = (ImproveSkill)i, desc = new string[0], lvlReq = new int[0] }).ToArray();
 			foreach (LvlImprove s in p.SphereTable)
 				s.Reset();
 			p.keysInfo = KeyNames.Select((n, i) => new KeyCommand { name = n, primaryKey = Keys[i] }).ToArray();
 			if (setup != null)
 				setup(p);
+			foreach (Gear g in p.allGear)
+			{
+				g.buffs = g.buffs ?? new Buffs[0];
+				g.trailColors = new Color[0];
+			}
 		});
 	}
 
@@ -185,11 +185,24 @@ public static class ItemScene
 		inv.artifactStats = Many(3, i => Child(artifactStats, "Stat" + i, typeof(UILabel)).GetComponent<UILabel>());
 		inv.gearTypeNavigation = Child(ui, "Gear types").gameObject.AddComponent<RLNavigation>();
 		inv.gearTypeNavigation.inventoryMgr = inv;
+		inv.gearTypeNavigation.usingTriggers = inv.gearTypeNavigation.alterMainButton = true;
 		string[] fills = { "FillWithAll", "FillWithWeapons", "FillWithArtifacts", "FillWithConsumables", "FillWithOthers" };
 		inv.gearTypeNavigation.navigationElements = Many(5, i => Button(inv.gearTypeNavigation.transform, fills[i], root, fills[i]).gameObject);
 		Transform memories = Child(ui, "Memories");
 		Child(memories, "Content");
-		inv.memoriesButtons = Many(5, i => Child(ui, "Memory" + i, typeof(UIButton), typeof(UIButtonKeys)).GetComponent<UIButton>());
+		inv.memoriesButtons = Many(5, i => Button(ui, "Memory" + i, root, "selectMemory", null, typeof(UIButton), typeof(UIButtonKeys)).GetComponent<UIButton>());
+		inv.messengerSwitchs = new[] { E_PSwitchs.MESSENGER_NASCAL1, E_PSwitchs.MESSENGER_NASCAL2, E_PSwitchs.MESSENGER_NASCAL3, E_PSwitchs.MESSENGER_NASCAL4, E_PSwitchs.MESSENGER_NASCAL5, E_PSwitchs.PS_NULL };
+		inv.messengerTextIds = Many(6, i => "Tale text" + i);
+		inv.messengerTitleIds = Many(6, i => "Tale title" + i);
+		inv.messengerSounds = Many(6, i => "Tale" + i);
+		inv.messengerButtons = new[] { Button(ui, "Nascal", root, "ShowMessengerChapters", null, typeof(UIButtonKeys)).gameObject };
+		for (int i = 1; i <= 6; i++)
+			Button(inv.genericChapters.transform, "" + i, root, "ShowMessengerText", null, typeof(UIButtonKeys));
+		foreach (Transform entry in inv.genericChapters.transform.Cast<Transform>().Append(inv.messengerButtons[0].transform).ToArray())
+		{
+			Child(entry, "Readed");
+			Child(entry, "NEW");
+		}
 		inv.memoriesContent = Many(5, i => Child(memories, "Page" + i).gameObject);
 		inv.backButton = Wire(Child(ui, "Back").gameObject.AddComponent<MenuBack>());
 		Button(inv.backButton.transform, "Close", null, "DestroyWindow", null, typeof(Continue));
@@ -578,6 +591,70 @@ public class ItemInventoryTests : ItemTest
 	}
 }
 
+public class ItemInventoryTabTests : ItemTest
+{
+	static void PadButton(string button)
+	{
+		Input.SetButton(button, true);
+		Frames(1);
+		Input.SetButton(button, false);
+		Seconds(0.3f);
+	}
+
+	[Fact]
+	public void TabsCycleWithTheShouldersAndGearTypesWithTheTriggers()
+	{
+		PersistentData p = ItemScene.PData(setup: d => d.Slot = 1);
+		ItemScene.Level();
+		InventoryManager inv = OpenInventory();
+		int[] tabs = new int[7];
+		for (int i = 1; i < 7; i++)
+		{
+			PadButton(i < 6 ? "5" : "4");
+			tabs[i] = Get<int>(inv, "mainButtonSelected");
+		}
+		Assert.Equal(new[] { 0, 1, 2, 3, 4, 0, 4 }, tabs);
+		PadButton("5");
+		PadButton("4");
+		PadButton("4");
+		Assert.Equal(3, Get<int>(inv, "mainButtonSelected"));
+		PadButton("4");
+		Assert.Equal(2, Get<int>(inv, "mainButtonSelected"));
+		inv.gearType.text = string.Empty;
+		PadButton("5");
+		PadButton("4");
+		Assert.Equal(TextManager.Translate("All"), inv.gearType.text);
+		Input.SetAxis("Axis3", -1f);
+		Frames(1);
+		Input.SetAxis("Axis3", 0f);
+		Assert.Equal(TextManager.Translate("Weapons"), inv.gearType.text);
+	}
+
+	[Fact]
+	public void MemoriesTabListsTheCollectedChaptersAndReadsThem()
+	{
+		PersistentData p = ItemScene.PData(setup: d => d.Switchs.Active(E_PSwitchs.MESSENGER_NASCAL1));
+		LevelEnemies level = ItemScene.Level();
+		Resources.Load<AudioClip>("Sounds/MessengerTales/Tale0");
+		InventoryManager inv = OpenInventory();
+		Click(inv.mainButtons[3].gameObject);
+		Transform nascal = inv.messengerButtons[0].transform;
+		Assert.True(nascal.gameObject.activeSelf && nascal.Find("NEW").gameObject.activeSelf && !nascal.Find("Readed").gameObject.activeSelf);
+		Assert.Equal("[000000]" + TextManager.Translate("Nascal"), inv.messengerNames.text);
+		Click(inv.memoriesButtons[2].gameObject);
+		Assert.True(inv.memoriesContent[2].activeSelf && !inv.memoriesContent[0].activeSelf);
+		Click(nascal.gameObject);
+		Transform first = inv.genericChapters.transform.Find("1");
+		Assert.True(first.gameObject.activeSelf && !inv.genericChapters.transform.Find("2").gameObject.activeSelf);
+		Click(first.gameObject);
+		Assert.Equal(TextManager.Translate("Tale text0"), inv.messengerText.text);
+		Assert.Equal(TextManager.Translate("Tale title0"), inv.messengerTitle.text);
+		Assert.True(inv.messengerContent.activeSelf);
+		Assert.Equal(2, p.Switchs.GetValue(E_PSwitchs.MESSENGER_NASCAL1));
+		Assert.True(first.Find("Readed").gameObject.activeSelf && !first.Find("NEW").gameObject.activeSelf);
+	}
+}
+
 public class ItemConsumableTests : ItemTest
 {
 	[Fact]
@@ -813,5 +890,128 @@ public class ItemTutorialTests : ItemTest
 			Press(KeyCode.Return);
 		Assert.Equal(0, level.tutorial);
 		Assert.True(inv.sphereButtons.activeSelf);
+	}
+}
+
+public class ItemConsumableRuleTests : ItemTest
+{
+	[Fact]
+	public void ConsumableEffectsApplyOnceAndNotAtZero()
+	{
+		PersistentData p = ItemScene.PData(setup: d => {
+			d.Slot = 1;
+			d.Switchs.Active(E_PSwitchs.ENTER_THE_ARCANE);
+			d.allGear[4] = new Gear { id = 4, name = "Tome", gearType = GearType.Consumable, onConsumeExp = 1000 };
+			d.allGear[5] = new Gear { id = 5, name = "Purse", gearType = GearType.Consumable, onConsumeSouls = 250, destroyedOnConsume = false };
+			d.allGear[6] = new Gear { id = 6, name = "Rage", gearType = GearType.Consumable, buffs = new[] { new Buffs { buffType = BuffType.PhysicalDamage } } };
+			d.allGear[7] = new Gear { id = 7, name = "Oblivion", gearType = GearType.Consumable, resetSkills = true };
+			LvlImprove dodge = d.SphereTable[(int)ImproveSkill.BDodge];
+			dodge.player = PlayerNames.Bearer;
+			dodge.dependeDe = new[] { ImproveSkill.None };
+			dodge.linkDependencia = new[] { ImproveLink.VIDA };
+			dodge.Reset();
+		});
+		ItemScene.Level();
+		TextManager texts = TextManager.FindTextManager();
+		p.Exp(500);
+		foreach (int id in new[] { 4, 5, 6, 7 })
+			p.AddToInventory(id);
+		p.FindSphere(ImproveSkill.BDodge).SetState(1);
+		p.FindSphere(ImproveSkill.BDodge).Activar();
+		p.setSkill("beam3", 0, true);
+
+		p.UseConsumable(p.allGear[4]);
+		Assert.Equal(2, p.GetPlayerLevel());
+		Assert.True(texts.levelUp.activeSelf);
+		Assert.Equal("+1000 " + TextManager.Translate("Exp"), texts.exp.text);
+		p.UseConsumable(p.allGear[5]);
+		p.UseConsumable(p.allGear[5]);
+		Assert.Equal(500, p.coins);
+		p.UseConsumable(p.allGear[6]);
+		Assert.Equal(1.5f, p.PDamage(true), 4);
+		Assert.Equal(20500f, p.GetHealth(PlayerNames.Bearer));
+		p.UseConsumable(p.allGear[7]);
+		Assert.Equal(0, p.FindSphere(ImproveSkill.BDodge).nivel);
+		Assert.Equal(20000f, p.GetHealth(PlayerNames.Bearer));
+		Assert.Equal(4, p.spherePoints);
+		Assert.Equal(string.Empty, p.getSkill(0, true));
+		Assert.Equal(new[] { 5 }, p.CheckInventory());
+
+		p.UseConsumable(p.allGear[4]);
+		Assert.Equal(1500f, p.totalExp);
+	}
+
+	[Fact]
+	public void APotionHealsInTicksAndRunsOutOfCharges()
+	{
+		PersistentData p = ItemScene.PData();
+		LevelEnemies level = ItemScene.Level();
+		PlayerAttributes bearer = level.PlayerGObj.GetComponent<PlayerAttributes>();
+		Potion potion = ItemScene.Build<Potion>("Potion", x => { x.vida = 1000; x.numVeces = 3; x.currPociones = 1; });
+		bearer.Health = 10000;
+		Assert.True(potion.UsePotion());
+		bearer.usePotion(potion);
+		Assert.Equal(11000f, bearer.Health, 0);
+		Seconds(1.1f);
+		Assert.Equal(13000f, bearer.Health, 0);
+		Assert.False(potion.UsePotion());
+		Assert.Equal(0, potion.currPociones);
+	}
+}
+
+public class ItemShopRuleTests : ItemTest
+{
+	[Theory]
+	[InlineData(-1, 0, -1, false, 0, true)]
+	[InlineData(0, 0, -1, false, 0, false)]
+	[InlineData(2, 0, 1, false, 0, true)]
+	[InlineData(2, 0, 2, false, 0, false)]
+	[InlineData(2, 0, -1, true, 0, false)]
+	[InlineData(0, 3, 2, true, 0, true)]
+	[InlineData(-1, 0, -1, false, 99, false)]
+	public void AnItemCanBeBoughtOnlyWithinItsLimits(int max, int maxDlc, int bought, bool dlc, int owned, bool buyable)
+	{
+		PersistentData p = ItemScene.PData();
+		p.IsDlc = dlc;
+		Gear ring = p.allGear[2];
+		ring.maxBuyableItems = max;
+		ring.maxBuyableItemsDlc = maxDlc;
+		ring.amount = owned;
+		if (bought >= 0)
+		{
+			ring.limitedAmountBySwitch = E_PSwitchs.BUY_LOST_MEMORY;
+			p.Switchs.SetValue(E_PSwitchs.BUY_LOST_MEMORY, bought);
+		}
+		Assert.Equal(buyable, ring.CanBuyMore() && ring.CanHaveMore());
+	}
+}
+
+public class ItemMapRuleTests : ItemTest
+{
+	[Fact]
+	public void AnUnlockerAlreadyPassedIsRemovedAndAStartUnlockerFiresAtOnce()
+	{
+		PersistentData p = ItemScene.PData(setup: d => d.Switchs.SetValue(E_PSwitchs.MAP_ZONAINICIAL, 2));
+		ItemScene.Level();
+		GameObject first = new GameObject("Part1"), second = new GameObject("Part2");
+		first.SetActive(false);
+		second.SetActive(false);
+		MapUnlocker passed = ItemScene.Build<MapUnlocker>("Passed", m => {
+			m.mapSwitch = E_PSwitchs.MAP_ZONAINICIAL;
+			m.mapState = 2;
+			m.activateMinimapPart = first;
+		});
+		MapUnlocker atStart = ItemScene.Build<MapUnlocker>("At start", m => {
+			m.triggerMode = TriggerMode.Start;
+			m.mapSwitch = E_PSwitchs.MAP_ZONAINICIAL + 1;
+			m.activateMinimapPart = second;
+			m.destroyGameObjectOnTrigger = false;
+		});
+		GameObject keeper = atStart.gameObject;
+		Frames(2);
+		Assert.True(passed == null && !first.activeSelf);
+		Assert.Equal(2, p.Switchs.GetValue(E_PSwitchs.MAP_ZONAINICIAL));
+		Assert.True(atStart == null && keeper != null && second.activeSelf);
+		Assert.Equal(1, p.Switchs.GetValue(E_PSwitchs.MAP_ZONAINICIAL + 1));
 	}
 }
