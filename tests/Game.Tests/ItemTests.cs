@@ -217,6 +217,7 @@ public static class ItemScene
 		{
 			inv.spherePanels[i].cursor = Child(inv.spherePanels[i].transform, "Cursor");
 			inv.spherePanels[i].onEnableSelect = inv.inactiveSpheres[i * 29].GetComponent<KeysDirection>();
+			inv.spherePanels[i].gameObject.SetActive(false);
 		}
 		Button(inv.sphereConfirm.transform, "Yes", root, "ConfirmSphereBuy");
 		inv.skillLabels = Many(8, i => Child(ui, "Skill label" + i, typeof(UILabel)).GetComponent<UILabel>());
@@ -562,6 +563,34 @@ public class ItemSphereRuleTests : ItemTest
 	}
 }
 
+public class ItemSphereCursorTests : ItemTest
+{
+	[Fact]
+	public void TheSphereCursorGlidesToTheNeighbourAndShowsItsInfoUnlessLocked()
+	{
+		PersistentData p = ItemScene.PData(setup: d => d.Slot = 1);
+		ItemScene.Level();
+		InventoryManager inv = OpenInventory();
+		KeysDirection dodge = inv.inactiveSpheres[0].GetComponent<KeysDirection>(), airDodge = inv.inactiveSpheres[1].GetComponent<KeysDirection>();
+		dodge.right = airDodge;
+		Click(inv.mainButtons[1].gameObject);
+		Assert.Equal(dodge.gameObject, UICamera.hoveredObject);
+		Input.SetKey(KeyCode.D, true);
+		Frames(8);
+		Input.SetKey(KeyCode.D, false);
+		Frames(2);
+		Assert.Equal(airDodge.gameObject, UICamera.hoveredObject);
+		Assert.Equal(airDodge.transform.position, inv.spherePanels[0].cursor.position);
+		Assert.Equal(TextManager.Translate("BAirDodge"), inv.skillLabels[0].text);
+		inv.spherePanels[0].locked = true;
+		airDodge.down = dodge;
+		Input.SetKey(KeyCode.S, true);
+		Frames(8);
+		Input.SetKey(KeyCode.S, false);
+		Assert.Equal(airDodge.gameObject, UICamera.hoveredObject);
+	}
+}
+
 public class ItemInventoryTests : ItemTest
 {
 	[Fact]
@@ -652,6 +681,37 @@ public class ItemInventoryTabTests : ItemTest
 		Assert.True(inv.messengerContent.activeSelf);
 		Assert.Equal(2, p.Switchs.GetValue(E_PSwitchs.MESSENGER_NASCAL1));
 		Assert.True(first.Find("Readed").gameObject.activeSelf && !first.Find("NEW").gameObject.activeSelf);
+	}
+}
+
+public class ItemEquipTutorialTests : ItemTest
+{
+	[Fact]
+	public void TheFirstWeaponPickedStartsTheEquipTutorialWhichEndsOnceEquipped()
+	{
+		PersistentData p = ItemScene.PData(setup: d => d.Slot = 1);
+		LevelEnemies level = ItemScene.Level();
+		GameObject tip = new GameObject("Equip tip");
+		tip.SetActive(false);
+		ItemScene.Pickup<DropPickup>(d => { d.itemCode = 0; d.tutorial = tip; });
+		Frames(2);
+		Assert.Equal(1, level.tutorial);
+		InventoryManager inv = OpenInventory();
+		Assert.Equal(TextManager.Translate("TutorialEquipWeapon"), inv.levelUpTutorial.text);
+		Assert.Equal(inv.weapon1.gameObject, UICamera.hoveredObject);
+		Assert.False(inv.TriggerNavigationAvailable);
+		Pick(inv.weapon1, "Sword");
+		Assert.Equal(0, p.GetGear(true)[0]);
+		Assert.Equal(1, p.Switchs.GetValue(E_PSwitchs.FIRSTITEM));
+		Assert.Equal(0, level.tutorial);
+		Assert.False(inv.gameObject.activeSelf || level.IsPaused);
+
+		ItemScene.Pickup<DropPickup>(d => { d.itemCode = 1; d.tutorial = tip; });
+		Frames(2);
+		Assert.Equal(0, level.tutorial);
+		ItemScene.Pickup<DropPickup>(d => { d.itemCode = 3; d.tutorial = tip; });
+		Frames(2);
+		Assert.Equal(2, level.tutorial);
 	}
 }
 
