@@ -4,9 +4,7 @@
  */
 #pragma warning disable CS0612
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -15,8 +13,8 @@ using Xunit;
 /// <summary>What a level scene holds for the item jobs, built as the scene and its prefabs would hold it.</summary>
 public static class ItemScene
 {
-	/// <summary>Gives every empty inspector field of a script what the scene gives it: empty arrays and lists, an instance of a
-	/// serialisable class, a clip, and for each object or widget field an object of its own two levels under the script's.</summary>
+	/// <summary>Gives every empty object field of a script what the scene gives it: a clip, and for each object or widget
+	/// an object of its own two levels under the script's (the stand-in's AddComponent fills the other serialised fields).</summary>
 	public static T Wire<T>(T c, params string[] skip) where T : Component
 	{
 		for (Type k = c.GetType(); k != typeof(MonoBehaviour); k = k.BaseType)
@@ -25,12 +23,8 @@ public static class ItemScene
 				Type t = f.FieldType;
 				if (f.GetValue(c) != null || skip.Contains(f.Name) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)))
 					continue;
-				if (t.IsArray)
-					f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
-				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) || t == typeof(AudioClip) || t.IsDefined(typeof(SerializableAttribute)) && t.Assembly == typeof(PersistentData).Assembly && !t.IsEnum)
-					f.SetValue(c, Activator.CreateInstance(t, true));
-				else if (t == typeof(string))
-					f.SetValue(c, string.Empty);
+				if (t == typeof(AudioClip))
+					f.SetValue(c, new AudioClip());
 				else if (t == typeof(GameObject))
 					f.SetValue(c, Child(Child(c.transform, f.Name + " parent"), f.Name).gameObject);
 				else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && t.Assembly == typeof(UICamera).Assembly)
