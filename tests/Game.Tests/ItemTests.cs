@@ -43,13 +43,19 @@ public static class ItemScene
 		return go.transform;
 	}
 
+	/// <summary>Passes the object's OnSelect on to target as the message named.</summary>
+	static void Notify(Transform on, GameObject target, string onSelect)
+	{
+		UIOnSelectNotify select = on.gameObject.AddComponent<UIOnSelectNotify>();
+		select.target = target;
+		select.functionName = onSelect;
+	}
+
 	/// <summary>A child that passes its OnSelect (and with hover, its OnHover) on to target as the message named.</summary>
 	public static Transform Button(Transform parent, string name, GameObject target, string onSelect, string onHover = null, params Type[] components)
 	{
 		Transform b = Child(parent, name, components);
-		UIOnSelectNotify select = b.gameObject.AddComponent<UIOnSelectNotify>();
-		select.target = target;
-		select.functionName = onSelect;
+		Notify(b, target, onSelect);
 		if (onHover != null)
 		{
 			UIOnHoverNotify hover = b.gameObject.AddComponent<UIOnHoverNotify>();
@@ -153,9 +159,8 @@ public static class ItemScene
 		string[][] tabs = { new[] { "SelectCurrent", "SelectFirstStatButton" }, new[] { "SelectTree", "FirstCheckSpheres" }, new[] { "FillInventoryList" }, new[] { "InitializeMemories" }, new[] { "SelectMap" } };
 		inv.mainButtons = Many(5, i => {
 			Transform b = Button(ui, "Tab" + i, root, tabs[i][0], null, typeof(UIButtonColor));
-			if (tabs[i].Length > 1)
-				b.gameObject.AddComponent<UIOnSelectNotify>().functionName = tabs[i][1];
-			b.GetComponent<UIOnSelectNotify>().target = b.GetComponents<UIOnSelectNotify>().Last().target = root;
+			foreach (string message in tabs[i].Skip(1))
+				Notify(b, root, message);
 			b.GetComponent<UIButtonColor>().tweenTarget = Child(b, "Sprite", typeof(UISprite)).gameObject;
 			return b.GetComponent<UIButtonColor>();
 		});
@@ -199,9 +204,8 @@ public static class ItemScene
 		}
 		inv.memoriesContent = Many(5, i => Child(memories, "Page" + i).gameObject);
 		inv.backButton = Wire(Child(ui, "Back").gameObject.AddComponent<MenuBack>());
-		Button(inv.backButton.transform, "Close", null, "DestroyWindow", null, typeof(Continue));
-		inv.backButton.backButton = inv.backButton.transform.Find("Close").gameObject;
-		inv.backButton.GetComponentInChildren<UIOnSelectNotify>(true).target = inv.backButton.backButton;
+		inv.backButton.backButton = Child(inv.backButton.transform, "Close", typeof(Continue)).gameObject;
+		Notify(inv.backButton.backButton.transform, inv.backButton.backButton, "DestroyWindow");
 		Button(inv.confirm.transform, "Yes", root, "ConfirmItemUse");
 		inv.spherePanels = Many(2, i => Wire(Child(ui, "Spheres" + i).gameObject.AddComponent<SphereTableKeys>()));
 		inv.inactiveSpheres = Many(58, i => Button(inv.spherePanels[i < 29 ? 0 : 1].transform, "Sphere" + (i + 1), root, "SphereSelected", "SphereHovered", typeof(KeysDirection), typeof(BoxCollider)).gameObject);
