@@ -375,6 +375,7 @@ public class ItemPickupTests : ItemTest
 		p = ItemScene.PData();
 		level = ItemScene.Level();
 		p.LoadGame(1, false);
+		// The reloaded level places them away from the player, as a checkpoint is.
 		drop = ItemScene.Pickup<DropPickup>(d => { d.itemCode = 3; d.itemSwitch = E_PSwitchs.ITEM005; d.transform.position += Vector3.right * 10; });
 		gold = ItemScene.Pickup<GoldPickup>(g => { g.soulAmount = 500; g.itemSwitch = E_PSwitchs.ITEM006; g.transform.position += Vector3.right * 10; });
 		Frames(1);
@@ -426,14 +427,13 @@ public class ItemPickupRuleTests : ItemTest
 		E_PSwitchs[] memories = { E_PSwitchs.MESSENGER_NASCAL1, E_PSwitchs.MESSENGER_NASCAL2, E_PSwitchs.MESSENGER_NASCAL3 };
 		for (int i = 0; i < found; i++)
 			p.Switchs.Active(objects[i]);
-		DropPickup memory = ItemScene.Place<DropPickup>("Memory", d => {
+		DropPickup memory = ItemScene.Build<DropPickup>("Memory", d => {
 			d.itemSwitch = objects[2];
 			d.inOrderIncludesSelf = includesSelf;
 			d.activateAllInOrder = all;
 			d.inOrderObjects = objects;
 			d.inOrderMemories = memories;
 		});
-		memory.gameObject.SetActive(true);
 		memory.ForceEnter();
 		Assert.Equal(unlocked, string.Concat(memories.Select(m => p.Switchs.IsActive(m) ? "1" : "0")));
 		Assert.True(p.Switchs.IsActive(objects[2]));
