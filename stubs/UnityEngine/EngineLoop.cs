@@ -31,6 +31,7 @@ namespace UnityEngine
 		/// <summary>Runs one frame.</summary>
 		public static void Step()
 		{
+			DestroyDue();
 			Time.BeginFrame();
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (mb.live && !mb.started) { mb.started = true; Messages.Call(mb, "Start"); }
@@ -59,8 +60,7 @@ namespace UnityEngine
 			Send("OnGUI");
 			Resume(c => c.wait is WaitForEndOfFrame);
 
-			foreach (KeyValuePair<Object, double> d in destroys.ToArray())
-				if (d.Value <= Time.frameTime + Time.Epsilon) { destroys.Remove(d); DestroyNow(d.Key); }
+			DestroyDue();
 			Application.FinishLevelLoad();
 			if (quit && !quitSent)
 			{
@@ -69,6 +69,13 @@ namespace UnityEngine
 					if (mb.gameObject.activeInHierarchy) Messages.Call(mb, "OnApplicationQuit");
 			}
 			Guard(Input.FrameEnd);
+		}
+
+		/// <summary>Destroys what is due; also at the start of a frame, for what was destroyed between frames (a scene's Awake).</summary>
+		static void DestroyDue()
+		{
+			foreach (KeyValuePair<Object, double> d in destroys.ToArray())
+				if (d.Value <= Time.frameTime + Time.Epsilon) { destroys.Remove(d); DestroyNow(d.Key); }
 		}
 
 		/// <summary>Runs frames until that many have run or Application.Quit was called.</summary>
