@@ -1,0 +1,229 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public abstract class PuzzleScene : GameTest
+{
+	protected PersistentData pd;
+	protected LevelEnemies level;
+	protected GameObject bearer, ergo;
+	protected MouseCamera cam;
+	protected GameObject root;
+
+	/// <summary>An object holding the components as a scene holds them: Unity leaves no serialised array,
+	/// list, string or [Serializable] class field null. Until Play() it waits, inactive, under the scene root;
+	/// wired fills its null GameObject, Transform and widget fields with objects of their own, as a HUD holds them.</summary>
+	protected GameObject Held(string name, params Type[] types) { return Held(name, false, types); }
+
+	protected GameObject Held(string name, bool wired, params Type[] types)
+	{
+		if (root == null)
+		{
+			root = new GameObject("Scene");
+			root.SetActive(false);
+		}
+		GameObject go = new GameObject(name);
+		go.transform.parent = root.transform;
+		foreach (Type t in types)
+		{
+			Component c = go.AddComponent(t);
+			Fill(c, 0);
+			if (wired)
+				Wire(c);
+		}
+		return go;
+	}
+
+	static void Fill(object o, int depth)
+	{
+		for (Type k = o.GetType(); k != null && k.Assembly != typeof(Component).Assembly && k != typeof(object); k = k.BaseType)
+			foreach (FieldInfo f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsInitOnly || f.GetValue(o) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)))
+					continue;
+				Type t = f.FieldType;
+				if (t == typeof(string))
+					f.SetValue(o, "");
+				else if (t.IsArray)
+					f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+					f.SetValue(o, Activator.CreateInstance(t));
+				else if (t.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute)) && depth < 5 && t.GetConstructor(Type.EmptyTypes) != null)
+				{
+					object v = Activator.CreateInstance(t);
+					Fill(v, depth + 1);
+					f.SetValue(o, v);
+				}
+			}
+	}
+
+	static void Wire(Component c)
+	{
+		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+		{
+			Type t = f.FieldType;
+			if (f.GetValue(c) != null || !(t == typeof(GameObject) || t == typeof(Transform) || typeof(Component).IsAssignableFrom(t) && t.Assembly == typeof(Component).Assembly))
+				continue;
+			GameObject panel = new GameObject(f.Name + " panel");
+			panel.transform.parent = c.transform;
+			GameObject go = new GameObject(f.Name);
+			go.transform.parent = new GameObject(f.Name + " back") { transform = { parent = panel.transform } }.transform;
+			f.SetValue(c, t == typeof(GameObject) ? go : t == typeof(Transform) ? go.transform : (object)go.AddComponent(t));
+		}
+	}
+
+	protected GameObject Character(string name, bool isBearer)
+	{
+		GameObject p = Held(name, typeof(CharacterController), typeof(Animator), typeof(PlayerAttributes), typeof(PlayerAnimationController), typeof(PlayerBehaviour));
+		p.tag = "Player";
+		p.GetComponent<PlayerAttributes>().isTheBearer = isBearer;
+		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = p.transform;
+		return p;
+	}
+
+	/// <summary>A playable level: saved data, the main camera, the HUD, the level manager and its two characters.</summary>
+	protected void Level()
+	{
+		pd = Held("PersistentData", typeof(PersistentData)).GetComponent<PersistentData>();
+		pd.SphereTable = ((ImproveSkill[])Enum.GetValues(typeof(ImproveSkill))).Select(s => new LvlImprove { skill = s }).ToArray();
+		GameObject c = Held("Main Camera", typeof(Camera), typeof(MouseCamera));
+		c.tag = "MainCamera";
+		cam = c.GetComponent<MouseCamera>();
+		BarManager bars = Held("Bars", true, typeof(BarManager)).GetComponent<BarManager>();
+		bars.comboTiers = new int[] { 0 };
+		Held("Texts", true, typeof(TextManager));
+		bearer = Character("Bearer", true);
+		ergo = Character("Ergo", false);
+		level = Held("Level", typeof(LevelEnemies)).GetComponent<LevelEnemies>();
+		level.specialBearerGob = bearer;
+		level.specialErgoGob = ergo;
+		level.counterFps = new GameObject("fps");
+		level.pauseMenu = new GameObject("pause");
+		level.hideLevelTitle = true;
+		level.playerBar = new GameObject("player bar") { transform = { parent = new GameObject("gui").transform } };
+		level.bossBar = new GameObject("boss bar");
+		pd.keysInfo = new[] { Key("left", KeyCode.LeftArrow), Key("right", KeyCode.RightArrow), Key("up", KeyCode.UpArrow), Key("down", KeyCode.DownArrow), Key("attack", KeyCode.Z), Key("jump", KeyCode.Space) };
+	}
+
+	static KeyCommand Key(string name, KeyCode key) { return new KeyCommand { name = name, primaryKey = key }; }
+
+	protected void Play()
+	{
+		Console.Error.WriteLine("=== play");
+		root.SetActive(true);
+	}
+}
+
+
+public class PuzzleConstruct : PuzzleScene
+{
+	ConstructPuzzle board;
+	GameObject[] maps = new GameObject[5];
+	InteractArea reveal;
+
+	void Board()
+	{
+		Level();
+		cam.gameObject.AddComponent<cakeslice.OutlineEffect>();
+		GameObject b = Held("Board", typeof(ConstructPuzzle), typeof(AudioSource));
+		board = b.GetComponent<ConstructPuzzle>();
+		for (int i = 0; i < 14; i++)
+			board.planchas[i] = new GameObject("Plate " + i, typeof(cakeslice.Outline)).GetComponent<cakeslice.Outline>();
+		for (int i = 0; i < 9; i++)
+			board.colocablesPositions[i] = new GameObject("Square " + i) { transform = { position = new Vector3(i % 3, 0, -(i / 3)) } }.transform;
+		for (int i = 0; i < 5; i++)
+		{
+			GameObject tile = new GameObject("Tile " + i) { transform = { position = new Vector3(-2, 0, -i) } };
+			board.colocables[i] = new GameObject("Tile mesh", typeof(MeshRenderer), typeof(cakeslice.Outline)) { transform = { parent = tile.transform } }.GetComponent<Renderer>();
+			board.planchaColocables[i] = new GameObject("Tile plate " + i, typeof(cakeslice.Outline)).GetComponent<cakeslice.Outline>();
+			board.positionSave[i] = E_PSwitchs.ITEM110 + i;
+			board.switchsColocables[i] = E_PSwitchs.PS_NULL;
+			board.conections[i] = new ColocableConections { north = new bool[6], east = new bool[6], south = new bool[6], west = new bool[6] };
+			maps[i] = new GameObject("Map " + i);
+			maps[i].SetActive(false);
+		}
+		// The anchor block on square 7 is the sixth renderer: HighlightPath colours it as tile 5.
+		board.colocables = board.colocables.Concat(new[] { new GameObject("Anchor", typeof(MeshRenderer)).GetComponent<Renderer>() }).ToArray();
+		// Tile 2 opens south onto the anchor; tile 3 opens east onto tile 2.
+		board.conections[2].south[5] = true;
+		board.conections[3].east[2] = true;
+		board.mapsAtSquare5 = new[] { null, null, maps[2], null, null };
+		board.mapsAtSquare4 = new[] { null, null, null, maps[3], null };
+		board.colors = new[] { Color.black, Color.white, Color.red, Color.green };
+		board.cameraZone = Held("Board camera", typeof(FollowCamera)).GetComponent<FollowCamera>();
+		board.gui = new GameObject("Board gui");
+		board.accionInyectada = 0;
+		reveal = Held("Reveal", typeof(InteractArea), typeof(CutscenePlayer), typeof(AudioSource)).GetComponent<InteractArea>();
+		reveal.triggerMode = TriggerMode.Message;
+		reveal.cutscene = reveal.GetComponent<CutscenePlayer>();
+		reveal.cutscene.actions = new[] { new CutsceneAction { action = ActionType.ActivateGameObject, needsInputToContinue = false } };
+		for (int i = 0; i < 9; i++)
+			board.camPoints[i] = reveal;
+		b.SetActive(false);
+		Held("Board manager", typeof(ConstructPuzzleManager)).GetComponent<ConstructPuzzleManager>().puzzle = board;
+	}
+
+	void Keys(params KeyCode[] keys)
+	{
+		foreach (KeyCode k in keys)
+		{
+			Press(k);
+			Seconds(1);
+		}
+	}
+
+	Color Glow(int tile) { return board.colocables[tile].material.GetColor("_EmissionColor"); }
+
+	[Fact]
+	public void TilesLinkedToTheAnchorShowTheirMapsAndAreSavedOnExit()
+	{
+		Board();
+		Play();
+		Frames(2);
+		board.gameObject.SetActive(true);
+		Frames(1);
+		// Tile 3 (tray slot 3) onto square 3: nothing links it to the anchor yet.
+		Keys(KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.Z);
+		Assert.False(maps[3].activeSelf);
+		Assert.Equal(Color.black, Glow(3));
+		// Tile 2 (tray slot 2) onto square 4, south of the anchor: it links, and tile 3 through it.
+		Keys(KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.Z, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.Z);
+		Assert.True(maps[2].activeSelf);
+		Assert.True(maps[3].activeSelf);
+		Assert.Equal(Color.green, Glow(2));
+		Assert.Equal(Color.green, Glow(3));
+		Press(KeyCode.Escape);
+		Assert.False(board.gameObject.activeSelf);
+		Assert.Equal(5, pd.Switchs.GetValue(E_PSwitchs.ITEM112));
+		Assert.Equal(4, pd.Switchs.GetValue(E_PSwitchs.ITEM113));
+		Assert.Equal(0, pd.Switchs.GetValue(E_PSwitchs.ITEM110));
+	}
+
+	[Fact]
+	public void SavedPlacementsComeBackAndLiftingTheLinkHidesTheChain()
+	{
+		Board();
+		pd.Switchs.SetValue(E_PSwitchs.ITEM112, 5);
+		pd.Switchs.SetValue(E_PSwitchs.ITEM113, 4);
+		pd.Switchs.SetValue(E_PSwitchs.ITEM111, 1);
+		Play();
+		Frames(2);
+		Assert.Equal(board.colocablesPositions[4].position, board.colocables[2].transform.parent.position);
+		Assert.Equal(board.colocablesPositions[3].position, board.colocables[3].transform.parent.position);
+		Assert.Equal(board.colocablesPositions[0].position, board.colocables[1].transform.parent.position);
+		Assert.True(maps[2].activeSelf);
+		Assert.True(maps[3].activeSelf);
+		Assert.Equal(Color.black, Glow(1));
+		board.gameObject.SetActive(true);
+		Frames(1);
+		// The cursor opens on square 4: lifting tile 2 cuts tile 3 off from the anchor.
+		Keys(KeyCode.Z);
+		Assert.False(maps[2].activeSelf);
+		Assert.False(maps[3].activeSelf);
+		Assert.Equal(Color.black, Glow(3));
+	}
+}
