@@ -78,7 +78,7 @@ public abstract class PuzzleScene : GameTest
 
 	protected GameObject Character(string name, bool isBearer)
 	{
-		GameObject p = Held(name, typeof(CharacterController), typeof(Animator), typeof(PlayerAttributes), typeof(PlayerAnimationController), typeof(PlayerBehaviour));
+		GameObject p = Held(name, typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(PlayerAttributes), typeof(PlayerAnimationController), typeof(PlayerBehaviour));
 		p.tag = "Player";
 		p.GetComponent<PlayerAttributes>().isTheBearer = isBearer;
 		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = p.transform;
@@ -110,6 +110,8 @@ public abstract class PuzzleScene : GameTest
 	}
 
 	static KeyCommand Key(string name, KeyCode key) { return new KeyCommand { name = name, primaryKey = key }; }
+
+	protected static AudioClip Clip(string name) { return Resources.Load<AudioClip>("Sounds/" + name); }
 
 	protected void Play()
 	{
@@ -225,5 +227,75 @@ public class PuzzleConstruct : PuzzleScene
 		Assert.False(maps[2].activeSelf);
 		Assert.False(maps[3].activeSelf);
 		Assert.Equal(Color.black, Glow(3));
+	}
+}
+
+public class PuzzleRueca : PuzzleScene
+{
+	PuzleRueca puzzle;
+	GameObject door;
+
+	void Wheels(params int[] correct)
+	{
+		Level();
+		GameObject talk = Held("Rueca talk", typeof(InteractArea), typeof(AudioSource));
+		GameObject p = new GameObject("Rueca");
+		p.SetActive(false);
+		p.transform.parent = talk.transform;
+		puzzle = p.AddComponent<PuzleRueca>();
+		puzzle.puzzleCreator = correct.Select((v, i) => new RuecaInfo {
+			rueca = new GameObject("Ring " + i) { transform = { parent = new GameObject("Axis " + i) { transform = { parent = new GameObject("Wheel " + i).transform } }.transform } }.transform,
+			flechas = new GameObject("Arrows " + i), correctValue = v }).ToArray();
+		puzzle.allRuecas = new GameObject[0];
+		puzzle.allPuzzles = new E_PSwitchs[0];
+		puzzle.giraSound = Clip("gira");
+		puzzle.otraRuecaSound = Clip("otra");
+		puzzle.completedSound = Clip("completed");
+		door = Held("Door", typeof(DestroyBySwitch));
+		door.GetComponent<DestroyBySwitch>().refSwitch = E_PSwitchs.PUZZLE_MANSION1;
+		door.GetComponent<DestroyBySwitch>().triggerMode = TriggerMode.Message;
+		puzzle.toDeleteDoors = new[] { door.GetComponent<DestroyBySwitch>() };
+	}
+
+	void Send(params string[] messages)
+	{
+		foreach (string m in messages)
+		{
+			puzzle.SendMessage(m);
+			Seconds(0.5f);
+		}
+	}
+
+	[Fact]
+	public void TurningEveryWheelToItsValueSolvesAndSaves()
+	{
+		Wheels(2, 9, 0);
+		Play();
+		Frames(1);
+		puzzle.gameObject.SetActive(true);
+		Frames(1);
+		Send("MoveDown", "MoveDown", "NextRueca", "MoveDown");
+		Assert.False(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION1));
+		Assert.True(puzzle.gameObject.activeSelf);
+		Send("MoveUp", "MoveUp");
+		Assert.True(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION1));
+		Assert.False(puzzle.gameObject.activeSelf);
+		Assert.True(door == null);
+		Assert.Equal(new[] { 2, 9, 0 }, puzzle.puzzleCreator.Select(r => r.currPos));
+		Assert.Equal(72f, puzzle.puzzleCreator[0].rueca.localEulerAngles.z, 2);
+	}
+
+	[Fact]
+	public void ASolvedPuzzleOpensLockedOnItsValues()
+	{
+		Wheels(2, 9, 0);
+		pd.Switchs.Active(E_PSwitchs.PUZZLE_MANSION1);
+		Play();
+		puzzle.gameObject.SetActive(true);
+		Frames(1);
+		Send("MoveDown");
+		Assert.Equal(new[] { 2, 9, 0 }, puzzle.puzzleCreator.Select(r => r.currPos));
+		Assert.All(puzzle.puzzleCreator, r => Assert.False(r.flechas.activeSelf));
+		Assert.True(puzzle.gameObject.activeSelf);
 	}
 }
