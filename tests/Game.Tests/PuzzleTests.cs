@@ -13,6 +13,7 @@ public abstract class PuzzleScene : GameTest
 	protected GameObject bearer, ergo;
 	protected MouseCamera cam;
 	protected GameObject root;
+	protected static readonly Vector3 Spawn = new Vector3(0, 0, -10);
 
 	/// <summary>An object holding the components as a scene holds them: Unity leaves no serialised array,
 	/// list, string or [Serializable] class field null. Until Play() it waits, inactive, under the scene root;
@@ -81,6 +82,10 @@ public abstract class PuzzleScene : GameTest
 		GameObject p = Held(name, typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(PlayerAttributes), typeof(PlayerAnimationController), typeof(PlayerBehaviour));
 		p.tag = "Player";
 		p.GetComponent<PlayerAttributes>().isTheBearer = isBearer;
+		p.GetComponent<PlayerBehaviour>().pagesParticles = new GameObject("Pages");
+		p.GetComponent<CharacterController>().center = Vector3.up;
+		p.GetComponent<PlayerAnimationController>().groundLayer = 1;
+		p.GetComponent<PlayerAnimationController>().jumpSpeed = -0.5f;
 		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = p.transform;
 		return p;
 	}
@@ -104,12 +109,49 @@ public abstract class PuzzleScene : GameTest
 		level.counterFps = new GameObject("fps");
 		level.pauseMenu = new GameObject("pause");
 		level.hideLevelTitle = true;
+		GameObject fader = Prefab("Screen Fader");
+		new GameObject("Fade", typeof(UISprite), typeof(FadeManager)).transform.parent = fader.transform;
+		level.screenFader = fader;
+		Held("Ground", typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+		root.transform.Find("Ground").position = new Vector3(0, -0.5f, 0);
+		GameObject entrance = Held("Entrance", typeof(CheckPoint));
+		entrance.GetComponent<CheckPoint>().spawnPoint = new GameObject("Entrance spawn") { transform = { position = Spawn } };
+		pd.entryPoint = "Entrance";
 		level.playerBar = new GameObject("player bar") { transform = { parent = new GameObject("gui").transform } };
 		level.bossBar = new GameObject("boss bar");
 		pd.keysInfo = new[] { Key("left", KeyCode.LeftArrow), Key("right", KeyCode.RightArrow), Key("up", KeyCode.UpArrow), Key("down", KeyCode.DownArrow), Key("attack", KeyCode.Z), Key("jump", KeyCode.Space) };
 	}
 
 	static KeyCommand Key(string name, KeyCode key) { return new KeyCommand { name = name, primaryKey = key }; }
+
+	/// <summary>A trigger box of that size at that place.</summary>
+	protected GameObject Trigger(string name, Vector3 position, Vector3 size, params Type[] types)
+	{
+		GameObject go = Held(name, types);
+		go.transform.position = position;
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.size = size;
+		box.isTrigger = true;
+		return go;
+	}
+
+	/// <summary>The player walks to that place and stays a moment.</summary>
+	protected void Walk(Vector3 to)
+	{
+		level.PlayerGObj.transform.position = to;
+		Frames(3);
+	}
+
+	/// <summary>A prefab, as the game loads it from its resources.</summary>
+	protected static GameObject Prefab(string name, params Type[] types)
+	{
+		GameObject p = Resources.Load<GameObject>("Prefabs/" + name);
+		foreach (Type t in types)
+			p.AddComponent(t);
+		return p;
+	}
+
+	protected static void Same(Color expected, Color actual) { Assert.True(expected == actual, expected + " != " + actual); }
 
 	protected static AudioClip Clip(string name) { return Resources.Load<AudioClip>("Sounds/" + name); }
 
@@ -191,13 +233,13 @@ public class PuzzleConstruct : PuzzleScene
 		// Tile 3 (tray slot 3) onto square 3: nothing links it to the anchor yet.
 		Keys(KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.Z);
 		Assert.False(maps[3].activeSelf);
-		Assert.Equal(Color.black, Glow(3));
+		Same(Color.black, Glow(3));
 		// Tile 2 (tray slot 2) onto square 4, south of the anchor: it links, and tile 3 through it.
 		Keys(KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.Z, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.Z);
 		Assert.True(maps[2].activeSelf);
 		Assert.True(maps[3].activeSelf);
-		Assert.Equal(Color.green, Glow(2));
-		Assert.Equal(Color.green, Glow(3));
+		Same(Color.green, Glow(2));
+		Same(Color.green, Glow(3));
 		Press(KeyCode.Escape);
 		Assert.False(board.gameObject.activeSelf);
 		Assert.Equal(5, pd.Switchs.GetValue(E_PSwitchs.ITEM112));
@@ -219,14 +261,14 @@ public class PuzzleConstruct : PuzzleScene
 		Assert.Equal(board.colocablesPositions[0].position, board.colocables[1].transform.parent.position);
 		Assert.True(maps[2].activeSelf);
 		Assert.True(maps[3].activeSelf);
-		Assert.Equal(Color.black, Glow(1));
+		Same(Color.black, Glow(1));
 		board.gameObject.SetActive(true);
 		Frames(1);
 		// The cursor opens on square 4: lifting tile 2 cuts tile 3 off from the anchor.
 		Keys(KeyCode.Z);
 		Assert.False(maps[2].activeSelf);
 		Assert.False(maps[3].activeSelf);
-		Assert.Equal(Color.black, Glow(3));
+		Same(Color.black, Glow(3));
 	}
 }
 
@@ -297,5 +339,80 @@ public class PuzzleRueca : PuzzleScene
 		Assert.Equal(new[] { 2, 9, 0 }, puzzle.puzzleCreator.Select(r => r.currPos));
 		Assert.All(puzzle.puzzleCreator, r => Assert.False(r.flechas.activeSelf));
 		Assert.True(puzzle.gameObject.activeSelf);
+	}
+}
+
+public class PuzzleBaldosas : PuzzleScene
+{
+	BaldosasTrap[] tiles;
+	BaldosasManager manager;
+
+	void Floor()
+	{
+		Level();
+		manager = Held("Baldosas", typeof(BaldosasManager)).GetComponent<BaldosasManager>();
+		manager.candado = E_PSwitchs.PUZZLE_MANSION2;
+		tiles = new BaldosasTrap[4];
+		for (int i = 0; i < 4; i++)
+		{
+			tiles[i] = Trigger("Tile " + i, new Vector3(2 * i, 0, 0), new Vector3(1, 0.2f, 1), typeof(BaldosasTrap), typeof(MeshRenderer)).GetComponent<BaldosasTrap>();
+			tiles[i].pressNum = i;
+			tiles[i].render = tiles[i].GetComponent<Renderer>();
+			tiles[i].render.material.SetColor("_Color", Color.gray);
+			tiles[i].transform.parent = manager.transform;
+		}
+		GameObject exit = Trigger("Exit", new Vector3(0, 0, 5), Vector3.one, typeof(SendMessageOnEnter));
+		exit.GetComponent<SendMessageOnEnter>().target = manager.gameObject;
+		exit.GetComponent<SendMessageOnEnter>().message = "FinishPuzzle";
+	}
+
+	Color Colour(int tile) { return tiles[tile].render.material.GetColor("_Color"); }
+
+	[Fact]
+	public void TilesSteppedInOrderSolveThePuzzle()
+	{
+		Floor();
+		Play();
+		Frames(2);
+		foreach (int i in new[] { 1, 2, 3 })
+			Walk(tiles[i].transform.position);
+		Seconds(1);
+		Same(tiles[3].currentColor, Colour(3));
+		Same(tiles[2].previousColor, Colour(2));
+		Same(tiles[1].alternativeColor, Colour(1));
+		Walk(new Vector3(0, 0, 5));
+		Seconds(1);
+		Assert.True(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION2));
+		Same(tiles[3].alternativeColor, Colour(3));
+		Assert.True(manager == null);
+	}
+
+	[Fact]
+	public void AWrongStepDropsThePlayerBackToTheCheckpoint()
+	{
+		Floor();
+		Play();
+		Frames(2);
+		Walk(tiles[1].transform.position);
+		Walk(tiles[3].transform.position);
+		Assert.True(FallTrigger.fallTriggered.triggered);
+		Assert.False(bearer.GetComponent<PlayerBehaviour>().CanControl);
+		Seconds(4);
+		Assert.Equal(Spawn, bearer.transform.position);
+		Assert.False(FallTrigger.fallTriggered.triggered);
+		Assert.True(bearer.GetComponent<PlayerBehaviour>().CanControl);
+		Assert.Null(BaldosasTrap.currStep);
+		Same(Color.gray, Colour(1));
+		Assert.False(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION2));
+	}
+}
+public class PuzzleScratch : PuzzleScene
+{
+	[Fact]
+	public void Run()
+	{
+		Level();
+		Play();
+		for (int i = 0; i < 30; i++) { Frames(1); Console.Error.WriteLine("y " + bearer.transform.position + " " + bearer.GetComponent<PlayerAnimationController>().getJumpState()); }
 	}
 }
