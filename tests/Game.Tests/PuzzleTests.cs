@@ -153,6 +153,20 @@ public abstract class PuzzleScene : GameTest
 
 	protected static void Same(Color expected, Color actual) { Assert.True(expected == actual, expected + " != " + actual); }
 
+	/// <summary>An Animation holding clips of those names, each a second long; the first is its default clip.</summary>
+	protected static Animation Clips(GameObject go, params string[] names)
+	{
+		Animation a = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+		foreach (string n in names)
+		{
+			AnimationClip c = new AnimationClip { name = n, length = 1f };
+			a.AddClip(c, n);
+			if (a.clip == null)
+				a.clip = c;
+		}
+		return a;
+	}
+
 	protected static AudioClip Clip(string name) { return Resources.Load<AudioClip>("Sounds/" + name); }
 
 	protected void Play()
@@ -406,13 +420,172 @@ public class PuzzleBaldosas : PuzzleScene
 		Assert.False(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION2));
 	}
 }
-public class PuzzleScratch : PuzzleScene
+
+public class PuzzleSpringGates : PuzzleScene
 {
 	[Fact]
-	public void Run()
+	public void DoorsOpenedInOrderRaiseTheSwitchAfterAMistake()
 	{
 		Level();
+		SpringGates gates = Held("Spring gates", typeof(SpringGates)).GetComponent<SpringGates>();
+		gates.puzzleCompleted = E_PSwitchs.SPRING;
+		gates.correctDoors = new[] { 2, 4, 1, 3 };
+		gates.doorEffects = Enumerable.Range(0, 4).Select(i => new GameObject("Light " + i)).ToArray();
+		gates.correctDoorEffects = Enumerable.Range(0, 4).Select(i => new GameObject("Right light " + i)).ToArray();
+		gates.alterEntrance = new[] { new GameObject("Entrance"), new GameObject("Altered entrance") };
+		gates.memoryReward = new GameObject("Memory");
+		gates.memoryReward.SetActive(false);
 		Play();
-		for (int i = 0; i < 30; i++) { Frames(1); Console.Error.WriteLine("y " + bearer.transform.position + " " + bearer.GetComponent<PlayerAnimationController>().getJumpState()); }
+		Frames(1);
+		foreach (string door in new[] { "Door2", "Door4", "Door3" })
+			gates.SendMessage(door);
+		Assert.True(gates.doorEffects[0].activeSelf);
+		Assert.False(gates.correctDoorEffects[0].activeSelf);
+		Assert.False(pd.Switchs.IsActive(E_PSwitchs.SPRING));
+		foreach (string door in new[] { "Door2", "Door4", "Door1" })
+			gates.SendMessage(door);
+		Assert.True(gates.correctDoorEffects[2].activeSelf);
+		Assert.False(gates.memoryReward.activeSelf);
+		gates.SendMessage("Door3");
+		Assert.True(pd.Switchs.IsActive(E_PSwitchs.SPRING));
+		Assert.True(gates.memoryReward.activeSelf);
+		Assert.True(gates.correctDoorEffects[3].activeSelf);
+		gates.SendMessage("Door2");
+		Assert.True(gates.correctDoorEffects[3].activeSelf);
+	}
+}
+
+public class PuzzleCatedral : PuzzleScene
+{
+	PuertaCatedral door;
+
+	void Door(int options, params int[] symbols)
+	{
+		Level();
+		door = Held("Cathedral door", typeof(PuertaCatedral), typeof(AudioSource)).GetComponent<PuertaCatedral>();
+		door.openDoor = new GameObject("Open");
+		door.closedDoor = new GameObject("Closed");
+		door.puerta = new GameObject("Door", typeof(Animator)).GetComponent<Animator>();
+		door.camera = Held("Door camera", typeof(InteractArea)).GetComponent<InteractArea>();
+		door.correctSymbols = symbols;
+		door.posibleOptions = options;
+		door.doorSwitch = E_PSwitchs.HALL_CATEDRAL4;
+		door.closeDoorSound = Clip("close");
+		Play();
+		Frames(1);
+	}
+
+	bool Open { get { return door.openDoor.activeSelf && !door.closedDoor.activeSelf; } }
+
+	void Symbols(params string[] messages)
+	{
+		foreach (string m in messages)
+			door.SendMessage(m);
+	}
+
+	[Fact]
+	public void TheLastSymbolsInOrderOpenTheDoor()
+	{
+		Door(0, 4, 1, 7);
+		Assert.False(Open);
+		Symbols("Symbol4", "Symbol7", "Symbol1");
+		Assert.False(Open);
+		Symbols("Symbol4", "Symbol1", "Symbol7");
+		Assert.True(Open);
+		Symbols("Symbol2");
+		Assert.False(Open);
+		Assert.False(door.puerta.GetBool("activated"));
+		Assert.False(pd.Switchs.IsActive(E_PSwitchs.HALL_CATEDRAL4));
+	}
+
+	[Fact]
+	public void InSetModeExactlyTheRightSymbolsOpenAndALockingDoorStaysOpen()
+	{
+		Door(10, 2, 5, 9);
+		door.lockOnOpen = true;
+		Symbols("Symbol2", "Symbol9", "Symbol3", "Symbol5");
+		Assert.False(Open);
+		Symbols("RemoveSymbol3");
+		Assert.True(Open);
+		Assert.True(pd.Switchs.IsActive(E_PSwitchs.HALL_CATEDRAL4));
+		Symbols("RemoveSymbol2");
+		Assert.True(Open);
+	}
+}
+
+public class PuzzleDungeon3B : PuzzleScene
+{
+	Dungeon3BPuerta door;
+	PushObject[] pillars;
+
+	void Room(bool saved = false)
+	{
+		Level();
+		if (saved)
+			pd.Switchs.Active(E_PSwitchs.PS_DUNGEON3BDOOR);
+		PushMap map = Held("Push map", typeof(PushMap)).GetComponent<PushMap>();
+		map.allowedPaths = new[] { new PushDirection { fromPosition = new Vector3(0, 0, 0), toPosition = new Vector3(0, 0, 8) }, new PushDirection { fromPosition = new Vector3(6, 0, 0), toPosition = new Vector3(6, 0, 8) } };
+		door = Held("Dungeon door", typeof(Dungeon3BPuerta), typeof(AudioSource)).GetComponent<Dungeon3BPuerta>();
+		Clips(door.gameObject, door.animName);
+		door.doorSwitch = E_PSwitchs.PS_DUNGEON3BDOOR;
+		door.camPos = new GameObject("Door view").transform;
+		door.correctCoords = new[] { new Vector3(0, 0, 4), new Vector3(6, 0, 2) };
+		pillars = new[] { new Vector3(0, 0, 2), new Vector3(6, 0, 2) }.Select((p, i) => {
+			GameObject g = Held("Pillar " + i, typeof(PushObject), typeof(AudioSource), typeof(BoxCollider));
+			g.transform.position = p;
+			PushObject o = g.GetComponent<PushObject>();
+			o.movementMap = map;
+			o.blockedByScenario = false;
+			o.sendMessageOnPush = new[] { door.gameObject };
+			return o;
+		}).ToArray();
+		door.allPillars = pillars;
+		Play();
+		Frames(2);
+	}
+
+	/// <summary>The player stands behind the pillar, takes hold of it and pushes once.</summary>
+	void PushFrom(PushObject pillar, Vector3 from)
+	{
+		bearer.transform.position = from;
+		level.playerInfo.StartPush(pillar);
+		pillar.Push();
+		Seconds(2);
+	}
+
+	[Fact]
+	public void PillarsPushedToTheirPlacesOpenTheDoor()
+	{
+		Room();
+		PushFrom(pillars[1], new Vector3(6, 0, 0));
+		Assert.Equal(new Vector3(6, 0, 4), pillars[1].transform.position);
+		Assert.True(bearer.transform.position.z > 2f, "the pillar carries the player holding it");
+		Assert.False(pd.Switchs.IsActive(E_PSwitchs.PS_DUNGEON3BDOOR));
+		PushFrom(pillars[1], new Vector3(6, 0, 6));
+		PushFrom(pillars[0], new Vector3(0, 0, 0));
+		Assert.True(pd.Switchs.IsActive(E_PSwitchs.PS_DUNGEON3BDOOR));
+		Assert.True(door.GetComponent<Animation>().isPlaying);
+		Assert.False(pillars[0].enabled);
+		Assert.Equal(door.camPos.position, cam.transform.position);
+		Assert.False(bearer.GetComponent<PlayerBehaviour>().CanControl);
+		Seconds(1.5f);
+		Assert.True(bearer.GetComponent<PlayerBehaviour>().CanControl);
+	}
+
+	[Fact]
+	public void APushOffThePathsStaysPut()
+	{
+		Room();
+		PushFrom(pillars[0], new Vector3(-2, 0, 2));
+		Assert.Equal(new Vector3(0, 0, 2), pillars[0].transform.position);
+	}
+
+	[Fact]
+	public void ASavedDoorOpensWithThePillarsInPlace()
+	{
+		Room(true);
+		Assert.Equal(door.correctCoords, pillars.Select(p => p.transform.position));
+		Assert.True(door.GetComponent<Animation>().isPlaying);
+		Assert.False(pillars[1].enabled);
 	}
 }
