@@ -589,3 +589,53 @@ public class PuzzleDungeon3B : PuzzleScene
 		Assert.False(pillars[1].enabled);
 	}
 }
+
+public class PuzzleRuinas : PuzzleScene
+{
+	[Theory]
+	[InlineData(1, true)]
+	[InlineData(2, false)]
+	public void SealsChargedInTheNeededColoursSolveThePuzzle(int secondNeeded, bool solves)
+	{
+		Level();
+		RuinasFolkloreManager manager = Held("Ruins", typeof(RuinasFolkloreManager)).GetComponent<RuinasFolkloreManager>();
+		manager.neededValues = new[] { 1, secondNeeded };
+		manager.reward = new GameObject("Talisman");
+		manager.reward.SetActive(false);
+		manager.wanderer = new GameObject("Wanderer");
+		manager.camMemory = Held("Memory", typeof(InteractArea)).GetComponent<InteractArea>();
+		manager.sealTriggers = new GameObject[2];
+		ColorChargeSeal[] seals = new ColorChargeSeal[2];
+		for (int i = 0; i < 2; i++)
+		{
+			seals[i] = Held("Seal " + i, typeof(ColorChargeSeal), typeof(AudioSource)).GetComponent<ColorChargeSeal>();
+			seals[i].manager = manager;
+			seals[i].rotator = new GameObject("Column " + i, typeof(MeshRenderer), typeof(rotateThis)).GetComponent<rotateThis>();
+			seals[i].rotator.enabled = false;
+			manager.sealTriggers[i] = seals[i].gameObject;
+		}
+		manager.allSeals = seals;
+		Play();
+		Frames(1);
+		foreach (GameObject seal in manager.sealTriggers)
+			seal.SetActive(false);
+		manager.SendMessage("ActivateSeals");
+		foreach (ColorChargeSeal seal in seals)
+		{
+			Assert.True(seal.gameObject.activeSelf);
+			seal.SendMessage("ActivateSeal");
+			Frames(2);
+			// The player's animator enters the activate state that the condition asks for.
+			bearer.GetComponent<Animator>().Play("activate");
+			Seconds(2);
+			Assert.Equal(1, seal.GetState());
+			Assert.True(seal.rotator.enabled);
+			// The blend stops a frame short of its end, a hair off the bearer's colour.
+			Color c = seal.rotator.GetComponent<Renderer>().material.GetColor("_Color");
+			Assert.True(Mathf.Abs(seal.bearerColor.r - c.r) + Mathf.Abs(seal.bearerColor.g - c.g) < 0.05f && c.b == 1f, c.ToString());
+		}
+		Assert.Equal(solves, pd.Switchs.GreaterThan(E_PSwitchs.FOLKLORE_RUINSPUZZLE, 2));
+		Assert.Equal(solves, manager.reward.activeSelf);
+		Assert.Equal(solves, manager.wanderer == null);
+	}
+}
