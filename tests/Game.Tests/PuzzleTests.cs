@@ -167,6 +167,26 @@ public abstract class PuzzleScene : GameTest
 		return a;
 	}
 
+	/// <summary>A hit as the player's attack collider of that name sends it.</summary>
+	protected static void Hit(GameObject target, string collider, string tag = "Untagged")
+	{
+		GameObject cube = new GameObject(collider) { tag = tag };
+		target.SendMessage("ApplyDamage", new DamageInfo(10, AttackType.SOFT) { cubeHit = cube });
+	}
+
+	/// <summary>A magic platform: hidden until its cycle shows it.</summary>
+	protected MagicPlatform Platform(string name)
+	{
+		MagicPlatform p = Held(name, typeof(MagicPlatform), typeof(AudioSource)).GetComponent<MagicPlatform>();
+		p.platform = new GameObject(name + " body");
+		p.platform.transform.parent = p.transform;
+		Clips(p.platform, "plataforma aparece", "plataforma desaparece");
+		p.particles = new GameObject(name + " particles", typeof(ParticleSystem));
+		p.startTriggered = false;
+		p.playOnlyOnce = true;
+		return p;
+	}
+
 	protected static AudioClip Clip(string name) { return Resources.Load<AudioClip>("Sounds/" + name); }
 
 	protected void Play()
@@ -637,5 +657,104 @@ public class PuzzleRuinas : PuzzleScene
 		Assert.Equal(solves, pd.Switchs.GreaterThan(E_PSwitchs.FOLKLORE_RUINSPUZZLE, 2));
 		Assert.Equal(solves, manager.reward.activeSelf);
 		Assert.Equal(solves, manager.wanderer == null);
+	}
+}
+
+public class PuzzleSwitchOnHit : PuzzleScene
+{
+	[Theory]
+	[InlineData("AttackCone", false, true)]
+	[InlineData("Box002", false, true)]
+	[InlineData("AttackCone", true, false)]
+	[InlineData("Sword", false, false)]
+	public void AnAttackHitThrowsTheSwitch(string collider, bool confuses, bool throws)
+	{
+		Level();
+		ActivateSwitchOnHit sw = Held("Lever", typeof(ActivateSwitchOnHit)).GetComponent<ActivateSwitchOnHit>();
+		sw.onDestroyTrigger = new[] { new Switch { switchCode = E_PSwitchs.PUZZLE_MANSION3, triggerStyle = SwitchTriggerStyle.Activate } };
+		GameObject gate = Held("Gate", typeof(DestroyBySwitch));
+		gate.GetComponent<DestroyBySwitch>().refSwitch = E_PSwitchs.PUZZLE_MANSION3;
+		gate.GetComponent<DestroyBySwitch>().triggerMode = TriggerMode.Message;
+		sw.sendTriggerInfoOnChange = new[] { gate };
+		Play();
+		Frames(1);
+		sw.SendMessage("ApplyDamage", new DamageInfo(10, AttackType.SOFT) { cubeHit = new GameObject(collider), confuses = confuses });
+		Frames(2);
+		Assert.Equal(throws, pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION3));
+		Assert.Equal(throws, gate == null);
+		Assert.Equal(throws, sw == null);
+	}
+}
+
+public class PuzzleKame : PuzzleScene
+{
+	[Fact]
+	public void AMissileTogglesTheSwitchAndRunsItsPlatforms()
+	{
+		Level();
+		ActivateSwitchOnKame sw = Held("Kame switch", typeof(ActivateSwitchOnKame), typeof(BoxCollider)).GetComponent<ActivateSwitchOnKame>();
+		sw.animator = sw.gameObject.AddComponent<Animator>();
+		sw.destroyOnTrigger = false;
+		sw.onDestroyTrigger = new[] { new Switch { switchCode = E_PSwitchs.PUZZLE_MANSION4, triggerStyle = SwitchTriggerStyle.Toggle } };
+		sw.invalidHitEffect = Prefab("Invalid hit");
+		MagicPlatform plat = Platform("Platform");
+		plat.firstTimeDelay = 0.5f;
+		sw.activablePlatforms = new[] { plat };
+		Play();
+		Frames(1);
+		Assert.False(sw.animator.GetBool("on"));
+		Hit(sw.gameObject, "Fireball");
+		Frames(1);
+		Assert.False(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION4));
+		Assert.NotNull(GameObject.Find("Invalid hit(Clone)"));
+		Hit(sw.gameObject, "Kame", "missile");
+		Assert.True(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION4));
+		Assert.True(sw.animator.GetBool("on"));
+		Assert.True(plat.isActive);
+		Seconds(0.6f);
+		Assert.True(plat.platform.activeSelf);
+		// A second missile is ignored until the switch has played its state and the platform has ended its cycle.
+		Hit(sw.gameObject, "Kame", "missile");
+		Assert.True(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION4));
+		sw.animator.Play("on");
+		Seconds(4);
+		Assert.False(plat.isActive);
+		Assert.False(plat.platform.activeSelf);
+		Hit(sw.gameObject, "Kame", "missile");
+		Assert.False(pd.Switchs.IsActive(E_PSwitchs.PUZZLE_MANSION4));
+		Assert.False(sw.animator.GetBool("on"));
+	}
+}
+
+public class PuzzleMagicPlatforms : PuzzleScene
+{
+	[Fact]
+	public void AHitStartsThePlatformsAndTheNextStopsThem()
+	{
+		Level();
+		MagicPlatformActivator act = Held("Crystal", typeof(MagicPlatformActivator)).GetComponent<MagicPlatformActivator>();
+		Clips(act.gameObject, "inicio", "loop", "final");
+		MagicPlatform[] plats = { Platform("Platform 1"), Platform("Platform 2") };
+		foreach (MagicPlatform p in plats)
+		{
+			p.playOnlyOnce = false;
+			p.firstTimeDelay = 0.2f;
+		}
+		act.activablePlatforms = plats;
+		Play();
+		Frames(1);
+		Hit(act.gameObject, "Box003");
+		Seconds(0.5f);
+		Assert.All(plats, p => Assert.False(p.isActive || p.platform.activeSelf));
+		Hit(act.gameObject, "Box001");
+		Seconds(0.5f);
+		Assert.All(plats, p => Assert.True(p.isActive && p.platform.activeSelf));
+		Assert.True(act.GetComponent<Animation>().IsPlaying("loop"));
+		Seconds(5);
+		Assert.All(plats, p => Assert.True(p.isActive));
+		Hit(act.gameObject, "AttackCone");
+		Seconds(2);
+		Assert.All(plats, p => Assert.False(p.isActive || p.platform.activeSelf));
+		Assert.True(act.GetComponent<Animation>().IsPlaying("final"));
 	}
 }
