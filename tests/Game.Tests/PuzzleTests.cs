@@ -16,8 +16,9 @@ public abstract class PuzzleScene : GameTest
 	protected static readonly Vector3 Spawn = new Vector3(0, 0, -10);
 
 	/// <summary>An object holding the components as a scene holds them: Unity leaves no serialised array,
-	/// list, string or [Serializable] class field null. Until Play() it waits, inactive, under the scene root;
-	/// wired fills its null GameObject, Transform and widget fields with objects of their own, as a HUD holds them.</summary>
+	/// list, string or [Serializable] class field null. Until Play() it waits, inactive, under the scene root
+	/// (made after Play(), it waits inactive until the test activates it); wired fills its null GameObject,
+	/// Transform and widget fields with objects of their own, as a HUD holds them.</summary>
 	protected GameObject Held(string name, params Type[] types) { return Held(name, false, types); }
 
 	protected GameObject Held(string name, bool wired, params Type[] types)
@@ -28,6 +29,8 @@ public abstract class PuzzleScene : GameTest
 			root.SetActive(false);
 		}
 		GameObject go = new GameObject(name);
+		if (root.activeSelf)
+			go.SetActive(false);
 		go.transform.parent = root.transform;
 		foreach (Type t in types)
 		{
@@ -82,7 +85,8 @@ public abstract class PuzzleScene : GameTest
 		GameObject p = Held(name, typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(PlayerAttributes), typeof(PlayerAnimationController), typeof(PlayerBehaviour));
 		p.tag = "Player";
 		p.GetComponent<PlayerAttributes>().isTheBearer = isBearer;
-		p.GetComponent<PlayerBehaviour>().pagesParticles = new GameObject("Pages");
+		p.GetComponent<PlayerBehaviour>().pagesParticles = Prefab("Pages");
+		p.GetComponent<PlayerBehaviour>().damageParticle = Prefab("Blood");
 		p.GetComponent<CharacterController>().center = Vector3.up;
 		p.GetComponent<PlayerAnimationController>().groundLayer = 1;
 		p.GetComponent<PlayerAnimationController>().jumpSpeed = -0.5f;
@@ -99,8 +103,13 @@ public abstract class PuzzleScene : GameTest
 		c.tag = "MainCamera";
 		cam = c.GetComponent<MouseCamera>();
 		BarManager bars = Held("Bars", true, typeof(BarManager)).GetComponent<BarManager>();
-		bars.comboTiers = new int[] { 0 };
-		Held("Texts", true, typeof(TextManager));
+		bars.comboTiers = new[] { 0, 100 };
+		bars.comboDecreaseSpeed = new[] { 0f, 1f };
+		bars.comboMults = new[] { 1f, 1.5f };
+		bars.comboLevels = new[] { "", "Combo" };
+		TextManager texts = Held("Texts", true, typeof(TextManager)).GetComponent<TextManager>();
+		texts.dmgNum.gameObject.AddComponent<UIFloatingNumber>();
+		texts.dmgNum.gameObject.SetActive(false);
 		bearer = Character("Bearer", true);
 		ergo = Character("Ergo", false);
 		level = Held("Level", typeof(LevelEnemies)).GetComponent<LevelEnemies>();
@@ -109,6 +118,8 @@ public abstract class PuzzleScene : GameTest
 		level.counterFps = new GameObject("fps");
 		level.pauseMenu = new GameObject("pause");
 		level.hideLevelTitle = true;
+		level.goMainMenu = Held("Reload", typeof(ChangeScene)).GetComponent<ChangeScene>();
+		pd.currLevel = "Catacombs";
 		GameObject fader = Prefab("Screen Fader");
 		new GameObject("Fade", typeof(UISprite), typeof(FadeManager)).transform.parent = fader.transform;
 		level.screenFader = fader;
@@ -127,11 +138,13 @@ public abstract class PuzzleScene : GameTest
 	/// <summary>A trigger box of that size at that place.</summary>
 	protected GameObject Trigger(string name, Vector3 position, Vector3 size, params Type[] types)
 	{
-		GameObject go = Held(name, types);
+		GameObject go = Held(name);
 		go.transform.position = position;
 		BoxCollider box = go.AddComponent<BoxCollider>();
 		box.size = size;
 		box.isTrigger = true;
+		foreach (Type t in types)
+			Fill(go.AddComponent(t), 0);
 		return go;
 	}
 
@@ -186,6 +199,8 @@ public abstract class PuzzleScene : GameTest
 		p.playOnlyOnce = true;
 		return p;
 	}
+
+	protected float Health { get { return level.PlayerGObj.GetComponent<PlayerAttributes>().Health; } }
 
 	protected static AudioClip Clip(string name) { return Resources.Load<AudioClip>("Sounds/" + name); }
 
@@ -756,5 +771,131 @@ public class PuzzleMagicPlatforms : PuzzleScene
 		Seconds(2);
 		Assert.All(plats, p => Assert.False(p.isActive || p.platform.activeSelf));
 		Assert.True(act.GetComponent<Animation>().IsPlaying("final"));
+	}
+}
+
+public class PuzzleBlades : PuzzleScene
+{
+	CuchillaTrap blade;
+	AttackInfo edge;
+
+	void Blades()
+	{
+		Level();
+		GameObject area = Trigger("Blades area", new Vector3(0, 0, 5), new Vector3(10, 4, 20), typeof(TrapActivator));
+		Trigger("Blades entry", new Vector3(0, 0, 3), new Vector3(4, 4, 2), typeof(CameraZoneSon)).transform.parent = area.transform;
+		blade = Held("Blade", typeof(CuchillaTrap), typeof(AudioSource)).GetComponent<CuchillaTrap>();
+		Clips(blade.gameObject, blade.smallAnim, blade.bigAnim);
+		blade.alternateSmallBig = true;
+		blade.pinchos = new[] { new GameObject("Spikes") };
+		blade.pinchos[0].SetActive(false);
+		edge = Trigger("Edge", new Vector3(0, 0, 8), new Vector3(2, 4, 2), typeof(AttackInfo)).GetComponent<AttackInfo>();
+		edge.transform.parent = blade.transform;
+		edge.Tag = "Player";
+		edge.Damage = 500;
+		area.GetComponent<TrapActivator>().allTraps = new[] { blade.gameObject };
+		Play();
+		Seconds(2.5f);
+	}
+
+	[Fact]
+	public void BladesSwingWhileThePlayerIsInsideAndHurtHimOncePerSwing()
+	{
+		Blades();
+		Assert.False(blade.IsTrapActive());
+		Walk(new Vector3(0, 0, 3));
+		Assert.True(blade.IsTrapActive());
+		Assert.True(blade.pinchos[0].activeSelf);
+		Assert.True(blade.GetComponent<Animation>().IsPlaying(blade.smallAnim));
+		Walk(new Vector3(0, 0, 8));
+		Assert.Equal(19500, Health);
+		Walk(new Vector3(0, 0, 3));
+		Walk(new Vector3(0, 0, 8));
+		Assert.Equal(19500, Health);
+		// The swing ends and clears its hits: the edge can hurt him again.
+		Seconds(1.2f);
+		Walk(new Vector3(0, 0, 3));
+		Walk(new Vector3(0, 0, 8));
+		Assert.Equal(19000, Health);
+		Seconds(2);
+		Assert.True(blade.GetComponent<Animation>().IsPlaying(blade.bigAnim));
+		Walk(Spawn);
+		Seconds(1.5f);
+		Assert.False(blade.IsTrapActive());
+		Assert.False(blade.pinchos[0].activeSelf);
+	}
+
+	[Fact]
+	public void APressurePlateSwingsTheBladesOnceAndRearms()
+	{
+		Blades();
+		GameObject plate = Trigger("Plate", new Vector3(0, 0, -20), new Vector3(2, 1, 2), typeof(PulsadorTrap), typeof(PlaySound), typeof(AudioSource));
+		PulsadorTrap pulsador = plate.GetComponent<PulsadorTrap>();
+		pulsador.anim = Clips(plate, pulsador.animBajada, pulsador.animSubida);
+		pulsador.trapsActivated = new[] { blade };
+		plate.SetActive(true);
+		Walk(plate.transform.position);
+		Assert.False(plate.GetComponent<Collider>().enabled);
+		Assert.True(pulsador.anim.IsPlaying(pulsador.animBajada));
+		Assert.False(blade.IsTrapActive());
+		Walk(Spawn);
+		Seconds(1);
+		Assert.True(blade.IsTrapActive());
+		Seconds(1.5f);
+		Assert.True(pulsador.anim.IsPlaying(pulsador.animSubida));
+		Seconds(1);
+		Assert.True(plate.GetComponent<Collider>().enabled);
+		Assert.False(blade.IsTrapActive());
+	}
+}
+
+public class PuzzleLauncher : PuzzleScene
+{
+	[Fact]
+	public void AnActiveLauncherSpawnsOnItsPhaseUntilDeactivated()
+	{
+		Level();
+		TrapLauncher launcher = Held("Launcher", typeof(TrapLauncher)).GetComponent<TrapLauncher>();
+		launcher.prefab = Prefab("Arrow");
+		launcher.fInterval = 1f;
+		launcher.fPhase = 0.5f;
+		Play();
+		Seconds(2);
+		Assert.Equal(0, launcher.transform.childCount);
+		launcher.Activate();
+		Seconds(0.45f);
+		Assert.Equal(0, launcher.transform.childCount);
+		Seconds(0.1f);
+		Assert.Equal(1, launcher.transform.childCount);
+		Seconds(1);
+		Assert.Equal(2, launcher.transform.childCount);
+		Assert.Equal(launcher.transform.position, launcher.transform.GetChild(1).position);
+		launcher.Deactivate();
+		Seconds(2);
+		Assert.Equal(2, launcher.transform.childCount);
+	}
+}
+
+public class PuzzleTrapTrigger : PuzzleScene
+{
+	[Theory]
+	[InlineData(0.2f, 19700)]
+	[InlineData(0.8f, 20000)]
+	public void AnExplosionHurtsThePlayerOnlyWhileItsColliderLasts(float enterAfter, float health)
+	{
+		Level();
+		Play();
+		Seconds(2.5f);
+		GameObject blast = Trigger("Blast", new Vector3(0, 0, 10), new Vector3(4, 4, 4), typeof(TrapTrigger), typeof(AudioSource));
+		TrapTrigger trap = blast.GetComponent<TrapTrigger>();
+		trap.iDamage = 300;
+		trap.sTag = "Player";
+		trap.iCollideFrames = 15;
+		trap.iFramesPerSecond = 30;
+		trap.soundExplosion = Clip("boom");
+		blast.SetActive(true);
+		Seconds(enterAfter);
+		Walk(blast.transform.position);
+		Assert.Equal(health, Health);
 	}
 }
