@@ -899,3 +899,152 @@ public class PuzzleTrapTrigger : PuzzleScene
 		Assert.Equal(health, Health);
 	}
 }
+
+public class PuzzleFall : PuzzleScene
+{
+	FallTrigger pit;
+
+	void Pit(int fallDamage)
+	{
+		Level();
+		pit = Trigger("Pit", new Vector3(0, -10, 0), new Vector3(100, 4, 100), typeof(FallTrigger)).GetComponent<FallTrigger>();
+		pit.fallDamage = fallDamage;
+		pit.reloadsLevel = false;
+		GameObject menu = Prefab("Death menu");
+		new GameObject("Death gui", typeof(UIDeathIntergate)).transform.parent = menu.transform;
+		level.deathMenu = menu;
+	}
+
+
+	[Fact]
+	public void AFallHurtsThePlayerAndRespawnsHimWhereTheChangerSays()
+	{
+		Pit(1000);
+		pit.respawnPoint = new GameObject("Ledge") { transform = { position = new Vector3(0, 0, 5) } }.transform;
+		FallRespawnChanger changer = Trigger("Bridge end", new Vector3(0, 0, 30), new Vector3(4, 4, 4), typeof(FallRespawnChanger)).GetComponent<FallRespawnChanger>();
+		changer.newRespawnPoint = new GameObject("Far ledge") { transform = { position = new Vector3(0, 0, 30) } }.transform;
+		changer.affectedTriggers = new[] { pit };
+		Play();
+		Seconds(2.5f);
+		Walk(new Vector3(0, -10, 10));
+		Assert.True(FallTrigger.fallTriggered.triggered);
+		Assert.False(bearer.GetComponent<PlayerBehaviour>().CanControl);
+		Seconds(3);
+		Assert.Equal(new Vector3(0, 0, 5), bearer.transform.position);
+		Assert.Equal(19000, Health);
+		Assert.True(bearer.GetComponent<PlayerBehaviour>().CanControl);
+		Assert.False(FallTrigger.fallTriggered.triggered);
+		Walk(new Vector3(0, 0, 30));
+		Walk(new Vector3(0, -10, 10));
+		Seconds(3);
+		Assert.Equal(new Vector3(0, 0, 30), bearer.transform.position);
+		Assert.Equal(18000, Health);
+	}
+
+	[Theory]
+	[InlineData(true, false, 0, 0, 8)]
+	[InlineData(false, true, 0, 0, 5)]
+	[InlineData(false, false, 0, 0, -10)]
+	public void TheRespawnIsTheNearestListedPointElseThePointElseTheCheckpoint(bool list, bool point, float x, float y, float z)
+	{
+		Pit(0);
+		if (list)
+			pit.respawnPoints = new[] { new Vector3(0, 0, 40), new Vector3(0, 0, 8), new Vector3(0, 0, -30) }.Select(v => new GameObject("Point") { transform = { position = v } }.transform).ToArray();
+		if (point)
+			pit.respawnPoint = new GameObject("Ledge") { transform = { position = new Vector3(0, 0, 5) } }.transform;
+		Play();
+		Seconds(2.5f);
+		Walk(new Vector3(0, -10, 10));
+		Seconds(3);
+		Assert.Equal(new Vector3(x, y, z), bearer.transform.position);
+		Assert.Equal(20000, Health);
+	}
+
+	[Fact]
+	public void AFallPastTheLastHealthKills()
+	{
+		Pit(-1);
+		Play();
+		Seconds(2.5f);
+		Walk(new Vector3(0, -10, 10));
+		Seconds(3);
+		Assert.True(bearer.GetComponent<PlayerAttributes>().IsDead);
+		Assert.False(bearer.GetComponent<PlayerBehaviour>().CanControl);
+		Assert.NotNull(GameObject.Find("Death menu(Clone)"));
+	}
+}
+
+public class PuzzleSafeZone : PuzzleScene
+{
+	[Fact]
+	public void TheHazardSparesThePlayerInsideTheSafeZoneAndReloadsTheCheckpointOutside()
+	{
+		Level();
+		KillToCheckpoint water = Trigger("Poison water", new Vector3(0, 0, 25), new Vector3(20, 4, 10), typeof(KillToCheckpoint)).GetComponent<KillToCheckpoint>();
+		SafeZone safe = Trigger("Raft", new Vector3(0, 0, 25), new Vector3(4, 4, 4), typeof(SafeZone)).GetComponent<SafeZone>();
+		safe.allTheThingsThatKILL = new[] { water };
+		Play();
+		Seconds(2.5f);
+		Walk(new Vector3(0, 0, 25));
+		Seconds(1);
+		Assert.True(bearer.GetComponent<PlayerBehaviour>().CanControl);
+		Assert.False(water.killsOnTouch);
+		Walk(new Vector3(8, 0, 25));
+		Assert.True(water.killsOnTouch);
+		Assert.False(bearer.GetComponent<PlayerBehaviour>().CanControl);
+		Seconds(2);
+		Assert.Equal("Catacombs", Application.loadedLevelName);
+		Assert.Equal("Entrance", pd.entryPoint);
+	}
+}
+
+public class PuzzleExcluderWall : PuzzleScene
+{
+	[Fact]
+	public void TheWallRisesWhileThePlayerIsInAStateThatMayNotPass()
+	{
+		Level();
+		ExcluderWall excluder = Trigger("Excluder", new Vector3(0, 0, 10), new Vector3(6, 4, 6), typeof(ExcluderWall)).GetComponent<ExcluderWall>();
+		excluder.wall = new GameObject("Wall");
+		excluder.pusher = new GameObject("Pusher");
+		excluder.pusher.SetActive(false);
+		Play();
+		Seconds(2.5f);
+		Animator animator = bearer.GetComponent<Animator>();
+		animator.Play("IdleRun");
+		Walk(new Vector3(0, 0, 10));
+		Assert.False(excluder.wall.activeSelf);
+		animator.Play("groundattack2");
+		Frames(1);
+		Assert.True(excluder.pusher.activeSelf);
+		Frames(2);
+		Assert.True(excluder.wall.activeSelf);
+		Assert.False(excluder.pusher.activeSelf);
+		animator.Play("hardhurt");
+		Frames(2);
+		Assert.True(excluder.wall.activeSelf);
+		animator.Play("fly");
+		Frames(2);
+		Assert.False(excluder.wall.activeSelf);
+	}
+}
+
+public class PuzzleRootMotionExcluder : PuzzleScene
+{
+	[Fact]
+	public void ThePlayerInsideIsStoppedOnlyOnTheExcludersSide()
+	{
+		Level();
+		RootMotion motion = bearer.AddComponent<RootMotion>();
+		motion.RootMotionGObj = Prefab("Root motion");
+		new GameObject("RootMotion_node").transform.parent = motion.RootMotionGObj.transform;
+		Trigger("Right stop", new Vector3(0, 0, 10), new Vector3(6, 4, 6), typeof(RootMotionExcluder)).GetComponent<RootMotionExcluder>().eStopType = RootMotion.RootMotionStopType.RIGHT;
+		Play();
+		Seconds(2.5f);
+		Assert.False(motion.CheckExcluder());
+		Walk(new Vector3(0, 0, 10));
+		Assert.Equal(RootMotion.RootMotionStopType.RIGHT, Get<RootMotion.RootMotionStopType>(motion, "eStopType"));
+		Walk(Spawn);
+		Assert.Equal(RootMotion.RootMotionStopType.NONE, Get<RootMotion.RootMotionStopType>(motion, "eStopType"));
+	}
+}
