@@ -7,6 +7,18 @@ namespace UnityStandardAssets.ImageEffects
 {
 	public class Bloom : MonoBehaviour
 	{
+		/// <summary>The bloom's strength and threshold, as the SetIntensity and SetThreshold messages that
+		/// bloom controls send to the camera set them.</summary>
+		public float bloomIntensity = 0.5f, bloomThreshold = 0.5f;
+
+		void SetIntensity(float intensity) {
+			bloomIntensity = intensity;
+		}
+
+		void SetThreshold(float threshold) {
+			bloomThreshold = threshold;
+		}
+
 		/// <summary>The last fade asked for by ArtisticFadeInAndOut: ramp-up, pause and ramp-down times,
 		/// peak intensity, threshold and tint.</summary>
 		public float fadeIncreaseSpeed, fadePause, fadeDecreaseSpeed, fadeIntensity, fadeThreshold;
