@@ -97,7 +97,10 @@ public abstract class PuzzleScene : GameTest
 	/// <summary>A playable level: saved data, the main camera, the HUD, the level manager and its two characters.</summary>
 	protected void Level()
 	{
+		// The saved data comes from the title screen and outlives the level's objects.
 		pd = Held("PersistentData", typeof(PersistentData)).GetComponent<PersistentData>();
+		pd.gameObject.SetActive(false);
+		pd.transform.parent = null;
 		pd.SphereTable = ((ImproveSkill[])Enum.GetValues(typeof(ImproveSkill))).Select(s => new LvlImprove { skill = s }).ToArray();
 		GameObject c = Held("Main Camera", typeof(Camera), typeof(MouseCamera));
 		c.tag = "MainCamera";
@@ -206,7 +209,8 @@ public abstract class PuzzleScene : GameTest
 
 	protected void Play()
 	{
-		Console.Error.WriteLine("=== play");
+		if (pd != null)
+			pd.gameObject.SetActive(true);
 		root.SetActive(true);
 	}
 }
@@ -1046,5 +1050,406 @@ public class PuzzleRootMotionExcluder : PuzzleScene
 		Assert.Equal(RootMotion.RootMotionStopType.RIGHT, Get<RootMotion.RootMotionStopType>(motion, "eStopType"));
 		Walk(Spawn);
 		Assert.Equal(RootMotion.RootMotionStopType.NONE, Get<RootMotion.RootMotionStopType>(motion, "eStopType"));
+	}
+}
+
+public class PuzzleMaterialFader : PuzzleScene
+{
+	[Fact]
+	public void FadesSwapTheBlendMaterialsAndBringTheOriginalsBack()
+	{
+		Level();
+		MaterialFader fader = Held("Ghost", typeof(MeshRenderer), typeof(MaterialFader)).GetComponent<MaterialFader>();
+		Renderer r = fader.GetComponent<Renderer>();
+		r.sharedMaterials = new[] { new Material { name = "Ghost skin" } };
+		fader.matBlend = new[] { new Material { name = "Ghost blend" } };
+		fader.matDissolve = new[] { new Material { name = "Ghost dissolve" } };
+		Play();
+		Frames(1);
+		Material original = r.sharedMaterial;
+		fader.Fade(-2);
+		Seconds(0.25f);
+		Assert.StartsWith("Ghost blend", r.sharedMaterial.name);
+		Assert.InRange(r.sharedMaterial.GetColor("_MainColor").a, 0.4f, 0.6f);
+		Assert.True(fader.IsFading());
+		Seconds(0.4f);
+		Assert.False(r.enabled);
+		Assert.True(fader.IsFaded());
+		fader.Fade(2);
+		Frames(1);
+		Assert.True(r.enabled);
+		Seconds(0.6f);
+		Assert.Same(original, r.sharedMaterial);
+		Assert.False(fader.IsFaded());
+		fader.bSelfDestruct = true;
+		fader.Dissolve(2);
+		Seconds(0.25f);
+		Assert.StartsWith("Ghost dissolve", r.sharedMaterial.name);
+		Assert.InRange(r.sharedMaterial.GetFloat("_Amount"), 0.4f, 0.6f);
+		Seconds(0.4f);
+		Assert.True(fader == null);
+	}
+}
+
+public class PuzzleTransparentFader : PuzzleScene
+{
+	[Fact]
+	public void AFadeAskedWhileHiddenRunsOnEnableAndHidesTheAnimatedRoot()
+	{
+		Level();
+		GameObject statue = Held("Statue", typeof(Animator));
+		TransparentFader fader = new GameObject("Statue mesh", typeof(MeshRenderer), typeof(TransparentFader)).GetComponent<TransparentFader>();
+		fader.transform.parent = statue.transform;
+		Material skin = fader.GetComponent<Renderer>().material;
+		Play();
+		fader.gameObject.SetActive(false);
+		fader.Fade(-2);
+		Seconds(0.5f);
+		Assert.Equal(0f, skin.GetFloat("_Fader"));
+		fader.gameObject.SetActive(true);
+		Seconds(0.25f);
+		Assert.InRange(skin.GetFloat("_Fader"), 0.4f, 0.6f);
+		Assert.True(statue.activeSelf);
+		Seconds(0.3f);
+		Assert.True(skin.GetFloat("_Fader") <= 0f);
+		Assert.False(statue.activeSelf);
+		statue.SetActive(true);
+		fader.Fade(2, true);
+		Seconds(0.6f);
+		Assert.True(skin.GetFloat("_Fader") >= 1f);
+		fader.Fade(-2, true);
+		Seconds(0.3f);
+		Assert.True(statue.activeSelf);
+	}
+}
+
+public class PuzzleDisolve : PuzzleScene
+{
+	[Fact]
+	public void TheBookDissolvesIntoItsBackAndBackAgain()
+	{
+		Level();
+		Disolve book = Held("Book", typeof(Disolve)).GetComponent<Disolve>();
+		book.libro = new GameObject("Book front", typeof(MeshRenderer));
+		book.libroBack = new GameObject("Book back", typeof(MeshRenderer));
+		book.particles = new GameObject("Sparks", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+		book.disolveTime = 0.4f;
+		Play();
+		Material front = book.libro.GetComponent<Renderer>().material, back = book.libroBack.GetComponent<Renderer>().material;
+		book.ApareceLibro();
+		Seconds(0.2f);
+		Assert.InRange(front.GetFloat("_Amount"), 0.3f, 0.5f);
+		Assert.InRange(back.GetFloat("_Amount"), 0.3f, 0.5f);
+		Seconds(0.3f);
+		Assert.Equal(0f, front.GetFloat("_Amount"));
+		Assert.Equal(0.8f, back.GetFloat("_Amount"));
+		Assert.False(book.libroBack.activeSelf);
+		book.DesapareceLibro();
+		Seconds(0.5f);
+		Assert.Equal(0.8f, front.GetFloat("_Amount"));
+		Assert.False(book.libro.activeSelf);
+		Assert.True(book.libroBack.activeSelf);
+		Seconds(1.6f);
+		Assert.InRange(back.GetFloat("_Amount"), 0.3f, 0.5f);
+		Seconds(0.8f);
+		Assert.Equal(0f, back.GetFloat("_Amount"));
+		book.HideBoth();
+		book.DesapareceLibro();
+		book.Restaurar();
+		Assert.False(book.libro.activeSelf || book.libroBack.activeSelf);
+	}
+}
+
+public class PuzzleLights : PuzzleScene
+{
+	[Fact]
+	public void LightsBlendByThePlayersDistanceAndComeBackOutside()
+	{
+		Level();
+		LightAdjuster adjuster = Held("Lamp zone", typeof(LightAdjuster)).GetComponent<LightAdjuster>();
+		Light lamp = new GameObject("Lamp", typeof(Light)).GetComponent<Light>();
+		adjuster.maxValuePoints = new[] { new GameObject("Altar") { transform = { position = new Vector3(0, 5, 20) } }.transform };
+		adjuster.fullValueZone = new[] { 2f };
+		adjuster.gradualValueZone = new[] { 6f };
+		adjuster.lights = new[] { new Lights { lights = new[] { lamp }, newColor = new[] { Color.red }, newIntensity = new[] { 3f } } };
+		Play();
+		Frames(1);
+		Walk(new Vector3(0, 0, 16));
+		Same(new Color(1, 0.5f, 0.5f), lamp.color);
+		Assert.Equal(2f, lamp.intensity, 3);
+		Walk(new Vector3(0, 0, 19));
+		Same(Color.red, lamp.color);
+		Assert.Equal(3f, lamp.intensity, 3);
+		Walk(Spawn);
+		Same(Color.white, lamp.color);
+		Assert.Equal(1f, lamp.intensity);
+	}
+
+	[Fact]
+	public void AmbientAndFogBlendByThePlayersDistanceAndComeBackOutside()
+	{
+		RenderSettings.ambientSkyColor = Color.gray;
+		RenderSettings.fogColor = Color.black;
+		RenderSettings.fogDensity = 0.01f;
+		Level();
+		AmbientFogColor fog = Held("Fog zone", typeof(AmbientFogColor)).GetComponent<AmbientFogColor>();
+		fog.maxZoomPoints = new[] { new GameObject("Swamp") { transform = { position = new Vector3(0, 0, 20) } }.transform };
+		fog.fullValueZone = new[] { 5f };
+		fog.gradualValueZone = new[] { 15f };
+		fog.newAmbientColor = new[] { Color.green };
+		fog.newFogColor = new[] { Color.white };
+		fog.newFogDensity = new[] { 0.05f };
+		Play();
+		Frames(1);
+		Walk(new Vector3(0, 0, 10));
+		Same(new Color(0.25f, 0.75f, 0.25f), RenderSettings.ambientSkyColor);
+		Same(new Color(0.5f, 0.5f, 0.5f), RenderSettings.fogColor);
+		Assert.Equal(0.03f, RenderSettings.fogDensity, 4);
+		Walk(Spawn);
+		Same(Color.gray, RenderSettings.ambientSkyColor);
+		Same(Color.black, RenderSettings.fogColor);
+		Assert.Equal(0.01f, RenderSettings.fogDensity, 4);
+	}
+}
+
+public class PuzzleSkybox : PuzzleScene
+{
+	[Fact]
+	public void TheSkyChangesInsideTheTriggerAndBlendsAsAsked()
+	{
+		Material day = new Material { name = "Day" }, night = new Material { name = "Night" };
+		RenderSettings.skybox = day;
+		Level();
+		Trigger("Night zone", new Vector3(0, 0, 20), new Vector3(6, 4, 6), typeof(SkyboxActivator)).GetComponent<SkyboxActivator>().newSkybox = night;
+		SkyboxInterpolator blend = Held("Sky blend", typeof(SkyboxInterpolator)).GetComponent<SkyboxInterpolator>();
+		Play();
+		Frames(1);
+		Walk(new Vector3(0, 0, 20));
+		Assert.Same(night, RenderSettings.skybox);
+		blend.ChangeInterpolation(1f, 2f);
+		Seconds(1);
+		Assert.InRange(night.GetFloat("_Blend"), 0.45f, 0.55f);
+		Seconds(1.1f);
+		Assert.Equal(1f, night.GetFloat("_Blend"));
+		Walk(Spawn);
+		Assert.Same(day, RenderSettings.skybox);
+		blend.autoInterpolate = true;
+		Seconds(0.1f);
+		Assert.Equal(Mathf.PingPong(Time.time, 1), day.GetFloat("_Blend"), 4);
+	}
+}
+
+public class PuzzleThunderStorm : PuzzleScene
+{
+	[Fact]
+	public void AStrikeFlashesTheLampTintsThePlaneAndThunders()
+	{
+		Level();
+		ThunderStorm storm = Held("Storm", typeof(ThunderStorm)).GetComponent<ThunderStorm>();
+		Light lamp = new GameObject("Lamp", typeof(Light)).GetComponent<Light>();
+		lamp.transform.parent = storm.transform;
+		lamp.intensity = 0;
+		storm.preLampPrefab = Prefab("Echo light");
+		storm.ThunderScreenPlane = new GameObject("Screen plane", typeof(MeshRenderer)).GetComponent<Renderer>();
+		storm.ThundersSoundsClips = new[] { Clip("thunder") };
+		storm.ThundersSoundsClips[0].length = 20;
+		storm.startsWithThunder = true;
+		storm.repeatThunders = new Vector2(20, 30);
+		Play();
+		Frames(1);
+		Frames(1);
+		Assert.Contains(lamp.intensity, new[] { 3f, 4.5f });
+		Assert.NotNull(GameObject.Find("Echo light(Clone)"));
+		Frames(1);
+		float flash = lamp.intensity;
+		Assert.InRange(flash, 0.01f, 4.5f);
+		Same(storm.ThundersLightColor * new Color(flash, flash, flash, flash) / 10, storm.ThunderScreenPlane.material.GetColor("_TintColor"));
+		Seconds(4);
+		Assert.True(lamp.intensity <= 0.01f);
+		Assert.NotNull(cam.transform.Find("Snd:thunder"));
+		Seconds(10);
+		Assert.True(lamp.intensity <= 0.01f);
+	}
+}
+
+public class PuzzleWiggle : PuzzleScene
+{
+	[Fact]
+	public void TheWiggleGrowsNearItsSourcesAndFadesWhenAsked()
+	{
+		Level();
+		PP_Wiggle wiggle = cam.gameObject.AddComponent<PP_Wiggle>();
+		WiggleManager manager = Held("Heat", typeof(WiggleManager)).GetComponent<WiggleManager>();
+		manager.allWiggleMods = new[] { new GameObject("Lava") { transform = { position = new Vector3(0, 0, 10) } } };
+		Play();
+		Frames(2);
+		Assert.Equal(0.002f, wiggle.amplitude, 5);
+		Assert.True(wiggle.enabled);
+		Walk(new Vector3(0, 0, 5));
+		Assert.Equal(0.008f, wiggle.amplitude, 5);
+		manager.FadeOut(1);
+		Seconds(0.5f);
+		Assert.InRange(wiggle.amplitude, 0.0035f, 0.0045f);
+		Seconds(0.6f);
+		Assert.Equal(0.008f, wiggle.amplitude, 5);
+		manager.allWiggleMods[0].SetActive(false);
+		Frames(1);
+		Assert.Equal(0f, wiggle.amplitude);
+		Assert.False(wiggle.enabled);
+	}
+}
+
+public class PuzzleBloom : PuzzleScene
+{
+	[Fact]
+	public void BloomRisesWithDistanceAndStopsAtTheFarEnd()
+	{
+		Level();
+		UnityStandardAssets.ImageEffects.Bloom bloom = cam.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Bloom>();
+		BloomByDistance glow = Held("Portal", typeof(BloomByDistance)).GetComponent<BloomByDistance>();
+		glow.toDistance = 100;
+		glow.maxDistanceMsgTarget = level.goMainMenu.gameObject;
+		glow.maxDistanceMsg = "ForceEnter";
+		level.goMainMenu.nextLevel = "Heaven";
+		Play();
+		Frames(2);
+		Assert.Equal(0.7f + 0.1f * 4.3f, bloom.bloomIntensity, 4);
+		Walk(new Vector3(0, 0, 120));
+		Assert.Equal(5f, bloom.bloomIntensity, 4);
+		Walk(new Vector3(0, 0, 50));
+		Assert.Equal(5f, bloom.bloomIntensity, 4);
+		Seconds(1.5f);
+		Assert.Equal("Heaven", Application.loadedLevelName);
+	}
+}
+
+public class PuzzleLightBringer : PuzzleScene
+{
+	[Fact]
+	public void BothHeroesCarryTheLightAndItsIntensityScalesBack()
+	{
+		Level();
+		LightBringer bringer = Held("Light bringer", typeof(LightBringer)).GetComponent<LightBringer>();
+		bringer.attachedLight = new GameObject("Torch light", typeof(Light)).GetComponent<Light>();
+		bringer.attachedLight.intensity = 2;
+		bringer.attachedLight.gameObject.SetActive(false);
+		bringer.offsetAltura = new Vector3(0, 2, 0);
+		Play();
+		Frames(1);
+		Light[] carried = { bearer.transform.Find("LightBringed").GetComponent<Light>(), ergo.transform.Find("LightBringed").GetComponent<Light>() };
+		Assert.Equal(bearer.transform.position + new Vector3(0, 2, 0), carried[0].transform.position);
+		Assert.True(carried[1].gameObject.activeSelf);
+		bringer.MultiplyLightIntensity();
+		Assert.All(carried, l => Assert.Equal(8f, l.intensity));
+		bringer.RestoreLightIntensity();
+		Assert.All(carried, l => Assert.Equal(2f, l.intensity));
+	}
+}
+
+public class PuzzleParticleActivator : PuzzleScene
+{
+	[Fact]
+	public void ParticlesEmitOnlyWhileThePlayerIsInside()
+	{
+		Level();
+		ParticleActivator act = Trigger("Fireflies", new Vector3(0, 0, 20), new Vector3(6, 4, 6), typeof(ParticleActivator)).GetComponent<ParticleActivator>();
+		ParticleSystem ps = new GameObject("Fireflies system", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+		ParticleEmitter pe = new GameObject("Fireflies emitter", typeof(ParticleEmitter)).GetComponent<ParticleEmitter>();
+		act.particlesSystems = new[] { ps };
+		act.particlesEmitters = new[] { pe };
+		Play();
+		Frames(1);
+		Assert.False(ps.enableEmission || pe.emit);
+		Walk(new Vector3(0, 0, 20));
+		Assert.True(ps.enableEmission && pe.emit);
+		act.SendMessage("InvertParticlesState");
+		Assert.False(ps.enableEmission || pe.emit);
+		act.SendMessage("InvertParticlesState");
+		Walk(Spawn);
+		Assert.False(ps.enableEmission || pe.emit);
+	}
+}
+
+public class PuzzleAutoDestroy : PuzzleScene
+{
+	[Theory]
+	[InlineData(true, false, false)]
+	[InlineData(false, false, false)]
+	[InlineData(true, true, false)]
+	[InlineData(true, false, true)]
+	public void TheEffectGoesAfterItsTime(bool destroyGob, bool destroyParent, bool realTime)
+	{
+		Level();
+		GameObject holder = Held("Effect holder");
+		GameObject effect = new GameObject("Effect", typeof(AutoDestroy));
+		effect.transform.parent = holder.transform;
+		AutoDestroy auto = effect.GetComponent<AutoDestroy>();
+		auto.destroyGob = destroyGob;
+		auto.destroyParent = destroyParent;
+		auto.useRealTimeSinceAwake = realTime;
+		Play();
+		if (realTime)
+			Time.timeScale = 0;
+		Seconds(0.9f);
+		Assert.True(effect.activeSelf);
+		Seconds(0.2f);
+		Assert.Equal(destroyGob, effect == null);
+		Assert.Equal(destroyGob && destroyParent, holder == null);
+		if (!destroyGob)
+			Assert.False(effect.activeSelf);
+	}
+}
+
+public class PuzzleTimer : PuzzleScene
+{
+	Timer timer;
+	TrapLauncher failure;
+
+	void Clock()
+	{
+		Level();
+		timer = Held("Timer", typeof(Timer)).GetComponent<Timer>();
+		timer.clock = new GameObject("Clock");
+		timer.clock.SetActive(false);
+		timer.clockTimer = new GameObject("Clock fill", typeof(UISprite)).GetComponent<UISprite>();
+		timer.duration = 2;
+		SelloDesaparece seal = new GameObject("Seal", typeof(MeshRenderer), typeof(SelloDesaparece)).GetComponent<SelloDesaparece>();
+		seal.transform.parent = timer.transform;
+		timer.sellos = new[] { seal };
+		failure = new GameObject("Arrows", typeof(TrapLauncher)).GetComponent<TrapLauncher>();
+		failure.prefab = Prefab("Arrow");
+		failure.gameObject.SetActive(false);
+		timer.OnFinishTarget = failure.gameObject;
+		timer.OnFinishMsg = "Activate";
+		Play();
+		Frames(1);
+		timer.StartTiming();
+		Seconds(1);
+		Assert.True(timer.clock.activeSelf);
+		Assert.InRange(timer.clockTimer.fillAmount, 0.45f, 0.55f);
+	}
+
+	[Fact]
+	public void CompletingInTimeStopsTheClockAndFadesTheSeals()
+	{
+		Clock();
+		timer.ObjectiveCompleted();
+		Frames(2);
+		Assert.False(timer.clock.activeSelf);
+		Seconds(1.6f);
+		Assert.Empty(timer.sellos.Where(s => s != null));
+		Seconds(1);
+		Assert.False(failure.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void RunningOutOfTimeSendsTheFinishMessage()
+	{
+		Clock();
+		Seconds(1.1f);
+		Assert.False(timer.clock.activeSelf);
+		Assert.True(failure.gameObject.activeSelf && failure.bActive);
+		timer.ObjectiveCompleted();
+		Assert.NotNull(timer.sellos[0]);
 	}
 }
