@@ -17,14 +17,14 @@ public class BaldosasManager : MonoBehaviour {
 	void Awake () {
 		pData = PersistentData.FindPersistenData();
 
-		if (pData.Switchs.IsActive(candado)) {
-			TurnOff();
-		}
-
 		// With no tiles set in the inspector, the BaldosasTrap components under this object are
 		// used.
 		if (baldosas.Length < 1)
 			baldosas = GetComponentsInChildren<BaldosasTrap>();
+
+		if (pData.Switchs.IsActive(candado)) {
+			TurnOff();
+		}
 
 	}
 
