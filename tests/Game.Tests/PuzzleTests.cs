@@ -441,6 +441,17 @@ public class PuzzleBaldosas : PuzzleScene
 	}
 
 	[Fact]
+	public void ASolvedFloorLoadsRecolouredAndItsManagerGoes()
+	{
+		Floor();
+		pd.Switchs.Active(E_PSwitchs.PUZZLE_MANSION2);
+		Play();
+		Seconds(1);
+		Assert.All(tiles, t => Same(t.alternativeColor, t.render.material.GetColor("_Color")));
+		Assert.True(manager == null);
+	}
+
+	[Fact]
 	public void AWrongStepDropsThePlayerBackToTheCheckpoint()
 	{
 		Floor();
