@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -15,10 +14,10 @@ public abstract class PuzzleScene : GameTest
 	protected GameObject root;
 	protected static readonly Vector3 Spawn = new Vector3(0, 0, -10);
 
-	/// <summary>An object holding the components as a scene holds them: Unity leaves no serialised array,
-	/// list, string or [Serializable] class field null. Until Play() it waits, inactive, under the scene root
-	/// (made after Play(), it waits inactive until the test activates it); wired fills its null GameObject,
-	/// Transform and widget fields with objects of their own, as a HUD holds them.</summary>
+	/// <summary>An object holding the components as a scene holds them. Until Play() it waits, inactive, under
+	/// the scene root, so that every Awake finds the others (made after Play(), it waits inactive until the test
+	/// activates it); wired fills its null GameObject, Transform and widget fields with objects of their own, as
+	/// a HUD holds them.</summary>
 	protected GameObject Held(string name, params Type[] types) { return Held(name, false, types); }
 
 	protected GameObject Held(string name, bool wired, params Type[] types)
@@ -35,34 +34,10 @@ public abstract class PuzzleScene : GameTest
 		foreach (Type t in types)
 		{
 			Component c = go.AddComponent(t);
-			Fill(c, 0);
 			if (wired)
 				Wire(c);
 		}
 		return go;
-	}
-
-	static void Fill(object o, int depth)
-	{
-		for (Type k = o.GetType(); k != null && k.Assembly != typeof(Component).Assembly && k != typeof(object); k = k.BaseType)
-			foreach (FieldInfo f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsInitOnly || f.GetValue(o) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)))
-					continue;
-				Type t = f.FieldType;
-				if (t == typeof(string))
-					f.SetValue(o, "");
-				else if (t.IsArray)
-					f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
-				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-					f.SetValue(o, Activator.CreateInstance(t));
-				else if (t.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute)) && depth < 5 && t.GetConstructor(Type.EmptyTypes) != null)
-				{
-					object v = Activator.CreateInstance(t);
-					Fill(v, depth + 1);
-					f.SetValue(o, v);
-				}
-			}
 	}
 
 	static void Wire(Component c)
@@ -89,7 +64,6 @@ public abstract class PuzzleScene : GameTest
 		p.GetComponent<PlayerBehaviour>().damageParticle = Prefab("Blood");
 		p.GetComponent<CharacterController>().center = Vector3.up;
 		p.GetComponent<PlayerAnimationController>().groundLayer = 1;
-		p.GetComponent<PlayerAnimationController>().jumpSpeed = -0.5f;
 		new GameObject("ClosedZone Light", typeof(Light)).transform.parent = p.transform;
 		return p;
 	}
@@ -126,8 +100,9 @@ public abstract class PuzzleScene : GameTest
 		GameObject fader = Prefab("Screen Fader");
 		new GameObject("Fade", typeof(UISprite), typeof(FadeManager)).transform.parent = fader.transform;
 		level.screenFader = fader;
-		Held("Ground", typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(200, 1, 200);
-		root.transform.Find("Ground").position = new Vector3(0, -0.5f, 0);
+		GameObject ground = Held("Ground", typeof(BoxCollider));
+		ground.GetComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+		ground.transform.position = new Vector3(0, -0.5f, 0);
 		GameObject entrance = Held("Entrance", typeof(CheckPoint));
 		entrance.GetComponent<CheckPoint>().spawnPoint = new GameObject("Entrance spawn") { transform = { position = Spawn } };
 		pd.entryPoint = "Entrance";
@@ -147,7 +122,7 @@ public abstract class PuzzleScene : GameTest
 		box.size = size;
 		box.isTrigger = true;
 		foreach (Type t in types)
-			Fill(go.AddComponent(t), 0);
+			go.AddComponent(t);
 		return go;
 	}
 
@@ -159,13 +134,7 @@ public abstract class PuzzleScene : GameTest
 	}
 
 	/// <summary>A prefab, as the game loads it from its resources.</summary>
-	protected static GameObject Prefab(string name, params Type[] types)
-	{
-		GameObject p = Resources.Load<GameObject>("Prefabs/" + name);
-		foreach (Type t in types)
-			p.AddComponent(t);
-		return p;
-	}
+	protected static GameObject Prefab(string name) { return Resources.Load<GameObject>("Prefabs/" + name); }
 
 	protected static void Same(Color expected, Color actual) { Assert.True(expected == actual, expected + " != " + actual); }
 
@@ -214,7 +183,6 @@ public abstract class PuzzleScene : GameTest
 		root.SetActive(true);
 	}
 }
-
 
 public class PuzzleConstruct : PuzzleScene
 {
@@ -293,7 +261,10 @@ public class PuzzleConstruct : PuzzleScene
 		Assert.True(maps[3].activeSelf);
 		Same(Color.green, Glow(2));
 		Same(Color.green, Glow(3));
-		Press(KeyCode.Escape);
+		// The pad's cancel button (B) closes the board.
+		Input.SetButton("1", true);
+		Frames(1);
+		Input.SetButton("1", false);
 		Assert.False(board.gameObject.activeSelf);
 		Assert.Equal(5, pd.Switchs.GetValue(E_PSwitchs.ITEM112));
 		Assert.Equal(4, pd.Switchs.GetValue(E_PSwitchs.ITEM113));
@@ -973,6 +944,19 @@ public class PuzzleFall : PuzzleScene
 		Seconds(3);
 		Assert.Equal(new Vector3(x, y, z), bearer.transform.position);
 		Assert.Equal(20000, Health);
+	}
+
+	[Fact]
+	public void AReloadingFallReloadsTheCheckpoint()
+	{
+		Pit(0);
+		pit.reloadsLevel = true;
+		Play();
+		Seconds(2.5f);
+		Walk(new Vector3(0, -10, 10));
+		Seconds(2);
+		Assert.Equal("Catacombs", Application.loadedLevelName);
+		Assert.Equal("Entrance", pd.entryPoint);
 	}
 
 	[Fact]
