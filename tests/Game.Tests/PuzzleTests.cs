@@ -1,3 +1,8 @@
+/*
+ * Tests of the puzzles, the traps and hazards and the level effects. Each runs in a level built as a
+ * scene holds it (PuzzleScene): the saved data, the main camera, the HUD, the level manager with its two
+ * characters, a floor and a checkpoint, plus the objects of the job under test.
+ */
 using System;
 using System.Collections.Generic;
 using System.Linq;
