@@ -30,6 +30,7 @@ public abstract class TextLevel : GameTest, IDisposable
 	protected BarManager bars;
 	protected LevelEnemies level;
 	protected MouseCamera cam;
+	protected MusicHandler music;
 
 	/// <summary>The persistent data object of the title scene, kept across levels, with its inspector data.</summary>
 	protected PersistentData MakePersistentData(bool dlc = true)
@@ -43,7 +44,7 @@ public abstract class TextLevel : GameTest, IDisposable
 			spheres.Add(Fill(new LvlImprove { skill = s, link = s }));
 		pData.SphereTable = spheres.ToArray();
 		pData.keysInfo = new KeyCommand[] { Key("attack", KeyCode.J), Key("jump", KeyCode.Space), Key("dodge", KeyCode.K),
-			Key("transformation", KeyCode.LeftShift), Key("inventory", KeyCode.I), Key("nexttarget", KeyCode.Tab) };
+			Key("transformation", KeyCode.LeftShift), Key("inventory", KeyCode.I), Key("nexttarget", KeyCode.Tab), Key("use1", KeyCode.Alpha1) };
 		go.SetActive(true);
 		return pData;
 	}
@@ -93,40 +94,44 @@ public abstract class TextLevel : GameTest, IDisposable
 		txt.levelUp = Under(guiRoot, "levelUp");
 		txt.optionParent = Under(guiRoot, "options");
 		txt.optionBack = Add<MenuBack>(txt.optionParent);
+		txt.optionBack.backButton = Under(txt.optionParent, "back");
+		txt.optionParent.SetActive(false);
 		txt.questionTitle = Widget<UILabel>("questionTitle");
 		txt.questionLabels = new UILabel[] { Widget<UILabel>("question0"), Widget<UILabel>("question1"), Widget<UILabel>("question2") };
 		txt.decisionParent = Under(guiRoot, "decisions");
 		txt.decisionBack = Add<MenuBack>(txt.decisionParent);
+		txt.decisionBack.backButton = Under(txt.decisionParent, "back");
+		txt.decisionParent.SetActive(false);
 		txt.decisionLabels = new UILabel[] { Widget<UILabel>("decision0"), Widget<UILabel>("decision1") };
 		txt.leftModels = Add<ConversationModelsPool>(Under(Under(Under(guiRoot, "models"), "left"), "pool"));
 		txt.rightModels = Add<ConversationModelsPool>(Under(guiRoot, "right models"));
-		txt.dmgNum = Widget<UILabel>("dmgNum");
+		txt.dmgNum = Widget<UILabel>("dmgNum", true);
 		Add<UIFloatingNumber>(txt.dmgNum.gameObject);
 		txt.dmgNum.gameObject.SetActive(false);
 
 		bars = Add<BarManager>(guiRoot);
-		bars.hpBar = Widget<UIFilledSprite>("hp");
-		bars.redHpBar = Widget<UIFilledSprite>("redHp");
-		bars.ki = Widget<UIFilledSprite>("ki");
-		bars.redKi = Widget<UIFilledSprite>("redKi");
-		bars.zeon = Widget<UIFilledSprite>("zeon");
-		bars.redZeon = Widget<UIFilledSprite>("redZeon");
+		bars.hpBar = Widget<UIFilledSprite>("hp", true);
+		bars.redHpBar = Widget<UIFilledSprite>("redHp", true);
+		bars.ki = Widget<UIFilledSprite>("ki", true);
+		bars.redKi = Widget<UIFilledSprite>("redKi", true);
+		bars.zeon = Widget<UIFilledSprite>("zeon", true);
+		bars.redZeon = Widget<UIFilledSprite>("redZeon", true);
 		bars.bearerFace = Under(guiRoot, "bearerFace");
 		bars.ergoFace = Under(guiRoot, "ergoFace");
 		bars.namelessFace = Under(guiRoot, "namelessFace");
 		bars.kiParticlesParent = Under(guiRoot, "kiParticles");
 		bars.zeonParticlesParent = Under(guiRoot, "zeonParticles");
 		bars.bossPanel = Under(guiRoot, "bossPanel");
-		bars.bossHP = Widget<UIFilledSprite>("bossHp");
-		bars.bossRedHP = Widget<UIFilledSprite>("bossRedHp");
-		bars.bossGUI = Widget<UISprite>("bossGui");
-		bars.bossLabel = Widget<UILabel>("bossLabel");
+		bars.bossHP = Widget<UIFilledSprite>("bossHp", true);
+		bars.bossRedHP = Widget<UIFilledSprite>("bossRedHp", true);
+		bars.bossGUI = Widget<UISprite>("bossGui", true);
+		bars.bossLabel = Widget<UILabel>("bossLabel", true);
 		bars.iconGrid = Add<UIGrid>(Under(guiRoot, "icons"));
 		bars.dizzy = Under(guiRoot, "dizzy");
 		bars.comboParent = Under(guiRoot, "combo");
 		bars.trueComboParent = Under(guiRoot, "trueCombo");
-		bars.comboLabels = new UILabel[] { Widget<UILabel>("comboTier"), Widget<UILabel>("comboScore"), Widget<UILabel>("comboMult") };
-		bars.comboBar = Widget<UISprite>("comboBar");
+		bars.comboLabels = new UILabel[] { Widget<UILabel>("comboTier", true), Widget<UILabel>("comboScore", true), Widget<UILabel>("comboMult", true) };
+		bars.comboBar = Widget<UISprite>("comboBar", true);
 		bars.comboTiers = new int[] { 0, 100, 250 };
 		bars.comboDecreaseSpeed = new float[] { 0f, 20f, 40f };
 		bars.comboLevels = new string[] { "", "dlc_TombEncount_5", "dlc_InquFight_4" };
@@ -150,27 +155,45 @@ public abstract class TextLevel : GameTest, IDisposable
 		floor.transform.localScale = new Vector3(100f, 1f, 100f);
 		floor.AddComponent<BoxCollider>();
 
+		GameObject musicGo = Under(root, "Music");
+		musicGo.AddComponent<AudioSource>();
+		music = Add<MusicHandler>(musicGo);
+		music.mainTheme = new AudioClip { name = "Main", length = 60f };
+		music.battleTheme = new AudioClip { name = "Battle", length = 60f };
+
 		GameObject lvl = Under(root, "Level");
 		level = Add<LevelEnemies>(lvl);
 		level.specialBearerGob = player;
 		level.counterFps = Under(lvl, "fps");
 		level.pauseMenu = new GameObject("Pause Menu");
-		level.playerBar = Under(guiRoot, "playerBar");
-		level.bossBar = Under(guiRoot, "bossBar");
+		level.playerBar = Under(Under(guiRoot, "HUD"), "playerBar");
+		level.bossBar = Under(level.playerBar.transform.parent.gameObject, "bossBar");
 		level.titleLabel = Widget<UILabel>("levelTitle");
 		level.subtitleLabel = Widget<UILabel>("levelSubtitle");
 		level.levelTitle = level.titleLabel.transform.parent.gameObject.AddComponent<Animator>();
 		level.hideLevelTitle = true;
 	}
 
-	protected MusicHandler MakeMusic()
+	protected static CutsceneAction Act(ActionType type, string name, string info = "", bool needsInput = false)
 	{
-		GameObject go = Under(root, "Music");
-		go.AddComponent<AudioSource>();
-		MusicHandler music = Add<MusicHandler>(go);
-		music.mainTheme = new AudioClip { name = "Main", length = 60f };
-		music.battleTheme = new AudioClip { name = "Battle", length = 60f };
-		return music;
+		CutsceneAction a = Fill(new CutsceneAction(name, type));
+		a.info = info;
+		a.needsInputToContinue = needsInput;
+		a.minDuration = 0f;
+		return a;
+	}
+
+	protected InteractArea TalkBox(params CutsceneAction[] actions)
+	{
+		GameObject box = Under(root, "Talk box");
+		box.transform.localScale = new Vector3(4f, 4f, 4f);
+		box.AddComponent<BoxCollider>().isTrigger = true;
+		box.AddComponent<AudioSource>();
+		InteractArea area = Add<InteractArea>(box);
+		area.interactTextId = "InteractOpen";
+		area.cutscene = Add<CutscenePlayer>(Under(box, "Cutscene"));
+		area.cutscene.actions = actions;
+		return area;
 	}
 
 	/// <summary>Loads the scene built by MakeLevel and lets the player land and get control.</summary>
@@ -188,9 +211,11 @@ public abstract class TextLevel : GameTest, IDisposable
 	}
 
 	/// <summary>A widget in its own panel: the text manager shows and hides a widget through its grandparent.</summary>
-	protected T Widget<T>(string name) where T : Component
+	protected T Widget<T>(string name, bool shown = false) where T : Component
 	{
-		return Under(Under(Under(guiRoot, name + " panel"), name + " box"), name).AddComponent<T>();
+		GameObject panel = Under(guiRoot, name + " panel");
+		panel.SetActive(shown);
+		return Under(Under(panel, name + " box"), name).AddComponent<T>();
 	}
 
 	Animation CutsceneBar(string side)
@@ -233,35 +258,184 @@ public abstract class TextLevel : GameTest, IDisposable
 	}
 }
 
+public class TextTranslateTests : TextLevel
+{
+	[Theory]
+	[InlineData("ENG", "dlc_TombEncount_5", "如你所愿。")]
+	[InlineData("ESP", "dlc_TombEncount_5", "Como desees.")]
+	[InlineData("FRE", "dlc_TombEncount_5", "Comme tu voudras.")]
+	[InlineData("ESP", "dlc_Rametek", "Rametek")]
+	[InlineData("FRE", "dlc_Nowhere", "Text with code dlc_Nowhere not found!")]
+	[InlineData("ESP", "", "")]
+	public void TranslateFindsTheCodeInTheTableOfTheCurrentLanguage(string language, string code, string text)
+	{
+		PersistentData.language = language;
+		Assert.Equal(text, TextManager.Translate(code));
+	}
+
+	[Fact]
+	public void ButtonTokensShowTheCurrentBindings()
+	{
+		MakePersistentData();
+		PersistentData.language = "ESP";
+		Assert.Equal("L.Shift / pad_rbump: Abrir", TextManager.Translate("InteractOpen"));
+		Assert.Equal("Presiona Tab / pad_rstick para fijar enemigos", TextManager.Translate("dlc_Fijar"));
+		pData.GetKeyInfo("transformation").primaryKey = KeyCode.RightControl;
+		Assert.Equal("R.Control / pad_rbump: Abrir", TextManager.Translate("InteractOpen"));
+		pData.console = 1;
+		Assert.Equal("pad_rbump: Abrir", TextManager.Translate("InteractOpen"));
+	}
+
+	[Fact]
+	public void PickedItemPromptNamesTheItemAndGoesAwayAfterItsTime()
+	{
+		MakeLevel();
+		pData.allGear = new Gear[] { new Gear { name = "dlc_LlaveAntigua", id = 0, gearType = GearType.Other, amount = 1 } };
+		PersistentData.language = "ESP";
+		Play();
+		GameObject pickup = Under(root, "Pickup");
+		txt.PickupItem(0, pickup, true, 1f, false);
+		Assert.True(Shown(txt.interactText));
+		Assert.Equal("[007F11][key] Llave Antigua[-] Max", txt.interactText.text);
+		Seconds(1.1f);
+		Assert.False(Shown(txt.interactText));
+	}
+
+	[Fact]
+	public void LabelTextByLanguageNeedsTheAsianTexts()
+	{
+		MakePersistentData();
+		PersistentData.language = "CHI";
+		GameObject go = new GameObject("Sign");
+		go.SetActive(false);
+		UILabel label = go.AddComponent<UILabel>();
+		label.text = "Luz";
+		TextByLanguage sign = Add<TextByLanguage>(go);
+		sign.chinesseText = "光";
+		go.SetActive(true);
+		Assert.Equal("Luz", label.text);
+		TextsChin.chineseAvailable = true;
+		sign.Reload();
+		Assert.Equal("光", label.text);
+		sign.SetLanguage("KOR", "빛");
+		PersistentData.language = "KOR";
+		go.SetActive(false);
+		go.SetActive(true);
+		Assert.Equal("빛", label.text);
+		PersistentData.language = "JAP";
+		sign.Reload();
+		Assert.Equal("Luz", label.text);
+	}
+
+	[Fact]
+	public void LevelTitleShowsWhenThePlayerEntersOncePerCooldown()
+	{
+		MakeLevel();
+		GameObject zone = Under(root, "Title zone");
+		zone.transform.position = new Vector3(20f, 1f, 0f);
+		zone.transform.localScale = new Vector3(4f, 4f, 4f);
+		zone.AddComponent<BoxCollider>().isTrigger = true;
+		TitleShow title = Add<TitleShow>(zone);
+		title.title = "dlc_Rametek";
+		title.subtitle = "Rest_2ndWorld";
+		title.cooldown = 5f;
+		PersistentData.language = "ESP";
+		Play();
+		Assert.Equal("", level.titleLabel.text);
+		player.transform.position = new Vector3(20f, 0f, 0f);
+		Frames(2);
+		Assert.Equal("Rametek", level.titleLabel.text);
+		Assert.Equal("La nueva puerta", level.subtitleLabel.text);
+		level.titleLabel.text = "";
+		player.transform.position = Vector3.zero;
+		Seconds(1f);
+		player.transform.position = new Vector3(20f, 0f, 0f);
+		Frames(2);
+		Assert.Equal("", level.titleLabel.text);
+		player.transform.position = Vector3.zero;
+		Seconds(5f);
+		player.transform.position = new Vector3(20f, 0f, 0f);
+		Frames(2);
+		Assert.Equal("Rametek", level.titleLabel.text);
+	}
+
+	[Fact]
+	public void ItemTutorialHoldsThePlayerUntilTheInventoryKey()
+	{
+		MakeLevel();
+		GameObject tutorial = Under(root, "Item tutorial");
+		tutorial.SetActive(false);
+		TutorialText text = Add<TutorialText>(tutorial);
+		text.triggerMode = TriggerMode.Start;
+		text.textCode = "dlc_Tut_Objetos_Content";
+		text.isCanceledByTime = false;
+		Add<TutorialInventory>(tutorial).goToItems = true;
+		PersistentData.language = "ESP";
+		Play();
+		tutorial.SetActive(true);
+		Frames(2);
+		Assert.True(Shown(txt.tutorialText));
+		Assert.StartsWith("Puedes usar o equipar objetos consumibles en el menú de objetos. Pulsa I / pad_select para abrir", txt.tutorialText.text);
+		Assert.EndsWith("pulsa y mantén Alpha1 / pad_up.", txt.tutorialText.text);
+		Assert.False(level.playerHasControl);
+		Assert.Equal(2, level.startMenuIn);
+		Seconds(10f);
+		Assert.True(Shown(txt.tutorialText));
+		Press(KeyCode.I);
+		Frames(2);
+		Assert.False(Shown(txt.tutorialText));
+		Assert.True(level.playerHasControl);
+		Assert.True(tutorial == null);
+	}
+
+	[Fact]
+	public void TutorialTextShowsOnceAfterItsWaitAndForItsTime()
+	{
+		MakeLevel();
+		InteractArea talk = TalkBox(Act(ActionType.SetText, "dlc_TombEncount_5", "", true), Act(ActionType.SendMessage, "ShowDoubleJump"));
+		talk.triggerMode = TriggerMode.Message;
+		GameObject tutorial = Under(root, "Double jump tutorial");
+		TutorialDoubleJump doubleJump = Add<TutorialDoubleJump>(tutorial);
+		doubleJump.refTalkbox = talk;
+		doubleJump.previousWait = 0.5f;
+		doubleJump.tutorial = Add<TutorialText>(tutorial);
+		doubleJump.tutorial.textCode = "dlc_Fijar";
+		doubleJump.tutorial.prevWait = 1f;
+		doubleJump.tutorial.duration = 2f;
+		doubleJump.tutorial.switchText = E_PSwitchs.PS_DUNGEON2A3;
+		talk.cutscene.actions[1].target = tutorial;
+		PersistentData.language = "ESP";
+		Play();
+		talk.ActivateCutscene();
+		Seconds(2f);
+		Assert.True(txt.ShowingGui);
+		Press(KeyCode.J);
+		Seconds(1.2f);
+		Assert.False(txt.ShowingGui);
+		Assert.False(Shown(txt.tutorialText));
+		Seconds(0.5f);
+		Assert.True(Shown(txt.tutorialText));
+		Assert.Equal("Presiona Tab / pad_rstick para fijar enemigos", txt.tutorialText.text);
+		Assert.True(pData.Switchs.IsActive(E_PSwitchs.PS_DUNGEON2A3));
+		Seconds(2f);
+		Assert.False(Shown(txt.tutorialText));
+
+		GameObject again = Under(root, "Same tutorial elsewhere");
+		again.SetActive(false);
+		TutorialText later = Add<TutorialText>(again);
+		later.switchText = E_PSwitchs.PS_DUNGEON2A3;
+		again.SetActive(true);
+		Frames(1);
+		Assert.True(later == null);
+	}
+}
+
 public class TextDialogueTests : TextLevel
 {
-	static CutsceneAction Act(ActionType type, string name, string info = "", bool needsInput = false)
-	{
-		CutsceneAction a = Fill(new CutsceneAction(name, type));
-		a.info = info;
-		a.needsInputToContinue = needsInput;
-		a.minDuration = 0f;
-		return a;
-	}
-
-	InteractArea TalkBox(params CutsceneAction[] actions)
-	{
-		GameObject box = Under(root, "Talk box");
-		box.transform.localScale = new Vector3(4f, 4f, 4f);
-		box.AddComponent<BoxCollider>().isTrigger = true;
-		box.AddComponent<AudioSource>();
-		InteractArea area = Add<InteractArea>(box);
-		area.interactTextId = "InteractOpen";
-		area.cutscene = Add<CutscenePlayer>(Under(box, "Cutscene"));
-		area.cutscene.actions = actions;
-		return area;
-	}
-
 	[Fact]
 	public void TalkBoxRunsItsActionsInOrderAndRestoresWhatItHid()
 	{
 		MakeLevel();
-		MusicHandler music = MakeMusic();
 		Resources.Load<AudioClip>("Music/Boss").length = 60f;
 		cam.GetComponent<Animation>().AddClip(new AnimationClip { name = "pan", length = 1f }, "pan");
 		GameObject door = Under(root, "Door");
@@ -309,5 +483,95 @@ public class TextDialogueTests : TextLevel
 		Assert.False(cam.otherMovingCamera);
 		Assert.True(level.playerHasControl);
 		Assert.Equal(1, pData.Switchs.GetValue(E_PSwitchs.PS_DUNGEON2A1));
+	}
+
+	[Fact]
+	public void EscapeSkipsTheRestOfACutsceneButNotItsUnskippableActions()
+	{
+		MakeLevel();
+		cam.GetComponent<Animation>().AddClip(new AnimationClip { name = "pan", length = 5f }, "pan");
+		GameObject door = Under(root, "Door");
+		InteractArea area = TalkBox(
+			Act(ActionType.SetText, "dlc_TombEncount_5", "", true),
+			Act(ActionType.PlayCameraOnce, "pan"),
+			Act(ActionType.DeactivateGameObject, "Door"),
+			Act(ActionType.SetText, "dlc_TombEncount_4", "", true));
+		area.cutscene.actions[2].target = door;
+		area.cutscene.actions[2].ignoreSkip = true;
+		area.cutscene.blockPlayerControl = true;
+		area.triggerMode = TriggerMode.Start;
+		PersistentData.language = "ESP";
+		Play();
+		Assert.True(txt.skip.activeSelf);
+		Assert.False(level.playerHasControl);
+		Seconds(1f);
+		Assert.True(door.activeSelf);
+		Press(KeyCode.Escape);
+		Frames(3);
+		Assert.False(door.activeSelf);
+		Assert.False(txt.ShowingGui);
+		Assert.False(txt.skip.activeSelf);
+		Assert.False(cam.otherMovingCamera);
+		Assert.True(level.playerHasControl);
+	}
+
+	static TalkCondition SwitchAtLeast(E_PSwitchs sw, int value)
+	{
+		return new TalkCondition { conditionType = new[] { ConditionType.Switch }, conditionValue = new[] { SwitchValue.GreaterOrEqual },
+			switchCondition = new[] { sw }, itemId = new[] { 0 }, value = new[] { value } };
+	}
+
+	[Fact]
+	public void TalkMenuListsTheAnswersWhoseConditionsHoldAndPlaysTheChosenOne()
+	{
+		MakeLevel();
+		pData.allGear = new Gear[] { new Gear { name = "dlc_LlaveAntigua", id = 0, gearType = GearType.Other, amount = 2 } };
+		InteractArea launcher = TalkBox();
+		launcher.triggerMode = TriggerMode.Message;
+		GameObject menu = Under(guiRoot, "Talk menu");
+		menu.SetActive(false);
+		TalkManager talk = Add<TalkManager>(menu);
+		talk.textLauncher = launcher;
+		talk.apagarDuranteTexto = new GameObject[] { Under(guiRoot, "Talk menu buttons") };
+		talk.questionTextIds = new string[] { "dlc_askvelez3", "Rest_Baal", "Gaud_Materia_Ask" };
+		talk.questionLabels = new UILabel[3];
+		talk.questionKeys = new UIButtonKeys[3];
+		talk.cutsceneAnswers = new CutscenePlayer[3];
+		string[] answers = { "dlc_WandererFound2", "dlc_Stopplz3", "dlc_ignoto_plans10" };
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject button = Under(talk.apagarDuranteTexto[0], "Question " + i);
+			talk.questionKeys[i] = button.AddComponent<UIButtonKeys>();
+			talk.questionLabels[i] = Under(button, "Label").AddComponent<UILabel>();
+			talk.cutsceneAnswers[i] = Add<CutscenePlayer>(Under(menu, "Answer " + i));
+			talk.cutsceneAnswers[i].actions = new CutsceneAction[] { Act(ActionType.SetText, answers[i]) };
+			talk.cutsceneAnswers[i].actions[0].minDuration = 1f;
+		}
+		talk.cutsceneAnswers[1].optionCondition = new TalkCondition[] { SwitchAtLeast(E_PSwitchs.PS_DUNGEON2A2, 1) };
+		talk.cutsceneAnswers[2].optionCondition = new TalkCondition[] { SwitchAtLeast(E_PSwitchs.PS_NULL, 0) };
+		talk.cutsceneAnswers[2].optionCondition[0].conditionType[0] = ConditionType.Item;
+		talk.cutsceneAnswers[2].optionCondition[0].value[0] = 2;
+		PersistentData.language = "ESP";
+		Play();
+
+		menu.SetActive(true);
+		Assert.Equal("¿Puedes ayudarme?", talk.questionLabels[0].text);
+		Assert.Equal("¿Qué debo hacer?", talk.questionLabels[1].text);
+		Assert.False(talk.questionLabels[2].transform.parent.gameObject.activeSelf);
+		Assert.Equal(talk.questionKeys[0].gameObject, UICamera.hoveredObject);
+
+		menu.SendMessage("SelectQuestion1");
+		Frames(3);
+		Assert.False(talk.apagarDuranteTexto[0].activeSelf);
+		Assert.Equal("Aquí puedes morir.", txt.biggerText.text);
+		Seconds(1.5f);
+		Assert.False(txt.ShowingGui);
+		Assert.True(talk.apagarDuranteTexto[0].activeSelf);
+
+		menu.SetActive(false);
+		pData.Switchs.SetValue(E_PSwitchs.PS_DUNGEON2A2, 1);
+		menu.SetActive(true);
+		Assert.Equal("Sobre Baal", talk.questionLabels[1].text);
+		Assert.Equal(talk.questionKeys[1].gameObject, UICamera.hoveredObject);
 	}
 }
