@@ -172,6 +172,7 @@ public abstract class TextLevel : GameTest, IDisposable
 		level.subtitleLabel = Widget<UILabel>("levelSubtitle");
 		level.levelTitle = level.titleLabel.transform.parent.gameObject.AddComponent<Animator>();
 		level.hideLevelTitle = true;
+		level.reloadFullHP = true;
 	}
 
 	protected static CutsceneAction Act(ActionType type, string name, string info = "", bool needsInput = false)
@@ -573,5 +574,186 @@ public class TextDialogueTests : TextLevel
 		menu.SetActive(true);
 		Assert.Equal("Sobre Baal", talk.questionLabels[1].text);
 		Assert.Equal(talk.questionKeys[1].gameObject, UICamera.hoveredObject);
+	}
+}
+
+public class TextHudTests : TextLevel
+{
+	[Fact]
+	public void PlayerBarsKeepTheLostPartBrieflyThenFollow()
+	{
+		MakeLevel();
+		Play();
+		PlayerAttributes attr = player.GetComponent<PlayerAttributes>();
+		Assert.Equal(1f, bars.hpBar.fillAmount);
+		player.SendMessage("ApplyDamage", new DamageInfo(attr.FullHealth * 0.2f, AttackType.NONE, DamageType.TRUE, true));
+		Frames(1);
+		Assert.Equal(0.8f, bars.hpBar.fillAmount, 3);
+		Assert.Equal(1f, bars.redHpBar.fillAmount);
+		Seconds(0.5f);
+		Assert.Equal(1f, bars.redHpBar.fillAmount);
+		Assert.InRange(bars.redHpBar.alpha, 0.3f, 0.7f);
+		Seconds(0.6f);
+		Assert.Equal(0.8f, bars.redHpBar.fillAmount, 3);
+		Assert.Equal(1f, bars.redHpBar.alpha);
+		attr.AddHealth(attr.FullHealth * 0.1f);
+		Assert.Equal(0.9f, bars.hpBar.fillAmount, 3);
+		Assert.Equal(0.9f, bars.redHpBar.fillAmount, 3);
+
+		Assert.True(attr.TryConsumeKi(attr.MaxKi * 0.5f));
+		Assert.Equal(0.5f, bars.ki.fillAmount, 2);
+		Assert.Equal(1f, bars.redKi.fillAmount);
+		Assert.Equal(new Color(1, .75f, 0), bars.redKi.color);
+		Seconds(1.1f);
+		Assert.Equal(bars.ki.fillAmount, bars.redKi.fillAmount);
+		Assert.False(attr.TryConsumeKi(attr.MaxKi));
+		bars.NotEnoughKi();
+		Assert.Equal(1f, bars.redKi.fillAmount);
+		Assert.Equal(new Color(.815f, 0, 0), bars.redKi.color);
+		Seconds(0.8f);
+		Assert.Equal(bars.ki.fillAmount, bars.redKi.fillAmount);
+	}
+
+	EnemyAttributes Enemy(string name, Vector3 position)
+	{
+		GameObject go = Under(root, name);
+		go.tag = "Enemy";
+		go.transform.position = position;
+		go.AddComponent<CharacterController>().center = Vector3.up;
+		go.AddComponent<Animator>();
+		EnemyAttributes enemy = Add<EnemyAttributes>(go);
+		enemy.iHealth = 1000f;
+		enemy.name = name;
+		enemy.hpChangedByDifficulty = enemy.hpChangedByKilledMessengers = false;
+		Add<EnemyAnimationController>(go).jumpSpeed = -10f;
+		Add<BaalGateIA>(go).EvaluateByDifficulty = new float[] { 0, 0, 0, 0, 0 };
+		return enemy;
+	}
+
+	[Fact]
+	public void BossBarFollowsTheBossAndFadesWhenItDies()
+	{
+		MakeLevel();
+		EnemyAttributes boss = Enemy("dlc_Rametek", new Vector3(0f, 0f, 8f));
+		boss.isBoss = true;
+		PersistentData.language = "FRE";
+		Play();
+		Assert.True(bars.bossPanel.activeSelf);
+		Assert.Equal("Rametek", bars.bossLabel.text);
+		boss.Health = 600f;
+		Assert.Equal(0.6f, bars.bossHP.fillAmount, 3);
+		Assert.Equal(1f, bars.bossRedHP.fillAmount);
+		Seconds(0.8f);
+		Assert.Equal(0.6f, bars.bossRedHP.fillAmount, 3);
+
+		txt.ShowGui(false, false);
+		Assert.False(bars.bossPanel.activeSelf);
+		txt.HideGui(false);
+		Assert.True(bars.bossPanel.activeSelf);
+
+		boss.Health = 0f;
+		Seconds(1.7f);
+		Assert.True(bars.bossPanel.activeSelf);
+		Assert.InRange(bars.bossHP.alpha, 0.3f, 0.9f);
+		Seconds(0.6f);
+		Assert.False(bars.bossPanel.activeSelf);
+		Assert.False(bars.IsBossActive());
+	}
+
+	[Fact]
+	public void EnemyBarFollowsItsEnemyAndGoesAwayAfterAHit()
+	{
+		MakeLevel();
+		GameObject prefabs = Under(root, "Prefabs");
+		prefabs.SetActive(false);
+		GameObject bar = Under(prefabs, "Minibar");
+		BarInfo info = Add<BarInfo>(bar);
+		info.name = Under(bar, "Name").AddComponent<UILabel>();
+		info.level = Under(bar, "Level").AddComponent<UILabel>();
+		info.normalBar = Under(bar, "Bar").AddComponent<UISprite>();
+		info.redBar = Under(bar, "Red").AddComponent<UISprite>();
+		info.backBar = Under(bar, "Back").AddComponent<UISprite>();
+		level.minibarPrefab = bar;
+		EnemyAttributes enemy = Enemy("dlc_Sacerdote", new Vector3(0f, 0f, 10f));
+		enemy.nivel = 3;
+		PersistentData.language = "ESP";
+		Play();
+		cam.otherMovingCamera = true;
+		cam.transform.position = new Vector3(0f, 2f, -5f);
+		cam.transform.rotation = Quaternion.identity;
+		BarInfo minibar = Get<BarInfo>(enemy, "minibarRef");
+		Assert.Equal("Sacerdote", minibar.name.text);
+		Assert.Equal("3", minibar.level.text);
+		Assert.False(minibar.name.gameObject.activeSelf);
+
+		enemy.Health = 700f;
+		Frames(1);
+		Assert.True(minibar.gameObject.activeSelf);
+		Assert.True(minibar.name.gameObject.activeSelf);
+		Assert.Equal(0.7f, minibar.normalBar.fillAmount, 3);
+		Assert.Equal(1f, minibar.redBar.fillAmount);
+		Vector3 near = minibar.transform.localScale;
+		enemy.transform.position = new Vector3(0f, 0f, 30f);
+		Frames(1);
+		Assert.True(minibar.transform.localScale.x < near.x);
+		Seconds(1f);
+		Assert.Equal(0.7f, minibar.redBar.fillAmount, 3);
+		Seconds(2.2f);
+		Assert.False(minibar.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void HitsShowRisingDamageNumbersThatFadeAway()
+	{
+		MakeLevel();
+		EnemyAttributes enemy = Enemy("dlc_Sacerdote", new Vector3(0f, 0f, 10f));
+		enemy.hasSelfBar = false;
+		Play();
+		enemy.ApplyDamage2(new DamageInfo(50f, AttackType.SOFT, DamageType.TRUE, true));
+		UIFloatingNumber number = enemy.currDmgNumber;
+		Assert.NotNull(number);
+		UILabel label = number.GetComponent<UILabel>();
+		Assert.Equal((1000f - enemy.Health).ToString(), label.text);
+		Assert.Equal(txt.dmgNum.transform.parent, number.transform.parent);
+		Frames(1);
+		float y = number.transform.localPosition.y;
+		Seconds(0.7f);
+		Assert.True(number.transform.localPosition.y > y);
+		Assert.InRange(label.alpha, 0.3f, 0.7f);
+		Seconds(0.4f);
+		Assert.True(number == null);
+		Assert.Null(enemy.currDmgNumber);
+	}
+
+	[Fact]
+	public void ComboBarClimbsTiersAndDecaysBackDown()
+	{
+		MakeLevel();
+		EnemyAttributes enemy = Enemy("dlc_Sacerdote", new Vector3(0f, 0f, 10f));
+		enemy.hasSelfBar = false;
+		enemy.iHealth = 100000f;
+		PersistentData.language = "ESP";
+		Play();
+		DamageInfo hit = new DamageInfo(1f, AttackType.SOFT, DamageType.TRUE, true);
+		hit.comboScore = 80;
+		enemy.ApplyDamage2(hit);
+		Assert.False(bars.comboParent.activeSelf);
+		hit.damageType = DamageType.PHYSICAL;
+		enemy.ApplyDamage2(hit);
+		Assert.True(bars.comboParent.activeSelf);
+		Assert.Equal("Como desees.", bars.comboLabels[0].text);
+		Assert.Equal("x1.5", bars.comboLabels[2].text);
+		Assert.Equal(1f - 60f / 150f, bars.comboBar.fillAmount, 3);
+		hit.damageType = DamageType.MAGICAL;
+		hit.comboScore = 100;
+		enemy.ApplyDamage2(hit);
+		Assert.Equal("... Necio.", bars.comboLabels[0].text);
+		Assert.StartsWith("260 ", bars.comboLabels[1].text);
+		Assert.Equal(2f, bars.GetComboMult());
+		Seconds(4f);
+		Assert.True(bars.comboParent.activeSelf);
+		Seconds(1.2f);
+		Assert.False(bars.comboParent.activeSelf);
+		Assert.Equal(1f, bars.GetComboMult());
 	}
 }
