@@ -141,7 +141,7 @@ public abstract class TextLevel : GameTest, IDisposable
 		player.tag = "Player";
 		player.transform.position = new Vector3(0f, 0.01f, 0f);
 		CharacterController cc = player.AddComponent<CharacterController>();
-		cc.center = new Vector3(0f, 1f, 0f);
+		cc.center = new Vector3(0f, 1.2f, 0f);
 		player.AddComponent<Animator>();
 		player.AddComponent<AudioSource>();
 		Add<PlayerAttributes>(player);
@@ -755,5 +755,135 @@ public class TextHudTests : TextLevel
 		Seconds(1.2f);
 		Assert.False(bars.comboParent.activeSelf);
 		Assert.Equal(1f, bars.GetComboMult());
+	}
+}
+
+public class TextSoundTests : TextLevel
+{
+	[Fact]
+	public void MusicCrossFadesBetweenThemesAtTheConfiguredVolume()
+	{
+		PlayerPrefs.SetFloat("music", 0.8f);
+		MakeLevel();
+		music.battleThemeVolume = 0.5f;
+		AudioSource source = music.GetComponent<AudioSource>();
+		Play();
+		Assert.Equal("Main", source.clip.name);
+		Assert.True(source.isPlaying);
+		Assert.Equal(0.8f, source.volume, 3);
+
+		music.SetBattleTheme();
+		Seconds(0.1f);
+		Assert.Equal("Main", source.clip.name);
+		Assert.InRange(source.volume, 0.1f, 0.79f);
+		Seconds(1f);
+		Assert.Equal("Battle", source.clip.name);
+		Assert.True(source.loop);
+		Seconds(1.1f);
+		Assert.Equal(0.4f, source.volume, 3);
+		music.SetBattleTheme();
+		Frames(2);
+		Assert.Equal(0.4f, source.volume, 3);
+
+		music.ReduceAmbientSounds(true);
+		Seconds(0.6f);
+		Assert.Equal(0.2f, source.volume, 3);
+		music.ReduceAmbientSounds(false);
+		Seconds(0.6f);
+		Assert.Equal(0.4f, source.volume, 3);
+
+		AudioClip theme = new AudioClip { name = "Ending", length = 30f };
+		music.ChangeTheme(AllThemes.Alternative, theme, 0.25f, 0f, 0f, false);
+		Frames(2);
+		Assert.Equal("Ending", source.clip.name);
+		Assert.Equal(0.2f, source.volume, 3);
+		music.SetMainTheme();
+		Seconds(2.1f);
+		Assert.Equal("Main", source.clip.name);
+		Assert.Equal(0.8f, source.volume, 3);
+	}
+
+	[Fact]
+	public void SoundsPlayAtTheirKindOfVolume()
+	{
+		PlayerPrefs.SetFloat("sfx", 0.6f);
+		PlayerPrefs.SetFloat("music", 0.8f);
+		PlayerPrefs.SetFloat("voices", 0.4f);
+		MakeLevel();
+		AudioClip clip = new AudioClip { name = "Clip", length = 1f };
+		PlaySound sfx = Sound("Sfx", clip);
+		sfx.volume = 0.5f;
+		sfx.destroyAfterSound = true;
+		PlaySound tune = Sound("Tune", clip);
+		tune.isSfx = false;
+		tune.isMusic = true;
+		tune.previousWait = 0.5f;
+		PlaySound voice = Sound("Voice", clip);
+		voice.isSfx = false;
+		voice.isVoice = true;
+		root.SetActive(true);
+		Frames(2);
+		Assert.True(sfx.GetComponent<AudioSource>().isPlaying);
+		Assert.Equal(0.3f, sfx.GetComponent<AudioSource>().volume, 3);
+		Assert.Equal(0.4f, voice.GetComponent<AudioSource>().volume, 3);
+		Assert.False(tune.GetComponent<AudioSource>().isPlaying);
+		Seconds(0.6f);
+		Assert.True(tune.GetComponent<AudioSource>().isPlaying);
+		Assert.Equal(0.8f, tune.GetComponent<AudioSource>().volume, 3);
+		music.ReduceAmbientSounds(true);
+		Seconds(0.6f);
+		Assert.Equal(0.4f, tune.GetComponent<AudioSource>().volume, 3);
+		Assert.True(sfx == null);
+	}
+
+	PlaySound Sound(string name, AudioClip clip)
+	{
+		GameObject go = Under(root, name);
+		go.AddComponent<AudioSource>();
+		PlaySound sound = Add<PlaySound>(go);
+		sound.playAudio = clip;
+		return sound;
+	}
+
+	[Fact]
+	public void StepSoundComesFromTheGroundUnderThePlayer()
+	{
+		MakeLevel();
+		AudioClip grass = new AudioClip { name = "Grass" }, stone = new AudioClip { name = "Stone" }, fallback = new AudioClip { name = "Default" };
+		StepSoundManager steps = Add<StepSoundManager>(Under(root, "Step sounds"));
+		steps.soundTags = new string[] { "Grass", "Stone" };
+		steps.soundClips = new AudioClip[] { grass, stone };
+		steps.dodgeClips = new AudioClip[] { new AudioClip { name = "Grass dodge" }, new AudioClip { name = "Stone dodge" } };
+		steps.defaultClip = fallback;
+		Texture2D meadow = new Texture2D();
+		steps.soundByTexture = new TextureIndexer[] { new TextureIndexer { texture = meadow, soundIndex = 0 } };
+		root.transform.Find("Floor").tag = "Stone";
+		GameObject ground = Under(root, "Terrain");
+		ground.transform.position = new Vector3(80f, -0.5f, 0f);
+		ground.transform.localScale = new Vector3(10f, 1f, 10f);
+		ground.AddComponent<BoxCollider>();
+		ground.AddComponent<Terrain>().terrainData = new TerrainData { splatPrototypes = new SplatPrototype[] { new SplatPrototype { texture = meadow } } };
+		GameObject plain = Under(root, "Plain");
+		plain.transform.position = new Vector3(-80f, -0.5f, 0f);
+		plain.transform.localScale = new Vector3(10f, 1f, 10f);
+		plain.AddComponent<BoxCollider>();
+		plain.tag = "Wood";
+		PlayerAnimationController anims = player.GetComponent<PlayerAnimationController>();
+		anims.arrAnimInfo = new AnimInfo[] { Fill(new AnimInfo("run")), Fill(new AnimInfo("land")), Fill(new AnimInfo("dodge")) };
+		foreach (AnimInfo info in anims.arrAnimInfo)
+			info.arrSoundWnds = new SoundAnimWindow[] { Fill(new SoundAnimWindow(new AudioClip { name = "Step" })) };
+		Play();
+		Assert.Equal(stone, anims.arrAnimInfo[0].arrSoundWnds[0].acSound);
+		Assert.Equal("Stone dodge", anims.arrAnimInfo[2].arrSoundWnds[0].acSound.name);
+		player.transform.position = new Vector3(80f, 0f, 0f);
+		Frames(3);
+		Assert.Equal(grass, anims.arrAnimInfo[0].arrSoundWnds[0].acSound);
+		player.transform.position = new Vector3(-80f, 0f, 0f);
+		Frames(3);
+		Assert.Equal(fallback, anims.arrAnimInfo[1].arrSoundWnds[0].acSound);
+		AudioClip water = new AudioClip { name = "Water" };
+		steps.ForceSound(water);
+		Frames(3);
+		Assert.Equal(water, anims.arrAnimInfo[0].arrSoundWnds[0].acSound);
 	}
 }
