@@ -10,21 +10,9 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public abstract class TextLevel : GameTest, IDisposable
+public abstract class TextLevel : GameTest
 {
 	protected PersistentData pData;
-	readonly System.IO.StringWriter errors = new System.IO.StringWriter();
-
-	protected TextLevel()
-	{
-		Console.SetError(errors);
-	}
-
-	public new void Dispose()
-	{
-		System.IO.File.AppendAllText("/tmp/text-errors.txt", GetType().Name + ":\n" + errors);
-		base.Dispose();
-	}
 	protected GameObject root, player, guiRoot;
 	protected TextManager txt;
 	protected BarManager bars;
@@ -33,12 +21,12 @@ public abstract class TextLevel : GameTest, IDisposable
 	protected MusicHandler music;
 
 	/// <summary>The persistent data object of the title scene, kept across levels, with its inspector data.</summary>
-	protected PersistentData MakePersistentData(bool dlc = true)
+	protected PersistentData MakePersistentData()
 	{
 		GameObject go = new GameObject("PersistentData");
 		go.SetActive(false);
 		pData = Add<PersistentData>(go);
-		pData.isDlc = dlc;
+		pData.isDlc = true;
 		List<LvlImprove> spheres = new List<LvlImprove>();
 		foreach (ImproveSkill s in Enum.GetValues(typeof(ImproveSkill)))
 			spheres.Add(Fill(new LvlImprove { skill = s, link = s }));
@@ -97,12 +85,12 @@ public abstract class TextLevel : GameTest, IDisposable
 		txt.optionBack.backButton = Under(txt.optionParent, "back");
 		txt.optionParent.SetActive(false);
 		txt.questionTitle = Widget<UILabel>("questionTitle");
-		txt.questionLabels = new UILabel[] { Widget<UILabel>("question0"), Widget<UILabel>("question1"), Widget<UILabel>("question2") };
+		txt.questionLabels = new UILabel[] { Option(txt.optionParent, 0), Option(txt.optionParent, 1), Option(txt.optionParent, 2) };
 		txt.decisionParent = Under(guiRoot, "decisions");
 		txt.decisionBack = Add<MenuBack>(txt.decisionParent);
 		txt.decisionBack.backButton = Under(txt.decisionParent, "back");
 		txt.decisionParent.SetActive(false);
-		txt.decisionLabels = new UILabel[] { Widget<UILabel>("decision0"), Widget<UILabel>("decision1") };
+		txt.decisionLabels = new UILabel[] { Option(txt.decisionParent, 0), Option(txt.decisionParent, 1) };
 		txt.leftModels = Add<ConversationModelsPool>(Under(Under(Under(guiRoot, "models"), "left"), "pool"));
 		txt.rightModels = Add<ConversationModelsPool>(Under(guiRoot, "right models"));
 		txt.dmgNum = Widget<UILabel>("dmgNum", true);
@@ -136,6 +124,7 @@ public abstract class TextLevel : GameTest, IDisposable
 		bars.comboDecreaseSpeed = new float[] { 0f, 20f, 40f };
 		bars.comboLevels = new string[] { "", "dlc_TombEncount_5", "dlc_InquFight_4" };
 		bars.comboMults = new float[] { 1f, 1.5f, 2f };
+		bars.dlcConsumeZeonColor = new Color(0.5f, 0f, 1f);
 
 		player = Under(root, "Player");
 		player.tag = "Player";
@@ -219,6 +208,11 @@ public abstract class TextLevel : GameTest, IDisposable
 		return Under(Under(panel, name + " box"), name).AddComponent<T>();
 	}
 
+	static UILabel Option(GameObject menu, int index)
+	{
+		return Under(Under(menu, "Option " + index), "Label").AddComponent<UILabel>();
+	}
+
 	Animation CutsceneBar(string side)
 	{
 		Animation bar = Widget<Animation>(side + " bar");
@@ -261,6 +255,7 @@ public abstract class TextLevel : GameTest, IDisposable
 
 public class TextTranslateTests : TextLevel
 {
+	// The expansion's ENG table (DlcTextsEng) holds these texts.
 	[Theory]
 	[InlineData("ENG", "dlc_TombEncount_5", "如你所愿。")]
 	[InlineData("ESP", "dlc_TombEncount_5", "Como desees.")]
@@ -449,6 +444,7 @@ public class TextDialogueTests : TextLevel
 		area.cutscene.actions[3].target = door;
 		area.cutscene.blockPlayerControl = true;
 		area.cutscene.showInferiorBar = true;
+		area.cutscene.hideGameGui = true;
 		area.triggerSwitch = E_PSwitchs.PS_DUNGEON2A1;
 		area.destroyOnSwitch = false;
 		PersistentData.language = "ESP";
@@ -462,6 +458,7 @@ public class TextDialogueTests : TextLevel
 		Assert.Equal("Como desees.", txt.text.text);
 		Assert.Equal("Inquisidor Malakiel", txt.title.text);
 		Assert.True(Shown(txt.inferiorCutsceneBar));
+		Assert.False(level.playerBar.activeSelf);
 		Assert.False(level.playerHasControl);
 		Seconds(1f);
 		Assert.True(txt.ShowingGui);
@@ -482,6 +479,7 @@ public class TextDialogueTests : TextLevel
 		Assert.False(txt.ShowingGui);
 		Assert.False(Shown(txt.inferiorCutsceneBar));
 		Assert.False(cam.otherMovingCamera);
+		Assert.True(level.playerBar.activeSelf);
 		Assert.True(level.playerHasControl);
 		Assert.Equal(1, pData.Switchs.GetValue(E_PSwitchs.PS_DUNGEON2A1));
 	}
@@ -514,6 +512,77 @@ public class TextDialogueTests : TextLevel
 		Assert.False(txt.skip.activeSelf);
 		Assert.False(cam.otherMovingCamera);
 		Assert.True(level.playerHasControl);
+	}
+
+	[Fact]
+	public void ChoiceInACutscenePlaysTheChosenAnswer()
+	{
+		MakeLevel();
+		CutsceneAction choice = Act(ActionType.SetOptionText, "");
+		choice.infoOneTimeOption = true;
+		choice.options = new TalkOption { optionText = new string[] { "Gaud_OpenIt", "Gaud_Ignore", "Gaud_Materia_Create" } };
+		InteractArea area = TalkBox(choice, Act(ActionType.SetText, "dlc_Whitebye"));
+		area.triggerMode = TriggerMode.Message;
+		string[] answers = { "dlc_helprametek5", "dlc_helprametek6", "dlc_ZeroTalk2-Die" };
+		choice.options.options = new CutscenePlayer[3];
+		for (int i = 0; i < 3; i++)
+		{
+			choice.options.options[i] = Add<CutscenePlayer>(Under(area.gameObject, "Answer " + i));
+			choice.options.options[i].actions = new CutsceneAction[] { Act(ActionType.SetText, answers[i], "", true) };
+		}
+		choice.options.options[2].optionCondition = new TalkCondition[] { SwitchAtLeast(E_PSwitchs.PS_DUNGEON2A2, 1) };
+		area.cutscene.actions[1].minDuration = 1f;
+		PersistentData.language = "ESP";
+		Play();
+		area.ActivateCutscene();
+		Frames(3);
+		Assert.True(txt.optionParent.activeSelf);
+		Assert.Equal("[-]Usar la llave", txt.questionLabels[0].text);
+		Assert.Equal("[-]Ignorarlo", txt.questionLabels[1].text);
+		Assert.False(txt.questionLabels[2].transform.parent.gameObject.activeSelf);
+		Seconds(1f);
+		Assert.True(txt.optionParent.activeSelf);
+
+		txt.SendMessage("SelectQuestion1");
+		txt.optionParent.SetActive(false);
+		Frames(3);
+		Assert.Equal("Ignorarle.", txt.biggerText.text);
+		Press(KeyCode.J);
+		Frames(3);
+		Assert.Equal(".../Adiós.".Replace("/", Environment.NewLine), txt.biggerText.text);
+		Seconds(1f);
+		Assert.False(txt.ShowingGui);
+	}
+
+	[Fact]
+	public void TalkBoxPlaysItsHighestPriorityCutsceneWhoseConditionsHold()
+	{
+		MakeLevel();
+		InteractArea area = TalkBox();
+		area.cutscene = null;
+		area.triggerMode = TriggerMode.Message;
+		area.posibleCutscenes = new CutscenePlayer[3];
+		string[] texts = { "dlc_helprametek5", "dlc_helprametek6", "dlc_Whitebye" };
+		for (int i = 0; i < 3; i++)
+		{
+			area.posibleCutscenes[i] = Add<CutscenePlayer>(Under(area.gameObject, "Cutscene " + i));
+			area.posibleCutscenes[i].actions = new CutsceneAction[] { Act(ActionType.SetText, texts[i]) };
+			area.posibleCutscenes[i].actions[0].minDuration = 0.5f;
+		}
+		area.posibleCutscenes[1].priority = 5;
+		area.posibleCutscenes[1].optionCondition = new TalkCondition[] { SwitchAtLeast(E_PSwitchs.PS_DUNGEON2A2, 1) };
+		area.posibleCutscenes[2].priority = 9;
+		area.posibleCutscenes[2].blocked = true;
+		PersistentData.language = "ESP";
+		Play();
+		area.ActivateCutscene();
+		Frames(3);
+		Assert.Equal("Ayudarle.", txt.biggerText.text);
+		Seconds(1f);
+		pData.Switchs.SetValue(E_PSwitchs.PS_DUNGEON2A2, 1);
+		area.ActivateCutscene();
+		Frames(3);
+		Assert.Equal("Ignorarle.", txt.biggerText.text);
 	}
 
 	static TalkCondition SwitchAtLeast(E_PSwitchs sw, int value)
@@ -612,6 +681,14 @@ public class TextHudTests : TextLevel
 		Assert.Equal(new Color(.815f, 0, 0), bars.redKi.color);
 		Seconds(0.8f);
 		Assert.Equal(bars.ki.fillAmount, bars.redKi.fillAmount);
+
+		attr.AddZeon(attr.MaxZeon);
+		Assert.True(attr.TryConsumeZeon(attr.MaxZeon * 0.25f));
+		Assert.Equal(0.75f, bars.zeon.fillAmount, 2);
+		Assert.Equal(1f, bars.redZeon.fillAmount);
+		Assert.Equal(bars.dlcConsumeZeonColor, bars.redZeon.color);
+		Seconds(1.1f);
+		Assert.Equal(bars.zeon.fillAmount, bars.redZeon.fillAmount);
 	}
 
 	EnemyAttributes Enemy(string name, Vector3 position)
@@ -755,6 +832,17 @@ public class TextHudTests : TextLevel
 		Seconds(1.2f);
 		Assert.False(bars.comboParent.activeSelf);
 		Assert.Equal(1f, bars.GetComboMult());
+
+		hit.comboScore = 160;
+		enemy.ApplyDamage2(hit);
+		Assert.True(bars.comboParent.activeSelf);
+		Seconds(1f);
+		Assert.StartsWith("140 ", bars.comboLabels[1].text);
+		Seconds(3f);
+		Assert.StartsWith("100 ", bars.comboLabels[1].text);
+		Assert.Equal(1.5f, bars.GetComboMult());
+		Seconds(5f);
+		Assert.False(bars.comboParent.activeSelf);
 	}
 }
 
@@ -821,6 +909,8 @@ public class TextSoundTests : TextLevel
 		PlaySound voice = Sound("Voice", clip);
 		voice.isSfx = false;
 		voice.isVoice = true;
+		PlaySound fading = Sound("Fading", new AudioClip { name = "Long", length = 4f });
+		fading.volumeAtTime = new Vector2[] { new Vector2(1f, 0.5f), new Vector2(3f, 0f) };
 		root.SetActive(true);
 		Frames(2);
 		Assert.True(sfx.GetComponent<AudioSource>().isPlaying);
@@ -828,12 +918,17 @@ public class TextSoundTests : TextLevel
 		Assert.Equal(0.4f, voice.GetComponent<AudioSource>().volume, 3);
 		Assert.False(tune.GetComponent<AudioSource>().isPlaying);
 		Seconds(0.6f);
+		Assert.InRange(fading.GetComponent<AudioSource>().volume, 0.6f * 0.6f, 0.6f * 0.8f);
 		Assert.True(tune.GetComponent<AudioSource>().isPlaying);
 		Assert.Equal(0.8f, tune.GetComponent<AudioSource>().volume, 3);
 		music.ReduceAmbientSounds(true);
 		Seconds(0.6f);
 		Assert.Equal(0.4f, tune.GetComponent<AudioSource>().volume, 3);
 		Assert.True(sfx == null);
+		Seconds(0.8f);
+		Assert.InRange(fading.GetComponent<AudioSource>().volume, 0.07f, 0.08f);
+		Seconds(2.1f);
+		Assert.True(fading == null);
 	}
 
 	PlaySound Sound(string name, AudioClip clip)
