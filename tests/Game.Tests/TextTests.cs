@@ -25,7 +25,7 @@ public abstract class TextLevel : GameTest
 	{
 		GameObject go = new GameObject("PersistentData");
 		go.SetActive(false);
-		pData = Add<PersistentData>(go);
+		pData = go.AddComponent<PersistentData>();
 		pData.isDlc = true;
 		List<LvlImprove> spheres = new List<LvlImprove>();
 		foreach (ImproveSkill s in Enum.GetValues(typeof(ImproveSkill)))
@@ -54,11 +54,11 @@ public abstract class TextLevel : GameTest
 		camGo.tag = "MainCamera";
 		camGo.AddComponent<Camera>();
 		camGo.AddComponent<Animation>();
-		cam = Add<MouseCamera>(camGo);
+		cam = camGo.AddComponent<MouseCamera>();
 
 		guiRoot = Under(root, "GUI");
 		GameObject guiCam = Under(guiRoot, "GUI Camera");
-		txt = Add<TextManager>(guiRoot);
+		txt = guiRoot.AddComponent<TextManager>();
 		txt.guiCam = guiCam.AddComponent<Camera>();
 		txt.title = Widget<UILabel>("title");
 		txt.titleRight = Widget<UILabel>("titleRight");
@@ -81,23 +81,23 @@ public abstract class TextLevel : GameTest
 		txt.unasignedPoints = Under(guiRoot, "unasignedPoints");
 		txt.levelUp = Under(guiRoot, "levelUp");
 		txt.optionParent = Under(guiRoot, "options");
-		txt.optionBack = Add<MenuBack>(txt.optionParent);
+		txt.optionBack = txt.optionParent.AddComponent<MenuBack>();
 		txt.optionBack.backButton = Under(txt.optionParent, "back");
 		txt.optionParent.SetActive(false);
 		txt.questionTitle = Widget<UILabel>("questionTitle");
 		txt.questionLabels = new UILabel[] { Option(txt.optionParent, 0), Option(txt.optionParent, 1), Option(txt.optionParent, 2) };
 		txt.decisionParent = Under(guiRoot, "decisions");
-		txt.decisionBack = Add<MenuBack>(txt.decisionParent);
+		txt.decisionBack = txt.decisionParent.AddComponent<MenuBack>();
 		txt.decisionBack.backButton = Under(txt.decisionParent, "back");
 		txt.decisionParent.SetActive(false);
 		txt.decisionLabels = new UILabel[] { Option(txt.decisionParent, 0), Option(txt.decisionParent, 1) };
-		txt.leftModels = Add<ConversationModelsPool>(Under(Under(Under(guiRoot, "models"), "left"), "pool"));
-		txt.rightModels = Add<ConversationModelsPool>(Under(guiRoot, "right models"));
+		txt.leftModels = Under(Under(Under(guiRoot, "models"), "left"), "pool").AddComponent<ConversationModelsPool>();
+		txt.rightModels = Under(guiRoot, "right models").AddComponent<ConversationModelsPool>();
 		txt.dmgNum = Widget<UILabel>("dmgNum", true);
-		Add<UIFloatingNumber>(txt.dmgNum.gameObject);
+		txt.dmgNum.gameObject.AddComponent<UIFloatingNumber>();
 		txt.dmgNum.gameObject.SetActive(false);
 
-		bars = Add<BarManager>(guiRoot);
+		bars = guiRoot.AddComponent<BarManager>();
 		bars.hpBar = Widget<UIFilledSprite>("hp", true);
 		bars.redHpBar = Widget<UIFilledSprite>("redHp", true);
 		bars.ki = Widget<UIFilledSprite>("ki", true);
@@ -114,7 +114,7 @@ public abstract class TextLevel : GameTest
 		bars.bossRedHP = Widget<UIFilledSprite>("bossRedHp", true);
 		bars.bossGUI = Widget<UISprite>("bossGui", true);
 		bars.bossLabel = Widget<UILabel>("bossLabel", true);
-		bars.iconGrid = Add<UIGrid>(Under(guiRoot, "icons"));
+		bars.iconGrid = Under(guiRoot, "icons").AddComponent<UIGrid>();
 		bars.dizzy = Under(guiRoot, "dizzy");
 		bars.comboParent = Under(guiRoot, "combo");
 		bars.trueComboParent = Under(guiRoot, "trueCombo");
@@ -133,9 +133,9 @@ public abstract class TextLevel : GameTest
 		cc.center = new Vector3(0f, 1.2f, 0f);
 		player.AddComponent<Animator>();
 		player.AddComponent<AudioSource>();
-		Add<PlayerAttributes>(player);
-		Add<PlayerBehaviour>(player);
-		PlayerAnimationController anims = Add<PlayerAnimationController>(player);
+		player.AddComponent<PlayerAttributes>();
+		player.AddComponent<PlayerBehaviour>();
+		PlayerAnimationController anims = player.AddComponent<PlayerAnimationController>();
 		anims.groundLayer = ~0;
 		anims.jumpSpeed = -10f;
 		Under(player, "ClosedZone Light").AddComponent<Light>();
@@ -146,12 +146,12 @@ public abstract class TextLevel : GameTest
 
 		GameObject musicGo = Under(root, "Music");
 		musicGo.AddComponent<AudioSource>();
-		music = Add<MusicHandler>(musicGo);
+		music = musicGo.AddComponent<MusicHandler>();
 		music.mainTheme = new AudioClip { name = "Main", length = 60f };
 		music.battleTheme = new AudioClip { name = "Battle", length = 60f };
 
 		GameObject lvl = Under(root, "Level");
-		level = Add<LevelEnemies>(lvl);
+		level = lvl.AddComponent<LevelEnemies>();
 		level.specialBearerGob = player;
 		level.counterFps = Under(lvl, "fps");
 		level.pauseMenu = new GameObject("Pause Menu");
@@ -179,9 +179,9 @@ public abstract class TextLevel : GameTest
 		box.transform.localScale = new Vector3(4f, 4f, 4f);
 		box.AddComponent<BoxCollider>().isTrigger = true;
 		box.AddComponent<AudioSource>();
-		InteractArea area = Add<InteractArea>(box);
+		InteractArea area = box.AddComponent<InteractArea>();
 		area.interactTextId = "InteractOpen";
-		area.cutscene = Add<CutscenePlayer>(Under(box, "Cutscene"));
+		area.cutscene = Under(box, "Cutscene").AddComponent<CutscenePlayer>();
 		area.cutscene.actions = actions;
 		return area;
 	}
@@ -221,12 +221,7 @@ public abstract class TextLevel : GameTest
 		return bar;
 	}
 
-	/// <summary>Adds a component as a scene would hold it: serialised arrays, lists and strings empty, serialisable classes made.</summary>
-	protected static T Add<T>(GameObject go) where T : Component
-	{
-		return Fill(go.AddComponent<T>());
-	}
-
+	/// <summary>A plain serialisable object as a scene holds it: serialised arrays, lists and strings empty, serialisable classes made.</summary>
 	protected static T Fill<T>(T obj)
 	{
 		for (Type t = obj.GetType(); t != null && t.Assembly == typeof(PersistentData).Assembly; t = t.BaseType)
@@ -306,7 +301,7 @@ public class TextTranslateTests : TextLevel
 		go.SetActive(false);
 		UILabel label = go.AddComponent<UILabel>();
 		label.text = "Luz";
-		TextByLanguage sign = Add<TextByLanguage>(go);
+		TextByLanguage sign = go.AddComponent<TextByLanguage>();
 		sign.chinesseText = "光";
 		go.SetActive(true);
 		Assert.Equal("Luz", label.text);
@@ -331,7 +326,7 @@ public class TextTranslateTests : TextLevel
 		zone.transform.position = new Vector3(20f, 1f, 0f);
 		zone.transform.localScale = new Vector3(4f, 4f, 4f);
 		zone.AddComponent<BoxCollider>().isTrigger = true;
-		TitleShow title = Add<TitleShow>(zone);
+		TitleShow title = zone.AddComponent<TitleShow>();
 		title.title = "dlc_Rametek";
 		title.subtitle = "Rest_2ndWorld";
 		title.cooldown = 5f;
@@ -361,11 +356,11 @@ public class TextTranslateTests : TextLevel
 		MakeLevel();
 		GameObject tutorial = Under(root, "Item tutorial");
 		tutorial.SetActive(false);
-		TutorialText text = Add<TutorialText>(tutorial);
+		TutorialText text = tutorial.AddComponent<TutorialText>();
 		text.triggerMode = TriggerMode.Start;
 		text.textCode = "dlc_Tut_Objetos_Content";
 		text.isCanceledByTime = false;
-		Add<TutorialInventory>(tutorial).goToItems = true;
+		tutorial.AddComponent<TutorialInventory>().goToItems = true;
 		PersistentData.language = "ESP";
 		Play();
 		tutorial.SetActive(true);
@@ -391,10 +386,10 @@ public class TextTranslateTests : TextLevel
 		InteractArea talk = TalkBox(Act(ActionType.SetText, "dlc_TombEncount_5", "", true), Act(ActionType.SendMessage, "ShowDoubleJump"));
 		talk.triggerMode = TriggerMode.Message;
 		GameObject tutorial = Under(root, "Double jump tutorial");
-		TutorialDoubleJump doubleJump = Add<TutorialDoubleJump>(tutorial);
+		TutorialDoubleJump doubleJump = tutorial.AddComponent<TutorialDoubleJump>();
 		doubleJump.refTalkbox = talk;
 		doubleJump.previousWait = 0.5f;
-		doubleJump.tutorial = Add<TutorialText>(tutorial);
+		doubleJump.tutorial = tutorial.AddComponent<TutorialText>();
 		doubleJump.tutorial.textCode = "dlc_Fijar";
 		doubleJump.tutorial.prevWait = 1f;
 		doubleJump.tutorial.duration = 2f;
@@ -418,7 +413,7 @@ public class TextTranslateTests : TextLevel
 
 		GameObject again = Under(root, "Same tutorial elsewhere");
 		again.SetActive(false);
-		TutorialText later = Add<TutorialText>(again);
+		TutorialText later = again.AddComponent<TutorialText>();
 		later.switchText = E_PSwitchs.PS_DUNGEON2A3;
 		again.SetActive(true);
 		Frames(1);
@@ -527,7 +522,7 @@ public class TextDialogueTests : TextLevel
 		choice.options.options = new CutscenePlayer[3];
 		for (int i = 0; i < 3; i++)
 		{
-			choice.options.options[i] = Add<CutscenePlayer>(Under(area.gameObject, "Answer " + i));
+			choice.options.options[i] = Under(area.gameObject, "Answer " + i).AddComponent<CutscenePlayer>();
 			choice.options.options[i].actions = new CutsceneAction[] { Act(ActionType.SetText, answers[i], "", true) };
 		}
 		choice.options.options[2].optionCondition = new TalkCondition[] { SwitchAtLeast(E_PSwitchs.PS_DUNGEON2A2, 1) };
@@ -565,7 +560,7 @@ public class TextDialogueTests : TextLevel
 		string[] texts = { "dlc_helprametek5", "dlc_helprametek6", "dlc_Whitebye" };
 		for (int i = 0; i < 3; i++)
 		{
-			area.posibleCutscenes[i] = Add<CutscenePlayer>(Under(area.gameObject, "Cutscene " + i));
+			area.posibleCutscenes[i] = Under(area.gameObject, "Cutscene " + i).AddComponent<CutscenePlayer>();
 			area.posibleCutscenes[i].actions = new CutsceneAction[] { Act(ActionType.SetText, texts[i]) };
 			area.posibleCutscenes[i].actions[0].minDuration = 0.5f;
 		}
@@ -600,7 +595,7 @@ public class TextDialogueTests : TextLevel
 		launcher.triggerMode = TriggerMode.Message;
 		GameObject menu = Under(guiRoot, "Talk menu");
 		menu.SetActive(false);
-		TalkManager talk = Add<TalkManager>(menu);
+		TalkManager talk = menu.AddComponent<TalkManager>();
 		talk.textLauncher = launcher;
 		talk.apagarDuranteTexto = new GameObject[] { Under(guiRoot, "Talk menu buttons") };
 		talk.questionTextIds = new string[] { "dlc_askvelez3", "Rest_Baal", "Gaud_Materia_Ask" };
@@ -613,7 +608,7 @@ public class TextDialogueTests : TextLevel
 			GameObject button = Under(talk.apagarDuranteTexto[0], "Question " + i);
 			talk.questionKeys[i] = button.AddComponent<UIButtonKeys>();
 			talk.questionLabels[i] = Under(button, "Label").AddComponent<UILabel>();
-			talk.cutsceneAnswers[i] = Add<CutscenePlayer>(Under(menu, "Answer " + i));
+			talk.cutsceneAnswers[i] = Under(menu, "Answer " + i).AddComponent<CutscenePlayer>();
 			talk.cutsceneAnswers[i].actions = new CutsceneAction[] { Act(ActionType.SetText, answers[i]) };
 			talk.cutsceneAnswers[i].actions[0].minDuration = 1f;
 		}
@@ -698,12 +693,12 @@ public class TextHudTests : TextLevel
 		go.transform.position = position;
 		go.AddComponent<CharacterController>().center = Vector3.up;
 		go.AddComponent<Animator>();
-		EnemyAttributes enemy = Add<EnemyAttributes>(go);
+		EnemyAttributes enemy = go.AddComponent<EnemyAttributes>();
 		enemy.iHealth = 1000f;
 		enemy.name = name;
 		enemy.hpChangedByDifficulty = enemy.hpChangedByKilledMessengers = false;
-		Add<EnemyAnimationController>(go).jumpSpeed = -10f;
-		Add<BaalGateIA>(go).EvaluateByDifficulty = new float[] { 0, 0, 0, 0, 0 };
+		go.AddComponent<EnemyAnimationController>().jumpSpeed = -10f;
+		go.AddComponent<BaalGateIA>().EvaluateByDifficulty = new float[] { 0, 0, 0, 0, 0 };
 		return enemy;
 	}
 
@@ -744,7 +739,7 @@ public class TextHudTests : TextLevel
 		GameObject prefabs = Under(root, "Prefabs");
 		prefabs.SetActive(false);
 		GameObject bar = Under(prefabs, "Minibar");
-		BarInfo info = Add<BarInfo>(bar);
+		BarInfo info = bar.AddComponent<BarInfo>();
 		info.name = Under(bar, "Name").AddComponent<UILabel>();
 		info.level = Under(bar, "Level").AddComponent<UILabel>();
 		info.normalBar = Under(bar, "Bar").AddComponent<UISprite>();
@@ -935,7 +930,7 @@ public class TextSoundTests : TextLevel
 	{
 		GameObject go = Under(root, name);
 		go.AddComponent<AudioSource>();
-		PlaySound sound = Add<PlaySound>(go);
+		PlaySound sound = go.AddComponent<PlaySound>();
 		sound.playAudio = clip;
 		return sound;
 	}
@@ -945,7 +940,7 @@ public class TextSoundTests : TextLevel
 	{
 		MakeLevel();
 		AudioClip grass = new AudioClip { name = "Grass" }, stone = new AudioClip { name = "Stone" }, fallback = new AudioClip { name = "Default" };
-		StepSoundManager steps = Add<StepSoundManager>(Under(root, "Step sounds"));
+		StepSoundManager steps = Under(root, "Step sounds").AddComponent<StepSoundManager>();
 		steps.soundTags = new string[] { "Grass", "Stone" };
 		steps.soundClips = new AudioClip[] { grass, stone };
 		steps.dodgeClips = new AudioClip[] { new AudioClip { name = "Grass dodge" }, new AudioClip { name = "Stone dodge" } };
