@@ -137,7 +137,6 @@ public abstract class TextLevel : GameTest
 		player.AddComponent<PlayerBehaviour>();
 		PlayerAnimationController anims = player.AddComponent<PlayerAnimationController>();
 		anims.groundLayer = ~0;
-		anims.jumpSpeed = -10f;
 		Under(player, "ClosedZone Light").AddComponent<Light>();
 		GameObject floor = Under(root, "Floor");
 		floor.transform.position = new Vector3(0f, -0.5f, 0f);
@@ -221,24 +220,10 @@ public abstract class TextLevel : GameTest
 		return bar;
 	}
 
-	/// <summary>A plain serialisable object as a scene holds it: serialised arrays, lists and strings empty, serialisable classes made.</summary>
+	/// <summary>A plain serialisable object as a scene holds it: what the engine's serialiser fills, filled.</summary>
 	protected static T Fill<T>(T obj)
 	{
-		for (Type t = obj.GetType(); t != null && t.Assembly == typeof(PersistentData).Assembly; t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				Type ft = f.FieldType;
-				if (f.GetValue(obj) != null || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
-					continue;
-				if (ft == typeof(string))
-					f.SetValue(obj, "");
-				else if (ft.IsArray)
-					f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
-				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
-					f.SetValue(obj, Activator.CreateInstance(ft));
-				else if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(Type.EmptyTypes) != null)
-					f.SetValue(obj, Activator.CreateInstance(ft));
-			}
+		Cloner.Fill(obj, 0);
 		return obj;
 	}
 
@@ -697,7 +682,7 @@ public class TextHudTests : TextLevel
 		enemy.iHealth = 1000f;
 		enemy.name = name;
 		enemy.hpChangedByDifficulty = enemy.hpChangedByKilledMessengers = false;
-		go.AddComponent<EnemyAnimationController>().jumpSpeed = -10f;
+		go.AddComponent<EnemyAnimationController>();
 		go.AddComponent<BaalGateIA>().EvaluateByDifficulty = new float[] { 0, 0, 0, 0, 0 };
 		return enemy;
 	}
