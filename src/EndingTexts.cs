@@ -64,10 +64,10 @@ public class EndingTexts : MonoBehaviour {
 			// ENDING_GOOD and ENDING_TRUE both set, the title is GoodEnding. With no ending switch
 			// set, the base game falls back to SecretEnding2.
 			if( pData.Switchs.IsActive (E_PSwitchs.ENDING_BAD) ) {
-				pData.Switchs.SetAchievement(Achievements.ENDING_GOOD, SwitchTriggerType.IncreaseUpTo, 1, 1 );
+				pData.Switchs.SetAchievement(Achievements.ENDING_BAD, SwitchTriggerType.IncreaseUpTo, 1, 1 );
 				return "BadEnding";
 			} else if( pData.Switchs.IsActive (E_PSwitchs.ENDING_GOOD) ) {
-				pData.Switchs.SetAchievement(Achievements.ENDING_BAD, SwitchTriggerType.IncreaseUpTo, 1, 1 );
+				pData.Switchs.SetAchievement(Achievements.ENDING_GOOD, SwitchTriggerType.IncreaseUpTo, 1, 1 );
 				return "GoodEnding";
 			} else if( pData.Switchs.IsActive (E_PSwitchs.ENDING_TRUE) ) {
 				pData.Switchs.SetAchievement(Achievements.ENDING_TRUE, SwitchTriggerType.IncreaseUpTo, 1, 1 );

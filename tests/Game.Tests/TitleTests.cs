@@ -579,6 +579,7 @@ public class TitleScreensTests : TitleTest
 	}
 
 	[Theory]
+	[InlineData(E_PSwitchs.ENDING_BAD, "BadEnding", "ENDING_BAD", true)]
 	[InlineData(E_PSwitchs.ENDING_TRUE, "TrueEnding", "ENDING_TRUE", true)]
 	[InlineData(E_PSwitchs.ENDING_EARLY, "SecretEnding1", "ENDING_NAMELESS_START", false)]
 	public void TheEndingNamesItsTitleAndRecordsTheCompletedGame(E_PSwitchs ending, string title, string achievement, bool newGamePlusAchievement)
