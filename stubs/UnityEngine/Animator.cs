@@ -1,7 +1,9 @@
 /* Stand-in of the Unity engine: Animator, AnimatorStateInfo, AnimatorClipInfo and
  * RuntimeAnimatorController. No controller or clip data is loaded and no state machine runs: the
  * Animator keeps its parameters and the state last given to Play, with the time since then (on
- * Time.time, times speed); each state has an empty clip named after it whose length may be set. */
+ * Time.time, times speed); each state has an empty clip named after it whose length may be set. After
+ * Update, an Animator with applyRootMotion moves its object by its clip's root motion, through the
+ * object's CharacterController when it has one, as the engine does; with no clip data that motion is zero. */
 using System;
 using System.Collections.Generic;
 
@@ -134,5 +136,15 @@ namespace UnityEngine
 		}
 
 		public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
+
+		internal static void ApplyRootMotions()
+		{
+			foreach (Animator a in Object.FindObjectsOfType<Animator>())
+			{
+				CharacterController c = a.applyRootMotion && a.isActiveAndEnabled ? a.GetComponent<CharacterController>() : null;
+				if (c != null)
+					c.Move(Vector3.zero);
+			}
+		}
 	}
 }

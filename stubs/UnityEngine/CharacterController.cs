@@ -2,7 +2,7 @@
  * upright box (radius across, height tall) for Physics. Move shifts the transform by the motion
  * across freely; going down it stops on the top of the highest non-trigger collider under its
  * footprint that was below its bottom, and then reports Below (isGrounded) when it rests within a
- * small skin of it; going up it stops under a non-trigger collider above it and reports Above. */
+ * small skin of it (a move with no downward part touches nothing below); going up it stops under a non-trigger collider above it and reports Above. */
 using System;
 
 namespace UnityEngine
@@ -54,7 +54,7 @@ namespace UnityEngine
 					ceiling = Math.Min(ceiling, omin.y);
 			}
 			float dy = motion.y;
-			if (dy <= 0f && min.y + dy <= floor + Skin)
+			if (dy < 0f && min.y + dy <= floor + Skin)
 			{
 				dy = floor - min.y;
 				flags |= CollisionFlags.Below;

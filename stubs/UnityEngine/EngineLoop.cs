@@ -1,7 +1,7 @@
 /* Stand-in of the Unity engine: the frame loop (EngineLoop, which only the stand-in has; the host and
    the tests drive it) and Time. Working, in the order the engine documents: Awake/OnEnable when an
    object becomes active, Start before the first Update, FixedUpdate steps (each followed by the
-   physics hook), Update, invokes and coroutines, LateUpdate, OnGUI, end-of-frame coroutines,
+   physics hook), Update, invokes and coroutines, root motion, LateUpdate, OnGUI, end-of-frame coroutines,
    destruction with OnDisable/OnDestroy, the pending level load, the input hook. Time moves by a fixed
    frame length of 0.02 s, scaled by Time.timeScale. */
 using System;
@@ -56,6 +56,7 @@ namespace UnityEngine
 				else Messages.Call(i.owner, m, null, true);
 			}
 			Resume(c => c.Ready);
+			Guard(Animator.ApplyRootMotions);
 			Send("LateUpdate");
 			Send("OnGUI");
 			Resume(c => c.wait is WaitForEndOfFrame);

@@ -208,11 +208,10 @@ public abstract class PlayerScene : GameTest
 	/// <summary>A character with its sword and moves: idle (turning, jump, attack, beam skill and transformation windows), jump, a one-hit combo and a beam that costs ki.</summary>
 	GameObject Character(string name, bool isBearer)
 	{
-		GameObject go = Obj(name, typeof(CharacterController), typeof(AudioSource), typeof(PlayerAttributes), typeof(PlayerBehaviour), typeof(PlayerAnimationController));
+		GameObject go = Obj(name, typeof(CharacterController), typeof(AudioSource), typeof(Animator), typeof(PlayerAttributes), typeof(PlayerBehaviour), typeof(PlayerAnimationController));
 		go.tag = "Player";
 		go.GetComponent<CharacterController>().center = new Vector3(0, 1, 0);
 		go.GetComponent<PlayerAttributes>().isTheBearer = isBearer;
-		Child(go, "Model", typeof(Animator));
 		Child(go, "ClosedZone Light", typeof(Light));
 		PlayerBehaviour behaviour = go.GetComponent<PlayerBehaviour>();
 		behaviour.damageParticle = Prefab("Blood");
@@ -227,6 +226,7 @@ public abstract class PlayerScene : GameTest
 		anim.arrAnimInfo = new[] {
 			Anim("idle", a => {
 				a.isLoop = true;
+				a.bRootMotion = true;
 				a.allowsRotation = new[] { new FrameRange(0, 10) };
 				a.rotationSpeed = new[] { 1f };
 				a.arrComboWnds = new[] { Cancel("jump", "jump"), Cancel("attack", "combo1") };
@@ -237,6 +237,7 @@ public abstract class PlayerScene : GameTest
 			}),
 			Anim("jump", a => {
 				a.allowsInputMovement = true;
+				a.bRootMotion = true;
 				a.arrMsgWnds = new[] { new MessageAnimWindow(0, "MakeJump", MsgStyle.ForceAlways) };
 			}),
 			Anim("combo1", a => a.arrHitWnds = new[] { swing }),
@@ -386,11 +387,7 @@ public class PlayerMoves : PlayerScene
 		Assert.True(Vector3.Dot(bearer.transform.forward, Vector3.right) > 0.99f, "faces the camera's right");
 		Assert.True(bearer.GetComponent<PlayerAnimationController>().GetFloatState("Speed") > 0.5f);
 
-		// Put back above the floor, it jumps while falling and steers right in the air. (A jump
-		// from standing needs the Animator's root motion to leave the controller ungrounded
-		// between frames; the stand-in Animator has none.)
-		MovePlayer(new Vector3(0, 6, 0));
-		Frames(5);
+		// It jumps from standing and steers right in the air.
 		Press(KeyCode.Space);
 		Assert.True(Condition(bearer, "jump"));
 		Play(bearer, "jump");
