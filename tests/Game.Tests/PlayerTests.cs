@@ -241,7 +241,7 @@ public abstract class PlayerScene : GameTest
 				a.arrMsgWnds = new[] { new MessageAnimWindow(0, "MakeJump", MsgStyle.ForceAlways) };
 			}),
 			Anim("combo1", a => a.arrHitWnds = new[] { swing }),
-			Anim("beam3", a => { a.ki = 3000; a.cd = 5; })
+			Anim("beam3", a => { a.ki = 3000; a.zeon = 200; a.cd = 5; })
 		};
 		return go;
 	}
@@ -519,8 +519,10 @@ public class PlayerFights : PlayerScene
 		Press(KeyCode.K);
 		Assert.True(Condition(bearer, "beam3"));
 		Play(bearer, "beam3");
+		float zeon = attr.Zeon;
 		Frames(1);
 		Assert.InRange(attr.KiPower, 7000, 7001);
+		Assert.Equal(zeon - 200, attr.Zeon);
 		Frames(20);
 		Assert.Equal(8950, Health(gate));
 
@@ -533,6 +535,7 @@ public class PlayerFights : PlayerScene
 	[Theory]
 	[InlineData("ready", true)]
 	[InlineData("short of ki", false)]
+	[InlineData("short of zeon", false)]
 	[InlineData("sealed", false)]
 	[InlineData("cooling down", false)]
 	public void BeamSkillNeedsItsKiNoSealAndItsCooldownOver(string state, bool accepted)
@@ -542,6 +545,8 @@ public class PlayerFights : PlayerScene
 		PlayerAttributes attr = bearer.GetComponent<PlayerAttributes>();
 		if (state == "short of ki")
 			attr.ConsumeKi(8000);
+		if (state == "short of zeon")
+			attr.ConsumeZeon(attr.Zeon - 100);
 		if (state == "sealed")
 			attr.Sealed = true;
 		if (state == "cooling down")
