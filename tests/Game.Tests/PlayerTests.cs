@@ -52,51 +52,11 @@ public abstract class PlayerScene : GameTest
 		return go;
 	}
 
-	/// <summary>What Unity's serialiser gives the data a scene holds: no null array, list, string or serializable object in its fields, nor in its arrays.</summary>
+	/// <summary>What Unity's serialiser gives the data a scene holds: no null array, list, string or serializable object in its fields (the stand-in's own Fill).</summary>
 	protected static T Serialized<T>(T target)
 	{
-		Fill(target, 0);
+		Cloner.Fill(target, 0);
 		return target;
-	}
-
-	static void Fill(object target, int depth)
-	{
-		if (target == null || depth > 6)
-			return;
-		for (Type t = target.GetType(); t != null && t.Assembly != typeof(Vector3).Assembly && t != typeof(object); t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
-					continue;
-				object v = f.GetValue(target);
-				if (v == null)
-					f.SetValue(target, v = Default(f.FieldType));
-				if (v is Array a)
-					for (int i = 0; i < a.Length; i++)
-					{
-						if (a.GetValue(i) == null)
-							a.SetValue(Default(a.GetType().GetElementType()), i);
-						Fill(a.GetValue(i), depth + 1);
-					}
-				else if (v != null && IsPlain(f.FieldType))
-					Fill(v, depth + 1);
-			}
-	}
-
-	static bool IsPlain(Type t)
-	{
-		return t.IsClass && t.IsDefined(typeof(SerializableAttribute)) && !typeof(UnityEngine.Object).IsAssignableFrom(t) && t != typeof(string);
-	}
-
-	static object Default(Type t)
-	{
-		if (t == typeof(string))
-			return string.Empty;
-		if (t.IsArray)
-			return Array.CreateInstance(t.GetElementType(), 0);
-		if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) || IsPlain(t) && t.GetConstructor(Type.EmptyTypes) != null)
-			return Activator.CreateInstance(t);
-		return null;
 	}
 
 	/// <summary>Loads the scene: Awake of every object in order, then its objects stand at the root.</summary>
