@@ -97,10 +97,19 @@ namespace UnityEngine
 				if (states == null) {
 					states = new List<AnimationState>();
 					for (int i = 0; i < clips.Count; i++)
-						states.Add(new AnimationState(clips[i], clipNames[i]));
+						states.Add(NewState(clips[i], clipNames[i]));
 				}
 				return states;
 			}
+		}
+
+		/// <summary>A state of the clip; a clip that sets no wrap mode takes the Animation's.</summary>
+		AnimationState NewState(AnimationClip clip, string name)
+		{
+			AnimationState s = new AnimationState(clip, name);
+			if (s.wrapMode == WrapMode.Default)
+				s.wrapMode = wrapMode;
+			return s;
 		}
 
 		AnimationState Find(string name)
@@ -135,9 +144,7 @@ namespace UnityEngine
 				clips.RemoveAt(i);
 				clipNames.RemoveAt(i);
 			}
-			AnimationState s = new AnimationState(clip, newName);
-			if (s.wrapMode == WrapMode.Default)
-				s.wrapMode = wrapMode;
+			AnimationState s = NewState(clip, newName);
 			States.Add(s);
 			clips.Add(clip);
 			clipNames.Add(newName);
