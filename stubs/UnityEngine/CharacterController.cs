@@ -40,19 +40,21 @@ namespace UnityEngine
 			Vector3 min, max;
 			Physics.MinMax(this, out min, out max);
 			float floor = float.NegativeInfinity, ceiling = float.PositiveInfinity;
-			foreach (Collider other in Object.FindObjectsOfType<Collider>())
-			{
-				if (!Physics.Blocks(this, other))
-					continue;
-				Vector3 omin, omax;
-				Physics.MinMax(other, out omin, out omax);
-				if (omin.x >= max.x + motion.x || omax.x <= min.x + motion.x || omin.z >= max.z + motion.z || omax.z <= min.z + motion.z)
-					continue;
-				if (omax.y <= min.y + Skin)
-					floor = Math.Max(floor, omax.y);
-				else if (omin.y >= max.y - Skin)
-					ceiling = Math.Min(ceiling, omin.y);
-			}
+			// Only a move up or down can meet a floor or a ceiling.
+			if (motion.y != 0f)
+				foreach (Collider other in Object.FindObjectsOfType<Collider>())
+				{
+					if (!Physics.Blocks(this, other))
+						continue;
+					Vector3 omin, omax;
+					Physics.MinMax(other, out omin, out omax);
+					if (omin.x >= max.x + motion.x || omax.x <= min.x + motion.x || omin.z >= max.z + motion.z || omax.z <= min.z + motion.z)
+						continue;
+					if (omax.y <= min.y + Skin)
+						floor = Math.Max(floor, omax.y);
+					else if (omin.y >= max.y - Skin)
+						ceiling = Math.Min(ceiling, omin.y);
+				}
 			float dy = motion.y;
 			if (dy < 0f && min.y + dy <= floor + Skin)
 			{

@@ -35,12 +35,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Vector3 scale = Vector3.one;
-				for (Transform t = transform; t != null; t = t.parent)
-				{
-					Vector3 s = t.localScale;
-					scale = new Vector3(scale.x * s.x, scale.y * s.y, scale.z * s.z);
-				}
+				Vector3 scale = transform.lossyScale;
 				Vector3 size = LocalSize;
 				return new Bounds(transform.TransformPoint(LocalCenter),
 					new Vector3(Math.Abs(size.x * scale.x), Math.Abs(size.y * scale.y), Math.Abs(size.z * scale.z)));

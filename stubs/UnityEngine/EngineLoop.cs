@@ -192,8 +192,8 @@ namespace UnityEngine
 			else if (obj is MonoBehaviour mb)
 			{
 				behaviours.Remove(mb);
-				foreach (Coroutine c in coroutines) if (ReferenceEquals(c.owner, mb)) c.done = true;
-				invokes.RemoveAll(i => ReferenceEquals(i.owner, mb));
+				mb.StopAllCoroutines();
+				mb.CancelInvoke();
 			}
 		}
 	}

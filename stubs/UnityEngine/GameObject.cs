@@ -70,6 +70,7 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			Component c = AddRaw(componentType);
+			if (c != null && componentType.Assembly != typeof(Object).Assembly) Cloner.Fill(c, 0);
 			if (c is MonoBehaviour mb) EngineLoop.Refresh(mb);
 			return c;
 		}
@@ -82,7 +83,6 @@ namespace UnityEngine
 				return null;
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
-			if (componentType.Assembly != typeof(Object).Assembly) Cloner.Fill(c, 0);
 			c.gameObject = this;
 			components.Add(c);
 			if (c is MonoBehaviour mb) EngineLoop.behaviours.Add(mb);

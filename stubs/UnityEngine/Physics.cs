@@ -111,12 +111,7 @@ namespace UnityEngine
 		/// <summary>Whether other stops the controller: a usable non-trigger collider outside the controller's own object and children.</summary>
 		internal static bool Blocks(CharacterController controller, Collider other)
 		{
-			if (!Usable(other) || other.isTrigger || ignored.Contains(Key(controller, other)))
-				return false;
-			for (Transform t = other.transform; t != null; t = t.parent)
-				if (t == controller.transform)
-					return false;
-			return true;
+			return Usable(other) && !other.isTrigger && !ignored.Contains(Key(controller, other)) && !other.transform.IsChildOf(controller.transform);
 		}
 
 		static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, Vector3 half, float maxDistance, int layerMask, QueryTriggerInteraction query, bool keepStartOverlaps)

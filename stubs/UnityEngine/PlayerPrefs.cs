@@ -75,7 +75,6 @@ namespace UnityEngine
 				string text = v is float ? ((float)v).ToString("R", CultureInfo.InvariantCulture) : v is int ? ((int)v).ToString(CultureInfo.InvariantCulture) : (string)v;
 				sb.Append(type).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(text)).Append('\n');
 			}
-			Directory.CreateDirectory(folder);
 			File.WriteAllText(Path.Combine(folder, FileName), sb.ToString(), new UTF8Encoding(false));
 		}
 
