@@ -37,8 +37,8 @@ namespace UnityEngine
 			CollisionFlags flags = CollisionFlags.None;
 			if (!enabled || !gameObject.activeInHierarchy)
 				return flags;
-			Vector3 min, max;
-			Physics.MinMax(this, out min, out max);
+			Bounds own = bounds;
+			Vector3 min = own.min, max = own.max;
 			float floor = float.NegativeInfinity, ceiling = float.PositiveInfinity;
 			// Only a move up or down can meet a floor or a ceiling.
 			if (motion.y != 0f)
@@ -46,8 +46,8 @@ namespace UnityEngine
 				{
 					if (!Physics.Blocks(this, other))
 						continue;
-					Vector3 omin, omax;
-					Physics.MinMax(other, out omin, out omax);
+					Bounds box = other.bounds;
+					Vector3 omin = box.min, omax = box.max;
 					if (omin.x >= max.x + motion.x || omax.x <= min.x + motion.x || omin.z >= max.z + motion.z || omax.z <= min.z + motion.z)
 						continue;
 					if (omax.y <= min.y + Skin)

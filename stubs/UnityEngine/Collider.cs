@@ -44,9 +44,7 @@ namespace UnityEngine
 
 		public Vector3 ClosestPointOnBounds(Vector3 position)
 		{
-			Vector3 min, max;
-			Physics.MinMax(this, out min, out max);
-			return new Vector3(Mathf.Clamp(position.x, min.x, max.x), Mathf.Clamp(position.y, min.y, max.y), Mathf.Clamp(position.z, min.z, max.z));
+			return bounds.ClosestPoint(position);
 		}
 
 		internal virtual Vector3 LocalCenter { get { return Vector3.zero; } }

@@ -95,14 +95,6 @@ namespace UnityEngine
 			return x < y ? (x, y) : (y, x);
 		}
 
-		internal static void MinMax(Collider c, out Vector3 min, out Vector3 max)
-		{
-			Bounds b = c.bounds;
-			Vector3 half = b.size * 0.5f;
-			min = b.center - half;
-			max = b.center + half;
-		}
-
 		static bool Usable(Collider c)
 		{
 			return c != null && c.enabled && c.gameObject.activeInHierarchy;
@@ -126,8 +118,8 @@ namespace UnityEngine
 			{
 				if (!Usable(c) || (layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && query == QueryTriggerInteraction.Ignore))
 					continue;
-				Vector3 min, max;
-				MinMax(c, out min, out max);
+				Bounds box = c.bounds;
+				Vector3 min = box.min, max = box.max;
 				float[] lo = { min.x, min.y, min.z }, hi = { max.x, max.y, max.z };
 				float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
 				for (int i = 0; i < 3; i++)
@@ -171,14 +163,13 @@ namespace UnityEngine
 			foreach (Collider c in Object.FindObjectsOfType<Collider>())
 				if (Usable(c))
 					live.Add(c);
-			Vector3[] min = new Vector3[live.Count], max = new Vector3[live.Count];
+			Bounds[] box = new Bounds[live.Count];
 			for (int i = 0; i < live.Count; i++)
-				MinMax(live[i], out min[i], out max[i]);
+				box[i] = live[i].bounds;
 			Dictionary<(int, int), Collider[]> now = new Dictionary<(int, int), Collider[]>();
 			for (int i = 0; i < live.Count; i++)
 				for (int j = i + 1; j < live.Count; j++)
-					if (min[i].x <= max[j].x && max[i].x >= min[j].x && min[i].y <= max[j].y && max[i].y >= min[j].y
-						&& min[i].z <= max[j].z && max[i].z >= min[j].z && Triggers(live[i], live[j]))
+					if (box[i].Intersects(box[j]) && Triggers(live[i], live[j]))
 						now[Key(live[i], live[j])] = new Collider[] { live[i], live[j] };
 			Dictionary<(int, int), Collider[]> before = touching;
 			touching = now;
