@@ -32,7 +32,7 @@ public class UICamera : MonoBehaviour {
 	public static float mNextEvent;
 
 	static readonly List<UICamera> mList = new List<UICamera>();
-	static GameObject mSelected, mHovered, mLastSelected;
+	static GameObject mSelected, mHovered;
 	static readonly KeyCode[] mKeys = { KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.Escape };
 
 	/// <summary>When false, this camera turns no key into an event.</summary>
@@ -43,11 +43,7 @@ public class UICamera : MonoBehaviour {
 	/// <summary>The first enabled UICamera, the one that handles the keys.</summary>
 	public static UICamera eventHandler {
 		get {
-			mList.RemoveAll(cam => cam == null);
-			foreach (UICamera cam in mList)
-				if (cam.enabled && cam.gameObject.activeInHierarchy)
-					return cam;
-			return null;
+			return mList.Count > 0 ? mList[0] : null;
 		}
 	}
 
@@ -58,8 +54,6 @@ public class UICamera : MonoBehaviour {
 				return;
 			GameObject old = mSelected;
 			mSelected = value;
-			if (value != null)
-				mLastSelected = value;
 			Notify(old, "OnSelect", false);
 			Notify(value, "OnSelect", true);
 		}
@@ -77,10 +71,8 @@ public class UICamera : MonoBehaviour {
 		}
 	}
 
-	public static GameObject lastSelected {
-		get { return mLastSelected; }
-		set { mLastSelected = value; }
-	}
+	/// <summary>Kept only; nothing reads it.</summary>
+	public static GameObject lastSelected;
 
 	/// <summary>Selects go, or with state false takes the selection from it if it has it.</summary>
 	public static void SetSelected(GameObject go, bool state) {

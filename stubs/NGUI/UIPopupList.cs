@@ -40,8 +40,7 @@ public class UIPopupList : MonoBehaviour {
 				return;
 			mSelected = value;
 			mHighlight = index;
-			if (textLabel != null)
-				textLabel.text = Localization.Get(value);
+			Translate();
 			if (postMessagesEnabled)
 				Notify();
 		}

@@ -23,11 +23,6 @@ public abstract class UITweener : MonoBehaviour {
 	[NonSerialized] float mDirection = 1f;
 	[NonSerialized] bool mStarted;
 
-	public float tweenFactor {
-		get { return mFactor; }
-		set { mFactor = Mathf.Clamp01(value); }
-	}
-
 	float now {
 		get { return ignoreTimeScale ? RealTime.time : Time.time; }
 	}
@@ -68,27 +63,6 @@ public abstract class UITweener : MonoBehaviour {
 
 	protected abstract void OnUpdate(float factor, bool isFinished);
 
-	/// <summary>Plays toward `to` (forward) or back toward `from`.</summary>
-	public void Play(bool forward) {
-		mDirection = forward ? 1f : -1f;
-		enabled = true;
-	}
-
-	public void PlayForward() {
-		Play(true);
-	}
-
-	public void PlayReverse() {
-		Play(false);
-	}
-
-	/// <summary>Goes back to the start of the current direction, with its delay to wait again.</summary>
-	public void ResetToBeginning() {
-		mStarted = false;
-		mFactor = mDirection < 0f ? 1f : 0f;
-		Sample(mFactor, false);
-	}
-
 	/// <summary>The T tween of go (added when missing), set to play forward from its start over duration.</summary>
 	public static T Begin<T>(GameObject go, float duration) where T : UITweener {
 		T comp = go.GetComponent<T>();
@@ -126,15 +100,11 @@ public class TweenColor : UITweener {
 		value = Color.Lerp(from, to, factor);
 	}
 
-	/// <summary>Tweens go's widget from its colour now to color over duration (at once when duration is 0).</summary>
+	/// <summary>Tweens go's widget from its colour now to color over duration.</summary>
 	public static TweenColor Begin(GameObject go, float duration, Color color) {
 		TweenColor comp = Begin<TweenColor>(go, duration);
 		comp.from = comp.value;
 		comp.to = color;
-		if (duration <= 0f) {
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
 		return comp;
 	}
 }

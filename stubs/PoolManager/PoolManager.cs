@@ -20,10 +20,7 @@ namespace PathologicalGames {
 				SpawnPool pool;
 				if (mPools.TryGetValue(key, out pool) && pool != null)
 					return pool;
-				pool = new GameObject(key + "Pool").AddComponent<SpawnPool>();
-				pool.poolName = key;
-				Add(pool);
-				return pool;
+				return new GameObject(key + "Pool").AddComponent<SpawnPool>();
 			}
 		}
 
@@ -56,15 +53,7 @@ namespace PathologicalGames {
 		public List<PrefabPool> _perPrefabPoolOptions = new List<PrefabPool>();
 
 		/// <summary>Every instance this pool made, with the prefab it came from.</summary>
-		[NonSerialized] Dictionary<Transform, Transform> mInstances;
-
-		Dictionary<Transform, Transform> instances {
-			get {
-				if (mInstances == null)
-					mInstances = new Dictionary<Transform, Transform>();
-				return mInstances;
-			}
-		}
+		[NonSerialized] readonly Dictionary<Transform, Transform> instances = new Dictionary<Transform, Transform>();
 
 		void Awake() {
 			if (string.IsNullOrEmpty(poolName))

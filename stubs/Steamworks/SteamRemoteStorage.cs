@@ -35,7 +35,8 @@ namespace Steamworks
 		}
 
 		public static int GetFileSize(string pchFile) {
-			return FileExists(pchFile) ? (int)new FileInfo(PathOf(pchFile)).Length : 0;
+			FileInfo file = new FileInfo(PathOf(pchFile));
+			return file.Exists ? (int)file.Length : 0;
 		}
 
 		/// <summary>Copies at most cubDataToRead bytes of the file into pvData; returns the count read.</summary>

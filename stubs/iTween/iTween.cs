@@ -29,14 +29,8 @@ public class iTween : MonoBehaviour {
 	public static void MoveUpdate(Transform target, Hashtable args) {
 		if (target == null || args == null)
 			return;
-		object to = args["position"];
-		Transform toTransform = to as Transform;
 		Vector3 pos;
-		if (toTransform != null)
-			pos = toTransform.position;
-		else if (to is Vector3)
-			pos = (Vector3)to;
-		else
+		if (!Point(args["position"], out pos))
 			return;
 		target.position = Vector3.Lerp(target.position, pos, Step(args));
 	}
@@ -49,14 +43,8 @@ public class iTween : MonoBehaviour {
 	public static void LookUpdate(Transform target, Hashtable args) {
 		if (target == null || args == null)
 			return;
-		object at = args["looktarget"];
-		Transform atTransform = at as Transform;
 		Vector3 point;
-		if (atTransform != null)
-			point = atTransform.position;
-		else if (at is Vector3)
-			point = (Vector3)at;
-		else
+		if (!Point(args["looktarget"], out point))
 			return;
 		Vector3 dir = point - target.position;
 		if (dir.sqrMagnitude < 1e-10f)
@@ -64,9 +52,16 @@ public class iTween : MonoBehaviour {
 		target.rotation = Quaternion.Slerp(target.rotation, Quaternion.LookRotation(dir, Vector3.up), Step(args));
 	}
 
+	/// <summary>The position of a Transform, or a Vector3 as it is; false for anything else.</summary>
+	static bool Point(object o, out Vector3 point) {
+		Transform t = o as Transform;
+		point = t != null ? t.position : o is Vector3 ? (Vector3)o : Vector3.zero;
+		return t != null || o is Vector3;
+	}
+
 	/// <summary>Part of the way to cover this frame: deltaTime over "time", 1 when time is 0.</summary>
 	static float Step(Hashtable args) {
-		float time = args.Contains("time") && args["time"] != null ? Convert.ToSingle(args["time"]) : 1f;
+		float time = args["time"] != null ? Convert.ToSingle(args["time"]) : 1f;
 		return time <= 0f ? 1f : Mathf.Clamp01(Time.deltaTime / time);
 	}
 }
