@@ -23,11 +23,8 @@ public class Repeller : MonoBehaviour {
 	{
 		if(owner == null)
 		{
-			// The owner is the nearest AnimationController above this object.
-			for(Transform t = transform; t != null && owner == null; t = t.parent)
-			{
-				owner = t.GetComponent<AnimationController>();
-			}
+			// The owner is the nearest AnimationController on this object or above it.
+			owner = GetComponentInParent<AnimationController>();
 			if(owner == null)
 			{
 				return;

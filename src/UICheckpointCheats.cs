@@ -1,5 +1,5 @@
 /*
- * The cheat window that lists the level's checkpoints. On its first start it clones buttonRef once
+ * The cheat window that lists the level's checkpoints. On start it clones buttonRef once
  * per checkpoint, one below the other, named after it; each button moves the player there and
  * then calls DestroyWindow, which unpauses the level and hides the window's top object.
  */
@@ -10,13 +10,10 @@ public class UICheckpointCheats : MonoBehaviour {
 	public GoToCheckPointButton buttonRef;
 	public float buttonHeight = 30f;
 
-	private bool listed;
-
 	void Start()
 	{
-		if(!listed && buttonRef != null)
+		if(buttonRef != null)
 		{
-			listed = true;
 			CheckPoint[] checkpoints = LevelEnemies.GetLevelEnemies().GetCheckpoints();
 			for(int i = 0; i < checkpoints.Length; i++)
 			{
