@@ -107,8 +107,9 @@ static class Program
 		games.hoverConfirm = Child(games.warning, "Confirm Hover").AddComponent<UISprite>();
 		games.hoverCancel = Child(games.warning, "Cancel Hover").AddComponent<UISprite>();
 
-		// The scene is loaded: its objects wake, PersistentData first.
-		foreach (GameObject root in new[] { data, cam, level, menu })
+		// The scene is loaded: its objects wake, the main camera first, as it is in place when Unity wakes a
+		// scene's scripts (PersistentData's Awake restores the antialiasing on it), then PersistentData.
+		foreach (GameObject root in new[] { cam, data, level, menu })
 			root.SetActive(true);
 
 		Debug.Log("Title screen loaded; running " + frames + " frames.");
@@ -116,7 +117,7 @@ static class Program
 		Debug.Log("Ran " + Time.frameCount + " frames" + (Application.loadedLevelName != "" ? ", level \"" + Application.loadedLevelName + "\" loaded." : "."));
 		if (ui != null)
 			Debug.Log("Title menu: continue " + (ui.menuBts[0].GetComponent<Collider>().enabled ? "available (last slot " + pData.lastSlot + ")" : "unavailable (no save)")
-				+ ", music " + ui.musicPercent.text + ", effects " + ui.sfxPercent.text + ", mouse " + ui.mousePercent.text + ", language " + PersistentData.language + ".");
+				+ ", music " + ui.musicPercent.text + ", effects " + ui.sfxPercent.text + ", mouse " + ui.mousePercent.text + ", language " + PersistentData.language + ", antialiasing " + ui.antialiasing.value + ".");
 		return 0;
 	}
 
