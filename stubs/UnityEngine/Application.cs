@@ -3,7 +3,8 @@
    level and sends OnLevelWasLoaded; scenes are not written, so the level is empty and has no index when
    loaded by name), Quit (ends EngineLoop.Run), targetFrameRate, systemLanguage (English unless set) and
    persistentDataPath (the folder GAME_DATA names, or ./data). Resources.Load makes a blank placeholder of
-   the asked type named after the path, since no asset is in the repository. */
+   the asked type named after the path, since no asset is in the repository (without a type, of the kind
+   the project keeps in that folder). */
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,10 +85,12 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, List<Object>> loaded = new Dictionary<string, List<Object>>();
 
-		// Without a type the placeholder is a prefab, unless something was already loaded from that path.
+		// Without a type the placeholder is of the kind the project keeps in that folder: a clip under Music/ and
+		// Sounds/, a texture under Textures/, a prefab elsewhere; unless something was already loaded from that path.
 		public static Object Load(string path)
 		{
-			return loaded.TryGetValue(path, out List<Object> list) && list.Count > 0 ? list[0] : Load(path, typeof(GameObject));
+			return loaded.TryGetValue(path, out List<Object> list) && list.Count > 0 ? list[0]
+				: Load(path, path.StartsWith("Music/") || path.StartsWith("Sounds/") ? typeof(AudioClip) : path.StartsWith("Textures/") ? typeof(Texture2D) : typeof(GameObject));
 		}
 
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }

@@ -662,7 +662,6 @@ public class ItemInventoryTabTests : ItemTest
 	{
 		PersistentData p = ItemScene.PData(setup: d => d.Switchs.Active(E_PSwitchs.MESSENGER_NASCAL1));
 		LevelEnemies level = ItemScene.Level();
-		Resources.Load<AudioClip>("Sounds/MessengerTales/Tale0");
 		InventoryManager inv = OpenInventory();
 		Click(inv.mainButtons[3].gameObject);
 		Transform nascal = inv.messengerButtons[0].transform;
@@ -819,7 +818,6 @@ public class ItemMemoryTests : ItemTest
 		LevelEnemies level = ItemScene.Level();
 		TextManager texts = TextManager.FindTextManager();
 		PlayerBehaviour player = level.PlayerGObj.GetComponent<PlayerBehaviour>();
-		Resources.Load<AudioClip>("Sounds/MessengerTales/Tale1");
 		Seconds(2.5f);
 		Assert.True(player.CanControl);
 		ItemScene.Pickup<DropPickup>(d => {
