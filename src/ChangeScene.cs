@@ -1,10 +1,11 @@
 /*
  * A level exit. ForceEnter, or the player entering its trigger, starts the change once: the
- * achievement in achievementTriggered is raised, and with fade set the level's screen fader
- * darkens the screen, which delays the load by fadeDuration. WaitForMe holds the change until
- * WaitDone, so nextLevel and checkPoint are read only when it completes. It then stores them as
- * the persistent current level and entry point (where the next level places the player), restores
- * normal time and loads nextLevel. Waits run on real time, so a change from the paused game works.
+ * achievement in achievementTriggered is raised, and with fade set a LoadScreen tinted with
+ * fadeColor darkens the screen; once it is opaque a playing level (not the menu) shows one of its
+ * loading screens, and the change waits until the LoadScreen has cleared over it. WaitForMe holds
+ * the change until WaitDone, so nextLevel and checkPoint are read only when it completes. It then
+ * stores them as the persistent current level and entry point (where the next level places the
+ * player), restores normal time and loads nextLevel. Waits run on real time, so a change from the paused game works.
  */
 using UnityEngine;
 using System.Collections;
@@ -18,7 +19,6 @@ public class ChangeScene : MonoBehaviour {
 	/// </summary>
 	public string checkPoint;
 	public bool fade = true;
-	public float fadeDuration = 1f;
 	public Color fadeColor = Color.black;
 	public AchievementUnlocker achievementTriggered;
 
@@ -65,16 +65,21 @@ public class ChangeScene : MonoBehaviour {
 	{
 		if(fade)
 		{
-			// The fader belongs to the level object; without one the load is still delayed.
-			LevelEnemies lvlEnemies = LevelEnemies.GetLevelEnemies();
-			if(lvlEnemies != null && lvlEnemies.screenFader != null)
-			{
-				lvlEnemies.StartCoroutine(lvlEnemies.Fade(fadeDuration, 0f, fadeColor));
-			}
-			float endAt = Time.realtimeSinceStartup + fadeDuration;
-			while(Time.realtimeSinceStartup < endAt)
+			LoadScreen loadScreen = gameObject.AddComponent<LoadScreen>();
+			loadScreen.SetColor(fadeColor);
+			while(!loadScreen.halfReached)
 			{
 				yield return 0;
+			}
+			// The LoadScreen clears only over a level's loading screen; the menu loads under it.
+			LevelEnemies lvlEnemies = LevelEnemies.GetLevelEnemies();
+			if(lvlEnemies != null && !lvlEnemies.isMenu)
+			{
+				lvlEnemies.LoadRandomScreen();
+				while(loadScreen.enabled)
+				{
+					yield return 0;
+				}
 			}
 		}
 		while(waiting)

@@ -152,6 +152,7 @@ public abstract class PlayerScene : GameTest
 		level.hideLevelTitle = true;
 		level.playerBar = Child(Child(lvl, "GUI"), "PlayerBar");
 		level.bossBar = Child(level.playerBar.transform.parent.gameObject, "BossBar");
+		level.baseCamera = Child(level.playerBar.transform.parent.gameObject, "GUI Camera").transform;
 		level.goMainMenu = Child(lvl, "Reload", typeof(ChangeScene)).GetComponent<ChangeScene>();
 		level.savingImage = Child(lvl, "Saving");
 		level.enemiesLayer = level.enemiesWithoutAlwaysLayer = 1 << EnemyLayer;

@@ -113,6 +113,7 @@ public abstract class PuzzleScene : GameTest
 		pd.entryPoint = "Entrance";
 		level.playerBar = new GameObject("player bar") { transform = { parent = new GameObject("gui").transform } };
 		level.bossBar = new GameObject("boss bar");
+		level.baseCamera = new GameObject("gui camera") { transform = { parent = level.playerBar.transform.parent } }.transform;
 		pd.keysInfo = new[] { Key("left", KeyCode.LeftArrow), Key("right", KeyCode.RightArrow), Key("up", KeyCode.UpArrow), Key("down", KeyCode.DownArrow), Key("attack", KeyCode.Z), Key("jump", KeyCode.Space) };
 	}
 

@@ -139,6 +139,7 @@ public abstract class SaveScene : GameTest
 			l.pauseMenu = Resources.Load<GameObject>("pause");
 			l.playerBar = new GameObject("player bar");
 			l.playerBar.transform.parent = gui.transform;
+			l.baseCamera = new GameObject("gui camera") { transform = { parent = gui.transform } }.transform;
 			l.goMainMenu = In<ChangeScene>("reload");
 			l.savingImage = new GameObject("saving");
 			l.hideLevelTitle = true;

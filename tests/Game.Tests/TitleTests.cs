@@ -509,22 +509,27 @@ public class TitleScreensTests : TitleTest
 	}
 
 	[Fact]
-	public void TheLoadScreenDarkensAndClearsOnceTheLevelShowsItsLoadingScreen()
+	public void LeavingAPlayingLevelDarkensShowsOneOfItsAvailableLoadingScreensAndThenLoads()
 	{
 		Data();
-		LevelEnemies level = MenuLevel();
-		level.baseCamera = Child(level.gameObject, "GUI Camera").transform;
-		LoadScreen load = (Root("Load Screen").gameObject).AddComponent<LoadScreen>();
-		Wake(level.gameObject, load.gameObject);
+		GameObject[] scene = PlayLevel();
+		LevelEnemies level = scene[3].GetComponent<LevelEnemies>();
+		level.loadingScreens = new[] { "Locked", "Open" };
+		level.loadingSwitchs = new[] { E_PSwitchs.KAME_SWITCHER };
+		level.loadingSwitchValues = new[] { 1 };
+		level.loadingSwitchValueOperations = new[] { SwitchValue.GreaterThan };
+		ChangeScene exit = Exit(scene[3], "cementerio");
+		Wake(scene);
+		Frames(2);
+		exit.ForceEnter();
 		Seconds(0.3f);
 		Assert.InRange(GUI.color.a, 0.4f, 0.8f);
-		Seconds(2f);
-		Assert.True(load.enabled);
-		Assert.Equal(1f, GUI.color.a);
-
-		level.LoadRandomScreen();
+		Seconds(0.3f);
+		Assert.True(level.loadedScreen && GameObject.Find("Open(Clone)") != null && GameObject.Find("Locked(Clone)") == null);
+		Assert.False(level.baseCamera.gameObject.activeSelf);
+		Assert.Equal("", Application.loadedLevelName);
 		Seconds(0.4f);
-		Assert.False(load.enabled);
+		Assert.Equal("cementerio", Application.loadedLevelName);
 	}
 
 	[Fact]
