@@ -5,7 +5,8 @@
  * loading screens, and the change waits until the LoadScreen has cleared over it. WaitForMe holds
  * the change until WaitDone, so nextLevel and checkPoint are read only when it completes. It then
  * stores them as the persistent current level and entry point (where the next level places the
- * player), restores normal time and loads nextLevel. Waits run on real time, so a change from the paused game works.
+ * player), restores normal time and loads nextLevel. Waits run on real time, so a change from the
+ * paused game works.
  */
 using UnityEngine;
 using System.Collections;
