@@ -412,7 +412,6 @@ public class TextDialogueTests : TextLevel
 	public void TalkBoxRunsItsActionsInOrderAndRestoresWhatItHid()
 	{
 		MakeLevel();
-		Resources.Load<AudioClip>("Music/Boss").length = 60f;
 		cam.GetComponent<Animation>().AddClip(new AnimationClip { name = "pan", length = 1f }, "pan");
 		GameObject door = Under(root, "Door");
 		InteractArea area = TalkBox(
