@@ -110,10 +110,9 @@ public class EffectWindow
 	}
 
 	/// <summary>
-	/// Appends a slot, then always writes the skill name into element 0, creating that element only
+	/// Appends a slot, then writes the skill name into the new last element, creating that element
 	/// if it is null. Starting from null, the array becomes length 1 and element 0 holds an
-	/// ImproveSkill condition. If element 0 already exists, it is turned into the skill condition
-	/// and the new last slot stays null.
+	/// ImproveSkill condition. Existing conditions are kept as they are.
 	/// </summary>
 	public void AddSkillCondition(string skillName)
 	{
@@ -122,14 +121,16 @@ public class EffectWindow
 
 		Array.Resize(ref conditions, conditions.Length + 1);
 
-		if (conditions[0] == null)
+		int last = conditions.Length - 1;
+
+		if (conditions[last] == null)
 		{
-			conditions[0] = new AnimatorConditionWindow();
+			conditions[last] = new AnimatorConditionWindow();
 
 		}
 
-		conditions[0].variableType = AnimCndType.ImproveSkill;
-		conditions[0].variableName = skillName;
+		conditions[last].variableType = AnimCndType.ImproveSkill;
+		conditions[last].variableName = skillName;
 
 	}
 	
@@ -462,7 +463,7 @@ public class AnimInfo
 	/// Has no field initializer; the constructor creates it empty.
 	/// </summary>
 	public EffectWindow[] arrEffWnds;
-	public EffectWindow[] uncheckedEff;
+	public EffectWindow[] uncheckedEff = new EffectWindow[0];
 	public DefenseWindow[] arrDefWnds = new DefenseWindow[0];
 	public DefenseWindow[] uncheckedDef = new DefenseWindow[0];		
 	public float fAnimSpeed = 1.0f;
