@@ -62,6 +62,15 @@ public class AnimationPlayer : MonoBehaviour {
 	}
 
 
+	void OnDisable () {
+		// Only a deactivated object loses its coroutines; a disabled component keeps its run going.
+		if (!gameObject.activeInHierarchy) {
+			playing = false;
+			paused = false;
+		}
+	}
+
+
 	void ApplyDamage (DamageInfo dmInfo) {
 		TryStartCoroutine(TriggerMode.Hit);
 	}
@@ -153,6 +162,8 @@ public class AnimationPlayer : MonoBehaviour {
 	public void StopAnim () {
 		if (playing) {
 			StopAllCoroutines();
+			playing = false;
+			paused = false;
 		}
 		anim[animName].time = 0f;
 		anim.Stop();

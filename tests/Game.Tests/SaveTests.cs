@@ -588,6 +588,18 @@ public class SaveAreaTests : SaveScene
 	}
 
 	[Fact]
+	public void ADoorStoppedMidwayPlaysAgainWhenToldTo()
+	{
+		AnimationPlayer door = Door("door");
+		Load();
+		door.PlayAnim();
+		Frames(5);
+		door.StopAnim();
+		door.PlayAnim();
+		Assert.True(door.GetComponent<Animation>().isPlaying);
+	}
+
+	[Fact]
 	public void OnLoadTheLevelManagersSkipWhatTheSwitchesSayIsDone()
 	{
 		PersistentData pd = Data();
