@@ -489,6 +489,7 @@ public class BaalHumanIA : IA
 		{
 			StopCoroutine("dieKaiser");
 			Destroy(currKaiser);
+			currKaiser = null;
 			destroyingKaiser = false;
 		}
 		if(currKaiser==null)
@@ -501,6 +502,7 @@ public class BaalHumanIA : IA
 		{
 			StopCoroutine("dieKaiser");
 			Destroy(currKaiser);
+			currKaiser = null;
 			destroyingKaiser = false;
 		}
 		if(currKaiser==null)
