@@ -108,6 +108,7 @@ public class BarInfo : MonoBehaviour {
 	}
 
 	IEnumerator DropBarValue() {
+		inCoro = false;
 		Color barColor = redBar.color;
 		float startTime = Time.time;
 		while (Time.time < dropingAt) {
