@@ -581,7 +581,7 @@ public class BearerIA : IA {
 		animController.SetGrounded();
 		transform.position = newPos;
 		yield return 0;
-		if (!chargeTp) {
+		if (!chargeTp && tpEffect != null) {
 			Instantiate(tpEffect, transform.position+tpEffectOffset, transform.rotation);
 		}
 		CanControl = true;

@@ -380,6 +380,26 @@ public class EnemyBrainTests : EnemyTest
 		Seconds(1.5f);
 		Assert.True(anim.GetBool(condition));
 	}
+
+	[Fact]
+	public void TheBearerReturnsFromATeleportWithNoEffectSet()
+	{
+		GameObject e = Enemy(typeof(BearerIA), Tree(Num(typeof(BearerIA), "ConditionTypes", "Distancia0"), Num(typeof(BearerIA), "ActionTypes", "ReturnToCenter"), -1), new Vector3(0, 0, 1));
+		BearerIA bearer = e.GetComponent<BearerIA>();
+		bearer.trailLibro = new GameObject("trail").AddComponent<Xft.XWeaponTrail>();
+		bearer.mapCenter = new GameObject("center") { transform = { position = new Vector3(0, 0, 20) } }.transform;
+		e.SetActive(true);
+		Animator anim = e.GetComponent<Animator>();
+		Frames(2);
+		anim.Play("spawn");
+		Frames(2);
+		anim.Play("IdleRun");
+		Seconds(1.5f);
+		Assert.Equal(20, e.transform.position.z, 3);
+		Assert.True(bearer.CanControl);
+		Assert.False(e.GetComponent<EnemyAttributes>().temporalInvulnerability);
+	}
+
 }
 
 public class EnemyWaveTests : EnemyTest
