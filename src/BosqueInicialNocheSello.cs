@@ -274,11 +274,12 @@ public class BosqueInicialNocheSello : MonoBehaviour
             wallCollider.enabled = false;
         }
         Color toFade = selloFade.material.GetColor("_TintColor");
+        float startAlpha = toFade.a;
         do
         {
-            // Alpha always starts at 1 and moves toward the remaining fraction: with 2 of 3 pieces
-            // done it goes from 1 to 1/3.
-            toFade.a = Mathf.Lerp(1, 1 - ((float)totalActive / sealTriggers.Length), ((Time.time - startTime) / camDuration));
+            // Alpha starts at its current value and moves toward the remaining fraction: with 2 of 3
+            // pieces done it goes from 2/3 to 1/3.
+            toFade.a = Mathf.Lerp(startAlpha, 1 - ((float)totalActive / sealTriggers.Length), ((Time.time - startTime) / camDuration));
             selloFade.material.SetColor("_TintColor", toFade);
             yield return 0;
         } while (Time.time < startTime + camDuration && totalActive > 0 && sealTexts[totalActive-1].UsingItem);
