@@ -335,13 +335,13 @@ public abstract class CharacterAttributes : MonoBehaviour
     {
         int damage = (int)(dmg * DamageMultiplier(dmgType, 0f) * ArmorReduction(dmgType) * GetReductionBuffs(dmgType));
         // Damage over time cannot kill: if it would bring the ratio to deadAt or below, health
-        // becomes 1. With full 400, deadAt 0.1, health 50 and 20 damage, 30/400 = 0.075, so health
-        // is set to 1.
+        // becomes the lowest whole value above deadAt, never more than the current health. With
+        // full 400, deadAt 0.1, health 50 and 20 damage, 30/400 = 0.075, so health is set to 41.
         if (bIsDead || (iHealth - damage) / iFullHealth > deadAt)
         {
             Health -= damage;
         }else{
-            Health = 1;
+            Health = Mathf.Min(iHealth, Mathf.Floor(deadAt * iFullHealth) + 1);
         }
     }
 

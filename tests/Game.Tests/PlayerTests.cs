@@ -692,6 +692,20 @@ public class PlayerHurt : PlayerScene
 		}
 	}
 
+	[Fact]
+	public void PoisonWearsHealthDownToTheDeathThresholdButNeverKills()
+	{
+		BuildLevel();
+		Begin();
+		PlayerAttributes attr = bearer.GetComponent<PlayerAttributes>();
+		attr.deadAt = 0.1f;
+		attr.Health = attr.FullHealth * 0.2f;
+		Trap(10, hit => hit.forceHpPoison = true);
+		Seconds(11);
+		Assert.False(attr.Poisoned);
+		Assert.False(attr.IsDead);
+	}
+
 	[Theory]
 	[InlineData(2000)]
 	[InlineData(50000)]
