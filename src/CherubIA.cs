@@ -108,7 +108,7 @@ public class CherubIA : IA
 				// The chosen name is only used by NextZigZag to pick the opposite dash, so each
 				// chain alternates sides from its first jump.
 				lastZigZag = 
-					UnityEngine.Random.Range(0,1) == 0 ? "movlateral" : "movlateralmirror";
+					UnityEngine.Random.Range(0,2) == 0 ? "lateraldash" : "lateraldashmirror";
 				// A random pause of 0.5 to 2 seconds before the AI picks again, so the chain is
 				// not cut short at once.
 				fSleepTime = UnityEngine.Random.Range(0.5f,2.0f);
@@ -221,7 +221,7 @@ public class CherubIA : IA
 		bInAction = true;
 		CanControl = false;
 		StartCoroutine(DropSoulsNDie());
-		StopCoroutine("Action_HarAirHurt");
+		StopCoroutine("Action_HardHurt");
 		StartCoroutine(Action_HardHurt());
 	}
 	
@@ -237,7 +237,7 @@ public class CherubIA : IA
 		if(!IsDead() && UnityEngine.Random.Range(0.0f,1.0f) <= counterChance)
 			ActivateAnimCondition("counter");
 		
-		StartCoroutine(Action_HardHurt());
+		StartCoroutine("Action_HardHurt");
 	}
 
 	protected override void MinorHurt ()
