@@ -858,9 +858,13 @@ public class ConstructPuzzle : MonoBehaviour
 
 		TextManager.FindTextManager().HideInteractText(false);
 
-		// Each tile's map piece is shown only on the square the tile now sits on.
+		// Each tile's map piece is shown only on the square the tile now sits on, and only while
+		// that square links to the anchor; a tile off the board saves 0.
 		for (int i = 0; i < 5; ++i) {
-			SetMapState(i, GetMapSquare(i));
+			SetMapState(i, GetMapSquare(i) > -1 && isConnected[GetMapSquare(i)] ? GetMapSquare(i) : -1);
+			if (GetMapSquare(i) == -1) {
+				Switchs.SetValue(positionSave[i], 0);
+			}
 		}
 
 		// Saves square + 1 for each placed tile; the anchor square is skipped because marker 5 is
@@ -996,7 +1000,7 @@ public class ConstructPuzzle : MonoBehaviour
 			SetColocableColor(i, 0);
 		}
 		for (int i = 0; i < isConnected.Length; ++i) {
-			SetColocableColor(colocablesEnPlancha[i], isConnected[i] ? 3 : 0);
+			SetColocableColor(colocablesEnPlancha[i] < colocables.Length ? colocablesEnPlancha[i] : -1, isConnected[i] ? 3 : 0);
 		}
 	}
 

@@ -299,6 +299,19 @@ public class PuzzleConstruct : PuzzleScene
 		Assert.False(maps[2].activeSelf);
 		Assert.False(maps[3].activeSelf);
 		Same(Color.black, Glow(3));
+		// The first cancel puts the lifted tile back in the tray, the second closes the board: tile 2
+		// is saved off the board, and tile 3, cut off from the anchor, keeps its map hidden.
+		for (int i = 0; i < 2; i++)
+		{
+			Input.SetButton("1", true);
+			Frames(1);
+			Input.SetButton("1", false);
+			Frames(1);
+		}
+		Assert.False(board.gameObject.activeSelf);
+		Assert.Equal(0, pd.Switchs.GetValue(E_PSwitchs.ITEM112));
+		Assert.Equal(4, pd.Switchs.GetValue(E_PSwitchs.ITEM113));
+		Assert.False(maps[3].activeSelf);
 	}
 }
 
