@@ -654,8 +654,9 @@ public class DarkstarIA : IA
 
         Destroy(currKaiser); // Eliminamos el particle
         // This releases the lock the ray actions set in DoAction, kaiserDestroyWait after the
-        // sweep ends.
-        bInAction = false;
+        // sweep ends, unless death has begun.
+        if (!deathStarted)
+            bInAction = false;
     }
 
     /// <summary>
