@@ -54,6 +54,13 @@ public class DoorAnim : MonoBehaviour {
 		}
 	}
 
+	void OnDisable() {
+		// A deactivated object loses its coroutines, so the next enter or exit may animate again.
+		if( !gameObject.activeInHierarchy ) {
+			playing = false;
+		}
+	}
+
 	void SetState(bool newState) {
 		isInside = newState;
 		if( !playing ) {
@@ -127,6 +134,7 @@ public class DoorAnim : MonoBehaviour {
 	public void StopAnim() {
 		if( playing ) {
 			StopAllCoroutines();
+			playing = false;
 		}
 		anim[anim.clip.name].time = 0;
 		anim.Stop();
