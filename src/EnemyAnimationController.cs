@@ -400,7 +400,7 @@ public class EnemyAnimationController : AnimationController
 
         // Aggressive enemies take the player again every frame, overriding any other target
         // assignment.
-        if (isAggresive)
+        if (isAggresive && lvlEnemies.PlayerGObj != null)
 
         {
 
