@@ -428,7 +428,7 @@ public class ErgoIA : IA {
             // the wait.
             case ActionTypes.ReturnToCenter: {
                 fSleepTime = 0.75f;
-                ErgoTp(false, false, true, false);
+                ErgoTp(false, false, true, true);
                 break;
             }
             case ActionTypes.Void: {
