@@ -30,7 +30,7 @@ public bool restoreEscOnDisable = false;
 	
 	void OnDisable()
 	{
-		if(restoreEscOnDisable)
+		if(restoreEscOnDisable && back != null)
 		{
 			back.EnableEsc();
 		}
@@ -43,7 +43,8 @@ public bool restoreEscOnDisable = false;
 		
 		// Closing only happens when no level object was found or its PadConnected flag is set.
 		if(closePanel && (lvlEnemies == null || lvlEnemies.PadConnected)) {
-			back.EnableEsc();
+			if(back != null)
+				back.EnableEsc();
 			if(enableOnClose != null) {
 				enableOnClose.SetActive(true);
 			}
