@@ -249,7 +249,7 @@ public class FollowCamera : MonoBehaviour {
     {
 	// Skipped while a level is loading. Otherwise, disabling the zone while inside releases the
 	// camera at once, so it does not stay locked.
-	if(isInside && !Application.isLoadingLevel)
+	if((isInside || hasCamControl) && !Application.isLoadingLevel)
 	{
 	    isInside = false;
 	    if(lvlEnemies != null)
@@ -400,8 +400,8 @@ public class FollowCamera : MonoBehaviour {
 	{
 	    // Here lerpSpeed is a per-frame blend factor (0.1 closes 10% of the remaining gap each
 	    // frame), while LerpCam uses it as units per second.
-	    cam.transform.position = Vector3.Lerp(cam.transform.position, desiredPos, lerpSpeed) + cam.GetCamShake();
-	    cam.SetCamRot(Quaternion.Lerp(cam.transform.rotation, desiredRot, lerpSpeed));
+	    cam.transform.position = Vector3.Lerp(cam.transform.position, desiredPos, lerpSpeed > 0 ? lerpSpeed : 1f) + cam.GetCamShake();
+	    cam.SetCamRot(Quaternion.Lerp(cam.transform.rotation, desiredRot, lerpSpeed > 0 ? lerpSpeed : 1f));
 	}
     }
     bool InCutscene()
