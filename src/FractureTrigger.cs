@@ -148,7 +148,7 @@ public class FractureTrigger : MonoBehaviour
 			// collided tracks the object whose layer is set later.
 			Rigidbody _rb = (Rigidbody)grieta.AddComponent(typeof(Rigidbody));
 			
-			if(grieta.GetComponent<MeshCollider>())
+			if(!trozosUsanBoxCollider && grieta.GetComponent<BoxCollider>() == null)
 			{
 				MeshCollider _m = grieta.GetComponent<MeshCollider>();
 				if(_m == null)
