@@ -149,7 +149,9 @@ public class GameObjectActivator : MonoBehaviour
 	    }
 	    if(destroyOnEnter)
 	    {
-		DestroyThis();
+		// A staggered switch destroys the object once its last item has switched.
+		if(worksOnEnter && enterTime > 0) canActivate = false;
+		else DestroyThis();
 	    }
 	}
     }
@@ -173,6 +175,10 @@ public class GameObjectActivator : MonoBehaviour
 	    }
 	    Activate(activableItems[i], !reversed);
 	}
+	if(destroyOnEnter && !canActivate)
+	{
+	    DestroyThis();
+	}
     }
     IEnumerator DeactivateGobsInTime()
     {
@@ -184,6 +190,10 @@ public class GameObjectActivator : MonoBehaviour
 		yield return 0;
 	    }
 	    Activate(activableItems[i], reversed);
+	}
+	if(destroyOnExit && !canActivate)
+	{
+	    DestroyThis();
 	}
     }
     void OnTriggerExit(Collider other)
@@ -223,7 +233,8 @@ public class GameObjectActivator : MonoBehaviour
 	    }
 	    if(destroyOnExit)
 	    {
-		DestroyThis();
+		if(worksOnExit && exitTime > 0) canActivate = false;
+		else DestroyThis();
 	    }
 	}
     }
