@@ -151,6 +151,8 @@ public class Gear
         coste               = refGear.coste;
         maxAmount           = refGear.maxAmount;
         maxBuyableItems     = refGear.maxBuyableItems;
+        maxBuyableItemsDlc  = refGear.maxBuyableItemsDlc;
+        canBeSold           = refGear.canBeSold;
         limitedAmountBySwitch = refGear.limitedAmountBySwitch;
         tier                = refGear.tier;
         keyItem             = refGear.keyItem;
