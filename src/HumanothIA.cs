@@ -415,9 +415,9 @@ public class HumanothIA : IA {
 		RaycastHit clawHit = new RaycastHit();
 		Vector3 objective = target.transform.position + initialDirection* tpCircleDist;
 		
-		// If a wall on teleportRaycastLayer lies within tpCircleDist, the boss lands at the hit
+		// If a wall on teleportRaycastLayer lies before the objective, the boss lands at the hit
 		// point instead, so it never lands past the wall.
-		if (Physics.Raycast(target.transform.position,initialDirection,out clawHit, tpCircleDist, teleportRaycastLayer))
+		if (Physics.Raycast(target.transform.position,initialDirection,out clawHit, initialDirection.magnitude * tpCircleDist, teleportRaycastLayer))
 		{
 			// Keeps the target's height, because the hit point's height may differ.
 			float tmp = objective.y;
