@@ -432,7 +432,7 @@ public abstract class IA : CommandController {
 		// {0.2, 0.5}.
 		if (hpPercentToTalk.Length > 0) {
 			for (int i = 0; i < hpPercentToTalk.Length; i++) {
-				for (int j = i - 1; j >= 0; j--) {
+				for (int j = 0; j < i; j++) {
 					if (hpPercentToTalk [i] < hpPercentToTalk [j]) {
 						//Interchange
 						float tempPercent = hpPercentToTalk [i];
@@ -450,7 +450,7 @@ public abstract class IA : CommandController {
 		// Same swapping for the action thresholds, keeping each message name with its percentage.
 		if (hpPercentToAction.Length > 0) {
 			for (int i = 0; i < hpPercentToAction.Length; i++) {
-				for (int j = i - 1; j >= 0; j--) {
+				for (int j = 0; j < i; j++) {
 					if (hpPercentToAction [i] < hpPercentToAction [j]) {
 						//Interchange
 						float tempPercent = hpPercentToAction [i];
@@ -509,7 +509,12 @@ public abstract class IA : CommandController {
 	public void LoadFromFile(string fileName) {
 		StreamReader sr = new StreamReader(fileName);
 		
-		LoadFromStream (sr);
+		try {
+			LoadFromStream (sr);
+		} catch {
+			sr.Close();
+			throw;
+		}
 		
 		sr.Close();
 	}
@@ -1059,7 +1064,8 @@ public abstract class IA : CommandController {
 
 		//Turn off trails
 		foreach (GameObject g in trailGob) 
-			g.SendMessage ("DestroyThis", SendMessageOptions.DontRequireReceiver);
+			if (g != null)
+				g.SendMessage ("DestroyThis", SendMessageOptions.DontRequireReceiver);
 		
 		while (IsFading() || IsDissolving()) {
 			yield return 0;
