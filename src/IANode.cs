@@ -220,7 +220,11 @@ public class IANode {
 		while (true) {
 			// Newlines left after a child's '&' do not match any marker and are skipped by the
 			// loop.
-			char c = (char) sr.Read();
+			int iRead = sr.Read();
+			if (iRead == -1) { /* fin del fichero */
+				break;
+			}
+			char c = (char) iRead;
 			if (c == '&') { /* fin deste nodo */
 				break;
 			}
