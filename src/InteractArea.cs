@@ -204,6 +204,7 @@ public class InteractArea : MonoBehaviour
                     yield return StartCoroutine(EndParams(cutscene));
                     DestroyCut(cutscene);
                     skipping = false;
+                    CutscenePlayer playedCut = cutscene;
                     if (!playAllPosibleCutscenes)
                     {
                         lastCuts.Clear();
@@ -212,6 +213,10 @@ public class InteractArea : MonoBehaviour
                             cutscene = null;
                         }
                     }
+                    lastCuts.Add(playedCut);
+                }
+                else if (playAllPosibleCutscenes)
+                {
                     lastCuts.Add(cutscene);
                 }
             }
@@ -1713,10 +1718,24 @@ public class InteractArea : MonoBehaviour
                 cam.BackCamOnce();
                 break;
             case ActionType.ActivateAnimCondition:
-                lvlEnemies.playerInfo.ActivateAnimCondition(performAction.name);
+                if (performAction.target != null)
+                {
+                    performAction.target.GetComponent<Animator>().SetBool(performAction.name, true);
+                }
+                else
+                {
+                    lvlEnemies.playerInfo.ActivateAnimCondition(performAction.name);
+                }
                 break;
             case ActionType.ActivateAnimConditionAndWait:
-                lvlEnemies.playerInfo.ActivateAnimCondition(performAction.name);
+                if (performAction.target != null)
+                {
+                    performAction.target.GetComponent<Animator>().SetBool(performAction.name, true);
+                }
+                else
+                {
+                    lvlEnemies.playerInfo.ActivateAnimCondition(performAction.name);
+                }
                 break;
             case ActionType.MovePlayerHere:
                 Debug.LogError("MovePlayerHere no puede ser una accion instantanea");
@@ -2135,7 +2154,7 @@ public class InteractArea : MonoBehaviour
                 return grandson.gameObject;
             }
         }
-        Transform[] root = cutscene.transform.GetComponentsInChildren<Transform>(true);
+        Transform[] root = cut.transform.GetComponentsInChildren<Transform>(true);
 
         foreach (Transform candidate in root)
         {
