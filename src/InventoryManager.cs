@@ -748,13 +748,13 @@ public class InventoryManager : MonoBehaviour
 		// with fewer than two copies, that slot takes the other slot's previous item. Example:
 		// weapon1 A, weapon2 B, and the player picks A in weapon2 with only one A; weapon1 becomes
 		// B, which swaps the two.
-		if (newGear && weapon1.value == weapon2.value && weapon1.value != gearNone.name) {
-			if (weapon1.value == lastWeapon1.name && lastWeapon1.amount < 2) {
+		if (newGear && weapon1.value == weapon2.value && weapon1.value != TextManager.Translate(gearNone.name)) {
+			if (weapon1.value == TextManager.Translate(lastWeapon1.name) && lastWeapon1.amount < 2) {
 				newGear = true;
-				weapon1.value = lastWeapon2.name;
-			} else if (weapon2.value == lastWeapon2.name && lastWeapon2.amount < 2) {
+				weapon1.value = TextManager.Translate(lastWeapon2.name);
+			} else if (weapon2.value == TextManager.Translate(lastWeapon2.name) && lastWeapon2.amount < 2) {
 				newGear = true;
-				weapon2.value = lastWeapon1.name;
+				weapon2.value = TextManager.Translate(lastWeapon1.name);
 			}
 		}
 		// In the three-artifact layout only the first changed slot is checked. amountSelected
@@ -771,14 +771,14 @@ public class InventoryManager : MonoBehaviour
 					amountSelected++;
 					if (lastArtifact1.amount < amountSelected) {
 						newGear = true;
-						artifact2.value = lastArtifact1.name;
+						artifact2.value = TextManager.Translate(lastArtifact1.name);
 					}
 				}
 				if (!newGear && artifact1.value == artifact3.value) {
 					amountSelected++;
 					if (lastArtifact1.amount < amountSelected) {
 						newGear = true;
-						artifact3.value = lastArtifact1.name;
+						artifact3.value = TextManager.Translate(lastArtifact1.name);
 					}
 				}
 				newGear = true;
@@ -788,14 +788,14 @@ public class InventoryManager : MonoBehaviour
 					amountSelected++;
 					if (lastArtifact2.amount < amountSelected) {
 						newGear = true;
-						artifact1.value = lastArtifact2.name;
+						artifact1.value = TextManager.Translate(lastArtifact2.name);
 					}
 				}
 				if (!newGear && artifact2.value == artifact3.value) {
 					amountSelected++;
 					if (lastArtifact2.amount < amountSelected) {
 						newGear = true;
-						artifact3.value = lastArtifact2.name;
+						artifact3.value = TextManager.Translate(lastArtifact2.name);
 					}
 				}
 				newGear = true;
@@ -805,14 +805,14 @@ public class InventoryManager : MonoBehaviour
 					amountSelected++;
 					if (lastArtifact3.amount < amountSelected) {
 						newGear = true;
-						artifact2.value = lastArtifact3.name;
+						artifact2.value = TextManager.Translate(lastArtifact3.name);
 					}
 				}
 				if (!newGear && artifact3.value == artifact1.value) {
 					amountSelected++;
 					if (lastArtifact3.amount < amountSelected) {
 						newGear = true;
-						artifact1.value = lastArtifact3.name;
+						artifact1.value = TextManager.Translate(lastArtifact3.name);
 					}
 				}
 				newGear = true;
@@ -822,13 +822,13 @@ public class InventoryManager : MonoBehaviour
 			Gear newA1 = GetGearByName(artifact1.value);
 			Gear newA2 = GetGearByName(artifact2.value);
 			if (newA1 != lastArtifact1 || newA2 != lastArtifact2) {
-				if (artifact1.value == artifact2.value && artifact1.value != gearNone.name) {
-					if (artifact1.value == lastArtifact1.name && lastArtifact1.amount < 2) {
+				if (artifact1.value == artifact2.value && artifact1.value != TextManager.Translate(gearNone.name)) {
+					if (artifact1.value == TextManager.Translate(lastArtifact1.name) && lastArtifact1.amount < 2) {
 						newGear = true;
-						artifact1.value = lastArtifact2.name;
-					} else if (artifact2.value == lastArtifact2.name && lastArtifact2.amount < 2) {
+						artifact1.value = TextManager.Translate(lastArtifact2.name);
+					} else if (artifact2.value == TextManager.Translate(lastArtifact2.name) && lastArtifact2.amount < 2) {
 						newGear = true;
-						artifact2.value = lastArtifact1.name;
+						artifact2.value = TextManager.Translate(lastArtifact1.name);
 					}
 				}
 				newGear = true;
@@ -1589,6 +1589,9 @@ public class InventoryManager : MonoBehaviour
 			}
 			
 			Gear newGear = pData.getGear(idx > -1 ? GetInventoryID(itemLabel.transform) : -1);
+			if (newGear == null) {
+				return;
+			}
 			if (newGear.gearType == GearType.Consumable) {
 				assigningConsumable = newGear.id;
 				levelUpTutorial.transform.parent.gameObject.SetActive(false);
@@ -2949,10 +2952,10 @@ public class InventoryManager : MonoBehaviour
 			// of their length per frame.
 			if (scrollReader != null && scrollReader.barSize < 1) {
 				if (pData.GetKey("up") || pData.GetPadKey("use2", PressStyle.ANY)) {
-					scrollReader.value -= Time.fixedDeltaTime * scrollReaderSpeed * scrollReader.barSize;
+					scrollReader.value -= fixedDeltaTime * scrollReaderSpeed * scrollReader.barSize;
 				}
 				if (pData.GetKey("down") || pData.GetPadKey("map", PressStyle.ANY)) {
-					scrollReader.value += Time.fixedDeltaTime * scrollReaderSpeed * scrollReader.barSize;
+					scrollReader.value += fixedDeltaTime * scrollReaderSpeed * scrollReader.barSize;
 				}
 			}
 		}

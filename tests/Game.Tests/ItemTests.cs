@@ -616,6 +616,22 @@ public class ItemInventoryTests : ItemTest
 		Assert.Equal(1f, p.MDamage(true), 4);
 		Assert.Contains(" 30[-]", inv.stats.text);
 	}
+
+	[Fact]
+	public void PickingTheWeaponWornInTheOtherSlotSwapsTheTwo()
+	{
+		PersistentData p = ItemScene.PData(setup: d => d.Slot = 1);
+		ItemScene.Level();
+		p.IsDlc = true;
+		foreach (int id in new[] { 0, 1 })
+			p.AddToInventory(id);
+		InventoryManager inv = OpenInventory();
+		Click(inv.mainButtons[0].gameObject);
+		Pick(inv.weapon1, "Sword");
+		Pick(inv.weapon2, "Axe");
+		Pick(inv.weapon2, "Sword");
+		Assert.Equal(new[] { 1, 0 }, p.GetGear(true)[0..2]);
+	}
 }
 
 public class ItemInventoryTabTests : ItemTest
