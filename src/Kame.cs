@@ -348,7 +348,7 @@ public class Kame : MonoBehaviour
             // to -1, so the cycle can repeat.
             if (Vector3.Distance(transform.position, targetVect) <= distanceToStopSeek)
             {
-                if (!(smoothingRotationAt != 0 && Time.time <= smoothingRotationAt + smoothStopSeek))
+                if (!(smoothingRotationAt >= 0 && Time.time <= smoothingRotationAt + smoothStopSeek))
                 {
                     if (smoothStopSeek > 0 && smoothingRotationAt < 0)
                     {
@@ -395,11 +395,11 @@ public class Kame : MonoBehaviour
                     LookAt(secondTargetFacingAt);
             }
 
-            // Stick mode glues the beam to the target's collider center each frame and marks it
+            // Stick mode glues the beam to the target's collider center (or position) each frame and marks it
             // sticky; every other moving frame marks it not sticky.
             if (stickSeekMode && target != null)
             {
-                transform.position = target.GetComponent<Collider>().bounds.center;
+                transform.position = target.GetComponent<Collider>() != null ? target.GetComponent<Collider>().bounds.center : target.transform.position;
                 lvlEnemies.SetSticky(this, true);
             }
             else
