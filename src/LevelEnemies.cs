@@ -719,7 +719,7 @@ public class LevelEnemies : MonoBehaviour {
 		}
 		if (wave != null) {
 			TeleportPoint[] tpPointList = wave.GetComponentsInChildren<TeleportPoint>();
-			if (tpPointList!=null) {
+			if (tpPointList!=null && tpPointList.Length > 0) {
 				int tpPointIndex = 0;
 				do {
 					tpPointIndex = UnityEngine.Random.Range(0, tpPointList.Length);
@@ -1344,7 +1344,7 @@ public class LevelEnemies : MonoBehaviour {
 	}
 	
 	public Transform GetClosestVulnerableEnemy(Transform fromHere) {
-		return GetClosestEnemy(fromHere, true);
+		return GetClosestEnemy(fromHere, false);
 	}
 
 	public Transform GetClosestEnemy(Transform fromHere, bool alsoInvulnerable) {
@@ -2655,8 +2655,8 @@ public class LevelEnemies : MonoBehaviour {
 	/// reaches the running coroutine.
 	/// </summary>
 	public void HpPoison(bool state) {
-		barMgr.SetIconTimer(BarManager.IconTypes.PoisonKi, Mathf.Infinity);
-		barMgr.ShowIcon(BarManager.IconTypes.PoisonKi, false, state);
+		barMgr.SetIconTimer(BarManager.IconTypes.Poison, Mathf.Infinity);
+		barMgr.ShowIcon(BarManager.IconTypes.Poison, false, state);
 		if (state) {
 			StartCoroutine("PoisonCoro");
 		}else{
