@@ -64,6 +64,10 @@ public class LightAdjuster : MonoBehaviour
 	}
 	if(mostInIndex > -1)
 	{
+	    if(wasInside > -1 && wasInside != mostInIndex)
+	    {
+		lights[wasInside].RestoreOriginal();
+	    }
 	    lights[mostInIndex].Lerp(maxLerp);
 	}
 	else if(wasInside > -1)
@@ -175,6 +179,10 @@ public class Lights
 	{
 	    lights[i].color = origColor[i];
 	    lights[i].intensity = origIntensity[i];
+	    if(origIntensity[i] > 0)
+	    {
+		lights[i].enabled = true;
+	    }
 	}
     }
 }
