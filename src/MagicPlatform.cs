@@ -47,6 +47,7 @@ public class MagicPlatform : MonoBehaviour {
 		{
 			// Started by name because TurnOff stops it by name, which only works for coroutines
 			// started this way.
+			playingCoro = true;
 			StartCoroutine("AppearNDisappear");
 		}
 	}
