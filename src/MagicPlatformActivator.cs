@@ -70,7 +70,7 @@ public class MagicPlatformActivator : MonoBehaviour {
 		}
 		if(GetComponent<Animation>() != null)
 		{
-			GetComponent<Animation>().Play("loop");
+			GetComponent<Animation>().PlayQueued("loop");
 		}
 		// Polls each frame until no platform reports active, then plays the final clip.
 		while(arePlatformsActive())

@@ -90,6 +90,7 @@ namespace UnityEngine
 		List<AnimationClip> clips = new List<AnimationClip>();
 		List<string> clipNames = new List<string>();
 		[NonSerialized] List<AnimationState> states;
+		[NonSerialized] AnimationState queued;
 
 		List<AnimationState> States
 		{
@@ -161,6 +162,7 @@ namespace UnityEngine
 		public bool isPlaying
 		{
 			get {
+				StartQueued();
 				foreach (AnimationState s in States)
 					if (s.Playing)
 						return true;
@@ -170,6 +172,7 @@ namespace UnityEngine
 
 		public bool IsPlaying(string name)
 		{
+			StartQueued();
 			AnimationState s = Find(name);
 			return s != null && s.Playing;
 		}
@@ -187,6 +190,7 @@ namespace UnityEngine
 
 		public bool Play(string animation, PlayMode mode)
 		{
+			queued = null;
 			AnimationState s = Get(animation);
 			foreach (AnimationState o in States)
 				if (o != s && (mode == PlayMode.StopAll || o.layer == s.layer))
@@ -194,6 +198,25 @@ namespace UnityEngine
 			s.weight = 1f;
 			s.Start();
 			return true;
+		}
+
+		/// <summary>Plays the state once the states playing on its layer have ended (a looping one never ends).</summary>
+		public AnimationState PlayQueued(string animation)
+		{
+			AnimationState s = Get(animation);
+			queued = s;
+			StartQueued();
+			return s;
+		}
+
+		void StartQueued()
+		{
+			if (queued == null)
+				return;
+			foreach (AnimationState o in States)
+				if (o != queued && o.layer == queued.layer && o.Playing)
+					return;
+			Play(queued.name);
 		}
 
 		/// <summary>Fades in at once: the same as Play.</summary>
@@ -212,6 +235,7 @@ namespace UnityEngine
 
 		public void Stop()
 		{
+			queued = null;
 			foreach (AnimationState s in States)
 				s.Stop();
 		}

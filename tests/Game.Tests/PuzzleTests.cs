@@ -769,6 +769,8 @@ public class PuzzleMagicPlatforms : PuzzleScene
 		Hit(act.gameObject, "Box001");
 		Seconds(0.5f);
 		Assert.All(plats, p => Assert.True(p.isActive && p.platform.activeSelf));
+		Assert.True(act.GetComponent<Animation>().IsPlaying("inicio"));
+		Seconds(0.6f);
 		Assert.True(act.GetComponent<Animation>().IsPlaying("loop"));
 		Seconds(5);
 		Assert.All(plats, p => Assert.True(p.isActive));
