@@ -597,6 +597,7 @@ public class MarionetteIA: IA {
         if(destroyingKaiser) {
             StopCoroutine("dieKaiser");
             Destroy(currKaiser);
+            currKaiser = null;
             destroyingKaiser = false;
         }
         if(currKaiser == null) {
@@ -609,6 +610,7 @@ public class MarionetteIA: IA {
         if(destroyingKaiser) {
             StopCoroutine("dieKaiser");
             Destroy(currKaiser);
+            currKaiser = null;
             destroyingKaiser = false;
         }
         if(currKaiser == null) {
