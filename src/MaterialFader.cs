@@ -345,7 +345,10 @@ public class MaterialFader : MonoBehaviour {
 					for(int i = 0; i < matBlend.Length; i++)
 					{
 						colorTmp[i].a = alphaColor;
-						currFadeMats[i].SetColor(faderColor,colorTmp[i]);
+						if(currFadeMats[i] != null)
+						{
+							currFadeMats[i].SetColor(faderColor,colorTmp[i]);
+						}
 					}
 				
 					// When fading in
@@ -440,7 +443,10 @@ public class MaterialFader : MonoBehaviour {
 			dissolveState += Time.deltaTime * fDissolveSpeed;
 			for(int i = 0; i < totalMaterials; i++)
 			{
-				currDisolveMats[i].SetFloat(dissolveProperty, dissolveState);
+				if(currDisolveMats[i] != null)
+				{
+					currDisolveMats[i].SetFloat(dissolveProperty, dissolveState);
+				}
 			}
 			
 			yield return 0;
@@ -584,6 +590,7 @@ public class MaterialFader : MonoBehaviour {
 	{
 		// These call back functions simulate an interrupt for corroutines
 		fadeAction++;
+		currDisolveMats = null;
 		if (IsFading())
 		{
 			// A fade-in that was cut short jumps straight to the originals, while a fade-out that

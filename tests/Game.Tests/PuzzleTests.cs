@@ -1105,6 +1105,24 @@ public class PuzzleMaterialFader : PuzzleScene
 		Seconds(0.4f);
 		Assert.True(fader == null);
 	}
+
+	[Fact]
+	public void AFadeThatCutsADissolveEndsIt()
+	{
+		Level();
+		MaterialFader fader = Held("Ghost", typeof(MeshRenderer), typeof(MaterialFader)).GetComponent<MaterialFader>();
+		fader.GetComponent<Renderer>().sharedMaterials = new[] { new Material { name = "Ghost skin" } };
+		fader.matBlend = new[] { new Material { name = "Ghost blend" } };
+		fader.matDissolve = new[] { new Material { name = "Ghost dissolve" }, null };
+		Play();
+		Frames(1);
+		fader.Dissolve(1);
+		Seconds(0.2f);
+		Assert.True(fader.IsDissolving());
+		fader.Fade(2);
+		Seconds(1f);
+		Assert.False(fader.IsDissolving());
+	}
 }
 
 public class PuzzleTransparentFader : PuzzleScene
