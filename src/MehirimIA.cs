@@ -212,14 +212,17 @@ public class MehirimIA : IA
 
         if (alternativaAOleadas.Length > 0)
         {
-            yield return new WaitForSeconds(1.5f);
-            alternativaAOleadas[numOleada].SetActive(true);
-            do
+            if (numOleada < alternativaAOleadas.Length)
             {
-                yield return 0;
+                yield return new WaitForSeconds(1.5f);
+                alternativaAOleadas[numOleada].SetActive(true);
+                do
+                {
+                    yield return 0;
+                }
+                while (alternativaAOleadas[numOleada] != null);
+                numOleada++;
             }
-            while (alternativaAOleadas[numOleada] != null);
-            numOleada++;
         }
         else
         {
@@ -528,7 +531,7 @@ public class MehirimIA : IA
         }
         if (collidersFisicosAgachado.Length > 0)
         {
-           StartCoroutine(ActivarFisicos());
+           StartCoroutine("ActivarFisicos");
         }
         repellerPecho.SetActive(false);
         derribado = true;
@@ -550,6 +553,7 @@ public class MehirimIA : IA
     /// </summary>
     private void Levantarse()
     {
+        StopCoroutine("ActivarFisicos");
         foreach (GameObject col in collidersAgachado)
         {
             col.SetActive(false);

@@ -400,6 +400,29 @@ public class EnemyBrainTests : EnemyTest
 		Assert.False(e.GetComponent<EnemyAttributes>().temporalInvulnerability);
 	}
 
+	[Fact]
+	public void MehirimComesBackFromADizzyAfterItsAlternativesAreUsedUp()
+	{
+		GameObject e = Enemy(typeof(MehirimIA), "#-1\n-1\n&\n", new Vector3(0, 0, 10));
+		MehirimIA boss = e.GetComponent<MehirimIA>();
+		boss.sparkRScythe = new GameObject("spark").AddComponent<ParticleSystem>();
+		boss.sparkLScythe = new GameObject("spark").AddComponent<ParticleSystem>();
+		GameObject wall = new GameObject("wall");
+		wall.SetActive(false);
+		boss.alternativaAOleadas = new[] { wall };
+		boss.collidersAgachado = new[] { new GameObject("crouch") };
+		e.SetActive(true);
+		Frames(2);
+		e.SendMessage("DizzyUsed");
+		GameSeconds(1.6f);
+		Assert.True(wall.activeSelf);
+		UnityEngine.Object.Destroy(wall);
+		Frames(2);
+		Assert.True(e.GetComponent<EnemyAttributes>().canBeLocked);
+		e.SendMessage("DizzyUsed");
+		GameSeconds(2f);
+		Assert.True(e.GetComponent<EnemyAttributes>().canBeLocked);
+	}
 }
 
 public class EnemyWaveTests : EnemyTest
