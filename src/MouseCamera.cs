@@ -490,7 +490,7 @@ public Transform[] hitSpheres;
 					float lerp = (Time.time-lookingNewTargetAt) / lookNewTargetDuration;
 					cameraRotSpeed = secondaryTarget != null ?
 						Mathf.Lerp(iTweenRotTargetedLow, iTweenRotTargeted, lerp) :
-						Mathf.Lerp(iTweenRotLowSpeed, iTweenSpeed, lerp);
+						Mathf.Lerp(iTweenRotLowSpeed, iTweenRotSpeed, lerp);
 				} else if (secondaryTarget != null && cameraRotSpeed != iTweenRotTargetedLow) {
 					cameraRotSpeed = iTweenRotTargeted;
 					cameraPosSpeed = iTweenSpeed;
@@ -900,7 +900,7 @@ public Transform[] hitSpheres;
 
 			x += Mathf.Clamp(inputMouseX * heightAndSpeed.x, -maxSpeed.x * sensibility, maxSpeed.x * sensibility) * deltaTime * pData.InvertX;
 			y -= Mathf.Clamp(inputMouseY * heightAndSpeed.y, -maxSpeed.y * sensibility, maxSpeed.y * sensibility) * deltaTime * pData.InvertY;
-			y = ClampAngle(y, yMinLimit, yMaxLimit);
+			y = ClampAngle(y, minLimit, yMaxLimit);
 
 			if(restoringCamRot){
 				y = Mathf.Lerp(y, 0f, deltaTime * 0.75f);
