@@ -46,7 +46,6 @@ public class MoveChar : MonoBehaviour {
             // A lerp with factor moveSpeed moves moveSpeed times the input vector per frame, not
             // per second; 0.5 with full forward input moves 0.5 units a frame.
             transform.position = Vector3.Lerp(transform.position, transform.position + move, moveSpeed);
-            transform.LookAt(transform.position + move);
             transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.LookRotation(move), Time.deltaTime * rotationSpeed);
 
         }
