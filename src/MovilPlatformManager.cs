@@ -52,4 +52,13 @@ public class MovilPlatformManager : MonoBehaviour {
             }
         }
     }
+
+    void OnTriggerExit(Collider c)
+    {
+        if (c.tag == "Player")
+        {
+            lvlEnemies.GetBearer().transform.parent = null;
+            if (!pData.IsDlc) lvlEnemies.GetErgo().transform.parent = null;
+        }
+    }
 }
