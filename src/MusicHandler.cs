@@ -67,7 +67,8 @@ public class MusicHandler : MonoBehaviour {
 	/// </summary>
 	void Start ()
 	{
-		soundsList = new List<PlaySound>();
+		if (soundsList == null)
+			soundsList = new List<PlaySound>();
         audio = GetComponent<AudioSource>();
 		audio.bypassReverbZones = true;
 		SetClip(mainTheme);
@@ -141,6 +142,7 @@ public class MusicHandler : MonoBehaviour {
 			}
 			else
 			{
+				StopCoroutine("FadeVolume");
 				StartCoroutine("FadeVolume", new VolumeInfo(volume, fadeOut >= 0 ? fadeOut : 0.5f));
 			}
 		}
@@ -155,7 +157,7 @@ public class MusicHandler : MonoBehaviour {
 				default:
 				case AllThemes.Main:
 					loopMusic = true;
-					ChangeTheme(new MusicInfo(theme, mainTheme, 	fadeIn >= 0 ? 	fadeIn 	: 	mainFadeIn, 	fadeOut >= 0 ? 	fadeOut 	: 	mainFadeOut), 	volume, false);
+					ChangeTheme(new MusicInfo(AllThemes.Main, mainTheme, 	fadeIn >= 0 ? 	fadeIn 	: 	mainFadeIn, 	fadeOut >= 0 ? 	fadeOut 	: 	mainFadeOut), 	volume, false);
 				break;
 				
 				case AllThemes.Battle:
@@ -366,14 +368,14 @@ public class MusicHandler : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Moves forcedVolume from the current MusicVolume() to info.volume over info.duration seconds
+	/// Moves forcedVolume from the current MusicBaseVolume() to info.volume over info.duration seconds
 	/// of game time and applies it every frame; Lerp reaches info.volume exactly once the duration
 	/// has passed, which ends the loop.
 	/// </summary>
 	IEnumerator FadeVolume(VolumeInfo info)
 	{
 		float startTime = Time.time;
-		float startVolume = MusicVolume ();
+		float startVolume = MusicBaseVolume ();
 		
 		while (forcedVolume != info.volume)
 		{
@@ -541,6 +543,7 @@ public class MusicHandler : MonoBehaviour {
 			yield return 0;
 		}
 
+		startTime = Time.realtimeSinceStartup;
 		while (state == reducedAmbientSounds && lerp < 1.0f)
 		{
 			lerp = (Time.realtimeSinceStartup - startTime) / 0.5f;
@@ -573,6 +576,7 @@ public class MusicHandler : MonoBehaviour {
 			yield return 0;
 		}
 
+		startTime = Time.realtimeSinceStartup;
 		if(fadeMusicState == 2)
 		{
 			config.SfxMusicVolumes = endVolume;
