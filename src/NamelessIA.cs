@@ -49,6 +49,8 @@ public class NamelessIA : IA {
 	public GameObject targetMsg;
 	public string onDeathMsg="NamelessDerrotado";
 	
+	private bool deathHandled=false;
+	
 	public NamelessIA(){}
 	// Use this for initialization
 	public override void Start () {
@@ -338,7 +340,8 @@ public class NamelessIA : IA {
 	}
 	
 	IEnumerator CheckDeath(){
-		if (enemyAttributes.IsDead){
+		if (enemyAttributes.IsDead && !deathHandled){
+			deathHandled=true;
 			yield return new WaitForSeconds(deathEffectWait);
 			UseDeathEffect();
 			StartCoroutine(DropSoulsNDie());
@@ -418,9 +421,10 @@ public class NamelessIA : IA {
 			yield return 0;
 		while(!animController.isInState("Base Layer.hardhurt"));
 		
-		// Death is handled here as well as in CheckDeath, since StartDead routes through this
-		// coroutine.
-		if (enemyAttributes.IsDead){
+		// Death is handled here or in CheckDeath, whichever reaches it first, since StartDead
+		// routes through this coroutine.
+		if (enemyAttributes.IsDead && !deathHandled){
+			deathHandled=true;
 			yield return new WaitForSeconds(deathEffectWait);
 			UseDeathEffect();
 			StartCoroutine(DropSoulsNDie());
