@@ -39,6 +39,8 @@ public class NextAnimPlatformTrigger : MonoBehaviour
 
 	private void Start()
 	{		 
+		if( init )
+			return;
 		Switchs = PersistentData.FindPersistenData().Switchs;
 		cam = Camera.main.GetComponent<MouseCamera>();
 		lvlEnemies = LevelEnemies.GetLevelEnemies();
