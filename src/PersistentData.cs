@@ -551,9 +551,9 @@ public class PersistentData : MonoBehaviour {
 	/// </summary>
 	public void GameFinished(){
 		if(IsDlc){
-			gameCompleted = gameCompleted == 1 ? 3 : 2;
+			gameCompleted = (gameCompleted == 1 || gameCompleted == 3) ? 3 : 2;
 		}else{
-			gameCompleted = gameCompleted == 2 ? 3 : 1;
+			gameCompleted = (gameCompleted == 2 || gameCompleted == 3) ? 3 : 1;
 		}
 		SaveGameConfig();
 	}
@@ -859,7 +859,7 @@ public class PersistentData : MonoBehaviour {
 		SetAntialiasing(DefaultAntialiasing);
 		SetVSync(1);
 		SetFrameRate(defaultFrameRate);
-		InvertY = console > 0 ? 1 : -1;
+		InvertY = console > 0 ? -1 : 1;
 		InvertX = 1;
 		gameCompleted = 0;
         Switchs.ResetAchievements(IsDlc, false);

@@ -612,6 +612,18 @@ public class TitleScreensTests : TitleTest
 		Restart();
 		Assert.True(Data().FirstGameCompleted);
 	}
+
+	[Fact]
+	public void FinishingTheExpansionAgainKeepsTheBaseGameCompleted()
+	{
+		PersistentData pData = Data();
+		pData.GameFinished();
+		pData.IsDlc = true;
+		pData.GameFinished();
+		pData.GameFinished();
+		Restart();
+		Assert.True(Data().FirstGameCompleted);
+	}
 }
 
 public class TitlePauseTests : TitleTest
