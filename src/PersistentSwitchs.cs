@@ -317,8 +317,9 @@ public class PersistentSwitchs
         {
             // Unless forcing, nothing changes once the achievement counts as earned: with Steam
             // running that means its unlock flag, otherwise local progress already at or above
-            // newValue, so offline IncreaseUpTo can only raise progress.
-            if (triggerType == SwitchTriggerType.ForceValue || !AchievementEarned(logro, SwitchValue.GreaterOrEqual, newValue, maxValue))
+            // newValue (at maxValue for DecreaseUpTo), so offline IncreaseUpTo can only raise
+            // progress.
+            if (triggerType == SwitchTriggerType.ForceValue || !AchievementEarned(logro, SwitchValue.GreaterOrEqual, triggerType == SwitchTriggerType.DecreaseUpTo ? maxValue : newValue, maxValue))
             {
                 // -1 means no change; DecreaseUpTo yields a value only when the stored progress is
                 // above newValue.
