@@ -37,6 +37,7 @@ public class PlaySound : MonoBehaviour {
 	private AudioSource audio;
 	private bool playIt = true;
 	private IEnumerator currCoroutine;
+	private bool isPaused;
 
 	void Awake(){
 		// No sound ever plays while the loaded level is named Loading. An AudioSource is added if
@@ -110,6 +111,7 @@ public class PlaySound : MonoBehaviour {
 				}else{
 	                audio.clip = playAudio;
 	                audio.Play();
+	                isPaused = false;
 				}
 
 				if(isMusic && MusicHandler.GetMusicHandler() != null){
@@ -147,21 +149,33 @@ public class PlaySound : MonoBehaviour {
 		if (audio != null && audio.isPlaying) {
 			audio.Stop();
 		}
+		isPaused = false;
 		StopCoroutine("Wait2Play");
 	}
 
 	IEnumerator waitToDestroy(){
+		// The clip lasts longer at lower pitch, and time spent paused is not counted.
+		float clipTime = playAudio.length / Mathf.Abs(audio.pitch);
 		if (volumeAtTime.Length > 0) {
-			float initialTime = Time.time;
+			float elapsed = 0;
 			// Runs until the clip or the last key ends, whichever is later.
-			float totalTime = Mathf.Max(playAudio.length, volumeAtTime[volumeAtTime.Length - 1].x);
-			while (playingTime < totalTime) {
-				playingTime = Time.time - initialTime;
+			float totalTime = Mathf.Max(clipTime, volumeAtTime[volumeAtTime.Length - 1].x);
+			while (elapsed < totalTime) {
+				playingTime = elapsed;
 				UpdateVolume();
 				yield return 0;
+				if(!isPaused){
+					elapsed += Time.deltaTime;
+				}
 			}
 		} else {
-			yield return new WaitForSeconds(playAudio.length);
+			float waited = 0;
+			while (waited < clipTime) {
+				yield return 0;
+				if(!isPaused){
+					waited += Time.deltaTime;
+				}
+			}
 		}
 		DestroyThis();
 	}
@@ -177,6 +191,7 @@ public class PlaySound : MonoBehaviour {
 			if(b){
 				if(inTime <= 0){
 					audio.Pause();
+					isPaused = true;
 				}else{
 					if(currCoroutine != null){
 						StopCoroutine(currCoroutine);
@@ -186,7 +201,12 @@ public class PlaySound : MonoBehaviour {
 				}
 			}else{
 				if(inTime <= 0){
+					if(currCoroutine != null){
+						StopCoroutine(currCoroutine);
+					}
 					audio.UnPause();
+					isPaused = false;
+					UpdateVolume();
 				}else{
 					if(currCoroutine != null){
 						StopCoroutine(currCoroutine);
@@ -208,6 +228,7 @@ public class PlaySound : MonoBehaviour {
 		if (!pause) {
 			audio.volume = 0;
 			audio.UnPause();
+			isPaused = false;
 		}
 		do{
 			yield return 0;
@@ -216,17 +237,20 @@ public class PlaySound : MonoBehaviour {
 		}while(Time.time < startAt + duration);
 		if (pause) {
 			audio.Pause();
+			isPaused = true;
 		}
 	}
 
 	void PauseNow(){
 		if (audio != null) {
 			audio.Pause();
+			isPaused = true;
 		}
 	}
 	void UnPauseNow(){
 		if (audio != null) {
 			audio.UnPause();
+			isPaused = false;
 		}
 	}
 	float GetGameVolume(){

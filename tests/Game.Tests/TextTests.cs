@@ -920,6 +920,22 @@ public class TextSoundTests : TextLevel
 	}
 
 	[Fact]
+	public void APausedSoundIsKeptUntilItHasPlayedToItsEnd()
+	{
+		MakeLevel();
+		PlaySound sound = Sound("Paused", new AudioClip { name = "Clip", length = 1f });
+		sound.destroyAfterSound = true;
+		root.SetActive(true);
+		Frames(2);
+		sound.Pause(true, 0);
+		Seconds(2f);
+		Assert.False(sound == null);
+		sound.Pause(false, 0);
+		Seconds(1.1f);
+		Assert.True(sound == null);
+	}
+
+	[Fact]
 	public void StepSoundComesFromTheGroundUnderThePlayer()
 	{
 		MakeLevel();
