@@ -1578,7 +1578,7 @@ public class PlayerAnimationController : AnimationController
 		// mandatory cost.
 		if (ki > 0)
 		{
-			if (isDlc || currAnimInfo == null || (currAnimInfo != null && !currAnimInfo.mandatoryDeathCost && !animator.GetBool("deathskill")))
+			if (isDlc || currAnimInfo == null || (currAnimInfo != null && (currAnimInfo.mandatoryDeathCost || !animator.GetBool("deathskill"))))
 				playerAttr.ConsumeKi(ki * costsMult);
 		}
 

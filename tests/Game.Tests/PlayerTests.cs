@@ -493,6 +493,22 @@ public class PlayerFights : PlayerScene
 		Assert.False(Condition(bearer, "beam3"));
 	}
 
+	[Fact]
+	public void InTheExpansionASkillWithAMandatoryCostPaysItsKi()
+	{
+		BuildLevel();
+		Begin();
+		pData.IsDlc = true;
+		Anim(bearer, "beam3").mandatoryDeathCost = true;
+		PlayerAttributes attr = bearer.GetComponent<PlayerAttributes>();
+		float ki = attr.KiPower;
+		Press(KeyCode.K);
+		Assert.True(Condition(bearer, "beam3"));
+		Play(bearer, "beam3");
+		Frames(1);
+		Assert.InRange(attr.KiPower, ki - 3001, ki - 2999);
+	}
+
 	[Theory]
 	[InlineData("ready", true)]
 	[InlineData("short of ki", false)]
