@@ -932,7 +932,7 @@ public class PlayerBehaviour : CommandController
 
     private void ConsumeAllKi()
     {
-        playerAttr.ConsumeZeon(playerAttr.MaxKi);
+        playerAttr.ConsumeKi(playerAttr.MaxKi);
     }
 
     /// <summary>

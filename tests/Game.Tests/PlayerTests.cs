@@ -509,6 +509,18 @@ public class PlayerFights : PlayerScene
 		Assert.InRange(attr.KiPower, ki - 3001, ki - 2999);
 	}
 
+	[Fact]
+	public void TheConsumeAllKiEventEmptiesKiAndLeavesZeon()
+	{
+		BuildLevel();
+		Begin();
+		PlayerAttributes attr = bearer.GetComponent<PlayerAttributes>();
+		float zeon = attr.Zeon;
+		bearer.SendMessage("ConsumeAllKi");
+		Assert.Equal(0, attr.KiPower);
+		Assert.Equal(zeon, attr.Zeon);
+	}
+
 	[Theory]
 	[InlineData("ready", true)]
 	[InlineData("short of ki", false)]
