@@ -44,9 +44,9 @@ public class PointCamera : MonoBehaviour
 
 	void OnChildrenEnter(UnityEngine.Collider other)
 	{
-		// Entries during a glide or while already inside are ignored, so the second character
+		// Entries while already inside are ignored, so the second character
 		// entering does not restart the move.
-		if(CorrectTagOnParent(other.gameObject) && ! isLerping && ! isInside)
+		if(CorrectTagOnParent(other.gameObject) && ! isInside)
 		{
 			isInside = true;
 			if (! triggersWithButton)
