@@ -257,6 +257,7 @@ public class PushObject : MonoBehaviour {
 				AudioSource audio = GetComponent<AudioSource>();
 				if(!audio.isPlaying || fadingOutSound){
 					StopCoroutine("FadeOutSound");
+					fadingOutSound = false;
 					// Restarts the loop at the full sfx level when it is not playing.
 					audio.volume = GameConfig.Instance.SfxVolume * GameConfig.Instance.SfxMusicVolumes;
 					audio.Play();
@@ -321,6 +322,7 @@ public class PushObject : MonoBehaviour {
 				AudioSource audio = GetComponent<AudioSource>();
 				if(!audio.isPlaying || fadingOutSound){
 					StopCoroutine("FadeOutSound");
+					fadingOutSound = false;
 					audio.volume = GameConfig.Instance.SfxVolume * GameConfig.Instance.SfxMusicVolumes;
 					audio.Play();
 				}
@@ -373,6 +375,7 @@ public class PushObject : MonoBehaviour {
 	IEnumerator FadeOutSound(){
 		float startTime = Time.time;
 		float fadeDuration = 0.5f;
+		fadingOutSound = true;
 		AudioSource audio = GetComponent<AudioSource>();
 		do{
 			// Fades from the raw SfxVolume over half a second and stops early if a new step
@@ -382,6 +385,7 @@ public class PushObject : MonoBehaviour {
 		}while(Time.time < (startTime + fadeDuration) && !moving);
 		if(!moving){
 			audio.Stop();
+			fadingOutSound = false;
 		}
 	}
 
