@@ -176,6 +176,10 @@ public class PuzleRueca : MonoBehaviour {
 		bool endLang = false;
 		do {
 			nextLine = sr.ReadLine();
+			if(nextLine == null)
+				break;
+			if(nextLine.Length == 0)
+				continue;
 
 			switch (nextLine[0]) {
 			case '[' :
@@ -199,7 +203,8 @@ public class PuzleRueca : MonoBehaviour {
 						if(tBL.Length > b && RuecaByLanguage(lang, a))
 							tBL[b].SetLanguage(lang, GetLangArray(lang)[a - FirstRueca(lang)][b]+"");
 					}
-					tBL[b].Reload();
+					if(tBL.Length > b)
+						tBL[b].Reload();
 				}
 			}
 		}
