@@ -86,10 +86,10 @@ public class RomeoStageManager : MonoBehaviour {
 			// airborne and alive, otherwise toward 6.
 			float movement = Mathf.Lerp(cam.GetBaseDistance(), ((lady != null && lvlEnemies.GetTarget() == lady.transform && lady.OnAir() && !lady.IsDead()) ? 20 : 6), Time.deltaTime);
 			cam.SetCameraDistance(movement);
-			// Once the lady is gone or defeated and the result exceeds 0.95, the distance is set
+			// Once the lady is gone or defeated and the result is within 0.95 of 6, the distance is set
 			// to 6 and updates stop for good.
 			if(lady == null || ladyDefeated)
-				if(movement > 0.95f) {
+				if(Mathf.Abs(movement - 6) < 0.95f) {
 					cam.SetCameraDistance(6);
 					updateCamDist = false;
 				}
