@@ -155,7 +155,7 @@ public class RootMotion : MonoBehaviour
 		CurrentRefPivot = transform.Find("Bip01/Bip01 Pelvis");
 		
 		// The Animation is taken from the pivot when it has one, otherwise from the clone's root.
-		if (RootMotionRefPivot.GetComponent<Animation>()==null)
+		if (RootMotionRefPivot==null || RootMotionRefPivot.GetComponent<Animation>()==null)
 		{
 			RootMotionAnimation = RootMotionGObj.GetComponent<Animation>();
 			
@@ -312,7 +312,7 @@ public class RootMotion : MonoBehaviour
 	public virtual IEnumerator _ExecuteRootAnimation(string sAnimName, float speed)
 	{
 		IsEnabled = false;
-		if(RootMotionGObj == null) yield break;
+		if(RootMotionGObj == null || RootMotionRefPivot == null) yield break;
 		// The clone is placed, turned and scaled like the character so the pivot's motion matches
 		// its frame; isStatic uses staticRotation for the turn instead.
 		RootMotionGObj.transform.position = transform.position;
@@ -320,7 +320,10 @@ public class RootMotion : MonoBehaviour
 		RootMotionGObj.transform.localScale = transform.localScale;
 		AnimationState animState = RootMotionAnimation[sAnimName];
 		if(animState == null)
+		{
 			Debug.LogError("Animacion de rootMotion "+sAnimName+" no encontrada en "+RootMotionGObj.name);
+			yield break;
+		}
 		animState.wrapMode = WrapMode.Once;
 		animState.speed = speed;
 		RootMotionAnimation.Play(sAnimName);
