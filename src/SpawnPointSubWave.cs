@@ -118,7 +118,7 @@ public class SpawnPointSubWave
 	
 	private bool AliveEnemies()
 	{
-		return GetWave.AliveEnemies();
+		return GetWave == null || GetWave.AliveEnemies();
 	}
 	
 	public EnemyAnimationController[] GetAllEnemies()
@@ -254,7 +254,12 @@ public class SpawnPointSubWave
 			
 			System.Array.Resize<float>( ref arrTimeEnemies, iTotal );
 			System.Array.Resize<int>( ref arrIndexEnemies, iTotal );
+			int IAlen = arrIndexIA != null ? arrIndexIA.Length : 0;
 			System.Array.Resize<int>( ref arrIndexIA, iTotal );
+			for(int i = IAlen; i < arrIndexIA.Length ; i++)
+			{
+				arrIndexIA[i]=-1;
+			}
 			System.Array.Resize<float>( ref arrIndexHP, iTotal );
 			System.Array.Resize<int>( ref arrIndexLvl, iTotal );
 		}
