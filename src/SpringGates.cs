@@ -49,7 +49,7 @@ public class SpringGates : MonoBehaviour {
         {
             nextDoor++;
 
-            bool x = (doorNum == correctDoors[nextDoor]);
+            bool x = nextDoor < correctDoors.Length && (doorNum == correctDoors[nextDoor]);
 
             // Safety check
             // If player is too close to the end of the pattern but doesn't open the correct door, lights off
