@@ -105,10 +105,10 @@ public class SwitchState : SwitchTrigger
 	
 	public bool AllReqsMet()
 	{
-		// Runs Start on demand because other components may ask before this object's Start has
-		// run.
+		// Runs the base Start on demand because other components may ask before this object's
+		// Start has run.
 		if( Switchs == null )
-			Start();
+			base.Start();
 		
 		for( int i = 0; i < triggerMode.Length; ++i )
 		{
@@ -130,7 +130,7 @@ public class SwitchState : SwitchTrigger
 	private bool ReqMet( E_PSwitchs checkSwitch, int state, SwitchValue reqNeeded )
 	{
 		if( Switchs == null )
-			Start();
+			base.Start();
 		
 		switch( reqNeeded )
 		{
@@ -183,7 +183,7 @@ public class SwitchState : SwitchTrigger
 	public bool AllActive()
 	{
 		if( Switchs == null )
-			Start();
+			base.Start();
 		
 		for( int i = 0; i < switchNames.Length; ++i )
 		{
