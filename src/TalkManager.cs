@@ -115,6 +115,7 @@ public class TalkManager : MonoBehaviour
 				// parent, the whole button.
 				int index = FindIndex( availableCuts[ i ] );
 				questionLabels[ i ].text = Translate( questionTextIds[ index ] );
+				questionLabels[ i ].transform.parent.gameObject.SetActive( true );
 			}
 			else questionLabels[ i ].transform.parent.gameObject.SetActive( false );
 		}

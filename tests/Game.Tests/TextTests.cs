@@ -621,6 +621,7 @@ public class TextDialogueTests : TextLevel
 		pData.Switchs.SetValue(E_PSwitchs.PS_DUNGEON2A2, 1);
 		menu.SetActive(true);
 		Assert.Equal("Sobre Baal", talk.questionLabels[1].text);
+		Assert.True(talk.questionLabels[2].transform.parent.gameObject.activeSelf);
 		Assert.Equal(talk.questionKeys[1].gameObject, UICamera.hoveredObject);
 	}
 }
