@@ -77,7 +77,7 @@ public class TestPadKeys : MonoBehaviour {
 					{
 						float axis = Input.GetAxisRaw("Axis" + j);
 						// A partial deflection records its sign; the binding is committed only
-						// when the axis goes below -0.8. For example, Axis4 reading 0.5 and then
+						// when the axis goes below -0.8 or above 0.8. For example, Axis4 reading 0.5 and then
 						// -0.9 gives "=Axis4", while -0.5 and then -0.9 gives "-Axis4".
 						if(axis >= -0.8 && axis <= -0.2f) hasNegativeAxis = true;
 						if(axis >= 0.2f && axis <= 0.8f) hasPositiveAxis = true;
@@ -87,6 +87,11 @@ public class TestPadKeys : MonoBehaviour {
 							if (axis < -0.8f)
 							{
 								hasNegativeAxis = true;
+								AssignAxis("Axis" + j, hasNegativeAxis, hasPositiveAxis);
+							}
+							else if (axis > 0.8f)
+							{
+								hasPositiveAxis = true;
 								AssignAxis("Axis" + j, hasNegativeAxis, hasPositiveAxis);
 							}
 						}

@@ -445,6 +445,23 @@ public class OptionsBindingTests : OptionsScene
 	}
 
 	[Fact]
+	public void APadDirectionPushedUpIsTakenAsWell()
+	{
+		StartGame();
+		controls.SetActive(true);
+		Click(Row("attack", true));
+		Input.SetAxis("Axis7", 0.5f);
+		Frames(1);
+		Input.SetAxis("Axis7", 1f);
+		Frames(3);
+		Input.SetAxis("Axis7", 0f);
+		Frames(3);
+		Assert.Equal("pad_up", Label("attack", true));
+		Assert.Equal("+Axis7", pData.GetKeyInfo("attack").padKey);
+		Assert.False(TestPadKeys.started);
+	}
+
+	[Fact]
 	public void EscapeOrStartCancelsARebind()
 	{
 		StartGame();
