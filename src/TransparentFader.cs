@@ -116,7 +116,11 @@ public class TransparentFader : MonoBehaviour {
 			}
 			if(disableAfterOut && fBlendSpeed < 0)
 			{
-				FindParent(transform).gameObject.SetActive(false);
+				Transform target = FindParent(transform);
+				if(target != null)
+				{
+					target.gameObject.SetActive(false);
+				}
 			}
 			isFading = false;
 		} else { yield return null; }
