@@ -43,7 +43,7 @@ public class TrapActivator : MonoBehaviour {
 	{
 		foreach( CuchillaTrap trap in cuchillaTraps )
 		{			
-			while ( trap.IsTrapActive() )
+			while ( trap != null && trap.IsTrapActive() )
 				yield return 0;
 		}
 		
@@ -71,7 +71,8 @@ public class TrapActivator : MonoBehaviour {
 			
 			foreach( CuchillaTrap trap in cuchillaTraps )
 			{
-				trap.StopTraps();
+				if( trap != null )
+					trap.StopTraps();
 			}
 		}
 	}
@@ -80,7 +81,8 @@ public class TrapActivator : MonoBehaviour {
 	{
 		foreach( CuchillaTrap trap in cuchillaTraps )
 		{
-			trap.StopTraps();
+			if( trap != null )
+				trap.StopTraps();
 		}
 		
 		Destroy( gameObject );
