@@ -11,9 +11,14 @@ public class TrapLauncher : MonoBehaviour {
 	public float fInterval = 1.0f;
 	public UnityEngine.GameObject prefab;
 	public bool bActive = false;
+	/// <summary>
+	/// True while a spawn loop runs, so Start and Activate never start a second one.
+	/// </summary>
+	private bool looping = false;
 	
 	void Start () {
-		StartCoroutine( TrapCoroutine() );
+		if( !looping )
+			StartCoroutine( TrapCoroutine() );
 	}
 	
 	public void Activate()
@@ -21,20 +26,30 @@ public class TrapLauncher : MonoBehaviour {
 		// Sets the flag before starting, because TrapCoroutine spawns only if bActive is true when
 		// it begins.
 		bActive = true;
-		StartCoroutine( TrapCoroutine() );
+		if( !looping )
+			StartCoroutine( TrapCoroutine() );
 	}
 	
 	public void Deactivate()
 	{
 		bActive = false;
+		looping = false;
 		// Stops the spawn loop; objects already spawned stay.
 		StopAllCoroutines();
+	}
+	
+	void OnDisable()
+	{
+		// A deactivated object loses its coroutines, so a later Activate may start the loop again.
+		if( !gameObject.activeInHierarchy )
+			looping = false;
 	}
 	
 	IEnumerator TrapCoroutine()
 	{
 		if( bActive )
 		{
+			looping = true;
 			float t, fMod;
 		
 			t = Time.time;
