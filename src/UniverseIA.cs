@@ -456,8 +456,8 @@ public class UniverseIA : IA
             else
                 prevPushMode = newMode;
 
-            // Emission is on only while the mode is 1.
-            SetPushParticles(pushMode == 1);
+            // Emission is on only while the mode is 2.
+            SetPushParticles(pushMode == 2);
 
             // On the first mode change after LastPhase, prevPushMode is forced to 1, so the hard
             // push decays into a soft push when it ends. SetInvulnerableToMagic runs once as
