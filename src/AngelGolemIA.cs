@@ -289,7 +289,7 @@ public class AngelGolemIA : IA {
 		// Hurt coroutines started by name are stopped here so they cannot replay a hurt over the
 		// death.
 		StopCoroutine ( "Action_LauncherHurt" );
-		StopCoroutine ( "Action_HarAirHurt" );
+		StopCoroutine ( "Action_HardHurt" );
 		if ( explosionOnDeath ) {
 			MinorHurt ();
 		} else {
@@ -312,7 +312,7 @@ public class AngelGolemIA : IA {
 			if ( !animController.IsGrounded ) {
 				animController.SpeedUpGravity ();
 			}
-			StartCoroutine ( Action_HardHurt () );
+			StartCoroutine ( "Action_HardHurt" );
 		}
 	}
 	

@@ -356,7 +356,7 @@ public class BaalHumanIA : IA
 		bInAction = true;
 		CanControl = false;
 		StopCoroutine("Action_LauncherHurt");
-		StopCoroutine("Action_HarAirHurt");
+		StopCoroutine("Action_HardHurt");
 		StartCoroutine(Action_HardHurt());
 	}
 	
@@ -366,7 +366,7 @@ public class BaalHumanIA : IA
 		// An airborne hit speeds up gravity so the hurt plays once the boss lands sooner.
 		if(!animController.IsGrounded)
 			animController.SpeedUpGravity();
-		StartCoroutine(Action_HardHurt());
+		StartCoroutine("Action_HardHurt");
 	}
 	
 	void JumpPunch()

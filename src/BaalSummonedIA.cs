@@ -164,7 +164,7 @@ public class BaalSummonedIA : IA {
 		bInAction = true;
 		CanControl = false;
 		StopCoroutine("Action_LauncherHurt");
-		StopCoroutine("Action_HarAirHurt");
+		StopCoroutine("Action_HardHurt");
 		StartCoroutine(Action_HardHurt());
 	}
 	
@@ -178,7 +178,7 @@ public class BaalSummonedIA : IA {
 		{
 			animController.SpeedUpGravity();
 		} 
-			StartCoroutine(Action_HardHurt());
+			StartCoroutine("Action_HardHurt");
 	}
 	
 	protected override void MinorHurt()

@@ -332,7 +332,7 @@ public class BearerIA : IA {
 		bInAction = true;
 		CanControl = false;
 		StopCoroutine("Action_LauncherHurt");
-		StopCoroutine("Action_HarAirHurt");
+		StopCoroutine("Action_HardHurt");
 		StartCoroutine(Action_HardHurt());
 	}
 	
@@ -340,7 +340,7 @@ public class BearerIA : IA {
 		if(!animController.IsGrounded){
 			animController.SpeedUpGravity();
 		}
-		StartCoroutine(Action_HardHurt());
+		StartCoroutine("Action_HardHurt");
 	}
 	
 	protected override void MinorHurt() {

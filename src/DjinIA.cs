@@ -328,7 +328,7 @@ public class DjinIA : IA
         StartCoroutine(DropSoulsNDie());
 
         StopCoroutine("Action_LauncherHurt");
-        StopCoroutine("Action_HarAirHurt");
+        StopCoroutine("Action_HardHurt");
 
         StartCoroutine(Action_HardHurt());
     }
@@ -358,7 +358,7 @@ public class DjinIA : IA
         // bInAction is set before the coroutine so the AI stops choosing from the first frame of
         // the hurt.
         bInAction = true;
-        StartCoroutine(Action_HardHurt());
+        StartCoroutine("Action_HardHurt");
     }
 
     protected override void MinorHurt()

@@ -611,7 +611,7 @@ public class ErgoIA : IA {
         bInAction = true;
         CanControl = false;
         StopCoroutine("Action_LauncherHurt");
-        StopCoroutine("Action_HarAirHurt");
+        StopCoroutine("Action_HardHurt");
         StartCoroutine(Action_HardHurt());
     }
     protected override void HardHurt(){
@@ -620,7 +620,7 @@ public class ErgoIA : IA {
         if (!animController.IsGrounded)
             animController.SpeedUpGravity();
 
-        StartCoroutine(Action_HardHurt());
+        StartCoroutine("Action_HardHurt");
     }
     protected override void MinorHurt(){
         if (animController.IsGrounded)

@@ -287,7 +287,7 @@ public class HumanothIA : IA {
 		CanControl = false;
 		// Started by name, so these calls only stop coroutines that were also started by name.
 		StopCoroutine("Action_LauncherHurt");
-		StopCoroutine("Action_HarAirHurt");
+		StopCoroutine("Action_HardHurt");
 		StartCoroutine(Action_HardHurt());
 	}
 	
@@ -299,7 +299,7 @@ public class HumanothIA : IA {
 		{
 			animController.SpeedUpGravity();
 		}
-		StartCoroutine(Action_HardHurt());
+		StartCoroutine("Action_HardHurt");
 	}
 	
 	protected override void MinorHurt()

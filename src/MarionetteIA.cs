@@ -480,7 +480,7 @@ public class MarionetteIA: IA {
         CanControl = false;
 
         StopCoroutine("Action_LauncherHurt");
-        StopCoroutine("Action_HarAirHurt");
+        StopCoroutine("Action_HardHurt");
 
         if(weakCore != null) {
             //Prohibo que se le agregue fuego por si esta en el medio de la animación
@@ -507,7 +507,7 @@ public class MarionetteIA: IA {
         // airborne ones slow the fall instead.
         if(!this.animController.IsGrounded)
             animController.SpeedUpGravity();
-        StartCoroutine(Action_HardHurt());
+        StartCoroutine("Action_HardHurt");
     }
 
     protected override void MinorHurt() {
