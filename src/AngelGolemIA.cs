@@ -377,7 +377,8 @@ public class AngelGolemIA : IA {
 		CollideWithEnemies  = false;
 		tag = "Untagged";
 		foreach ( GameObject g in trailGob ) {
-			g.SendMessage ( "DestroyThis", SendMessageOptions.DontRequireReceiver );
+			if ( g != null )
+				g.SendMessage ( "DestroyThis", SendMessageOptions.DontRequireReceiver );
 		}
 		yield return new WaitForSeconds ( afterEffectDeathIn );
 		lvlEnemies.RemoveEnemy ( gameObject );

@@ -147,7 +147,8 @@ public class BaalGateIA : IA {
 		CollideWithEnemies = false;
 		tag = "Untagged";
 		foreach(GameObject t in trailGob) {
-			t.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+			if (t != null)
+				t.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 		}
 		if(!string.IsNullOrEmpty(onDeathMsg) && targetMsg != null) {
 			targetMsg.SendMessage(onDeathMsg);

@@ -426,7 +426,8 @@ public class BaalHumanIA : IA
 		tag = "Untagged";
 		
 		foreach(GameObject can in trailGob)
-			can.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+			if (can != null)
+				can.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 		
 		yield return new WaitForSeconds(afterEffectDeathIn);
 		// Only a boss enables rayRemover and plays the death cutscene; every enemy is removed from

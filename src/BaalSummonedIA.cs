@@ -240,7 +240,8 @@ public class BaalSummonedIA : IA {
 		CollideWithEnemies = false;
 		tag = "Untagged";
 		foreach(GameObject gob in trailGob) {
-		gob.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+		if (gob != null)
+			gob.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 		}
 		yield return new WaitForSeconds(afterEffectDeathIn);
 		DisableBaal();

@@ -384,7 +384,8 @@ public class BearerIA : IA {
 		CollideWithEnemies = false;
 		tag = "Untagged";
 		foreach(GameObject item in trailGob){
-			item.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+			if (item != null)
+				item.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 		}
 		InstantFadeOut();
 		RestoreSkyboxInterpolation();

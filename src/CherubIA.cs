@@ -289,7 +289,8 @@ public class CherubIA : IA
 		// Clearing the tag leaves the body out of tag-based lookups while it waits to be removed.
 		tag = "Untagged";
 		foreach(GameObject g in trailGob)
-			g.SendMessage("DestroyThis");	
+			if (g != null)
+				g.SendMessage("DestroyThis");	
 		yield return new WaitForSeconds(afterEffectDeathIn);
 		lvlEnemies.RemoveEnemy(this.gameObject);
 	}

@@ -225,7 +225,8 @@ public class DarkSoulIA : IA
 		CollideWithEnemies = false;
 		tag = "Untagged";
 		foreach(GameObject g in trailGob)
-			g.SendMessage("DestroyThis");	
+			if (g != null)
+				g.SendMessage("DestroyThis");	
 		yield return new WaitForSeconds(afterEffectDeathIn);
 		lvlEnemies.RemoveEnemy(this.gameObject);
 	}
@@ -241,7 +242,8 @@ public class DarkSoulIA : IA
 		enemyAttributes.RemoveBoss ();
 
 		foreach(GameObject g in trailGob)
-			g.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
+			if (g != null)
+				g.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
 		UseDespawnEffect();
 		DestroyLight();
 		foreach(ParticleSystem p in despawnParticles)

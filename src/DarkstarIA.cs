@@ -376,7 +376,8 @@ public class DarkstarIA : IA
         {
             // DontRequireReceiver lets trail objects without a DestroyThis method be skipped
             // without an error.
-            trail.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+            if (trail != null)
+                trail.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
         }
         // Esperamos un poco
         yield return new WaitForSeconds(afterEffectDeathIn);

@@ -668,7 +668,8 @@ public class ErgoIA : IA {
         CollideWithEnemies=false;
         tag="Untagged";
         foreach (GameObject tr in trailGob) {
-            tr.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+            if (tr != null)
+                tr.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
         }
         InstantFadeOut();
         if (bearer!=null) {

@@ -389,7 +389,8 @@ public class HumanothIA : IA {
 		foreach(GameObject trail in trailGob)
 		{
 			// DontRequireReceiver keeps trails that lack DestroyThis from raising errors.
-			trail.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
+			if (trail != null)
+				trail.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
 		}
 		yield return new WaitForSeconds(afterEffectDeathIn);
 		lvlEnemies.RemoveEnemy(gameObject);

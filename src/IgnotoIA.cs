@@ -420,7 +420,8 @@ public class IgnotoIA : IA
 		tag = "Untagged";
 		foreach( GameObject t in trailGob )
 		{
-			t.SendMessage( "DestroyThis", SendMessageOptions.DontRequireReceiver );
+			if( t != null )
+				t.SendMessage( "DestroyThis", SendMessageOptions.DontRequireReceiver );
 		}
 
 		SendDeadMessage();

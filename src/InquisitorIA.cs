@@ -411,7 +411,8 @@ public class InquisitorIA : IA
         tag = "Untagged";
         foreach (var item in trailGob)
         {
-            item.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+            if (item != null)
+                item.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
         }
         SendDeadMessage();
         yield return new WaitForSeconds(afterEffectDeathIn);

@@ -605,7 +605,8 @@ public class MalachiIA : IA
 		// DontRequireReceiver lets trail objects without a DestroyThis handler be skipped without
 		// an error.
 		for (int i = 0; i < trailGob.Length; i++)
-			trailGob[i].SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+			if (trailGob[i] != null)
+				trailGob[i].SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 		
 		yield return new WaitForSeconds(afterEffectDeathIn);
 		

@@ -229,7 +229,8 @@ public class MalekithIA : IA {
 		CollideWithEnemies = false;
 		tag = "Untagged";
 		foreach(GameObject t in trailGob) {
-			t.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+			if (t != null)
+				t.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 		}
 		yield return new WaitForSeconds(afterEffectDeathIn);
 		lvlEnemies.RemoveEnemy(gameObject);

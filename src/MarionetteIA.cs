@@ -567,7 +567,8 @@ public class MarionetteIA: IA {
 
         tag = "Untagged";
         foreach(var s in trailGob)
-            s.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+            if (s != null)
+                s.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 
         if(disableFireOnDeath) {
             foreach(var fire in fireParticles) {

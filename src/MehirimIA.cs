@@ -399,7 +399,8 @@ public class MehirimIA : IA
         tag = "Untagged";
         foreach (GameObject trail in trailGob)
         {
-            trail.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+            if (trail != null)
+                trail.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
         }
         yield return new WaitForSeconds(afterEffectDeathIn);
         if (!pData.IsDlc)

@@ -446,7 +446,8 @@ public class NamelessIA : IA {
 		CollideWithEnemies=false;
 		tag="Untagged";
 		foreach(GameObject t in trailGob){
-			t.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
+			if (t != null)
+				t.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
 		}
 		// Restores the targeting distance saved in Start.
 		lvlEnemies.maxTargetRangedDistance=origRangedDist;

@@ -477,7 +477,8 @@ public class RametekIA : IA
 		
 		foreach(GameObject t in trailGob)
 		{
-			t.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
+			if (t != null)
+				t.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
 		}
 
 		// Each death activates just one switch: with [A, B] and A already on, only B turns on, and

@@ -287,7 +287,8 @@ public class RedHoodIA : IA
 		
 		foreach(GameObject t in trailGob)
 		{
-			t.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
+			if (t != null)
+				t.SendMessage("DestroyThis",SendMessageOptions.DontRequireReceiver);
 		}
 
 		SendDeadMessage();

@@ -205,7 +205,8 @@ public class RomeoIA : IA {
 		CollideWithEnemies = false;
 		tag = "Untagged";
 		foreach(GameObject t in trailGob) {
-			t.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+			if (t != null)
+				t.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 		}
 		if(!string.IsNullOrEmpty(onDeathMsg) && targetMsg != null) {
 			targetMsg.SendMessage(onDeathMsg);

@@ -368,7 +368,8 @@ public class UniverseIA : IA
 
         // No trail
         foreach (GameObject go in trailGob)
-            go.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+            if (go != null)
+                go.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 
         // SendDeadMessage clears targetMsg after sending, so the message goes out at most once.
         SendDeadMessage();

@@ -311,7 +311,8 @@ public class WandererIA : IA {
 
         // No trail
         foreach (GameObject go in trailGob)
-            go.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
+            if (go != null)
+                go.SendMessage("DestroyThis", SendMessageOptions.DontRequireReceiver);
 
         yield return new WaitForSeconds(afterEffectDeathIn);
 
