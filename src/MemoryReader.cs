@@ -75,15 +75,15 @@ public class MemoryReader : MonoBehaviour {
 			//joystick key check
 			if (pData.GetKey("up") || pData.GetPadKey("use2",PressStyle.ANY))
 			{
-				// fixedDeltaTime is a setting that the zero time scale does not change, so
-				// scrolling still moves; scaling by barSize slows long texts, for example 0.02 ×
-				// 0.2 × 0.5 gives 0.002 per frame.
-				scroll.value = scroll.value - Time.fixedDeltaTime*scrollSpeed*scroll.barSize;
+				// unscaledDeltaTime is the real frame time, which the zero time scale does not
+				// change, so scrolling still moves; scaling by barSize slows long texts, for
+				// example 0.02 × 0.2 × 0.5 gives 0.002 in a 0.02 s frame.
+				scroll.value = scroll.value - Time.unscaledDeltaTime*scrollSpeed*scroll.barSize;
 			}
 			
 			if (pData.GetKey("down") || pData.GetPadKey("map",PressStyle.ANY))
 			{
-				scroll.value = scroll.value + Time.fixedDeltaTime*scrollSpeed*scroll.barSize;
+				scroll.value = scroll.value + Time.unscaledDeltaTime*scrollSpeed*scroll.barSize;
 			}
 		}
 	}
