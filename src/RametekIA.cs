@@ -105,6 +105,7 @@ public class RametekIA : IA
 	/// -1 when unused; any other value replaces the action DoAction was asked for.
 	/// </summary>
 	private int forcedAction = -1;
+	private bool deathHandled = false;
 	
 	/// <summary>
 	/// Returns false and does nothing unless the animator is idle, walking or strafing and no
@@ -329,8 +330,9 @@ public class RametekIA : IA
 	/// </summary>
 	IEnumerator CheckDeath()
 	{
-		if(enemyAttributes.IsDead)
+		if(enemyAttributes.IsDead && !deathHandled)
 		{
+			deathHandled = true;
 			yield return new WaitForSeconds(deathEffectWait);
 			UseDeathEffect();
 			StartCoroutine(DropSoulsNDie());
@@ -444,8 +446,9 @@ public class RametekIA : IA
 			yield return 0;
 		} while(!animController.isInState("Base Layer.hardhurt"));
 
-		if(enemyAttributes.IsDead)
+		if(enemyAttributes.IsDead && !deathHandled)
 		{
+			deathHandled = true;
 			yield return new WaitForSeconds(deathEffectWait);
 			UseDeathEffect();
 			StartCoroutine(DropSoulsNDie());
