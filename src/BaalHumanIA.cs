@@ -136,9 +136,9 @@ public class BaalHumanIA : IA
 	/// </summary>
 	protected override bool _IsCommand (string sCommand, bool useOnPressAndRelease)
 	{
-		foreach(ConditionTypes cum in System.Enum.GetValues(typeof(ConditionTypes)))
-			if(cum.ToString()==sCommand){
-				return CheckCondition((int)cum);
+		foreach(ConditionTypes condition in System.Enum.GetValues(typeof(ConditionTypes)))
+			if(condition.ToString()==sCommand){
+				return CheckCondition((int)condition);
 			}
 		return false;
 	}

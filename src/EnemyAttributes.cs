@@ -383,15 +383,15 @@ public class EnemyAttributes : CharacterAttributes {
 		float checkedPercent = 0.0f;
 		int item = -1;
 
-		foreach ( DropInfo il in allDrops ) {
+		foreach ( DropInfo drop in allDrops ) {
 
-			if ( rnd <= il.dropChance + checkedPercent ) {
+			if ( rnd <= drop.dropChance + checkedPercent ) {
 				if ( rnd > checkedPercent ||
 				     checkedPercent == 0.0f ) {
-					item = il.itemCode;
+					item = drop.itemCode;
 				}
 			}
-			checkedPercent += il.dropChance;
+			checkedPercent += drop.dropChance;
 		}
          
         yield return StartCoroutine(DropSpecificSoul ( healthPrefab, Random.Range ( ( int )fHealthFactor.x, ( int )fHealthFactor.y + 1 ) ));

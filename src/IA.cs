@@ -279,11 +279,11 @@ public abstract class IA : CommandController {
 				MemoryStream mStream = new MemoryStream (secondaryTrees[num].bytes);
 				StreamReader sReader = new StreamReader (mStream);
 				
-				IANode asd = LoadSecondaryFromStream (sReader);
+				IANode secondaryIA = LoadSecondaryFromStream (sReader);
 				
 				sReader.Close ();
 				mStream.Close ();
-				return asd;
+				return secondaryIA;
 			}
 		}
 		return pData.GetIA(secondaryIaNums [num]);
@@ -337,11 +337,11 @@ public abstract class IA : CommandController {
 					MemoryStream mStream = new MemoryStream (secondaryTrees[i].bytes);
 					StreamReader sReader = new StreamReader (mStream);
 					
-					IANode asd = LoadSecondaryFromStream (sReader);
+					IANode secondaryIA = LoadSecondaryFromStream (sReader);
 
 					sReader.Close ();
 					mStream.Close ();
-					SetIA(asd);
+					SetIA(secondaryIA);
 				}
 			}
 		}

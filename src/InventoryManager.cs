@@ -2072,7 +2072,7 @@ public class InventoryManager : MonoBehaviour
 	/// </summary>
 	private void diaryOptions() {
 		string des = string.Empty;
-		string out_des = string.Empty;
+		string previousTitle = string.Empty;
 		int num = 0;
 		string[] numb = new string[] {"I","II","III","IV","V","VI","VII","VIII","IX","X"};
 		for (int i = 0; i < diaryEntrySwitchs.Length; i++) {
@@ -2088,14 +2088,14 @@ public class InventoryManager : MonoBehaviour
 			
 			string newDesc = GetDiaryTitle(i, true);
 			
-			if (newDesc != out_des) {
+			if (newDesc != previousTitle) {
 				num = 0;
 			} else {
 				num++;
 			}
 			
 			des = des + (activeDiary ? "[000000]" : "[848484]") + TextManager.Translate(GetDiaryTitle(i, activeDiary)) + (activeDiary ? " " + numb[num] : string.Empty) + (i != diaryEntrySwitchs.Length - 1 ? string.Empty + '\n' : string.Empty);
-			out_des = newDesc;
+			previousTitle = newDesc;
 		}
 		diaryTitles.text = des;
 	}

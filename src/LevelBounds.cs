@@ -22,14 +22,14 @@ public class LevelBounds : MonoBehaviour {
 	void Update () {
 		// The player is read from the manager every frame, so this always uses whatever object the
 		// manager reports now.
-		Transform telefo = lvlEnemies.PlayerGObj.transform;
-		if(telefo.position.z < bounds.z)
+		Transform player = lvlEnemies.PlayerGObj.transform;
+		if(player.position.z < bounds.z)
 		{
-			telefo.position = new Vector3(telefo.position.x, telefo.position.y, bounds.z);
+			player.position = new Vector3(player.position.x, player.position.y, bounds.z);
 		}
-		else if(telefo.position.z > bounds.w)
+		else if(player.position.z > bounds.w)
 		{
-			telefo.position = new Vector3(telefo.position.x, telefo.position.y, bounds.w);
+			player.position = new Vector3(player.position.x, player.position.y, bounds.w);
 		}
 	}
 }

@@ -35,7 +35,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// <summary>
 	/// Only read by listEnemies, which numbers each debug dump with it.
 	/// </summary>
-	private int i = 0;
+	private int dumpCount = 0;
 
 	/// <summary>
 	/// The character currently under control, exposed as PlayerGObj. SetBearer, SetErgo,
@@ -1328,11 +1328,11 @@ public class LevelEnemies : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Debug dump of the tracked enemies and their waves, numbered by the field i so consecutive
+	/// Debug dump of the tracked enemies and their waves, numbered by the field dumpCount so consecutive
 	/// dumps can be told apart.
 	/// </summary>
 	private void listEnemies() {
-		int show = i++;
+		int show = dumpCount++;
 		foreach (EnemyAttributes ia in lstCommon) {
 			Debug.Log("Enemigo en lista: " + ia.name + "; Show: " + show + "; in Wave: " +
 			          (ia.SubWave!=null ? ia.SubWave.GetWave.name : "null"));
