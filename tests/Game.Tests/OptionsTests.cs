@@ -1,5 +1,5 @@
 /*
- * Tests of the options screen and of the key and pad bindings (issue 13), on the title scene as it
+ * Tests of the options screen and of the key and pad bindings, on the title scene as it
  * holds them: the PersistentData object, the main camera, the music, the texts, the menu's
  * LevelEnemies, the UI camera and the options panel run by UIIntergate, whose controls call its
  * setters through their onChange lists, with the controls menu of key and pad rows.

@@ -1,5 +1,5 @@
 /*
- * Jobs of issue 15: the player moves, jumps and the camera follows; fights through commands,
+ * Jobs of the player: the player moves, jumps and the camera follows; fights through commands,
  * animation windows, hits and damage rules, beams; is hurt, dies, respawns at the checkpoint and
  * swaps character. Each test builds the level the jobs run in (the data object from the title
  * screen, then the HUD, texts, main camera, floor, LevelEnemies and both characters), loads it as

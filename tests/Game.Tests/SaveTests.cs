@@ -1,5 +1,5 @@
 /*
- * Tests of issue 14: saving at a checkpoint and loading it, Steam cloud and achievements, story
+ * Tests of saving at a checkpoint and loading it, Steam cloud and achievements, story
  * switches changing the world, and the area events of the level managers. SaveScene builds what the
  * scenes would hold: the PersistentData object with its inspector tables, the title's menu level,
  * and a level with camera, bars, level manager and the player prefabs it spawns.

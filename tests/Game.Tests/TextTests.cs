@@ -1,5 +1,5 @@
 /*
- * Tests of issue 18: texts through the text tables, dialogue and cutscenes, the HUD bars and floating
+ * Tests of texts through the text tables, dialogue and cutscenes, the HUD bars and floating
  * numbers, music and sound volumes. TextLevel builds what a level scene holds for these jobs (the
  * persistent data, the main camera, the HUD with its text manager and bar manager, the player and the
  * level) under one inactive root, so that, as when a scene loads, every object exists before any Awake.
