@@ -343,8 +343,7 @@ public abstract class AnimationController : MonoBehaviour
 		// Fraction of the current loop times the state length; for example normalizedTime 2.25
 		// with a 1.2 s state gives 0.25 × 1.2 = 0.3 s.
 		float tempo = this.currAnimState.normalizedTime - Mathf.Floor(this.currAnimState.normalizedTime);
-		float tempoEmSegundos = tempo * this.currAnimState.length;
-		return tempoEmSegundos;
+		return tempo * this.currAnimState.length;
 	}
 
 	/// <summary>

@@ -3187,7 +3187,7 @@ public class InventoryManager : MonoBehaviour
 		// levels reached, and a third sprite shown for reached levels when descriptions exist.
 		// Example: MaxLevel 2 at level 1 shows both frames but only the first fill.
 		for (int i = 0; i < skillLevels.Length; i+=3) {
-			int j = Mathf.FloorToInt((float)(i/3));
+			int j = i / 3;
 			skillLevels[i].gameObject.SetActive(sphere.MaxLevel() > j);
 			skillLevels[i+1].gameObject.SetActive(sphere.nivel > j);
 			skillLevels[i+2].alpha = sphere.nivel > j && sphere.desc.Length > 0 ? 1f : 0f;

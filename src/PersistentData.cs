@@ -920,7 +920,7 @@ public class PersistentData : MonoBehaviour {
 	/// 3 or more (NEWGAMEPLUS) decides.
 	/// </summary>
 	private bool DlcIsGamePlus(int dlcSlot){
-		return dlcSlot > 0 ? GetDlcDificulty(PlayerPrefsWrapper.GetString("dlc" + dlcSlot, "")) >= 3 : false;
+		return dlcSlot > 0 ? GetDlcDificulty(PlayerPrefsWrapper.GetString("dlc" + dlcSlot, "")) >= (int)E_DLevel.NEWGAMEPLUS : false;
 	}
 
 	/// <summary>
@@ -930,8 +930,7 @@ public class PersistentData : MonoBehaviour {
 	private int GetDlcGamePlus(string savedInfo){
 		if(!string.IsNullOrEmpty(savedInfo) && savedInfo != "null"){
 			string[] infos = savedInfo.Split(new char[] {'+'});
-			int current = infos.Length > 17 ? int.Parse(infos[17]) : (int.Parse(infos[1]) >= 3 ? 1 : 0);
-			return current;
+			return infos.Length > 17 ? int.Parse(infos[17]) : (int.Parse(infos[1]) >= (int)E_DLevel.NEWGAMEPLUS ? 1 : 0);
 		}
 		return 0;
 	}
@@ -952,7 +951,7 @@ public class PersistentData : MonoBehaviour {
 		// Caches the last used slots and whether they were New Game+ runs, for LastSaveGamePlus.
 		lastSlot = PlayerPrefsWrapper.GetInt("lastSlot", 0);
 		if(lastSlot > 0){
-			lastWasPlus = PlayerPrefsWrapper.GetInt("dificultyLevel" + lastSlot, 0) >= 3;
+			lastWasPlus = PlayerPrefsWrapper.GetInt("dificultyLevel" + lastSlot, 0) >= (int)E_DLevel.NEWGAMEPLUS;
 		}
 		lastDlcSlot = PlayerPrefsWrapper.GetInt("lastDlcSlot", 0);
 		if(lastDlcSlot > 0){

@@ -56,7 +56,7 @@ public class SaveGameMenu : MonoBehaviour {
 					string[] slot = PlayerPrefsWrapper.GetString("dlc"+i, null).Split("+"[0]);
 					if(slot.Length>12) {
 						// A difficulty of 3 or more adds a leading "+" to the label.
-						slotText [iD].text = (int.Parse(slot[1])>=3?"+":string.Empty) + TextManager.Translate("Slot") + " " + i + " - " + TextManager.Translate("Lv") + " " + pData.checkLvl (float.Parse(slot[12])) + "  " + TextManager.Translate (slot[9].ToLower()) + "  " + slot[0];
+						slotText [iD].text = (int.Parse(slot[1])>=(int)E_DLevel.NEWGAMEPLUS?"+":string.Empty) + TextManager.Translate("Slot") + " " + i + " - " + TextManager.Translate("Lv") + " " + pData.checkLvl (float.Parse(slot[12])) + "  " + TextManager.Translate (slot[9].ToLower()) + "  " + slot[0];
 					} else {
 						slotText[iD].text = "- " + TextManager.Translate ("Empty") + " -";
 					}
@@ -66,7 +66,7 @@ public class SaveGameMenu : MonoBehaviour {
 					string lastPlace = TextManager.Translate ("save" + PlayerPrefsWrapper.GetString ("currentPlace" + i).Split(';')[0].ToLower ());
 					int dificulty = PlayerPrefsWrapper.GetInt ("dificultyLevel" + i);
 					// With no stored level, the default "0;0;0" yields level 0.
-					slotText [iD].text = (dificulty>=3?"+":string.Empty) + TextManager.Translate ("Slot") + i + " - " + TextManager.Translate ("Lv") + " " + pData.checkLvl ((float)int.Parse (PlayerPrefsWrapper.GetString ("level" + i, "0;0;0").Split(';')[0])) + "  " + lastPlace + "  " + PlayerPrefsWrapper.GetString ("dateString" + i);
+					slotText [iD].text = (dificulty>=(int)E_DLevel.NEWGAMEPLUS?"+":string.Empty) + TextManager.Translate ("Slot") + i + " - " + TextManager.Translate ("Lv") + " " + pData.checkLvl (int.Parse (PlayerPrefsWrapper.GetString ("level" + i, "0;0;0").Split(';')[0])) + "  " + lastPlace + "  " + PlayerPrefsWrapper.GetString ("dateString" + i);
 				}
 			} else {
 				slotText [iD].text = "- " + TextManager.Translate ("Empty") + " -";

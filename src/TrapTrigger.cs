@@ -30,7 +30,7 @@ public class TrapTrigger : MonoBehaviour {
 
 		// Built once and reused for every hit, so changing iDamage or attackType after Start has
 		// no effect.
-		_damageInfo = new DamageInfo((float)iDamage, attackType);
+		_damageInfo = new DamageInfo(iDamage, attackType);
 		_damageInfo.gobjSender = gameObject;
 		_damageInfo.bApplyAlways = cantDodge;
 

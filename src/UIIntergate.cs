@@ -1405,7 +1405,7 @@ public class UIIntergate : MonoBehaviour {
                     // translation, and field 0 is shown as it is.
                     string[] dlcParams = str.Split(new char[] { '+' });
                     slotText[i - 1].text = string.Concat(new object[] {
-                        int.Parse(dlcParams[1]) >= 3? "+": "", TextManager.Translate("Slot"), " ", i, " - ",
+                        int.Parse(dlcParams[1]) >= (int)E_DLevel.NEWGAMEPLUS? "+": "", TextManager.Translate("Slot"), " ", i, " - ",
                         TextManager.Translate("Lv")," ", pData.checkLvl(float.Parse(dlcParams[12])),
                         "  ", TextManager.Translate(dlcParams[9].ToLower()),"  ",dlcParams[0]
                     });
@@ -1415,10 +1415,10 @@ public class UIIntergate : MonoBehaviour {
                     // The place is the first ';' part of currentPlace, lowercased and prefixed
                     // with "save" before translation. The level is the first ';' part of the level
                     // string, which defaults to "0;0;0" and so gives checkLvl(0).
-                    string placeName = TextManager.Translate("save" + PlayerPrefsWrapper.GetString("currentPlace" + i).ToString().Split(new char[] { ';' })[0].ToLower());
+                    string placeName = TextManager.Translate("save" + PlayerPrefsWrapper.GetString("currentPlace" + i).Split(new char[] { ';' })[0].ToLower());
                     int dificult = PlayerPrefsWrapper.GetInt("dificultyLevel" + i);
                     slotText[i - 1].text = string.Concat(new object[]{
-                        string.Format(dificult >= 3 ? "+":""),TextManager.Translate("Slot"),i," - ", TextManager.Translate("Lv"), " ",
+                        dificult >= (int)E_DLevel.NEWGAMEPLUS ? "+" : "",TextManager.Translate("Slot"),i," - ", TextManager.Translate("Lv"), " ",
                         pData.checkLvl(int.Parse(PlayerPrefsWrapper.GetString("level" + i, "0;0;0").Split(new char[] { ';' })[0])),
                         "  ",placeName,"  ", PlayerPrefs.GetString("dateString" + i)
                     });
