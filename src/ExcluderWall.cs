@@ -31,12 +31,12 @@ public class ExcluderWall : MonoBehaviour {
 		// The two state lists differ only in Base Layer.hardhurt.
 		if( hardHurtCanPass ) {
 			if( enemiesWall != null ) {
-				enemiesWall.layer = 13;
+				enemiesWall.layer = (int)CollisionLayers.TangibleEnemiesWall;
 			}
 			allowedStates = new string[]{ "Base Layer.IdleRun", "Base Layer.fly", "Base Layer.Subida", "Base Layer.Caida", "Base Layer.Bajada", "Base Layer.Bajada2", "Base Layer.Caida2", "Base Layer.doublejump", "Base Layer.jump", "Base Layer.subida", "Base Layer.bajada", "Base Layer.hardhurt", "Base Layer.diveattackbegin", "Base Layer.diveattackloop", "Base Layer.diveattackend", "Base Layer.diveattackland", "Base Layer.healbegin", "Base Layer.healloop", "Base Layer.healloop 0", "Base Layer.healend", "Base Layer.beam3", "Base Layer.beam3end", "Base Layer.buffspellbegin", "Base Layer.buffspellloop", "Base Layer.buffspellloop 0", "Base Layer.buffspellend", "Base Layer.powerup", "Base Layer.beam2", "Base Layer.beam2loop", "Base Layer.beam2end", "Base Layer.groundattack", "Base Layer.strongattack", "Base Layer.beam", "Base Layer.beamend", "Base Layer.powerup2begin", "Base Layer.powerup2loop", "Base Layer.powerup2end", "Base Layer.chargeup", "Base Layer.void", "Base Layer.ultimate", "Base Layer.ultimateloop", "Base Layer.ultimateend", "Base Layer.ultimateendmirror", "Base Layer.beamattack2"};
 		} else {
 			if( enemiesWall != null ) {
-				enemiesWall.layer = 14;
+				enemiesWall.layer = (int)CollisionLayers.AllEnemiesWall;
 			}
 			allowedStates = new string[]{ "Base Layer.IdleRun", "Base Layer.fly", "Base Layer.Subida", "Base Layer.Caida", "Base Layer.Bajada", "Base Layer.Bajada2", "Base Layer.Caida2", "Base Layer.doublejump", "Base Layer.jump", "Base Layer.subida", "Base Layer.bajada", "Base Layer.diveattackbegin", "Base Layer.diveattackloop", "Base Layer.diveattackend", "Base Layer.diveattackland", "Base Layer.healbegin", "Base Layer.healloop", "Base Layer.healloop 0", "Base Layer.healend", "Base Layer.beam3", "Base Layer.beam3end", "Base Layer.buffspellbegin", "Base Layer.buffspellloop", "Base Layer.buffspellloop 0", "Base Layer.buffspellend", "Base Layer.powerup", "Base Layer.beam2", "Base Layer.beam2loop", "Base Layer.beam2end", "Base Layer.groundattack", "Base Layer.strongattack", "Base Layer.beam", "Base Layer.beamend", "Base Layer.powerup2begin", "Base Layer.powerup2loop", "Base Layer.powerup2end", "Base Layer.chargeup", "Base Layer.void", "Base Layer.ultimate", "Base Layer.ultimateloop", "Base Layer.ultimateend", "Base Layer.ultimateendmirror", "Base Layer.beamattack2"};
 		}

@@ -562,7 +562,7 @@ public class InventoryManager : MonoBehaviour
 			}
 			// tutorial is cleared before CloseConsumableEquip, which re-enables Esc instead of
 			// showing the tutorial panel again only when the mode is no longer 2.
-			lvlEnemies.tutorial = 0;
+			lvlEnemies.tutorial = TutorialType.NO_TUTORIAL;
 			CloseConsumableEquip();
 			rlNavAvailable = true;
 			lvlEnemies.LastItem = -1;
@@ -600,7 +600,7 @@ public class InventoryManager : MonoBehaviour
 			foreach(GameObject sphere in noneSpheres) {
 				sphere.GetComponent<Collider>().enabled = true;
 			}
-			lvlEnemies.tutorial = 0;
+			lvlEnemies.tutorial = TutorialType.NO_TUTORIAL;
 			rlNavAvailable = true;
 			backButton.EnableEsc();
 		}

@@ -2072,7 +2072,7 @@ public class LevelEnemies : MonoBehaviour {
 				inventoryInstance.SetActive(true);
 			}
 		}else if (padConnected && CanPause && !IsPaused
-		          && tutorial==0
+		          && tutorial==TutorialType.NO_TUTORIAL
 		          && startMenuIn==0
 		          && pData.GetKey("map", PressStyle.DOWN)) {
 			// The map shortcut opens the inventory with startMenuIn set to 4. It is ignored during
@@ -3189,7 +3189,7 @@ public class LevelEnemies : MonoBehaviour {
 	/// </summary>
 	private IEnumerator Shortcut2Item () {
 		yield return new WaitForSeconds(4f);
-		if (tutorial==0 || tutorial==3) {
+		if (tutorial==TutorialType.NO_TUTORIAL || tutorial==3) {
 			lastItemAdded = - 1;
 		}
 	}

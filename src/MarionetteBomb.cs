@@ -47,7 +47,7 @@ public class MarionetteBomb : MonoBehaviour
 
             rigid.isKinematic = false;
             rigid.mass = massTrozo;
-            trozo.layer = 13;
+            trozo.layer = (int)CollisionLayers.TangibleEnemiesWall;
 
             // The force center is the piece's own position shifted by vOffsetExplosion plus a
             // random point within fRandom; with fRandom zero every piece is pushed the same way,
@@ -57,7 +57,7 @@ public class MarionetteBomb : MonoBehaviour
 
             MeshCollider mc = trozo.GetComponent<MeshCollider>();
             mc.enabled = true;
-            mc.gameObject.layer = 24;
+            mc.gameObject.layer = (int)CollisionLayers.Ghost;
         }
 
         lightOffStartedAt = Time.time;

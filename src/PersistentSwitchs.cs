@@ -22,7 +22,7 @@ public class PersistentSwitchs
     /// Progress per Achievements value; its 52 entries line up one-to-one with
     /// achievementMaxValues.
     /// </summary>
-    protected int[] achievements = new int[52];
+    protected int[] achievements = new int[(int)Achievements.DLC_TOTAL];
 
     /// <summary>
     /// Target progress for each achievement, in the same order as achievements; reporting a value

@@ -108,22 +108,22 @@ public class SaveGameMenu : MonoBehaviour {
 				}
 			}
 			if(!pData.IsDlc) {
-				// Every switch index below 471 is cleared except the three listed, which keep
+				// Every switch before ENTERDOOR_4 is cleared except the three listed, which keep
 				// their values.
-				for(int i = 0; i < 471; i++) {
-					if(i!=436 && i!=441 && i!=464) {
+				for(int i = 0; i < (int)E_PSwitchs.ENTERDOOR_4; i++) {
+					if(i!=(int)E_PSwitchs.ITEM115 && i!=(int)E_PSwitchs.ITEM120 && i!=(int)E_PSwitchs.EXTRA_TIER) {
 						pData.Switchs.SetValue((E_PSwitchs)i, 0);
 					}
 				}
-				for (int i = 400; i <= 403; i++) {
+				for (int i = (int)E_PSwitchs.GAIA_ENTRY01; i <= (int)E_PSwitchs.GAIA_ENTRY04; i++) {
 					pData.Switchs.Active((E_PSwitchs)i);
 				}
 				pData.setDificultyLevel(E_DLevel.NEWGAMEPLUS,1);
 				pData.currLevel = "ciudad inicial prueba";
 				pData.entryPoint = "INICIO";
 			} else {
-				for(int i = 0; i < 471; i++) {
-					if(i!=346 && i!=282 && i!=343) {
+				for(int i = 0; i < (int)E_PSwitchs.ENTERDOOR_4; i++) {
+					if(i!=(int)E_PSwitchs.ITEM086 && i!=(int)E_PSwitchs.ITEM060 && i!=(int)E_PSwitchs.ITEM083) {
 						pData.Switchs.SetValue((E_PSwitchs)i, 0);
 					}
 				}
