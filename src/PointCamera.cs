@@ -4,7 +4,7 @@
  * through OnChildrenEnter and exit through this object's OnTriggerExit. With triggersWithButton,
  * entering only arms the zone, and the "restorecamera" key toggles the fixed view in Update. A
  * lerpSpeed above 0 glides the camera in and out, while 0 snaps it. The trigger handlers, Update
- * and the coroutines share isInside, isLerping, movedCamera and takeCamControl.
+ * and the coroutines share isInside, movedCamera and takeCamControl.
  */
 using UnityEngine;
 using System.Collections;
@@ -27,7 +27,6 @@ public class PointCamera : MonoBehaviour
 	public bool triggersWithButton = false;
 	Vector3 lastPos = Vector3.zero;
 	bool movedCamera = false;
-	bool isLerping = false;
 	bool isInside = false;
 	/// <summary>
 	/// Ensures cam.GetCameraControl runs once per takeover; RestoreCameraControl clears it.
@@ -140,7 +139,6 @@ public class PointCamera : MonoBehaviour
 	/// </summary>
 	IEnumerator LerpCam(bool lerpIn)
 	{
-		isLerping = true;
 		yield return 0;
 		Vector3 desiredPos = lerpIn ? camPosition.transform.position : cam.desiredPos;
 		
@@ -172,8 +170,6 @@ public class PointCamera : MonoBehaviour
 		else {
 			movedCamera = true;
 		}
-		
-		isLerping = false;
 	}
 
 	/// <summary>
