@@ -1103,7 +1103,7 @@ public abstract class AnimationController : MonoBehaviour
 	protected virtual bool HurtConditions(string markedCondition, string newAnim )
 	{
 		// if current hard hurt is minorHurt, pretend it is not hard hurt :D
-		if (newAnim == "hardhurt" && markedCondition == "minorHurt")
+		if (newAnim == "hardhurt" && markedCondition == "minorhurt")
 			return false;
 
 		// Hurt anims are exclusive, when one appear the other can only appear if

@@ -1363,11 +1363,11 @@ public class EnemyAnimationController : AnimationController
     {
 
         // parry never keeps a hurt condition. hardhurt persists into anything but hardhurt;
-        // minorhurt persists into anything but itself when grounded or flying, and into anything
-        // but hardhurt for airborne non-flyers; launcherhurt persists unless newAnim is
-        // launchstart, or always with forceOnLoop. Each hurtConditions entry persists into any
+        // minorhurt persists into anything but itself and hardhurt when grounded or flying, and
+        // into anything but hardhurt for airborne non-flyers; launcherhurt persists unless newAnim
+        // is launchstart, or always with forceOnLoop. Each hurtConditions entry persists into any
         // other animation.
-        if ((newAnim == "hardhurt" && markedCondition == "minorHurt") || newAnim == "parry") return false;
+        if ((newAnim == "hardhurt" && markedCondition == "minorhurt") || newAnim == "parry") return false;
 
 
 

@@ -644,6 +644,9 @@ public class PlayerHurt : PlayerScene
 			{
 				Assert.Equal(12000, attr.Health);
 				Assert.True(Condition(bearer, "minorhurt"));
+				Play(bearer, "hardhurt");
+				Frames(1);
+				Assert.False(Condition(bearer, "minorhurt"));
 			}
 		}
 		Assert.True(attr.IsDead);
