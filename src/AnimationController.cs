@@ -656,7 +656,8 @@ public abstract class AnimationController : MonoBehaviour
 					}
 					foreach (HitWindow refWnd in this.currAnimInfo.arrHitWnds)
 					{
-						refWnd.gobjWeapon.SetActive(false);
+						if (refWnd.gobjWeapon != null)
+							refWnd.gobjWeapon.SetActive(false);
 					}
 					// All hit cubes are already off at this point, so no attack carries over into
 					// the transformation state.
@@ -893,6 +894,8 @@ public abstract class AnimationController : MonoBehaviour
 			//Desliga ataques
 			foreach (HitWindow refWnd in this.currAnimInfo.arrHitWnds)
 			{
+				if (refWnd.gobjWeapon == null)
+					continue;
 				// Cubes not kept for newAnim are switched off. A kept cube with no NextAttackInfo
 				// for newAnim stays active untouched.
 				if (!refWnd.KeepCube(newAnim))
@@ -1397,7 +1400,8 @@ public abstract class AnimationController : MonoBehaviour
 	{
 		if (this.currAnimInfo != null)
 			foreach (HitWindow refWnd in this.currAnimInfo.arrHitWnds)
-				refWnd.gobjWeapon.SetActive(false);
+				if (refWnd.gobjWeapon != null)
+					refWnd.gobjWeapon.SetActive(false);
 	}
 
 	// Enfim o push

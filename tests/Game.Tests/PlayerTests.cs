@@ -236,6 +236,14 @@ public abstract class PlayerScene : GameTest
 		return w;
 	}
 
+	/// <summary>A hit window with no weapon cube of its own, on for the whole animation.</summary>
+	protected static HitWindow Unarmed()
+	{
+		HitWindow wnd = Serialized(new HitWindow(null, new DamageInfo(0, AttackType.SOFT)));
+		wnd.frameRange = new[] { new FrameRange(0, 10) };
+		return wnd;
+	}
+
 	/// <summary>A beam prefab: a trigger flying forward 20 units a second that hits an enemy once for 500 magical damage.</summary>
 	protected static GameObject KamePrefab()
 	{
@@ -467,6 +475,7 @@ public class PlayerFights : PlayerScene
 	{
 		Arena(new Vector3(0, 0, 2));
 		Anim(bearer, "beam3").arrEffWnds = new[] { Serialized(new EffectWindow(0, KamePrefab(), null, new Vector3(0, 1, 1), Quaternion.identity, MsgStyle.None, null)) };
+		Anim(bearer, "combo1").arrHitWnds = new[] { Unarmed(), Anim(bearer, "combo1").arrHitWnds[0] };
 		Begin();
 		Press(KeyCode.J);
 		Assert.True(Condition(bearer, "attack"));
@@ -787,6 +796,7 @@ public class PlayerSwaps : PlayerScene
 	public void TransformationHandsControlToTheOtherCharacterWithTheKiLessItsCost()
 	{
 		BuildLevel();
+		Anim(bearer, "idle").arrHitWnds = new[] { Unarmed() };
 		Begin();
 		Press(KeyCode.Q);
 		Assert.Same(ergo, level.PlayerGObj);
