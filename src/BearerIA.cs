@@ -811,12 +811,12 @@ public class BearerIA : IA {
 	}
 	
 	/// <summary>
-	/// Finds the action whose ActionTypes name equals the string, scanning the first 33 values. An
+	/// Finds the action whose ActionTypes name equals the string, scanning every value. An
 	/// empty or unmatched name gives the partner's defaultTransformAction.
 	/// </summary>
 	public int TransformationAction(string action) {
 		if (!string.IsNullOrEmpty(action)) {
-			for (int i = 0; i < 33; i++) {
+			for (int i = 0; i <= (int)ActionTypes.TeleportAway; i++) {
 				if (((ActionTypes)i).ToString() == action) {
 					return i;
 				}

@@ -398,6 +398,8 @@ public class EnemyBrainTests : EnemyTest
 		Assert.Equal(20, e.transform.position.z, 3);
 		Assert.True(bearer.CanControl);
 		Assert.False(e.GetComponent<EnemyAttributes>().temporalInvulnerability);
+		// The partner asks for the bearer's last action by name when it hands over.
+		Assert.Equal(Num(typeof(BearerIA), "ActionTypes", "TeleportAway"), bearer.TransformationAction("TeleportAway"));
 	}
 
 	[Fact]
