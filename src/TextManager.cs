@@ -1145,7 +1145,7 @@ public class TextManager : MonoBehaviour
         ConversationModelsPool pool = left ? leftModels : rightModels;
         for (int i = 0; i < pool.allModels.Length; i++)
         {
-            if (!NameInList(pool.allModels[i].model.name, excluded))
+            if (pool.allModels[i].model != null && !NameInList(pool.allModels[i].model.name, excluded))
             {
                 pool.allModels[i].model = null;
             }

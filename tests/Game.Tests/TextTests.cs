@@ -461,6 +461,11 @@ public class TextDialogueTests : TextLevel
 		Assert.True(level.playerBar.activeSelf);
 		Assert.True(level.playerHasControl);
 		Assert.Equal(1, pData.Switchs.GetValue(E_PSwitchs.PS_DUNGEON2A1));
+
+		// A pool slot left empty is passed over when the talk's models are let go.
+		txt.leftModels.allModels = new[] { new ConversationModel(), new ConversationModel { model = new GameObject("Romeo") } };
+		txt.DeleteTalkModels(true, new string[0]);
+		Assert.Null(txt.leftModels.allModels[1].model);
 	}
 
 	[Fact]
