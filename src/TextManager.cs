@@ -675,7 +675,7 @@ public class TextManager : MonoBehaviour
     }
 
     // Set the text of the buttons
-    public void SetOptions(int[] availableOptions, TalkOption allOptions, bool isChoose, string titleMsg, bool allowEsc)
+    public void SetOptions(int[] availableOptions, TalkOption allOptions, bool isChoose, string titleMsg, bool blockEsc)
     {
         if (parentGob.activeSelf)
         {
@@ -689,7 +689,7 @@ public class TextManager : MonoBehaviour
         }
         if (isChoose)
         {
-            if (allowEsc)
+            if (blockEsc)
                 decisionBack.DisableEsc();
             else
                 decisionBack.EnableEsc();
@@ -708,7 +708,7 @@ public class TextManager : MonoBehaviour
         }
         else
         {
-            if (allowEsc)
+            if (blockEsc)
                 optionBack.DisableEsc();
             else
                 optionBack.EnableEsc();
