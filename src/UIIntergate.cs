@@ -216,15 +216,14 @@ public class UIIntergate : MonoBehaviour {
             }
         }
         // A non-empty exclusive list keeps only the popup labels whose codes appear in it,
-        // collected in the order of the current langs array, and then makes that list the new
-        // langs.
+        // collected in the order of the exclusive list, and then makes that list the new langs.
         if (pData.languageExclusive.Length > 0)
         {
             string[] origText = new string[pData.languageExclusive.Length];
             int w = 0;
-            for (int k = 0; k < langs.Length; k++)
+            for (int j = 0; j < pData.languageExclusive.Length; j++)
             {
-                for (int j = 0; j < pData.languageExclusive.Length; j++)
+                for (int k = 0; k < langs.Length; k++)
                 {
                     if (langs[k] == pData.languageExclusive[j])
                     {

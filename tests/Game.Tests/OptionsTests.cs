@@ -82,8 +82,8 @@ public abstract class OptionsScene : GameTest
 		return ui.GetUILabel(Row(command, pad), false).text;
 	}
 
-	/// <summary>Starts the game: the objects of the title scene wake, PersistentData first.</summary>
-	protected void StartGame()
+	/// <summary>Starts the game: the objects of the title scene wake, PersistentData first; a build may offer only some languages.</summary>
+	protected void StartGame(params string[] exclusiveLanguages)
 	{
 		// The player's splash screen shows before the scene loads.
 		Seconds(1.5f);
@@ -96,6 +96,7 @@ public abstract class OptionsScene : GameTest
 		root.SetActive(false);
 		pData = Child<PersistentData>(root, "PersistentData");
 		pData.Switchs = new PersistentSwitchs();
+		pData.languageExclusive = exclusiveLanguages;
 		pData.keysInfo = Array.ConvertAll(commands, c => new KeyCommand { name = c });
 		pData.SphereTable = Array.ConvertAll((ImproveSkill[])Enum.GetValues(typeof(ImproveSkill)), s => new LvlImprove { skill = s });
 		level = Child<LevelEnemies>(root, "LevelEnemies");
@@ -244,6 +245,15 @@ public class OptionsSettingsTests : OptionsScene
 				ui.vSync.value, ui.framerate.value, ui.blur.value, ui.antialiasing.value, ui.language.value });
 		Assert.All(new[] { ui.invertX, ui.invertY }, t => Assert.True(t.value));
 		Assert.All(new[] { ui.showEnemyDmg, ui.showPlayerDmg, ui.autoRotateCam, ui.showEnemyLifebars, ui.smoothCamera, ui.showMinimap }, t => Assert.False(t.value));
+	}
+
+	[Fact]
+	public void AnExclusiveLanguageListKeepsEachLabelWithItsLanguage()
+	{
+		StartGame("FRE", "ENG");
+		Assert.Equal(new[] { "Français", "English" }, ui.language.items);
+		ui.language.value = "English";
+		Assert.Equal("ENG", PersistentData.language);
 	}
 
 	[Fact]
