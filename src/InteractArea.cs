@@ -1718,15 +1718,6 @@ public class InteractArea : MonoBehaviour
                 cam.BackCamOnce();
                 break;
             case ActionType.ActivateAnimCondition:
-                if (performAction.target != null)
-                {
-                    performAction.target.GetComponent<Animator>().SetBool(performAction.name, true);
-                }
-                else
-                {
-                    lvlEnemies.playerInfo.ActivateAnimCondition(performAction.name);
-                }
-                break;
             case ActionType.ActivateAnimConditionAndWait:
                 if (performAction.target != null)
                 {
