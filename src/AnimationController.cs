@@ -654,11 +654,7 @@ public abstract class AnimationController : MonoBehaviour
 							this.currAnimInfo.Check(refMsg);
 						}
 					}
-					foreach (HitWindow refWnd in this.currAnimInfo.arrHitWnds)
-					{
-						if (refWnd.gobjWeapon != null)
-							refWnd.gobjWeapon.SetActive(false);
-					}
+					this.TurnOffWeapons();
 					// All hit cubes are already off at this point, so no attack carries over into
 					// the transformation state.
 					this.Transformation(forcedAnim, kiCost, zeonCost);
